@@ -1,0 +1,39 @@
+namespace IBM.XMS.Core
+{
+  /// <summary>
+  /// Defined constants describing the connection type
+  /// </summary>
+  public enum ConnectionType : byte
+  {  
+    /// <summary>
+    /// A connection type has not been set/has been set to an 
+    /// unsupported value. In this case the connection should 
+    /// behave like a JMS API compliant connection such that 
+    /// the following behaviours hold:
+    /// 
+    /// (i) Browsing is disallowed
+    /// (ii) The SORT_ONLY policy is used if it has not been set by an application.
+    /// 
+    /// </summary>
+    Unspecified = 0 ,
+
+    /// <summary>
+    /// The connection type is set to WPM
+    /// </summary>
+    WPM = 1,
+    
+    /// <summary>
+    /// The connection type is set to WMQI
+    /// This means that this connection will:
+    /// (i) Allow browse sessions to be created in both the publish-subscribe and point-to-point domains
+    /// (ii) Incur a runtime warning if the SORT_ONLY ordering policy is used 
+    /// </summary>
+    WMQI = 2,
+
+    /// <summary>
+    /// The connection type is set to WMQ.
+    /// A JMS API compliant connection such that browsing is disallowed in both the publish-subscribe and point-to-point domains
+    /// </summary>
+    WMQ = 3,
+  } // end public enum ConnectionType
+}
