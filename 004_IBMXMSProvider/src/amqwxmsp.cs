@@ -712,6 +712,13 @@ namespace IBM.XMS.Provider
 
     public interface ProviderStreamMessage : ProviderMessage, XmsPropertyContext, XmsReadablePropertyContext
     {
+        ArrayList StreamData { get; }
+
+        Object ReadObject();
+
+        void Reset();
+
+        void WriteObject(Object value);
     }
 
     public interface ProviderTextMessage : ProviderMessage, XmsPropertyContext, XmsReadablePropertyContext

@@ -16,6 +16,8 @@ namespace IBM.XMS.Client.Impl
         public const int STOPPED = 2;
         public const int CLOSED = 3;
         public const int DISCONNECTED = 4;
+        // Closed because of an exception; read by XmsEnumImpl.HasMoreElements.
+        public const int EX_CLOSED = 5;
         /// <summary>
         /// minState defaults to 0 and maxState to DISCONNECTED, so by default SetState accepts
         /// 0..4.

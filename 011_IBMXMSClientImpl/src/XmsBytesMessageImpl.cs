@@ -4,7 +4,6 @@ using System.Collections;
 using System.IO;
 
 using IBM.XMS;
-using IBM.XMS.Admin;
 using IBM.XMS.Util;
 using IBM.XMS.Provider;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using IBM.XMS;
 using IBM.XMS.Provider;
 using IBM.XMS.Util;
-using IBM.XMS.Admin;
 
 namespace IBM.XMS.Client.Impl
 {
@@ -21,6 +20,11 @@ namespace IBM.XMS.Client.Impl
         /// Used as a default by code outside this class; nothing here reads it.
         /// </summary>
         protected internal static int DEFAULT_DUPS_THRESHOLD = 20;
+
+        // The values held in state_, as in XmsSessionImpl.
+        private const int STATE_STARTED = State.STARTED;
+
+        private const int STATE_STOPPED = State.STOPPED;
 
         /// <summary>
         /// Object used to synchronize deleting of temporary

@@ -3,7 +3,6 @@ namespace IBM.XMS.Client.Impl
    using System;
    using System.Collections;
    using IBM.XMS;
-   using IBM.XMS.Internal;
    using IBM.XMS.Util;
    using IBM.XMS.Provider;
 

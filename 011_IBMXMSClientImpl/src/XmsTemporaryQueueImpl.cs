@@ -2,14 +2,11 @@ using System;
 using IBM.XMS;
 
 using IBM.XMS.Client;
-using IBM.XMS.Admin;
-using IBM.XMS.Admin.Objects;
 
 using IBM.XMS.Provider;
 
 using IBM.XMS.Util;
 
-using IBM.XMS.Client.Admin.Util;
 
 namespace IBM.XMS.Client.Impl
 {

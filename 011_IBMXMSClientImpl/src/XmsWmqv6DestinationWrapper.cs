@@ -2,8 +2,6 @@ using System;
 
 using IBM.XMS;
 
-using IBM.XMS.Admin;
-using IBM.XMS.Admin.Objects;
 
 using IBM.XMS.Util;
 using System.Reflection;

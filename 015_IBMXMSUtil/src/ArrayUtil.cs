@@ -333,6 +333,36 @@ namespace IBM.XMS.Util
 
           
         /// <summary>
+        /// Returns the char encoded big-endian (2 bytes) at specified position in a Byte[].
+        /// </summary>
+        /// <param name="b">byte array containing char encoded at position.
+        /// </param>
+        /// <param name="offset">Offset within byte array of the char to read.
+        /// </param>
+        /// <returns>Char decoded at the offset position of the byte array.
+        /// </returns>
+        public static char ReadChar(byte[] b, int offset)
+        {
+            return (char)ReadUShort(b, offset);
+        }
+
+
+        /// <summary>
+        /// Writes byte array representing Char value (2 bytes, big-endian) at specified position.
+        /// </summary>
+        /// <param name="b">Byte array to be modified at specified position.
+        /// </param>
+        /// <param name="offset">Position in Byte[] to be set with value.
+        /// </param>
+        /// <param name="value">Char value to be used to write to Byte[]
+        ///</param>
+        public static void WriteChar(byte[] b, int offset, char value)
+        {
+            WriteUShort(b, offset, (ushort)value);
+        }
+
+          
+        /// <summary>
         /// Reads array of bytes from specified position.
         /// </summary>
         /// <remarks>

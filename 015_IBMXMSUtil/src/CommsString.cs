@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using IBM.XMS.NLS;
-using IBM.XMS.XmsUtil;
 namespace IBM.XMS.Util
 {
 	/// <summary>

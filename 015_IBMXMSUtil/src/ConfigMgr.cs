@@ -7,7 +7,6 @@ using System.Configuration;
 using System.Xml;
 using System.Threading;
 using IBM.XMS.Util;
-using IBM.XMS.XmsUtil;
 
 namespace IBM.XMS.Util
 {

@@ -37,6 +37,8 @@ namespace IBM.XMS.Util
         private static AssemblyLoadEventHandler    assemblyLoadEventHandler_ = new AssemblyLoadEventHandler(TrAssemblyLoadEventHandler);
         private static Hashtable                   depthTable = new Hashtable();
 
+        // The directory separator of the platform (a backslash on Windows).
+        private static readonly string dirSep = System.IO.Path.DirectorySeparatorChar.ToString();
         private static string blank20 = new string(' ', 20);
         private static string blank40 = new string(' ', 40);
         #endregion Private Static Fields
@@ -222,14 +224,14 @@ namespace IBM.XMS.Util
 
             if (value != null)
             {
-                // A non-empty path gets a trailing backslash so the file name can be appended
+                // A non-empty path gets a trailing separator so the file name can be appended
                 // directly. An empty string stays empty, so the file name is used on its own.
-                if (value.Length > 0 && !value.EndsWith("\\")) value = value + "\\";
+                if (value.Length > 0 && !value.EndsWith(dirSep)) value = value + dirSep;
             }
             else
             {
                 // no value was provided - default to cwd
-                value = Environment.CurrentDirectory + "\\";
+                value = Environment.CurrentDirectory + dirSep;
             }
             return value;
         }
@@ -429,6 +431,16 @@ namespace IBM.XMS.Util
         {
             return new TraceComponent(name, group, null);
         }   //  public static TraceComponent Register
+
+        public static bool IsEntryEnabled(TraceComponent tc)
+        {
+            return tc.EntryEnabled;
+        }
+
+        public static bool IsDebugEnabled(TraceComponent tc)
+        {
+            return tc.DebugEnabled;
+        }
 
         public static void RegisterDumpable(TraceComponent tc, object d)
         {

@@ -112,6 +112,10 @@ namespace IBM.XMS.Util
 			Hashtable newTraceTable = new Hashtable();
 			newTraceTable[""] = new TraceFlags();
 
+			// Tracing counts as disabled until a flag of this spec parses as enabled, so a spec
+			// that enables nothing switches the trace file off again.
+			traceDisabled = true;
+
 			// Parse each of the trace settings into a new trace table, keyed by package name
 			if (traceSpec != null) 
 			{
@@ -176,8 +180,7 @@ namespace IBM.XMS.Util
 							if (enabled) 
 							{
 								// This is set as soon as any flag parses as enabled, before the
-								// rest of the spec is validated, and nothing here ever sets it
-								// back to true.
+								// rest of the spec is validated.
 								traceDisabled = false;
 							}
 						

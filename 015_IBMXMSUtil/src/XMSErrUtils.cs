@@ -56,6 +56,31 @@ namespace IBM.XMS.Util
 
 
 
+		/// <summary> Returns a new XMS aspecific exception, for callers with no caller object.
+		/// </summary>
+		public static Exception NewException(Type    classType,  
+			string  messageName, 
+			Object[] messageParams,
+			Exception   caughtException)
+		{
+			return NewException(classType, messageName, messageParams,
+				caughtException, null, null, null);
+		}
+
+		/// <summary> Returns a new XMS aspecific exception, for callers with a trace component
+		/// and no probe id.
+		/// </summary>
+		public static Exception NewException(Type    classType,  
+			string  messageName, 
+			Object[] messageParams,
+			Exception   caughtException,
+			Object      caller,
+			TraceComponent  theirTc)
+		{
+			return NewException(classType, messageName, messageParams,
+				caughtException, caller, theirTc, null);
+		}
+
 		//-----------------------------------------------------------------------------
 		/// <summary> Returns a new XMS aspecific exception.
 		/// </summary>

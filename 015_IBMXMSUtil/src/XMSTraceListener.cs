@@ -56,6 +56,9 @@ namespace IBM.XMS.Util
         /// </summary>
         private static ArrayList externalTraceHeaders_ = new ArrayList();
 
+        // The directory separator of the platform (a backslash on Windows).
+        private static readonly String dirSep = Path.DirectorySeparatorChar.ToString();
+
         #endregion
 
         #region construction/destruction
@@ -308,7 +311,7 @@ namespace IBM.XMS.Util
 
             try
             {
-                return OpenNewTraceFileOnDisk(desktopDir + "\\" + processNameOnly);
+                return OpenNewTraceFileOnDisk(desktopDir + dirSep + processNameOnly);
             }
             catch
             {
@@ -324,7 +327,7 @@ namespace IBM.XMS.Util
 
             try
             {
-                return OpenNewTraceFileOnDisk(cwd + "\\" + processNameOnly);
+                return OpenNewTraceFileOnDisk(cwd + dirSep + processNameOnly);
             }
             catch
             {
@@ -349,9 +352,9 @@ namespace IBM.XMS.Util
                 string processNameOnly = null;
                 if  ( name != null && name != "" )
                 {
-                    int pos = name.LastIndexOf(@"\");
-                    // The substring keeps the leading backslash, which is why callers add another
-                    // "\\" before it. A null here comes from a name with no backslash.
+                    int pos = name.LastIndexOf(dirSep);
+                    // The substring keeps the leading separator, and callers add another before it.
+                    // A null here comes from a name with no separator.
                     processNameOnly  = pos <= 0 ? null : name.Substring(pos);
                 }
                 else
@@ -383,7 +386,7 @@ namespace IBM.XMS.Util
 
             // Log Path
             string path = FullFilePath;
-            int p = path.LastIndexOf("\\");
+            int p = path.LastIndexOf(dirSep);
             string pathStr = p > 0 ? path.Substring(0, p) : path;
 
             sw.WriteLine("************* Start Display Current Environment *************");

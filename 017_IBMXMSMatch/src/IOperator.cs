@@ -26,4 +26,12 @@ namespace IBM.XMS.Match
 		void AssignType();
 		void SetOperand(int i, ISelector operand);
 	}
+
+	/// <summary>
+	/// The operator codes under the names the evaluator and the conjunctions use.
+	/// </summary>
+	internal class Operator_Fields : SelectorConstants
+	{
+		public const int IS = ISNULL, MULT = TIMES, NOTLIKE = TOPIC_LIKE;
+	}
 }

@@ -109,4 +109,11 @@ namespace IBM.XMS.Match
 		/// </summary>
 		void IncRefCount();
 	}
+
+	/// <summary>
+	/// The selector type codes, INVALID among them, as the evaluator names them.
+	/// </summary>
+	internal class ISelector_Fields : SelectorConstants
+	{
+	}
 }

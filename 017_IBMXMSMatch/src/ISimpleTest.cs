@@ -55,4 +55,13 @@ namespace IBM.XMS.Match
 		bool Combine(ISimpleTest other);
 		ISelector ToSelector();
 	}
+
+	/// <summary>
+	/// The simple test kinds as the conjunctions name them. BOOLEAN is the test whose identifier
+	/// is equated to null (IS NULL), which is why the conjunctions record it with a null value.
+	/// </summary>
+	internal class SimpleTest_Fields : SimpleTestConstants
+	{
+		public const int BOOLEAN = NULL;
+	}
 }

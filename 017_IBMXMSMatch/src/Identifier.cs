@@ -1,4 +1,4 @@
-using IValueAccessor = IBM.XMS.Match.Selector.Impl.Eval.IValueAccessor;
+using IValueAccessor = IBM.XMS.Match.Selector.Impl.IValueAccessor;
 
 namespace IBM.XMS.Match
 {
@@ -73,5 +73,13 @@ namespace IBM.XMS.Match
 			get;
 			set;
 		}
+	}
+
+	/// <summary>
+	/// The identifier type codes; an identifier whose type is not yet known is UNTYPED.
+	/// </summary>
+	internal class IIdentifier_Fields : SelectorConstants
+	{
+		public const int UNTYPED = UNKNOWN;
 	}
 }

@@ -16,7 +16,7 @@ namespace IBM.XMS.Match
         public static readonly string SUBTOPIC_DOUBLE_SEPARATOR_STRING = "//";
         public static readonly string SUBTOPIC_DOUBLE_SEPARATOR_STOP_STRING = "//.";
         public static readonly char SUBTOPIC_MATCHONE_CHAR = '*';
-        public static readonly char SUBTOPIC_SEPARATOR_CHAR = '/';
+        public const char SUBTOPIC_SEPARATOR_CHAR = '/';
         public static readonly char SUBTOPIC_STOP_CHAR = '.';
     }
 }

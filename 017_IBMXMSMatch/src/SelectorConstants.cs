@@ -56,5 +56,19 @@ namespace IBM.XMS.Match
         MINUS = 49,
         TIMES = 50,
         DIV = 51;
+
+		/// <summary>
+		/// The same codes under the names the selector tree, the evaluator and the transformer use.
+		/// TOPIC_LIKE is the LIKE that those classes call NOTLIKE; a NOT LIKE is NOT over LIKE.
+		/// OP_POSITIVE is never built: a unary plus leaves its operand as it is.
+		/// </summary>
+		public const byte WIRE_FORMAT_VERSION = VERSION;
+		public const int IDENT = IDENTIFIER, JAVA_OBJECT = OBJECT, NATIVE_INT = NUMERIC, INCOMPATIBLE = INVALID,
+		IS_NULL = ISNULL, ADD = PLUS, SUB = MINUS, MUL = TIMES;
+		public const int OP_NOT = NOT, OP_NEGATIVE = NEG, OP_POSITIVE = 6, OP_LIKE = LIKE, OP_NOTLIKE = TOPIC_LIKE,
+		OP_NOTEQUALS = NE, OP_GREATER = GT, OP_LESS = LT, OP_EQUALORGREATER = GE, OP_EQUALORLESS = LE,
+		OP_EQUALS = EQ, OP_AND = AND, OP_OR = OR;
+		/// <summary>A null literal takes the type INCOMPATIBLE (LiteralImpl.ObjectType).</summary>
+		public const int TYPE_BOOLEAN = BOOLEAN, TYPE_NULL = INCOMPATIBLE, TYPE_UNKNOWN = UNKNOWN;
 	}
 }

@@ -74,7 +74,13 @@ namespace IBM.XMS.Match.Selector.Impl
 
 			// The text is parsed as long first, so values outside the int range are seen before
 			// any narrowing.
-			long l2 = System.Int64.Parse(val);
+			// The token may be hexadecimal (0x1F) or octal (017), and an octal one may carry a minus.
+			bool neg = val[0] == '-';
+			String digits = neg ? val.Substring(1) : val;
+			long l2 = (digits.Length > 1 && (digits[1] == 'x' || digits[1] == 'X')) ? Convert.ToInt64(digits.Substring(2), 16)
+				: (digits.Length > 1 && digits[0] == '0') ? Convert.ToInt64(digits, 8)
+				: System.Int64.Parse(digits, System.Globalization.CultureInfo.InvariantCulture);
+			if (neg) l2 = -l2;
 
 			// An l or L suffix keeps the value long even when it fits an int. Otherwise the int
 			// range decides: 2147483648 stays long and 7 becomes int.
@@ -96,14 +102,17 @@ namespace IBM.XMS.Match.Selector.Impl
 			ValueType o;
 			char last = val[val.Length - 1];
 
-			// Only the last character chooses between float and double.
+			// Only the last character chooses between float and double. The f or d suffix is not
+			// part of the number, and the point is always '.', whatever the culture.
+			System.Globalization.CultureInfo ci = System.Globalization.CultureInfo.InvariantCulture;
+			String num = ("fFdD".IndexOf(last) >= 0) ? val.Substring(0, val.Length - 1) : val;
 			if ('f' == last || 'F' == last)
 			{
-				o = System.Single.Parse(val);
+				o = System.Single.Parse(num, ci);
 			}
 			else
 			{
-				o = System.Double.Parse(val);
+				o = System.Double.Parse(num, ci);
 			}
 
 			return new LiteralImpl(o);

@@ -1,6 +1,4 @@
 using System.Collections;
-using Matching = IBM.XMS.Match.Selector.Impl.Eval.Matching;
-using EvaluatorImpl=IBM.XMS.Match.Selector.Impl.Eval.EvaluatorImpl;
 
 namespace IBM.XMS.Match.Selector.Impl
 {
@@ -65,12 +63,12 @@ namespace IBM.XMS.Match.Selector.Impl
 				// (a or b) and (c or d) == a and c or a and d or b and c or b and d
 				
 				
-				case Selector.Impl.Eval.SelectorConstants.OP_AND:
+				case SelectorConstants.OP_AND:
 					
 					return ProcessAND(t.Operands[0], t.Operands[1]);
 				
 				
-				case Selector.Impl.Eval.SelectorConstants.OP_OR:
+				case SelectorConstants.OP_OR:
 					
 					// Both sides of an OR are normalised on their own; no distribution is needed
 					// at this level.
@@ -96,7 +94,7 @@ namespace IBM.XMS.Match.Selector.Impl
 			if (sel0 is IOperator)
 			{
 				IOperator op = (IOperator) sel0;
-				if (op.Op == Selector.Impl.Eval.SelectorConstants.OP_OR)
+				if (op.Op == SelectorConstants.OP_OR)
 				{
 					// sel1 is already in DNF, so it is reused in both branches without being
 					// normalised again.
@@ -112,7 +110,7 @@ namespace IBM.XMS.Match.Selector.Impl
 			if (sel1 is IOperator)
 			{
 				IOperator op = (IOperator) sel1;
-				if (op.Op == Selector.Impl.Eval.SelectorConstants.OP_OR)
+				if (op.Op == SelectorConstants.OP_OR)
 				{
 					return MakeOR(ProcessANDRight(sel0, op.Operands[0]), ProcessANDRight(sel0, op.Operands[1]));
 				}
@@ -145,7 +143,7 @@ namespace IBM.XMS.Match.Selector.Impl
 				return EvalOf(sel0);
 			}
 			
-			return new OperatorImpl(Selector.Impl.Eval.SelectorConstants.OP_OR, sel0, sel1);
+			return new OperatorImpl(SelectorConstants.OP_OR, sel0, sel1);
 		}
 		
 		/// <summary>
@@ -172,7 +170,7 @@ namespace IBM.XMS.Match.Selector.Impl
 				return EvalOf(sel0);
 			}
 			
-			return new OperatorImpl(Selector.Impl.Eval.SelectorConstants.OP_AND, sel0, sel1);
+			return new OperatorImpl(SelectorConstants.OP_AND, sel0, sel1);
 		}
 		
 		/// <summary>
@@ -209,20 +207,20 @@ namespace IBM.XMS.Match.Selector.Impl
 				switch (oper.Op)
 				{
 					
-					case Selector.Impl.Eval.SelectorConstants.OP_NOT:
+					case SelectorConstants.OP_NOT:
 						return SimplifyNOT(oper.Operands[0]);
 					
 					
-					case Selector.Impl.Eval.SelectorConstants.OP_EQUALS:
+					case SelectorConstants.OP_EQUALS:
 						return SimplifyEQ(oper.Operands[0], oper.Operands[1]);
 					
 					
-					case Selector.Impl.Eval.SelectorConstants.OP_NOTEQUALS:
+					case SelectorConstants.OP_NOTEQUALS:
 						return SimplifyNE(oper.Operands[0], oper.Operands[1]);
 					
 					
-					case Selector.Impl.Eval.SelectorConstants.OP_NEGATIVE:
-					case Selector.Impl.Eval.SelectorConstants.OP_POSITIVE:					
+					case SelectorConstants.OP_NEGATIVE:
+					case SelectorConstants.OP_POSITIVE:					
 						{
 							IOperator existsOper =   (IOperator) tree;
 							return new Selector.Impl.OperatorImpl(existsOper.Op, 
@@ -230,8 +228,8 @@ namespace IBM.XMS.Match.Selector.Impl
 						}
 						
 
-					case Selector.Impl.Eval.SelectorConstants.OP_LIKE:
-					case Selector.Impl.Eval.SelectorConstants.OP_NOTLIKE:					
+					case SelectorConstants.OP_LIKE:
+					case SelectorConstants.OP_NOTLIKE:					
 						{
 							LikeOperatorImpl likeOper =   (LikeOperatorImpl) tree;
 							return new LikeOperatorImpl(likeOper.Op, 
@@ -261,64 +259,64 @@ namespace IBM.XMS.Match.Selector.Impl
 			}
 			else if (!(tree is IOperator))
 			{
-				return new OperatorImpl(Selector.Impl.Eval.SelectorConstants.OP_NOT, tree);
+				return new OperatorImpl(SelectorConstants.OP_NOT, tree);
 			}
 			
 			IOperator oper = (IOperator) tree;
 			switch (oper.Op)
 			{
 				
-				case Selector.Impl.Eval.SelectorConstants.OP_NOT:
+				case SelectorConstants.OP_NOT:
 					// NOT NOT a reduces to a, which is then simplified in turn.
 					return SimplifyTree(oper.Operands[0]);
 				
 				
-				case Selector.Impl.Eval.SelectorConstants.OP_AND:
+				case SelectorConstants.OP_AND:
 					// De Morgan: not(a and b) becomes (not a) or (not b), and the OR case below is
 					// the dual.
 					return MakeOR(SimplifyNOT(oper.Operands[0]), SimplifyNOT(oper.Operands[1]));
 				
 				
-				case Selector.Impl.Eval.SelectorConstants.OP_OR:
+				case SelectorConstants.OP_OR:
 					return MakeAND(SimplifyNOT(oper.Operands[0]), SimplifyNOT(oper.Operands[1]));
 				
 				
-				case Selector.Impl.Eval.SelectorConstants.OP_EQUALS:
+				case SelectorConstants.OP_EQUALS:
 					return SimplifyNE(oper.Operands[0], oper.Operands[1]);
 				
 				
-				case Selector.Impl.Eval.SelectorConstants.OP_NOTEQUALS:
+				case SelectorConstants.OP_NOTEQUALS:
 					return SimplifyEQ(oper.Operands[0], oper.Operands[1]);
 
-				case Selector.Impl.Eval.SelectorConstants.OP_GREATER:
+				case SelectorConstants.OP_GREATER:
 					// (NOT(a > b)) == (a <= b) == (b >= a)
-					return new OperatorImpl(Selector.Impl.Eval.SelectorConstants.OP_EQUALORLESS, oper.Operands[0], oper.Operands[1]);
+					return new OperatorImpl(SelectorConstants.OP_EQUALORLESS, oper.Operands[0], oper.Operands[1]);
 
 
-				case Selector.Impl.Eval.SelectorConstants.OP_LESS:
+				case SelectorConstants.OP_LESS:
 					// (NOT(a < b)) == (a >= b)
-					return new OperatorImpl(Selector.Impl.Eval.SelectorConstants.OP_EQUALORGREATER, oper.Operands[0], oper.Operands[1]);
+					return new OperatorImpl(SelectorConstants.OP_EQUALORGREATER, oper.Operands[0], oper.Operands[1]);
 				
 				
-				case Selector.Impl.Eval.SelectorConstants.OP_EQUALORGREATER:
+				case SelectorConstants.OP_EQUALORGREATER:
 					// (NOT(a >= b)) == (a < b)
-					return new OperatorImpl(Selector.Impl.Eval.SelectorConstants.OP_LESS, oper.Operands[0], oper.Operands[1]);
+					return new OperatorImpl(SelectorConstants.OP_LESS, oper.Operands[0], oper.Operands[1]);
 				
 				
-				case Selector.Impl.Eval.SelectorConstants.OP_EQUALORLESS:
+				case SelectorConstants.OP_EQUALORLESS:
 					// (NOT(a <= b)) == (a > b)
-					return new OperatorImpl(Selector.Impl.Eval.SelectorConstants.OP_GREATER, oper.Operands[0], oper.Operands[1]);
+					return new OperatorImpl(SelectorConstants.OP_GREATER, oper.Operands[0], oper.Operands[1]);
 				
 				
 				default: 
-					return new OperatorImpl(Selector.Impl.Eval.SelectorConstants.OP_NOT, tree);
+					return new OperatorImpl(SelectorConstants.OP_NOT, tree);
 
 			}
 		}
 		
 		private static ISelector SimplifyEQ(ISelector sel0, ISelector sel1)
 		{
-			if (sel0.Type == Selector.Impl.Eval.SelectorConstants.TYPE_BOOLEAN)
+			if (sel0.Type == SelectorConstants.TYPE_BOOLEAN)
 			{
 				// must do: (a == b) ==> ((a && b) || (!a && !b)).  this handles the cases
 				// of all possible true/false inputs for both sides.
@@ -326,27 +324,27 @@ namespace IBM.XMS.Match.Selector.Impl
 			}
 			else
 			{
-				return new OperatorImpl(Selector.Impl.Eval.SelectorConstants.OP_EQUALS, sel0, sel1);
+				return new OperatorImpl(SelectorConstants.OP_EQUALS, sel0, sel1);
 			}
 		}
 		
 		private static ISelector SimplifyNE(ISelector sel0, ISelector sel1)
 		{
-			if (sel0.Type == Selector.Impl.Eval.SelectorConstants.TYPE_BOOLEAN)
+			if (sel0.Type == SelectorConstants.TYPE_BOOLEAN)
 			{
 				// must do: (a != b) ==> ((a && !b) || (!a && b)).  this handles the cases
 				// of all possible true/false inputs for both sides.
 				return MakeOR(MakeAND(SimplifyTree(sel0), SimplifyNOT(sel1)), MakeAND(SimplifyNOT(sel0), SimplifyTree(sel1)));
 			}
-			else if (sel0.Type == Selector.Impl.Eval.SelectorConstants.TYPE_NULL || sel0.Type == Selector.Impl.Eval.SelectorConstants.TYPE_UNKNOWN)
+			else if (sel0.Type == SelectorConstants.TYPE_NULL || sel0.Type == SelectorConstants.TYPE_UNKNOWN)
 			{
 				// (a != b) --> (NOT(a == b))
-				return new OperatorImpl(Selector.Impl.Eval.SelectorConstants.OP_NOTEQUALS, sel0, sel1);
+				return new OperatorImpl(SelectorConstants.OP_NOTEQUALS, sel0, sel1);
 			}
 			else
 			{
 				// (a != b) --> (a < b) || (a > b)
-				return MakeOR(new OperatorImpl(Selector.Impl.Eval.SelectorConstants.OP_LESS, sel0, sel1), new OperatorImpl(Selector.Impl.Eval.SelectorConstants.OP_GREATER, sel0, sel1));
+				return MakeOR(new OperatorImpl(SelectorConstants.OP_LESS, sel0, sel1), new OperatorImpl(SelectorConstants.OP_GREATER, sel0, sel1));
 			}
 		}
 		
@@ -373,7 +371,7 @@ namespace IBM.XMS.Match.Selector.Impl
 			if (tree is IOperator)
 			{
 				IOperator oper = (IOperator) tree;
-				if (oper.Op == Selector.Impl.Eval.SelectorConstants.OP_OR)
+				if (oper.Op == SelectorConstants.OP_OR)
 				{
 					if (OrganizeTests(tests, oper.Operands[0]) || OrganizeTests(tests, oper.Operands[1]))
 					{
@@ -382,7 +380,7 @@ namespace IBM.XMS.Match.Selector.Impl
 					
 					return false;
 				}
-				else if (oper.Op == Selector.Impl.Eval.SelectorConstants.OP_AND)
+				else if (oper.Op == SelectorConstants.OP_AND)
 				{
 					conj = OrganizeConjunction(oper);
 				}
@@ -456,7 +454,7 @@ namespace IBM.XMS.Match.Selector.Impl
 			if (tree is IOperator)
 			{
 				IOperator andTree = (IOperator) tree;
-				if (andTree.Op == Selector.Impl.Eval.SelectorConstants.OP_AND)
+				if (andTree.Op == SelectorConstants.OP_AND)
 				{
 					conj = OrganizeConjunction(andTree);
 				}
@@ -486,7 +484,7 @@ namespace IBM.XMS.Match.Selector.Impl
 			if (toAdd is IOperator)
 			{
 				IOperator andTree = (IOperator) toAdd;
-				if (andTree.Op == Selector.Impl.Eval.SelectorConstants.OP_AND)
+				if (andTree.Op == SelectorConstants.OP_AND)
 				{
 					return AugmentConjunction(target, andTree.Operands[0]) && AugmentConjunction(target, andTree.Operands[1]);
 				}
