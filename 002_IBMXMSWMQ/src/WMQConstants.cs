@@ -129,6 +129,27 @@ struct WMQConstants
     public const string WMQ_TEMPORARY_MODEL     = "XMSC_WMQ_TEMPORARY_MODEL"; 
     public const string WMQ_RESCAN_INTERVAL     = "XMSC_WMQ_RESCAN_INTERVAL";
 
+    /////////////////////////////////////////////////////////////////////////////////////
+    // Values of the connection mode, broker version, fail-if-quiesce and message selection
+    // properties, as the other queue-manager provider's validators map them.
+    /////////////////////////////////////////////////////////////////////////////////////
+    public const int WMQ_CM_BINDINGS             = XMSC.WMQ_CM_BINDINGS;
+    public const int WMQ_CM_CLIENT               = XMSC.WMQ_CM_CLIENT;
+    public const int WMQ_CM_DIRECT               = 2;
+    public const int WMQ_CM_DIRECT_HTTP          = 4;
+    public const int WMQ_CM_NET_FORCED_MANAGED   = XMSC.WMQ_CM_CLIENT_UNMANAGED;
+    public const int WMQ_CM_BINDINGS_THEN_CLIENT = 8;
+
+    public const int WMQ_BROKER_UNSPECIFIED = -1;
+    public const int WMQ_BROKER_V1          = 0;
+    public const int WMQ_BROKER_V2          = 1;
+
+    public const int WMQ_FIQ_NO  = 0;
+    public const int WMQ_FIQ_YES = XMSC.WMQ_FIQ_YES;
+
+    public const int WMQ_CLIENT_FILTER = 0;
+    public const int WMQ_BROKER_FILTER = 1;
+
 
     /// <summary>
     /// Specific user defined property used by XmsConnector.createConnection

@@ -192,11 +192,6 @@ namespace IBM.XMS.WMQ
     private bool destPropsChanged;
     
     /// <summary>
-    /// propAccessors
-    /// </summary>
-    protected PropertyContextAccessorMap propAccessors = new PropertyContextAccessorMap();
-    
-    /// <summary>
     /// properties
     /// </summary>
     protected Hashtable properties = Hashtable.Synchronized(new System.Collections.Hashtable());

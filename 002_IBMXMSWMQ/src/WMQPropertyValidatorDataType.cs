@@ -1,5 +1,4 @@
 using System;
-using NUnit.Framework;
 using IBM.XMS;
 using IBM.WMQ;
 

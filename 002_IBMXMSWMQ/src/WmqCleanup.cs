@@ -1308,7 +1308,7 @@ namespace IBM.XMS.WMQ
                                 byte [] correlIdBits;                                        // WMQ V6
                                 try
                                 {
-                                    correlIdBits = HexToBin.Convert(correlIdHex, 0);
+                                    correlIdBits = WMQXMSUtil.HexToBin(correlIdHex, 0);
                                     // A correlation id is 24 bytes. A decoded value of any other
                                     // length, or a value that cannot be decoded, falls back to the
                                     // report message's own CorrelationId.

@@ -1,11 +1,9 @@
 using IBM.XMS;
-using IBM.XMS.Impl;
 using IBM.XMS.Util;
 using IBM.XMS.Admin;
 using IBM.XMS.Admin.Objects;
 using IBM.XMS.Client.Impl;
 using IBM.XMS.Provider;
-using IBM.XMS.Provider.Impl;
 
 namespace IBM.XMS.WMQ
 {

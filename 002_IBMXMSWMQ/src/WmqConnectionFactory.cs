@@ -8,6 +8,7 @@ using IBM.XMS.Util;
 using IBM.XMS.WMQ;
 using IBM.XMS.Provider;
 using IBM.WMQ;
+using InternetProtocol = IBM.XMS.Util.InternetProtocol;
 
 namespace IBM.XMS.WMQ
 {

@@ -437,7 +437,7 @@ namespace IBM.XMS.WMQ
 			{
 				// Version-1 brokers use '*' and '?' as wildcards. Other versions use '+' and '#'.
 				// Any occurrence of these characters counts, whatever its position.
-				if (brokerVersion == WmqConnectionProperties.QM_BROKER_VERSION_V1)
+				if (brokerVersion == WMQConstants.WMQ_BROKER_V1)
 				{
 					if ((name.IndexOf('*') >= 0) || (name.IndexOf('?') >= 0))
 					{

@@ -6,7 +6,6 @@ using IBM.XMS.Admin.Objects;
 
 using IBM.XMS.Match.Impl;
 using IBM.XMS.Util;
-using IBM.XMS.Impl;
 
 
 namespace IBM.XMS.WMQ

@@ -157,7 +157,7 @@ namespace IBM.XMS.WMQ
           jmsCorrelationID_ = value;
           // The byte form is decoded from offset 3, after the prefix, so both forms describe the
           // same identifier and CorrelIdIsNative becomes true.
-          jmsCorrelationIDAsBytes_ = HexToBin.Convert(jmsCorrelationID_,3);
+          jmsCorrelationIDAsBytes_ = WMQXMSUtil.HexToBin(jmsCorrelationID_,3);
         }
 
         else
@@ -343,12 +343,12 @@ namespace IBM.XMS.WMQ
         DeliveryMode deliveryMode;
         switch (Persistence)
         {
-          case WmqCommonConstants.MQPER_PERSISTENT:
+          case IBM.WMQ.MQC.MQPER_PERSISTENT:
             deliveryMode = DeliveryMode.Persistent;
             hideDeliveryMode = false;
             break;
 
-          case WmqCommonConstants.MQPER_NOT_PERSISTENT:
+          case IBM.WMQ.MQC.MQPER_NOT_PERSISTENT:
             deliveryMode = DeliveryMode.NonPersistent;
             hideDeliveryMode = false;
             break;
@@ -381,11 +381,11 @@ namespace IBM.XMS.WMQ
         switch (value)
         {
           case DeliveryMode.NonPersistent:
-            Persistence = WmqCommonConstants.MQPER_NOT_PERSISTENT;
+            Persistence = IBM.WMQ.MQC.MQPER_NOT_PERSISTENT;
             break;
 
           case DeliveryMode.Persistent:
-            Persistence = WmqCommonConstants.MQPER_PERSISTENT;
+            Persistence = IBM.WMQ.MQC.MQPER_PERSISTENT;
             break;
 
           // Only the two defined modes are accepted. Any other value is rejected and shown in hex

@@ -1235,7 +1235,7 @@ namespace IBM.XMS.WMQ {
             // Check supplied Connection object for error conditions
 			if (!session_.CallingFromOnMessage() &&
                     session_.IsAsynchronous &&
-                    (session_.State==WmqSession.StateType.started)) {
+                    (session_.State==WmqSessionState.Started)) {
 				if (tc.DebugEnabled) {
 					Tr.Debug(tc, methodName + " : " +
                              "Can't send because the session is Asynchronous");

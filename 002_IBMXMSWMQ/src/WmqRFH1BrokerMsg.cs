@@ -3,7 +3,7 @@ using System.Collections;
 using IBM.WMQ;
 using IBM.XMS.Util;
 using IBM.XMS.WMQ;
-using WMQXMSUtil;
+using static IBM.XMS.WMQ.WMQXMSUtil;
 
 namespace IBM.XMS.WMQ
 {

@@ -684,7 +684,7 @@ namespace IBM.XMS.WMQ
             {
               // Any conversion failure is reported as INVALID_HEX_STRING, with the offending text
               // as insert.
-              converted_value = HexToBin.Convert(value, 0);
+              converted_value = WMQXMSUtil.HexToBin(value, 0);
             }
             catch (Exception)
             {

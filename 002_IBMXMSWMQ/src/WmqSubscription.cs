@@ -188,7 +188,7 @@ namespace IBM.XMS.WMQ
                                 ISelector sel = parser.Selector;
                                 // When the selector is invalid, the filter is set to null and
                                 // selection falls back to client-side filtering.
-                                if (sel.Type == SelectorType.INVALID)
+                                if (sel.Type == SelectorConstants.INVALID)
                                 {
                                     if (tc.DebugEnabled) Tr.Debug(tc, "Selector.set() : Reverting to Client side filtering - invalid SelectorTree");
 

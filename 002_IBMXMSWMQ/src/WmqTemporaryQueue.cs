@@ -5,7 +5,6 @@ using IBM.XMS;
 using IBM.XMS.Util;
 using IBM.XMS.Provider;
 
-using IBM.XMS.WMQ.Sync;
 using amqmdnet;
 
 [assembly:XmsTraceGroup("com.ibm.mq.MQ.XMS.trace")]

@@ -32,6 +32,16 @@ namespace IBM.XMS.WMQ
         {
             return NewException(classType, messageName, messageParams, caughtException, caller, null, null);
         }
+
+        /// <summary>
+        /// Same as the full overload, with no probe id.
+        /// </summary>
+        internal static Exception NewException(Type classType, string messageName,
+                                                   object[] messageParams, Exception caughtException,
+                                                            object caller, TraceComponent theirTc)
+        {
+            return NewException(classType, messageName, messageParams, caughtException, caller, theirTc, null);
+        }
           
 		/// <summary>
 		/// Builds the exception from the message catalog through nlsHelper and returns it, so

@@ -253,7 +253,7 @@ abstract internal class ProducerShadow
     	// why this is a heuristic.
     	bool wasSyncPutByHeuristics = (putOptions & MQC.MQPMO_SYNC_RESPONSE) == MQC.MQPMO_SYNC_RESPONSE;
 
-        session.OperationPerformed(wasSyncPutByHeuristics ? Operation.MQPUT_SYNC : Operation.MQPUT_ASYNC,
+        session.OperationPerformed(wasSyncPutByHeuristics ? Operation.SYNCPUT : Operation.ASYNCPUT,
                                    wasInSyncPtByHeuristics);
 
         if (tc.DebugEnabled) Tr.Debug(tc, "InformSession()", wasSyncPutByHeuristics ? "Heuristic says last put was sync" :

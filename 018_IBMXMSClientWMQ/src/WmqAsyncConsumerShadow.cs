@@ -96,7 +96,7 @@ namespace IBM.XMS.Client.WMQ
                             if(!delayedCloseFinished)
                             {
                                 // the close never happened in the time specified	
-                                XMSException xmsex = XMSErrUtils.NewException(typeof(IllegalStateException),
+                                XMSException xmsex = (XMSException)XMSErrUtils.NewException(typeof(IllegalStateException),
                                                                               "XMSWMQ2001",
                                                                               new Object[] { destination.Name },
                                                                               null,

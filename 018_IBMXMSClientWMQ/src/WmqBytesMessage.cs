@@ -1,8 +1,6 @@
 using System;
 using IBM.XMS;
 using IBM.XMS.Provider;
-using XmsError = IBM.XMS.Impl.XmsError;
-using XmsWarning = IBM.XMS.Impl.XmsWarning;
 using IBM.XMS.Util;
 
 namespace IBM.XMS.Client.WMQ

@@ -476,7 +476,7 @@ namespace IBM.XMS.Client.WMQ
 
                 MQException mqe = new MQException(cc, reason);
 
-                XMSException xmse = (XMSException)XMSErrUtils.NewException(typeof(XMSException), WmqClientTraceConstants.XMSWMQ2016, null, null, null);
+                XMSException xmse = (XMSException)XMSErrUtils.NewException(typeof(XMSException), XMSWMQ_Messages.REGISTER_EXCEPTION_LISTENER_FAILED, null, null, null);
                 xmse.LinkedException = mqe;
 
                 // On failure the async service stays suspended and the previous listener is kept.
@@ -524,7 +524,7 @@ namespace IBM.XMS.Client.WMQ
                   mqe = new MQException(cc, reason);
                 }
 
-                XMSException xmse = (XMSException)XMSErrUtils.NewException(typeof(XMSException), WmqClientTraceConstants.XMSWMQ2017, null, null, null);
+                XMSException xmse = (XMSException)XMSErrUtils.NewException(typeof(XMSException), XMSWMQ_Messages.DEREGISTER_EXCEPTION_LISTENER_FAILED, null, null, null);
                 xmse.LinkedException = mqe;
 
                 throw xmse;
@@ -760,12 +760,12 @@ namespace IBM.XMS.Client.WMQ
         // thrown to the caller either way.
         if (WmqReason.IsConnectionBroken(reason))
         {
-          XMSException xmse = (XMSException)XMSErrUtils.NewException(typeof(XMSException), WmqClientTraceConstants.XMSWMQ1107, null, null, null);
+          XMSException xmse = (XMSException)XMSErrUtils.NewException(typeof(XMSException), XMSWMQ_Messages.EXCEPTION_LISTENER, null, null, null);
           xmse.LinkedException = mqe;
           DriveExceptionListener(xmse, true);
         }
 
-        XMSException xmse2 = (XMSException)XMSErrUtils.NewException(typeof(XMSException), WmqClientTraceConstants.XMSWMQ2008, new object[] { temporaryModelQ }, null, null);
+        XMSException xmse2 = (XMSException)XMSErrUtils.NewException(typeof(XMSException), XMSWMQ_Messages.MQ_Q_OPEN_FAILED, new object[] { temporaryModelQ }, null, null);
         xmse2.LinkedException = mqe;
         if (tc.DebugEnabled) Tr.Exception(tc, xmse2);
         throw xmse2;
@@ -806,7 +806,7 @@ namespace IBM.XMS.Client.WMQ
       if (tc.EntryEnabled) Tr.Entry(tc, "CreateTemporaryDestination(int,XmsPropertyContext)");
 
       WmqDestination temporaryDest = null;
-      if (destType == JMSC.JMS_QUEUE)
+      if (destType == ProviderConstants.PROVIDER_DESTINATION_TYPE_QUEUE)
       {
         Phobj pHobj = nmqiEnvironment.NewPhobj();
         String tempQName = AccessTemporaryQueue(pHobj);
@@ -819,7 +819,7 @@ namespace IBM.XMS.Client.WMQ
         // closes
         temporaryQueues.Add(temporaryDest, pHobj);
       }
-      else if (destType == JMSC.JMS_TOPIC)
+      else if (destType == ProviderConstants.PROVIDER_DESTINATION_TYPE_TOPIC)
       {
         bool bNoPrefix = true;
         String sTempPrefix =
@@ -903,12 +903,12 @@ namespace IBM.XMS.Client.WMQ
 
         if (WmqReason.IsConnectionBroken(reason))
         {
-          XMSException xmse1 = (XMSException)XMSErrUtils.NewException(typeof(XMSException), WmqClientTraceConstants.XMSWMQ1107, null, null, null);
+          XMSException xmse1 = (XMSException)XMSErrUtils.NewException(typeof(XMSException), XMSWMQ_Messages.EXCEPTION_LISTENER, null, null, null);
           xmse1.LinkedException = mqe;
           DriveExceptionListener(xmse1, true);
         }
 
-        XMSException xmse2 = (XMSException)XMSErrUtils.NewException(typeof(XMSException), WmqClientTraceConstants.XMSWMQ2000, new object[] { dest.Name }, null, null);
+        XMSException xmse2 = (XMSException)XMSErrUtils.NewException(typeof(XMSException), XMSWMQ_Messages.MQ_Q_CLOSE_FAILED, new object[] { dest.Name }, null, null);
         xmse2.LinkedException = mqe;
         if (tc.DebugEnabled) Tr.Exception(tc, xmse2);
         throw xmse2;
@@ -1055,7 +1055,7 @@ namespace IBM.XMS.Client.WMQ
               if (tc.DebugEnabled) Tr.Exception(tc, ce);
               XMSException xmse = (XMSException)XMSErrUtils.NewException(
                  typeof(XMSException),
-                  WmqClientTraceConstants.INVALID_VALUE_CWSMQ0003,
+                  "INVALID_VALUE_CWSMQ0003",
                   new object[] { WmqConstants.XMSC_WMQ_SSL_CERT_STORES_STR, certStoresString},
                   null, null);
               throw xmse;
@@ -1152,7 +1152,7 @@ namespace IBM.XMS.Client.WMQ
 
       bool nonDefaults = false;
 
-      if (cm != WmqConstants.CONNECTION_MODE_BINDINGS)
+      if (cm != WmqConstants.WMQ_CM_BINDINGS)
       {
         string tmpHn = GetStringProperty(WmqConstants.XMSC_WMQ_HOST_NAME);
         string tmpCh = GetStringProperty(WmqConstants.XMSC_WMQ_CHANNEL);
@@ -1181,7 +1181,7 @@ namespace IBM.XMS.Client.WMQ
       // With all-default client settings and no CCDT URL, the MQSERVER and then the MQCHLLIB
       // environment settings are used. Only when both are absent does the connection fall back to
       // a definition built from the defaults.
-      if (ccdtUrl == null && cm != WmqConstants.CONNECTION_MODE_BINDINGS && !nonDefaults)
+      if (ccdtUrl == null && cm != WmqConstants.WMQ_CM_BINDINGS && !nonDefaults)
       {
         ccdtUrl = (string)nmqiEnvironment.Cfg.GetStringValue(MQClientCfg.ENV_MQSERVER);
         if (ccdtUrl == null)
@@ -1279,7 +1279,7 @@ namespace IBM.XMS.Client.WMQ
             {
               XMSException xmse = (XMSException)XMSErrUtils.NewException(
                 typeof(XMSException),
-                WmqClientTraceConstants.XMSWMQ0018,
+                XMSWMQ_Messages.CONNECT_FAILED,
                 new object[] {    queueManagerName,
                                      connectionModeMapppings[GetIntProperty(WmqConstants.XMSC_WMQ_CONNECTION_MODE)],
                                      GetStringProperty(WmqConstants.XMSC_WMQ_HOST_NAME)},
@@ -1451,7 +1451,7 @@ namespace IBM.XMS.Client.WMQ
             mqe = new MQException(cc, rc);
           }
           
-          XMSException se = (XMSException)XMSErrUtils.NewException(typeof(XMSException), WmqClientTraceConstants.XMSWMQ2014, new object[] { cc, rc } , null, null);
+          XMSException se = (XMSException)XMSErrUtils.NewException(typeof(XMSException), XMSWMQ_Messages.MQASYNC_EVENT, new object[] { cc, rc } , null, null);
           se.LinkedException = mqe;
           
           // An exception thrown by the listener is recorded and not passed on, so it never reaches
@@ -1549,11 +1549,11 @@ namespace IBM.XMS.Client.WMQ
 	    int cm = GetIntProperty(WmqConstants.XMSC_WMQ_CONNECTION_MODE);
       // Only the client modes send a product identifier. Other modes return null, and no external
       // identifier is set.
-      if (cm == WmqConstants.CONNECTION_MODE_CLIENT_UNMANAGED)
+      if (cm == WmqConstants.WMQ_CM_CLIENT_UNMANAGED)
       {
         thisID = "MQXU" + XMSClasses.GetVersionInfo();
       }
-      else if(cm == WmqConstants.CONNECTION_MODE_CLIENT)
+      else if(cm == WmqConstants.WMQ_CM_CLIENT)
       {
         thisID = IBM_WMQ_XMS_PRODID_FOR_V6LEG + XMSClasses.GetVersionInfo();
       }
@@ -1738,7 +1738,7 @@ namespace IBM.XMS.Client.WMQ
         {
           mqe = new MQException(cc, reason);
         }
-        XMSException xmse = (XMSException)XMSErrUtils.NewException(typeof(XMSException), WmqClientTraceConstants.XMSWMQ0019, new object[] { queueManagerName, GetStringProperty(WmqConstants.XMSC_WMQ_CONNECTION_MODE), GetStringProperty(WmqConstants.XMSC_WMQ_HOST_NAME)}, null, null);
+        XMSException xmse = (XMSException)XMSErrUtils.NewException(typeof(XMSException), XMSWMQ_Messages.DISCONNECT_FAILED, new object[] { queueManagerName, GetStringProperty(WmqConstants.XMSC_WMQ_CONNECTION_MODE), GetStringProperty(WmqConstants.XMSC_WMQ_HOST_NAME)}, null, null);
         xmse.LinkedException = mqe;
 
         throw xmse;

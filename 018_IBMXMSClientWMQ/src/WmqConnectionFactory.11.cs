@@ -2,8 +2,6 @@ using System;
 using System.Security;
 
 using IBM.XMS.Client.Impl;
-using IBM.XMS.Impl;
-using IBM.XMS.WMQ;
 using IBM.XMS.Util;
 using IBM.XMS.Admin.Objects;
 using IBM.XMS.Provider;
@@ -16,7 +14,7 @@ namespace IBM.XMS.Client.WMQ
     /// Validates the AsyncExceptions property. It accepts -1 or 1, given as an Int32, an Int64 or a
     /// numeric string.
     /// </summary>
-    internal class WMQAsyncExceptionsPropertyValidator : WmqStandardValidators.WmqPropertyValidator
+    internal partial class WMQAsyncExceptionsPropertyValidator : WmqStandardValidators.WmqPropertyValidator
     {
       public override bool Validate(Object value, Object parent)
       {

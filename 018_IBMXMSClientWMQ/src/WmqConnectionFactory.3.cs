@@ -39,29 +39,11 @@ namespace IBM.XMS.Client.WMQ
         private const int MQI_MANAGED_CLIENT = 2;
 
 
-        /// <summary>
-        /// This connection Factory's Trace Component
-        /// </summary>
-        private static readonly TraceComponent tc = new TraceComponent();
-
-
-
-
 
         //The instance of NmqiEnvironment which is used to call functions on the MQI
         private IBM.WMQ.Nmqi.NmqiEnvironment nmqiEnvironment = null;
 
 
-        /// <summary>
-        /// A Hashtable containing all the validator functions we have.
-        /// The key of the hashtable is the name of the property
-        /// </summary>
-        private static Hashtable propertyValidators = null;
-
-        /// <summary>
-        /// This is the property store for the client media, which stores both provider and vendor specific properties
-        /// </summary>
-        internal static WmqPropertyHandler propertyStore = null;
 
         /// <summary>
         /// Constructor for a new WMQConnectionFactory, this sets the WMQ defaults and then

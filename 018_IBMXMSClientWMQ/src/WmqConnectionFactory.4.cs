@@ -7,12 +7,10 @@ using IBM.WMQ;
 using IBM.WMQ.Nmqi;
 
 using IBM.XMS;
-using IBM.XMS.Client.Impl.Internal;
 using IBM.XMS.Util;
 using IBM.XMS.Admin.Objects;
 using IBM.XMS.Provider;
-using IBM.XMS.Client.WMQ.Container.SPI;
-using IBM.XMS.Client.WMQ.Container.SPI.Base;
+using InternetProtocol = IBM.XMS.Util.InternetProtocol;
 
 namespace IBM.XMS.Client.WMQ
 {
@@ -21,19 +19,6 @@ namespace IBM.XMS.Client.WMQ
     /// </summary>
     public partial class WmqConnectionFactory : WmqPropertyContext, IBM.XMS.Provider.ProviderConnectionFactory
     {
-        static private readonly TraceComponent tc = Tr.Register(typeof(WmqConnectionFactory), "XMS", "IBM.com.ibm.mq.xms.nls.XMSResources.dll");
-        static private Hashtable propertyValidators = new Hashtable();
-        private IBM.WMQ.Nmqi.NmqiEnvironment nmqiEnvironment = null;
-
-        internal static WmqPropertyHandler propertyStore = new WmqPropertyHandler(tc);
-
-        static private string IBM_WMQ_SPI_ASSEMBLY_FULLNAME = "IBM.WMQ.SPI";
-        static private string IBM_WMQ_BASE_ASSEMBLY_FULLNAME = "mqdotnet_t";
-        static private string IBM_WMQ_CMS_ASSEMBLY_FULLNAME = "mqdotnet_cms_t";
-
-        private static bool loadedMqiCommonServices_ = false;
-        private static System.Type mqiCommonServicesType_ = null;
-
         public override ArrayList MapToCanonical(string keyIn, object valueIn)
         {
             if (tc.EntryEnabled) Tr.Entry(tc, "MapToCanonical(String,Object)");

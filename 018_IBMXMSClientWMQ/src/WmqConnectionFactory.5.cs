@@ -3,12 +3,8 @@ namespace IBM.XMS.Client.WMQ
 	using System;
 	using System.Collections;
 	using System.Resources;
-	using Context = IBM.XMS.Provider.Context;
 	using IBM.XMS;
 	using IBM.XMS.Util;
-	using Message = IBM.XMS.Message;
-	using Strings = IBM.XMS.Impl.Strings;
-	using IBM.XMS.Util.Collections;
 
 	using IBM.XMS.Admin.Objects;
 	using IBM.XMS.Client.Impl;

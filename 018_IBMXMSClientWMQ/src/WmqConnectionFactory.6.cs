@@ -3,7 +3,6 @@ using System.Collections;
 
 using IBM.WMQ;
 
-using IBM.XMS.Impl;
 using IBM.XMS.Provider;
 using IBM.XMS.Util;
 

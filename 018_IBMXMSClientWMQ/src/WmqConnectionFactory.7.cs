@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 
 using IBM.XMS.Util;
-using IBM.XMS.Iapi;
 using IBM.XMS.Admin.Objects;
 
 namespace IBM.XMS.Client.WMQ

@@ -1,6 +1,5 @@
 using IBM.XMS.Client.Impl;
 using IBM.XMS.Client.WMQ;
-using IBM.XMS.Properties.Impl;
 using IBM.XMS.Provider;
 using IBM.XMS.Util;
 using System;

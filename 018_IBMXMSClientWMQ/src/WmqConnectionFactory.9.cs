@@ -4,7 +4,6 @@ using IBM.XMS.Client;
 using IBM.XMS.Client.Impl;
 using IBM.XMS.Util;
 using IBM.XMS.Provider;
-using IBM.XMS.Immutable;
 using IBM.XMS;
 
 namespace IBM.XMS.Client.WMQ

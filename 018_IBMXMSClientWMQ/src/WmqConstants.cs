@@ -2,7 +2,6 @@ using System.Runtime;
 using System.Security.Principal;
 
 using IBM.XMS;
-using IBM.XMS.Impl;
 using IBM.XMS.Client.Impl;
 
 namespace IBM.XMS.Client.WMQ

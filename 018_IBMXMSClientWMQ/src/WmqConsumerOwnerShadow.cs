@@ -3,7 +3,6 @@ using System.Collections;
 
 
 using IBM.XMS;
-using IBM.XMS.Impl;
 using IBM.XMS.Util;
 using IBM.XMS.Client.Impl;
 using IBM.WMQ;

@@ -8,7 +8,6 @@ namespace IBM.XMS.Client.WMQ
    using IBM.XMS.Util;
 
    using IBM.XMS.Provider;
-   using IBM.XMS.Client.Impl.Nls;
    
    /// <summary>
    /// Subclasses of WmqConsumerShadow provides MQ specific implementations of the

@@ -1,9 +1,7 @@
 using System.Collections;
 
 using IBM.XMS;
-using IBM.XMS.WMQ;
 using IBM.XMS.Util;
-using IBM.XMS.Impl;
 using IBM.XMS.Admin.Objects;
 using IBM.XMS.Provider;
 

@@ -6,7 +6,6 @@ using System.Collections;
 
 using IBM.XMS;
 using IBM.XMS.Provider;
-using XmsError = IBM.XMS.Impl.XmsError;
 
 using IBM.XMS.Util;
 

@@ -2,10 +2,8 @@ using System;
 using System.Reflection;
 
 using IBM.XMS;
-using IBM.XMS.WMQ;
 using IBM.XMS.Util;
 using System.Globalization;
-using IBM.XMS.Impl;
 using IBM.XMS.Admin.Objects;
 using IBM.XMS.Provider;
 

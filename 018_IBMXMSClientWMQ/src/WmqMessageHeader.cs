@@ -147,7 +147,7 @@ namespace IBM.XMS.Client.WMQ{
                         jmsCorrelationID_ = value;
                         // The conversion starts at offset 3 to skip the prefix. The string and the
                         // byte form are set together, so the two stay consistent.
-                        jmsCorrelationIDAsBytes_ = HexToBin.Convert(jmsCorrelationID_, 3);
+                        jmsCorrelationIDAsBytes_ = WmqXmsUtils.HexToBin(jmsCorrelationID_, 3);
 
                     } else {
                         // A plain string with no "ID:" prefix has no byte form. The bytes are
@@ -226,12 +226,12 @@ namespace IBM.XMS.Client.WMQ{
                 // DEFAULT to AS_Q_DEF.
                 switch (Persistence) {
 
-                    case (int)WmqPersistenceType.JMS_PERSISTENT:
+                    case (int)WmqPersistenceType.Persistent:
                         returnValue = DeliveryMode.PERSISTENT;
                         hideDeliveryMode = false;
                         break;
 
-                    case (int)WmqPersistenceType.JMS_NOT_PERSISTENT:
+                    case (int)WmqPersistenceType.NonPersistent:
                         returnValue = DeliveryMode.NON_PERSISTENT;
                         hideDeliveryMode = false;
                         break;
@@ -271,10 +271,10 @@ namespace IBM.XMS.Client.WMQ{
                 try {
                     switch (value) {
                         case DeliveryMode.NON_PERSISTENT:
-                        Persistence = (int)WmqPersistenceType.JMS_NOT_PERSISTENT;
+                        Persistence = (int)WmqPersistenceType.NonPersistent;
                             break;
                         case DeliveryMode.PERSISTENT:
-                        Persistence = (int)WmqPersistenceType.JMS_PERSISTENT;
+                        Persistence = (int)WmqPersistenceType.Persistent;
                             break;
                         case DeliveryMode.DEFAULT:
                         Persistence = (int)WmqPersistenceType.AS_Q_DEF;

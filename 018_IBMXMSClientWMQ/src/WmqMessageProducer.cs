@@ -5,7 +5,6 @@ using IBM.WMQ;
 using IBM.WMQ.Nmqi;
 
 using IBM.XMS;
-using IBM.XMS.Impl;
 using IBM.XMS.Provider;
 using IBM.XMS.Util;
 

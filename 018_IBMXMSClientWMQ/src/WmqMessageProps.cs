@@ -3,12 +3,9 @@ using System.Collections;
 using System.Text;
 
 using IBM.XMS;
-using IBM.XMS.Impl;
 using IBM.XMS.Util;
 
-using IBM.XMS.Client.Base;
 using IBM.XMS.Client.Impl;
-using IBM.XMS.Client.Util;
 
 
 namespace IBM.XMS.Client.WMQ
@@ -18,7 +15,7 @@ namespace IBM.XMS.Client.WMQ
 	/// This class is the base for all message properties for the WebSphere MQ provider.
 	/// </summary>
 	///
-    public abstract class WmqMessageProps : IBM.XMS.Client.Base.XmsPropertyContext, XmsReadablePropertyContext
+    public abstract class WmqMessageProps : IBM.XMS.XmsPropertyContext, XmsReadablePropertyContext
 	{
 		/// <summary>
 		/// Gets the trace component.

@@ -1,6 +1,5 @@
 using IBM.XMS;
 using IBM.XMS.Util;
-using IBM.XMS.Common;
 using IBM.XMS.Provider;
 using IBM.WMQ;
 

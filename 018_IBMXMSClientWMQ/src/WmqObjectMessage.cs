@@ -1,7 +1,6 @@
 using System;
 using IBM.XMS;
 using IBM.XMS.Util;
-using IBM.XMS.Common;
 using IBM.XMS.Provider;
 using IBM.WMQ;
 

@@ -13,6 +13,7 @@ namespace IBM.XMS.Client.WMQ
     /// </summary>
     Unknown = -3,       // The persistence has not been set explicity
     None = -2,          // The persistence should not be set at the MQ level when put()
+    AS_PARENT = -1,     // The persistence is taken from the parent; reported as DEFAULT
     NonPersistent = 0,
     Persistent = 1,
     /// <summary>

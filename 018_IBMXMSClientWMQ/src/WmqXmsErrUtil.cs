@@ -23,21 +23,22 @@ namespace IBM.XMS.Client.WMQ
 			}
 		}
 		
-		internal static Exception NewException(Type classType,
+		internal static XMSException NewException(Type classType,
 			string messageName,
 			System.Object[] messageParams,
-			System.Exception caughtException,
-			object caller)
+			System.Exception caughtException = null,
+			object caller = null,
+			TraceComponent trClass = null)
 		{
 			return NewException(classType, messageName, messageParams, caughtException,
-				caller, null, null);
+				caller, trClass, null);
 		}
 		
 		/// <summary>
 		/// Creates the exception through the shared helper using this class's message bundle;
 		/// theirTc only adds a debug line to the caller's trace and may be null.
 		/// </summary>
-		internal static Exception NewException(Type classType,
+		internal static XMSException NewException(Type classType,
 			string messageName,
 			System.Object[] messageParams,
 			System.Exception caughtException,
@@ -48,7 +49,7 @@ namespace IBM.XMS.Client.WMQ
 			try
 			{
 				if (tc.EntryEnabled) Tr.Entry(tc, "NewException() ");
-				Exception ex = ExceptionHelper.Create(classType, messageName, messageParams, nlsHelper, caller,
+				XMSException ex = (XMSException)ExceptionHelper.Create(classType, messageName, messageParams, nlsHelper, caller,
 					caughtException, probeId);
 				// The cast to object forces a reference comparison instead of any overloaded
 				// operator on TraceComponent.

@@ -44,13 +44,12 @@ namespace IBM.XMS.Client.WMQ
     /// </param>
     /// <param name="caller"> The Object creating the new Exception. May be null.
     /// </param>
-    internal static Exception NewException(Type classType,String messageName, Object[] messageParams,
-      Exception caughtException,
-      Object caller)
+    internal static Exception NewException(Type classType,String messageName, Object[] messageParams = null,
+      Exception caughtException = null,
+      Object caller = null, TraceComponent theirTc = null)
     {
-      // Passes no trace component and no probe id, so nothing is traced at debug level and no
-      // probe id reaches the exception.
-      return NewException(classType, messageName, messageParams, caughtException, caller, null, null);
+      // Passes no probe id, so no probe id reaches the exception.
+      return NewException(classType, messageName, messageParams, caughtException, caller, theirTc, null);
     }
 
     /// <summary> This method creates a new XMException to be thrown by the

@@ -4,8 +4,9 @@ using System.Globalization;
 using System.Text;
 using IBM.XMS;
 using IBM.XMS.Util;
+using IBM.XMS.WMQ;
 
-namespace IBM.XMS.WMQ
+namespace IBM.XMS.Impl
 {
 	abstract class PropertyContext : IPropertyContext
 	{
@@ -14,7 +15,7 @@ namespace IBM.XMS.WMQ
         public abstract void SetObjectProperty(string name, object value);
 
 		#region Trace
-		private static readonly TraceComponent tc = Tr.Register(typeof(PropertyContext), "WMQClient", "IBM.XMS.NLS.CWSMQMessages");
+		private static readonly TraceComponent tc = Tr.Register(typeof(PropertyContext), "XmsExternal", "IBM.XMS.NLS.CWSIAXMSMessages");
 		#endregion Trace
 
         protected static Hashtable xmsPropertyNames_;

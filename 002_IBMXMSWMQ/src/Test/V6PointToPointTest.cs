@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading;
+using NUnit.Framework;
+using IBM.XMS;
+
+namespace IBM.XMS.WMQ.Test
+{
+  /// <summary>
+  /// Job 8: a connection factory with provider version 6 connects through the older provider and
+  /// sends and receives text and bytes messages on a queue of the queue-manager stand-in, whose
+  /// state lives under the folder named by XMS_QM_DATA.
+  /// </summary>
+  [TestFixture]
+  public class V6PointToPointTest
+  {
+    private string dataDir_;
+
+    [TestFixtureSetUp]
+    public void DefineQueueManager()
+    {
+      dataDir_ = Path.Combine(Path.GetTempPath(), "xms-v6-test-" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(Path.Combine(dataDir_, "QMV6"));
+      File.WriteAllText(Path.Combine(Path.Combine(dataDir_, "QMV6"), "definitions"),
+                        "qmgr\nlocal Q.V6\nmodel SYSTEM.DEFAULT.MODEL.QUEUE\n");
+      Environment.SetEnvironmentVariable("XMS_QM_DATA", dataDir_);
+    }
+
+    [TestFixtureTearDown]
+    public void RemoveQueueManager()
+    {
+      Environment.SetEnvironmentVariable("XMS_QM_DATA", null);
+      Directory.Delete(dataDir_, true);
+    }
+
+    [Test]
+    public void SendsAndReceivesTextAndBytesSynchronouslyAndWithAListener()
+    {
+      IConnectionFactory cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
+      cf.SetStringProperty(XMSC.XMSC_WMQ_PROVIDER_VERSION, "6");
+      cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, "QMV6");
+
+      IConnection connection = cf.CreateConnection();
+      try
+      {
+        ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+        IDestination queue = session.CreateQueue("Q.V6");
+        IMessageProducer producer = session.CreateProducer(queue);
+        IMessageConsumer consumer = session.CreateConsumer(queue);
+        connection.Start();
+
+        producer.Send(session.CreateTextMessage("text one"));
+        IBytesMessage bytes = session.CreateBytesMessage();
+        bytes.WriteBytes(new byte[] { 1, 2, 3 });
+        producer.Send(bytes);
+
+        Assert.AreEqual("text one", ((ITextMessage)consumer.Receive(5000)).Text);
+        IBytesMessage gotBytes = (IBytesMessage)consumer.Receive(5000);
+        byte[] body = new byte[(int)gotBytes.BodyLength];
+        gotBytes.ReadBytes(body);
+        Assert.AreEqual(new byte[] { 1, 2, 3 }, body);
+        Assert.IsNull(consumer.ReceiveNoWait());
+        consumer.Close();
+
+        ISession listenerSession = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+        IMessageConsumer listened = listenerSession.CreateConsumer(listenerSession.CreateQueue("Q.V6"));
+        StringBuilder heard = new StringBuilder();
+        AutoResetEvent twoHeard = new AutoResetEvent(false);
+        listened.MessageListener = delegate(IMessage m)
+        {
+          lock (heard)
+          {
+            if (m is ITextMessage) heard.Append(((ITextMessage)m).Text);
+            else heard.Append(((IBytesMessage)m).BodyLength);
+            if (heard.Length == "text two".Length + 1) twoHeard.Set();
+          }
+        };
+        producer.Send(session.CreateTextMessage("text two"));
+        IBytesMessage moreBytes = session.CreateBytesMessage();
+        moreBytes.WriteBytes(new byte[] { 9, 8, 7, 6, 5 });
+        producer.Send(moreBytes);
+
+        Assert.IsTrue(twoHeard.WaitOne(20000), "listener heard: " + heard);
+        Assert.AreEqual("text two5", heard.ToString());
+      }
+      finally
+      {
+        connection.Close();
+      }
+    }
+  }
+}
