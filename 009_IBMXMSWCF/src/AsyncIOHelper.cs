@@ -15,8 +15,8 @@ namespace IBM.XMS.WCF
   /// of this class and begins requests, passing the operation to invoke (in 'asyncOp'), a value
   /// for the 'asyncOpParam' argument and the desired mode (i.e. either 'Sequential' or
   /// 'Concurrent'). Sequential requests are queued until the worker thread picks them up,
-  /// concurrent requests are run on the thread pool. 'OnExecuteRequest' invokes the necessary
-  /// operation before returning.
+  /// concurrent requests are run on the thread pool, and 'CallerThread' requests are run on the
+  /// thread that begins them. 'OnExecuteRequest' invokes the necessary operation before returning.
   /// </summary>
   public class AsyncIOHelper
   {
@@ -27,7 +27,7 @@ namespace IBM.XMS.WCF
     /// </summary>
     enum IOState { Uninitialised = 0, Open, Closing, Closed };
 
-    public enum RunMode { Sequential = 0, Concurrent };
+    public enum RunMode { Sequential = 0, Concurrent, CallerThread };
     
     private IOState state_ = IOState.Uninitialised;
 
@@ -462,6 +462,7 @@ namespace IBM.XMS.WCF
       IORequest req = null;
       AsyncTimedResult ret = null;
       Exception e;
+      bool runOnCallerThread = false;
 
       // Checked before taking the lock, so an invalid timeout is rejected even when the helper is
       // closed.
@@ -539,6 +540,11 @@ namespace IBM.XMS.WCF
               Interlocked.Increment(ref concurrentCalls_);
             }
           }
+          else if (runMode == RunMode.CallerThread)
+          {
+            // Run below, once the lock is released
+            runOnCallerThread = true;
+          }
           else
           {
             // Handle sequential mode
@@ -564,6 +570,11 @@ namespace IBM.XMS.WCF
             }
           }
         }
+      }
+
+      if (runOnCallerThread)
+      {
+        OnExecuteRequest(req);
       }
 
       if (trace_.EntryEnabled)

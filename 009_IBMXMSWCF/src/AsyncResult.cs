@@ -2,7 +2,6 @@ namespace IBM.XMS.WCF
 {
     using System;                  
     using System.ServiceModel;        
-    using IBM.XMS.Util.NLS;
     using IBM.XMS;
     using IBM.WMQ;
     using System.Threading;

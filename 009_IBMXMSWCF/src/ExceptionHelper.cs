@@ -7,7 +7,6 @@ namespace IBM.XMS.WCF
     using IBM.WMQ;
     using IBM.XMS.WCF.NLS;
     using System.ServiceModel;
-    using IBM.XMS.Util.NLS;
 
     /// <summary>
     /// Builds localised exceptions through the XMS utility helper and copies error codes found in

@@ -1,6 +1,5 @@
 using System;
 
-using IBM.XMS.Util.NLS;
 using IBM.XMS.Util;
 
 namespace IBM.XMS.WCF

@@ -5,7 +5,6 @@ namespace IBM.XMS.WCF
     using System.ServiceModel;
     using IBM.WMQ;
     using IBM.XMS;
-    using IBM.XMS.Util.NLS;
     using System.Text;
 
     /// <summary>

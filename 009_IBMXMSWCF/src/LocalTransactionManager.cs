@@ -4,7 +4,6 @@ namespace IBM.XMS.WCF
 	using System.Threading;
 	using System.ServiceModel;
 
-	using com.ibm.mq;
 
 	using IBM.XMS.WCF.NLS;
 

@@ -3,7 +3,6 @@ namespace IBM.XMS.WCF
 	using System;
 	using System.ServiceModel;
 	using System.ServiceModel.Channels;
-	using com.ibm.mq;
 	using IBM.XMS.WCF.NLS;
 
 	/// <summary>

@@ -6,7 +6,6 @@ namespace IBM.XMS.WCF
 	using System.ServiceModel.Channels;
     using System.Threading;
 
-	using com.ibm.mq;
 	using IBM.XMS.WCF.NLS;
 
 	/// <summary>

@@ -247,7 +247,7 @@ namespace IBM.XMS.WCF
         }
 
 
-        public void Entry(String methodSignature, Object[] objs)
+        public void Entry(String methodSignature, params Object[] objs)
         {
             //
             // deal with XMS TraceComponent

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using IBM.XMS;
-using IBM.XMS.Admin;
 
 
 namespace IBM.XMS.WCF

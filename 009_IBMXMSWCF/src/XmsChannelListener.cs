@@ -131,9 +131,9 @@ namespace IBM.XMS.WCF
             ((IPropertyContext)xmsDest_).SetStringProperty("timeToLive", jmsUri_.TimeToLive);
             ((IPropertyContext)xmsDest_).SetStringProperty("priority", jmsUri_.Priority);
 
-            // Serialized completion mode means completions from this helper are delivered one at a
+            // At most one concurrent call, so completions from this helper are delivered one at a
             // time.
-            asyncIOHelper_ = new AsyncIOHelper(AsyncIOHelper.CompletionMode.Serialized);
+            asyncIOHelper_ = new AsyncIOHelper(1);
             asyncIOHelper_.Open();
 
             thisLock_ = new object();
@@ -282,7 +282,8 @@ namespace IBM.XMS.WCF
             Exception transferException = ExceptionHelper.Create(typeof(CommunicationObjectAbortedException),
                 "CHANNEL_ABORTED_WCFCH0330",
                 new Object[] { uri_.OriginalString },
-                trace_);
+                trace_,
+                this);
 
             // Make any outstanding operations stop 
             asyncIOHelper_.Abort(transferException);

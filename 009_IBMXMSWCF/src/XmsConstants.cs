@@ -25,6 +25,11 @@ namespace IBM.XMS.WCF
         internal const String Scheme = "jms";
         internal const String XmsBindingSectionName = "system.serviceModel/bindings/sampleProfileXmsBinding";
         internal const String XmsTransportSectionName = "xmsTransport";
+
+        /// <summary>
+        /// FFST probe id for a channel built without a connection factory or destination.
+        /// </summary>
+        internal const String FFST_XMS_CONSTRUCTOR_ERROR = "WCF004003";
         
 
         // default message encoding and version

@@ -109,11 +109,11 @@ namespace IBM.XMS.WCF
 
 			if (null == xmsConnFact_ || null == xmsDest_)
 			{
-				FFDCHelper.WriteFFST("XmsInputChannel.constructor", Constants.FFST_XMS_CONSTRUCTOR_ERROR, this, //ffdc probeid
+				FFDCHelper.WriteFFST("XmsInputChannel.constructor", XmsConstants.FFST_XMS_CONSTRUCTOR_ERROR, this, //ffdc probeid
 				  new object[] { xmsConnFact_, xmsDest_ }); //ffdc parms
 			}
 			// We run the Async calls in another thread if we are not UAP
-			asyncIORunMode_ = listener_.LocalTransactionManager.IsEnabled ? AsyncIOHelper.RunMode.CALLINGTHREAD : AsyncIOHelper.RunMode.THREADED;
+			asyncIORunMode_ = listener_.LocalTransactionManager.IsEnabled ? AsyncIOHelper.RunMode.CallerThread : AsyncIOHelper.RunMode.Concurrent;
 
 
 			// we must fault so that our client does not need to handle it
@@ -366,7 +366,7 @@ namespace IBM.XMS.WCF
 
 						if (null == cr)
 						{
-							FFDCHelper.WriteFFST("AsyncIOOperation[XmsInputChannel.OnBeginOpen(TimeSpan,AsyncCallback,object)](AsyncTimedResult,object)", Constants.FFST_XMS_CONSTRUCTOR_ERROR, null, //ffdc probeid
+							FFDCHelper.WriteFFST("AsyncIOOperation[XmsInputChannel.OnBeginOpen(TimeSpan,AsyncCallback,object)](AsyncTimedResult,object)", XmsConstants.FFST_XMS_CONSTRUCTOR_ERROR, null, //ffdc probeid
 							  new object[] { "xmsConnectionResource_" }); //ffdc parms
 						}
 						// The session is transacted only when local transactions are enabled; the

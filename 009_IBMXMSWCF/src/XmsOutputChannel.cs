@@ -8,7 +8,6 @@ using System.ServiceModel.Configuration;
 using System.ServiceModel.Description;
 using System.Threading;
 using IBM.XMS;
-using IBM.XMS.WCF.Interface;
 using IBM.XMS.WCF.NLS;
 
 namespace IBM.XMS.WCF

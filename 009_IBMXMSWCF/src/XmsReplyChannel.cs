@@ -94,8 +94,8 @@ namespace IBM.XMS.WCF
             // I/O on the caller's thread so that the transaction scope entered during receive is
             // the caller's scope.
             asyncIORunMode_ = listener_.LocalTransactionManager.IsEnabled
-                            ? AsyncIOHelper.RunMode.CALLER_THREAD
-                            : AsyncIOHelper.RunMode.SEPARATE_THREAD;
+                            ? AsyncIOHelper.RunMode.CallerThread
+                            : AsyncIOHelper.RunMode.Concurrent;
 
             // The channel faults itself whenever the listener faults. OnFault checks State first,
             // so the channel's own Faulted event, which is also wired here, does not call Fault a

@@ -644,8 +644,8 @@ internal class XmsRequestChannel : ChannelBase, IRequestChannel
     private IDestination          xmsDest_;
     private IDestination          xmsReplyDest_;
     private IConnection           xmsConnection_;
-    private ISession              xmsSession_;
-    private ISession              xmsSendSession_;
+    private IBM.XMS.ISession      xmsSession_;
+    private IBM.XMS.ISession      xmsSendSession_;
     private IMessageProducer      xmsProducer_;
     private IMessageConsumer      xmsConsumer_;
 
