@@ -35,5 +35,19 @@ namespace IBM.XMS.Core
     /// A JMS API compliant connection such that browsing is disallowed in both the publish-subscribe and point-to-point domains
     /// </summary>
     WMQ = 3,
+
+    // The same values under the names the callers use.
+    Unknown = Unspecified,
+    SIB = WPM, sib = WPM, Sib = WPM, Wpm = WPM, CT_WPM = WPM, CONNECTION_TYPE_SI = WPM,
+    Core = WPM, Comms = WPM, Client = WPM, CLIENT = WPM, CompHandshakeClient = WPM,
+    Connection = WPM,
+    wmqi = WMQI, CT_WMQI = WMQI, Rtt = WMQI, RTT = WMQI, RealTimeTransport = WMQI,
+    WmqiRtt = WMQI, MQ = WMQI, RA = WMQI, TransportType_Direct = WMQI,
+    Mq = WMQ, WebsphereMQ = WMQ, WmqRrc = WMQ,
+
+    /// <summary>
+    /// A local (bindings) connection, which no connection of this client is.
+    /// </summary>
+    TransportType_Bindings = 4,
   } // end public enum ConnectionType
 }

@@ -14,5 +14,9 @@ namespace IBM.XMS.Core
     Service = 2,
     Port = 3,
     Unknown = 4,
+    Destination = NotSpecified,
+    QUEUE = Queue,
+    TOPIC = TopicSpace,
+    Topic = TopicSpace,
   }
 }

@@ -7,5 +7,7 @@ namespace IBM.XMS.Core
   {
     One,
     All,
+    PointToPoint = One,
+    Multicast = All,
   }
 }
