@@ -30,6 +30,11 @@ namespace IBM.XMS.Formats.JMF
 	public enum TypeCodeType
 	{
 		/// <summary>
+		/// No type code: what the name lookups of the schema parsers return for an unknown name.
+		/// </summary>
+		NOT_SET = -1,
+
+		/// <summary>
 		/// These values are part of the encoding and must not be renumbered.
 		/// </summary>
 		BOOLEAN = 1,

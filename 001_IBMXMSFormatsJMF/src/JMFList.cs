@@ -28,7 +28,7 @@ namespace IBM.XMS.Formats.JMF
     /// number of elements. Objects such as JMFRepeated should 
     /// be implementented through the JMFList interface.
     /// 
-    public interface JMFList : JMFMessage {
+    public interface JMFList : System.Collections.IList, JMFMessageData {
     }
 
     /// 

@@ -6,6 +6,7 @@ using IBM.WMQ;
 
 using IBM.XMS;
 using IBM.XMS.Util;
+using IBM.XMS.Client.WMQ;
 
 
 namespace IBM.XMS.WMQ

@@ -3,6 +3,7 @@ using System;
 using IBM.XMS.Util;
 using IBM.WMQ;
 using IBM.WMQ.PCF;
+using IBM.XMS.Client.WMQ;
 
 namespace IBM.XMS.WMQ
 {

@@ -862,7 +862,7 @@ namespace IBM.XMS.WMQ
 		get
 		{
 			if( tc.EntryEnabled ) Tr.Entry( tc, "WmqCcsidAsEncoding.get()" );
-			Encoding encoding = IBM.XMS.WMQ.WmqCcsid.GetDotnetEncoding( this.WmqCcsid);
+			Encoding encoding = IBM.XMS.Client.WMQ.WmqCcsid.GetDotnetEncoding( this.WmqCcsid);
 			if( tc.EntryEnabled ) Tr.Exit( tc, "WmqCcsidAsEncoding.get()" );
 			return encoding;
 		}
@@ -890,7 +890,7 @@ namespace IBM.XMS.WMQ
 		get
 		{
 			if( tc.EntryEnabled ) Tr.Entry( tc, "WmqQmgrCcsidAsEncoding.get()" );
-			Encoding encoding = IBM.XMS.WMQ.WmqCcsid.GetDotnetEncoding(this.WmqQmgrCcsid);
+			Encoding encoding = IBM.XMS.Client.WMQ.WmqCcsid.GetDotnetEncoding(this.WmqQmgrCcsid);
 			if( tc.EntryEnabled ) Tr.Exit( tc, "WmqQmgrCcsidAsEncoding.get()" );
 			return encoding;
 		}

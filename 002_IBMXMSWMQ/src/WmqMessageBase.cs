@@ -7,6 +7,7 @@ using System.IO;
 
 using IBM.XMS.Util;
 using IBM.XMS.Client.Impl;
+using IBM.XMS.Client.WMQ;
 
 namespace IBM.XMS.WMQ
 {

@@ -8,6 +8,7 @@ namespace IBM.XMS.WMQ
   using IBM.XMS.Provider;
   using IBM.XMS.Util;
   using IBM.WMQ;
+using IBM.XMS.Client.WMQ;
 
   /// <summary>
   /// MQMessageConsumer Class - This class provides concrete implementation for a WmqMessageConsumer

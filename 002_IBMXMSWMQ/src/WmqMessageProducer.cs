@@ -3,6 +3,7 @@ using System.Collections;
 using IBM.WMQ;
 using IBM.XMS.Util;
 using IBM.XMS.Provider;
+using IBM.XMS.Client.WMQ;
 
 namespace IBM.XMS.WMQ {
 

@@ -7,6 +7,7 @@ using System.Text;
 using IBM.XMS;
 using System.Collections;
 using System.Collections.Generic;
+using IBM.XMS.Client.WMQ;
 
 namespace IBM.XMS.WMQ
 {

@@ -15,7 +15,7 @@ namespace IBM.XMS.Formats.MFP
     sealed internal class CompHandshakeImpl : ICompHandshake
     {
 
-        private static readonly TraceComponent tc = MfpTr.Register(typeof(CompHandshakeImpl), XmsFormats.MSG_GROUP, XmsFormats.MSG_BUNDLE);
+        private static readonly TraceComponent tc = MfpTr.Register(typeof(CompHandshakeImpl), MFPTraceConstants.MSG_GROUP, MFPTraceConstants.MSG_BUNDLE);
 
         private AbstractSchemaManager schemaManager;
 

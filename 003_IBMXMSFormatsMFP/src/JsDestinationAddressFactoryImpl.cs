@@ -12,7 +12,7 @@ namespace IBM.XMS.Formats.MFP
     /// </summary>
     sealed internal class JsDestinationAddressFactoryImpl : JsDestinationAddressFactory
     {
-        private static readonly TraceComponent tc = MfpTr.Register(typeof(JsDestinationAddressFactoryImpl), XmsFormats.MSG_GROUP, XmsFormats.MSG_BUNDLE);
+        private static readonly TraceComponent tc = MfpTr.Register(typeof(JsDestinationAddressFactoryImpl), MFPTraceConstants.MSG_GROUP, MFPTraceConstants.MSG_BUNDLE);
 
         const String SYSTEM_PREFIX = "_P";
         const String SYSTEM_SEPARATOR = "_";

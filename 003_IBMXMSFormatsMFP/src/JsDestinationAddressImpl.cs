@@ -3,7 +3,6 @@ using IBM.XMS.Core;
 using IBM.XMS.Util;
 
 using MfpTr = IBM.XMS.Util.Tr;
-using MfpNLS = IBM.XMS.Util.NLS;
 using MfpTraceComponent = IBM.XMS.Util.TraceComponent;
 
 namespace IBM.XMS.Formats.MFP
@@ -14,7 +13,7 @@ namespace IBM.XMS.Formats.MFP
     sealed internal class JsDestinationAddressImpl : IJsDestinationAddress, ISIDestinationAddress
     {
 
-        private static readonly MfpTraceComponent tc = MfpTr.Register(typeof(JsDestinationAddressImpl), XmsFormats.MSG_GROUP, XmsFormats.MSG_BUNDLE);
+        private static readonly MfpTraceComponent tc = MfpTr.Register(typeof(JsDestinationAddressImpl), MFPTraceConstants.MSG_GROUP, MFPTraceConstants.MSG_BUNDLE);
 
         private const String TEMPORARY_QUEUE_DESTINATION_PREFIX = "_Q";
         private const String TEMPORARY_TOPIC_DESTINATION_PREFIX = "_T";

@@ -4,7 +4,6 @@ using IBM.XMS.Core;
 using IBM.XMS.Util;
 
 using MfpTr = IBM.XMS.Util.Tr;
-using MfpNLS = IBM.XMS.Util.NLS;
 using MfpTraceComponent = IBM.XMS.Util.TraceComponent;
 
 namespace IBM.XMS.Formats.MFP
@@ -18,7 +17,7 @@ namespace IBM.XMS.Formats.MFP
     sealed internal class JsMessageHandleImpl : JsMessageHandle, SIMessageHandle
     {
 
-        private static readonly MfpTraceComponent tc = MfpTr.Register(typeof(JsMessageHandleImpl), XmsFormats.MSG_GROUP, XmsFormats.MSG_BUNDLE);
+        private static readonly MfpTraceComponent tc = MfpTr.Register(typeof(JsMessageHandleImpl), MFPTraceConstants.MSG_GROUP, MFPTraceConstants.MSG_BUNDLE);
 
         /// <summary>
         /// Not serialized. After deserialization uuid is null, so ToString returns null.

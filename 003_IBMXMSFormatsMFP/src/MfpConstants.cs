@@ -130,6 +130,67 @@ namespace IBM.XMS.Formats.MFP
 		public const  String PRP_TRANSVER = "transportVersion";
 
 		//======================================================================
+		//                          Accessors of the SIB message schemas
+		//======================================================================
+		// The numbers follow from the schema texts in Schema/JsApiAccess.cs, JsHdr2Access.cs and
+		// JsPayloadAccess.cs: fields are numbered first, in the order they appear, and the choices
+		// after them.
+
+		/// <summary>
+		/// The first case of every optional choice: nothing is set.
+		/// </summary>
+		internal const int CHOICE_NOT_SET = 0;
+
+		// JsApi fields.
+		internal const int API_MESSAGE_ID = 0;
+		internal const int API_CORRELATION_ID = 1;
+		internal const int API_CORRELATION_ID_BYTES = 2;
+		internal const int API_USER_ID = 3;
+		internal const int API_CONNECTION_UUID = 4;
+		internal const int API_REPLY_DISCRIMINATOR = 5;
+		internal const int API_REPLY_PRIORITY = 6;
+		internal const int API_REPLY_RELIABILITY = 7;
+		internal const int API_REPLY_TIME_TO_LIVE = 8;
+		internal const int API_REPORT_EXCEPTION = 9;
+		internal const int API_REPORT_PAN = 10;
+		internal const int API_REPORT_NAN = 11;
+		internal const int API_PASS_PUBMSGNUM = 12;
+		internal const int API_PASS_CORRELID = 13;
+		internal const int API_DISCARD_MSG = 14;
+		internal const int API_REPORT_FEEDBACK = 15;
+
+		// JsApi choices.
+		internal const int API_choiceCorrelationId = 45;
+		internal const int API_choiceReplyDiscriminator = 47;
+		internal const int API_choiceReplyPriority = 48;
+		internal const int API_choiceReplyReliability = 49;
+		internal const int API_choiceReplyDeliveryTime = 50;
+		internal const int API_choiceReportException = 51;
+		internal const int API_choiceReportNAN = 53;
+		internal const int API_choiceReportPassMsgId = 54;
+		internal const int API_choiceReportPassCorrelId = 55;
+		internal const int API_choiceReportDiscardMsg = 56;
+		internal const int API_choiceReportFeedback = 57;
+
+		// Cases of the correlation id choice.
+		internal const int API_CHOICE_CorrelationString = 1;
+		internal const int API_CHOICE_CorrelationBytes = 2;
+
+		// JsHdr2 fields.
+		internal const int MESG2_Priority = 8;
+		internal const int MESG2_Reliability = 9;
+		internal const int MESG2_Lifetime = 10;
+		internal const int MESG2_APIMessageHeader3_JmsXAppID = 18;
+		internal const int MESG2_APIMessageHeader1_JmsDeliveryMode = 50;
+		internal const int MESG2_APIMessageHeader2_JmsExpiration = 51;
+		internal const int MESG2_APIMessageHeader2_JmsDestination = 52;
+		internal const int MESG2_APIMessageHeader2_JmsReplyTo = 53;
+		internal const int MESG2_APIMessageHeader2_JmsType = 54;
+
+		// JsPayload fields.
+		internal const int PAYLOAD_Format = 0;
+
+		//======================================================================
 		//                          Internal Variables
 		//======================================================================
 		internal static readonly string[] JMSXAPPIDS = { null, WPM_JMSXAPPID_VALUE };

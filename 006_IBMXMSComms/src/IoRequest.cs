@@ -378,8 +378,11 @@ namespace IBM.XMS.Comms
 				int num = 0;
 				try
 				{
-					for (IoRequest ioRequest = this.next_; ioRequest != null; ioRequest = ioRequest.next_)
+					// The next link is read before a request starts: once the last one has started,
+					// the whole chain can complete and go back to the pool on another thread.
+					for (IoRequest ioRequest = this.next_, nextRequest; ioRequest != null; ioRequest = nextRequest)
 					{
+						nextRequest = ioRequest.next_;
 						ioRequest.StartIo();
 						num++;
 					}

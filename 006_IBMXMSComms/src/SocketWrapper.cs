@@ -33,9 +33,9 @@ namespace IBM.XMS.Comms
         private Hashtable socketMethods = new Hashtable();
 
         /// <summary>
-        /// Each name here is looked up with GetMethod(name) and no parameter types, which throws
-        /// AmbiguousMatchException when the given type has more than one overload of that name, so
-        /// the construction of a wrapper depends on each of these being resolvable by name alone.
+        /// Each name here is looked up with the parameter types at the same index of
+        /// notOverloadedParams (the form this class invokes), because Socket has several
+        /// overloads of most of these names.
         /// </summary>
         private String[] notOverloadedMethods =
         {
@@ -52,6 +52,23 @@ namespace IBM.XMS.Comms
           "BeginSend",
           "EndSend",
           "Close"
+        };
+
+        private static readonly Type[][] notOverloadedParams =
+        {
+          new Type[] { typeof(AsyncCallback), typeof(object) },
+          new Type[] { typeof(IAsyncResult) },
+          Type.EmptyTypes,
+          new Type[] { typeof(EndPoint) },
+          new Type[] { typeof(int) },
+          new Type[] { typeof(EndPoint), typeof(AsyncCallback), typeof(object) },
+          new Type[] { typeof(IAsyncResult) },
+          new Type[] { typeof(EndPoint) },
+          new Type[] { typeof(byte[]), typeof(int), typeof(int), typeof(SocketFlags), typeof(AsyncCallback), typeof(object) },
+          new Type[] { typeof(IAsyncResult) },
+          new Type[] { typeof(byte[]), typeof(int), typeof(int), typeof(SocketFlags), typeof(AsyncCallback), typeof(object) },
+          new Type[] { typeof(IAsyncResult) },
+          Type.EmptyTypes
         };
         #endregion
 
@@ -72,7 +89,7 @@ namespace IBM.XMS.Comms
                 // distinct and none may collide with the numbered Send_n and Receive_n keys.
                 socketMethods.Add(
                   notOverloadedMethods[i],
-                  socketClass.GetMethod(notOverloadedMethods[i]));
+                  socketClass.GetMethod(notOverloadedMethods[i], notOverloadedParams[i]));
             }
             // add Send methods
             socketMethods.Add(

@@ -10,8 +10,12 @@ namespace IBM.XMS.Comms
     /// </summary>
     internal class TcpSocket : System.Net.Sockets.Socket, ISocket
     {
+        /// <summary>
+        /// An unspecified address family is taken as InterNetwork, the family the Windows socket
+        /// provider picks for TCP; other platforms refuse a socket with no family.
+        /// </summary>
         public TcpSocket(AddressFamily addressFamily, SocketType socketType, ProtocolType protocolType)
-          : base(addressFamily, socketType, protocolType)
+          : base(addressFamily == AddressFamily.Unspecified ? AddressFamily.InterNetwork : addressFamily, socketType, protocolType)
         {
         }
         #region Redeclare Socket methods that returning SocketWrapper instances

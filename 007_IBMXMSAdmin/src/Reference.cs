@@ -6,8 +6,6 @@ using System.Text.RegularExpressions;
 
 using IBM.XMS.Util;
 
-using IBM.XMS.Impl;
-
 namespace IBM.XMS.Admin
 {
   /// <summary>Represents a connection factory or destination object.</summary>

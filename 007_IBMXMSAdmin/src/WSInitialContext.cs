@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 
 using IBM.XMS;
-using IBM.XMS.Impl;
 using IBM.XMS.Admin;
 using IBM.XMS.Admin.WebReference;
 using IBM.XMS.Util;

@@ -103,7 +103,7 @@ namespace IBM.XMS.WMQI
 
                 //Store additional client information
                 ICompHandshake comp =
-               (ICompHandshake)IBM.XMS.Formats.MFP.CompHandshakeFactory.GetInstance(ConnectionType.Net);
+               (ICompHandshake)IBM.XMS.Formats.MFP.CompHandshakeFactory.GetInstance(ConnectionType.WMQI);
                 comp.CompStartHandshake(this, version);
 
                 //we've authorized, and authorized messages have been sent by the security
@@ -406,8 +406,9 @@ namespace IBM.XMS.WMQI
                     for (int i = 0; i < mtt.Count; i++)
                     {
                         updatedSub.AddMulticastTopic(new Multicast.RTTMulticastTopic((Array)mtt[i]));
-                        // The reliable flag is only narrowed using the first topic's column 4.
-                        // Every topic's column 4 is then overwritten with that combined value.
+                        // The requested reliable flag is only narrowed using the first topic's
+                        // column 4. Every topic's column 4 is then overwritten with that combined
+                        // value.
                         if (i == 0) updatedSub.multicastReliable = (((bool)mtt[i, 4]) && updatedSub.multicastReliable);
                         mtt[i, 4] = updatedSub.multicastReliable;
                     }
@@ -550,6 +551,10 @@ namespace IBM.XMS.WMQI
                 }
 
             }
+            lock (featureLock)
+            {
+                Monitor.PulseAll(featureLock);
+            }
         }
 
         /// <summary>
@@ -637,10 +642,10 @@ namespace IBM.XMS.WMQI
             lock (featureLock)
             {
                 bool found = false;
-                // Exits when the named feature is listed or the exchange ends. The feature list is
-                // checked before each wait, so the wake-up from the Features setter is needed to
-                // re-check it.
-                while (isInFeatureExchange && !found)
+                // Exits when the named feature is listed, the exchange ends or the connection fails.
+                // The feature list is checked before each wait, so the wake-up from the Features
+                // setter or SetException is needed to re-check it.
+                while (isInFeatureExchange && !found && lastException == null)
                 {
                     if (multicastFeature != null)
                         for (int i = 0; i < multicastFeature.Count; i++)
@@ -670,18 +675,18 @@ namespace IBM.XMS.WMQI
                 lock (featureLock)
                 {
                     // Ends the exchange and creates the multicast support even when the feature
-                    // table is null.
+                    // table is null. The waiter is woken even if that creation fails.
                     multicastFeature = value;
                     isInFeatureExchange = false;
-                    multicastSupport = new Multicast.ConnectionMulticastSupport(this, multicastFeature);
-                    Monitor.PulseAll(featureLock);
+                    try { multicastSupport = new Multicast.ConnectionMulticastSupport(this, multicastFeature); }
+                    finally { Monitor.PulseAll(featureLock); }
                 }
 
                 if (tc.EntryEnabled) Tr.Exit(tc, "setFeatures");
             }
         }
 
-        internal SubscriptionInfo Subscribe(ISIDestinationAddress destAddr, String durableSubName, String topic,
+        internal SubscriptionInfo Subscribe(ConsumerSession consumer, ISIDestinationAddress destAddr, String durableSubName, String topic,
                                             String selector, bool multicastEnabled, bool reliableMulticast)
         {
             if (tc.EntryEnabled) Tr.Entry(tc, "Subscribe");
@@ -694,6 +699,9 @@ namespace IBM.XMS.WMQI
             info.subMode = jmsDurable ? SubscriptionMode.Durable : SubscriptionMode.BestEffort;
             info.reconnId = null;
             info.isJMSdurable = jmsDurable;
+            info.appName = durableSubName;
+            info.tsi = consumer;
+            info.multicastReliable = reliableMulticast;
 
             int track = GetTrackingNumber();
             // The holder must be stored before the request goes out, because CompleteSubscribe
@@ -702,6 +710,31 @@ namespace IBM.XMS.WMQI
             rttOutgoing.Subscribe(track, info, multicastEnabled, reliableMulticast);
             if (tc.EntryEnabled) Tr.Exit(tc, "Subscribe");
             return info;
+        }
+
+        /// <summary>
+        /// Ends a subscription: it is no longer matched or registered here, and the broker is told
+        /// unless the connection has already ended.
+        /// </summary>
+        internal void Unsubscribe(SubscriptionInfo info)
+        {
+            if (tc.EntryEnabled) Tr.Entry(tc, "Unsubscribe");
+
+            match.RemoveSubscription(info);
+            lock (this)
+            {
+                allSubs.Remove(info.subid);
+                if (info.reconnId != null) allDurableSubs.Remove(info.reconnId);
+            }
+            if (multicastSupport != null) multicastSupport.DeregisterAllTopics(info);
+            if (isActive) rttOutgoing.Unsubscribe(info);
+
+            if (tc.EntryEnabled) Tr.Exit(tc, "Unsubscribe");
+        }
+
+        internal void DeleteDurableSubscription(String durableSubName)
+        {
+            rttOutgoing.DeleteDurableSubscription(durableSubName);
         }
 
         internal void ResetConnectionMonitor()

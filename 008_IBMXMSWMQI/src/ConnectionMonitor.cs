@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 
+using IBM.XMS.Core;
 using IBM.XMS.Formats.MFP.WMQI;
 using IBM.XMS.Util;
 

@@ -38,11 +38,13 @@ namespace IBM.XMS.WMQI
 
         /// <summary>
         /// Create a new ConsumerSession, subscribe to the specified topics,
-        /// and set the other consumer properties.
+        /// and set the other consumer properties. A durable subscriber gives the
+        /// subscription's name; any other gives null.
         /// </summary>
         internal ConsumerSession(
             CoreConnection connection,
             ISIDestinationAddress destAddr,
+            String durableSubName,
             String topic,
             String selector,
             bool nolocal,
@@ -57,12 +59,17 @@ namespace IBM.XMS.WMQI
 
             this.connection = connection;
             this.destinationAddr = destAddr;
+            this.nolocal = nolocal;
+            // The receive queue and this consumer are in place before the subscribe request goes
+            // out, because publications for the subscription can follow its reply at once.
+            receiveQueue = new MessageQueue(1000, enableFlowControl);
 
             // Subscribe to broker
             SubscriptionInfo si =
                 connection.ClientConnection.Subscribe(
+                    this,
                     destAddr,
-                    null,
+                    durableSubName,
                     topic,
                     selector,
                     multicastEnabled,
@@ -76,12 +83,7 @@ namespace IBM.XMS.WMQI
             if (si != null)
             {
                 si.tsi = this;
-                // The receive queue exists only when the subscription succeeded. Close, Start,
-                // Stop and the receive methods all use it without checking it.
-                receiveQueue = new MessageQueue(1000, enableFlowControl);
             }
-
-            this.nolocal = nolocal;
 
             if (tc.EntryEnabled)
             {

@@ -1,11 +1,9 @@
 namespace IBM.XMS.WMQI
 {
 using IBM.XMS;
-using IBM.XMS.MessageSelection;
 using IBM.XMS.Core;
 using IBM.XMS.Util;
 using IBM.XMS.Comms;
-using IBM.XMS.Trace;
 
  /****************************************************************************
   *                                                                          *

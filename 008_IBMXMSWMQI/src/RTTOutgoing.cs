@@ -211,6 +211,64 @@ namespace IBM.XMS.WMQI
 		}
 
 		/// <summary>
+		/// Ends a subscription at the broker and waits for the reply. A durable subscription is
+		/// only deactivated, so the broker keeps it, and what is published meanwhile, for the next
+		/// subscriber under its name; any other subscription is removed.
+		/// </summary>
+		public void Unsubscribe(SubscriptionInfo subInfo)
+		{
+			if (tc.EntryEnabled) Tr.Entry(tc, "Unsubscribe");
+
+			int track = connection.GetTrackingNumber();
+			if (subInfo.subMode == SubscriptionMode.Durable)
+			{
+				IWmqiDeactivateRequest deactivate = messageFactory.CreateDeactivateRequest();
+				// The reconnect id is only kept when the broker's reply was read without multicast;
+				// the broker also knows the subscription by its name.
+				deactivate.Id = subInfo.reconnId != null ? subInfo.reconnId : subInfo.appName;
+				deactivate.Track = track;
+				connection.Send(deactivate.Encode(connection));
+			}
+			else
+			{
+				IWmqiUnsubscribeRequest unsubscribe = messageFactory.CreateUnsubscribeRequest();
+				unsubscribe.Id = subInfo.subid;
+				unsubscribe.Track = track;
+				connection.Send(unsubscribe.Encode(connection));
+			}
+			connection.WaitFor(track);
+
+			if (tc.EntryEnabled) Tr.Exit(tc, "Unsubscribe");
+		}
+
+		/// <summary>
+		/// Removes the named durable subscription at the broker.
+		/// </summary>
+		public void DeleteDurableSubscription(string durableSubName)
+		{
+			if (tc.EntryEnabled) Tr.Entry(tc, "DeleteDurableSubscription", durableSubName);
+
+			IWmqiUnsubscribeRequest unsubscribe = messageFactory.CreateUnsubscribeRequest();
+			unsubscribe.SubscriptionMode = (int) SubscriptionMode.Durable;
+			unsubscribe.DurableSubName = durableSubName;
+			int track = connection.GetTrackingNumber();
+			unsubscribe.Track = track;
+
+			connection.Send(unsubscribe.Encode(connection));
+
+			switch ((RTTErrorCode) connection.WaitFor(track))
+			{
+				case RTTErrorCode.ErrorNoDurableSubs:
+				case RTTErrorCode.ErrorDSNotExist:
+					throw new SIDurableSubscriptionNotFoundException();
+				case RTTErrorCode.ErrorIllegalState:
+					throw new SIDestinationLockedException();
+			}
+
+			if (tc.EntryEnabled) Tr.Exit(tc, "DeleteDurableSubscription");
+		}
+
+		/// <summary>
 		/// The advertisement is built but never sent from here.
 		/// </summary>
 		public void SendFreeWindowAdvertisement(long start, long numAvail)

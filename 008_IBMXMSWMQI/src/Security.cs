@@ -2,7 +2,6 @@ namespace IBM.XMS.WMQI {
 using System.Security;
 using System.Security.Cryptography;
 using IBM.XMS;
-using IBM.XMS.Trace;
 
     /// <summary>
     /// Returns an int result for authorizing credentials on a conversation within the timeout.

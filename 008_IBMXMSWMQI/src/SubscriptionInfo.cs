@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using IBM.XMS.Comms.Multicast;
+using IBM.XMS.Formats.MFP;
 using IBM.XMS.Formats.MFP.WMQI;
 using IBM.XMS.Util;
 using IBM.XMS.Comms;

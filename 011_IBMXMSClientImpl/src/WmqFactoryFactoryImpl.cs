@@ -172,7 +172,7 @@ namespace IBM.XMS.Client.Impl
                             {
                                 // Property names are translated from their native form into XMS
                                 // names before they are applied.
-                                Hashtable ht = PropertyMapper.NativeToXms(refObj.Properties, PropertyMapper.ObjectType.AdminObject, true);
+                                Hashtable ht = IBM.XMS.Impl.PropertyMapper.NativeToXms(refObj.Properties, IBM.XMS.Core.ConnectionType.WMQ, IBM.XMS.Impl.PropertyMapper.ObjectType.AdminObject, true);
 
                                 foreach (DictionaryEntry entry in ht)
                                 {

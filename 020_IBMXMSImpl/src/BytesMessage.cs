@@ -307,7 +307,7 @@ namespace IBM.XMS.Impl
 			{
 				try
 				{
-					IJsJmsMessageFactory fact = Message.GetJmsMessageFactory(connType);
+					JsJmsMessageFactory fact = Message.GetJmsMessageFactory(connType);
 					IJsJmsBytesMessage retVal = fact.CreateJmsBytesMessage();
 					// The provider message is kept as the bytes-typed reference that MsgReference
 					// and Reset later fill with the exported body.

@@ -407,6 +407,7 @@ namespace IBM.XMS.Impl
           // use to change values
           // ------------------------------------------------------------------------
           connMap[XMSC.XMSC_CONNECTION_TYPE] = connProps[XMSC.XMSC_CONNECTION_TYPE];
+          connMap[XMSC.XMSC_CLIENT_ID] = connProps[XMSC.XMSC_CLIENT_ID];
           connMap["multicast"] = connProps["multicast"];
           connMap[XMSC.XMSC_RTT_BROKER_PING_INTERVAL] = connProps[XMSC.XMSC_RTT_BROKER_PING_INTERVAL];
         }

@@ -3,8 +3,6 @@ using System.Collections;
 using System.IO;
 using System.Text;
 
-using Message;
-
 using IBM.XMS.Util;
 using IBM.XMS.Core;
 
@@ -1681,7 +1679,7 @@ namespace IBM.XMS.Impl
 						if (tc.DebugEnabled)
 							Tr.Debug(tc, "Either FRP was empty, or no FRP at all - create from big dest info.");
 
-						producerDestinationAddress_ = DestinationAddressFactory.CreateSIDestinationAddress(
+						producerDestinationAddress_ = Message.DestinationAddressFactory.CreateSIDestinationAddress(
 							this.ProducerDestName,
 							this.BusName);
 					}
@@ -1709,7 +1707,7 @@ namespace IBM.XMS.Impl
 		                Tr.Debug(tc, "No cached value - create a new one.");
 
 					// For a consumer we only need the BIG destination.
-					consumerDestinationAddress_ = DestinationAddressFactory.CreateSIDestinationAddress(
+					consumerDestinationAddress_ = Message.DestinationAddressFactory.CreateSIDestinationAddress(
 						this.ConsumerDestName,
 						this.BusName);
 				}

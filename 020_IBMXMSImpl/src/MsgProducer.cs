@@ -93,11 +93,11 @@ namespace IBM.XMS.Impl
 		/**
 		 * The Reliability (QOS) for non-persistent messages in this session.
 		 */
-		private Reliability nonPersistentReliability_ = null;
+		private Reliability nonPersistentReliability_;
 		/**
 		 * The Reliability (QOS) for persistent messages in this session.
 		 */
-		private Reliability persistentReliability_ = null;
+		private Reliability persistentReliability_;
 
 		/**
 		 * True if the producer's properties have been overridden using the

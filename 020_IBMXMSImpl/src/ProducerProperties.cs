@@ -3,6 +3,7 @@ namespace IBM.XMS.Impl
   using System;
   using System.Collections;
   using IBM.XMS.Core;
+  using IBM.XMS.Formats.MFP;
   using IBM.XMS.Util;
 
   internal class ProducerProperties : PropertyContext

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Text;
 using IBM.XMS;
 using IBM.XMS.Util;
-using IBM.XMS.WMQ;
+using IBM.XMS.Client.WMQ;
 
 namespace IBM.XMS.Impl
 {

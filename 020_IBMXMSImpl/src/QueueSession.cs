@@ -7,7 +7,6 @@ namespace IBM.XMS.Impl
 
   using TraceComponent = IBM.XMS.Util.TraceComponent;
   using Tr = IBM.XMS.Util.Tr;
-  using NLS = IBM.XMS.Util.NLS;
     
   /// <summary>
   /// The QueueSession CLI object interacts with the system messaging software

@@ -782,9 +782,9 @@ namespace IBM.XMS.Impl
 				{
 					// Get the prefix for the temporary topic from the connection
 					String tempDestPrefix = null;
-					// Only the WebsphereMQ connection type reads a prefix from the pass-through
+					// Only the WPM connection type reads a prefix from the pass-through
 					// properties. Other types pass null.
-					if(conn_.ConnType == ConnectionType.WebsphereMQ)
+					if(conn_.ConnType == ConnectionType.WPM)
 					{
 						tempDestPrefix = (String)passThruProps_["XMSC_WPM_TEMP_TOPIC_PREFIX"];
 					}
@@ -912,9 +912,9 @@ namespace IBM.XMS.Impl
 				if (tc.DebugEnabled)
 					Tr.Debug(tc, "CreateDurableSubscriber(): DurableSubHome : " + durableSubHome);
 
-				// The home is required only for the WebsphereMQ connection type. Other types pass
+				// The home is required only for the WPM connection type. Other types pass
 				// whatever value is present, including null.
-				if (conn_.ConnType == ConnectionType.WebsphereMQ)
+				if (conn_.ConnType == ConnectionType.WPM)
 				{
 					if(durableSubHome == null || "".Equals(durableSubHome))
 					{
@@ -1130,9 +1130,9 @@ namespace IBM.XMS.Impl
 					{
 						// Get the prefix for the temporary queue from the connection
 						String tempDestPrefix = null;
-						// Only the WebsphereMQ connection type reads a prefix. Other types pass
+						// Only the WPM connection type reads a prefix. Other types pass
 						// null.
-						if(conn_.ConnType == ConnectionType.WebsphereMQ)
+						if(conn_.ConnType == ConnectionType.WPM)
 						{
 							tempDestPrefix = (String)passThruProps_["XMSC_WPM_TEMP_Q_PREFIX"];
 						}

@@ -47,8 +47,8 @@ namespace IBM.XMS.Impl
       internal static Exception NewException(Type classType,
                                              String messageName,
                                              Object[] messageParams,
-                                             Exception caughtException,
-                                             Object caller)
+                                             Exception caughtException = null,
+                                             Object caller = null)
       {
          return NewException( classType,
                               messageName,
@@ -69,7 +69,7 @@ namespace IBM.XMS.Impl
                                              Exception caughtException,
                                              Object caller,
                                              TraceComponent theirTc,
-                                             String probeId)
+                                             String probeId = null)
       {
         if ( tc.EntryEnabled )
             Tr.Entry( tc, "NewException() " );

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using IBM.XMS;
 using IBM.XMS.Impl;
 using IBM.XMS.Util;
-using IBM.XMS.Util.Collection;
 
 using IBM.XMS.Core;
 using IBM.XMS.Formats;

@@ -1,6 +1,6 @@
 using System;
 using IBM.XMS.Util;
-using IBM.XMS.Util.HashedArray;
+using static IBM.XMS.Util.HashedArray;
 
 namespace IBM.XMS.Formats.JMF.Impl
 {

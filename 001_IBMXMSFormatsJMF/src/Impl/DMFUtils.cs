@@ -1,6 +1,5 @@
 using System;
 using IBM.XMS.Util;
-using IBM.XMS.Util.HashedArray;
 
 namespace IBM.XMS.Formats.JMF.Impl
 {

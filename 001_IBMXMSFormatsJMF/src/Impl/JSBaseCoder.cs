@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Text;
 using IBM.XMS.Util;
 using IDictionary = System.Collections.IDictionary;
-using IBM.XMS.Formats.JMF.Impl.Tokens;
 using Debug = System.Diagnostics.Debug;
 
 namespace IBM.XMS.Formats.JMF.Impl
@@ -75,7 +74,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 		public override System.Object Validate(System.Object val, int indirect)
 		{
 			if (val is bool?)
-				return (bool?) val;
+				return val;
            	else if (val == null)
 				throw new JMFSchemaViolationException("boolean==null");
 			else
@@ -169,7 +168,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 		public override System.Object Validate(System.Object val, int indirect)
 		{
             if (val is short?)
-				return (short?) val;
+				return val;
             else if (val == null)
 				throw new JMFSchemaViolationException("short==null");
 			else
@@ -212,7 +211,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 		public override System.Object Validate(System.Object val, int indirect)
 		{
             if (val is char?)
-				return (char?) val;
+				return val;
             else if (val == null)
 				throw new JMFSchemaViolationException("char==null");
 			else
@@ -254,7 +253,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 		public override System.Object Validate(System.Object val, int indirect)
 		{
             if (val is int?)
-				return (int?) val;
+				return val;
             else if (val == null)
 				throw new JMFSchemaViolationException("int==null");
 			else
@@ -296,7 +295,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 		public override System.Object Validate(System.Object val, int indirect)
 		{
             if (val is long?)
-				return (long?) val;
+				return val;
             else if (val == null)
 				throw new JMFSchemaViolationException("long==null");
 			else
@@ -338,7 +337,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 		public override System.Object Validate(System.Object val, int indirect)
 		{
             if (val is float?)
-				return (float?) val;
+				return val;
             else if (val == null)
 				throw new JMFSchemaViolationException("float==null");
 			else
@@ -383,7 +382,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 		public override System.Object Validate(System.Object val, int indirect)
 		{
             if (val is double?)
-				return (double?) val;
+				return val;
             else if (val == null)
 				throw new JMFSchemaViolationException("double==null");
 			else

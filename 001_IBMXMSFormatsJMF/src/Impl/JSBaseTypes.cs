@@ -843,9 +843,10 @@ namespace IBM.XMS.Formats.JMF.Impl
                     }
                     else
                     {
-                        // no prefix
+                        // no prefix: written as a null string, so that an empty prefix (a name
+                        // starting with ':') still reads back with its colon
                         localName = name;
-                        prefix = "";
+                        prefix = null;
                     }
                 }
 
@@ -860,7 +861,7 @@ namespace IBM.XMS.Formats.JMF.Impl
             }
             /// <summary>
             /// Writes namespace, local name and prefix in that order. A null QName writes all three
-            /// as null strings, while a name without a colon writes prefix as "".
+            /// as null strings, and a name without a colon writes prefix as a null string.
             /// </summary>
             public override int Encode(byte[] frame, int offset, System.Object val, int indirect, JMFMessage msg)
             {
@@ -881,9 +882,10 @@ namespace IBM.XMS.Formats.JMF.Impl
                     }
                     else
                     {
-                        // no prefix
+                        // no prefix: written as a null string, so that an empty prefix (a name
+                        // starting with ':') still reads back with its colon
                         localName = name;
-                        prefix = "";
+                        prefix = null;
                     }
                 }
                 offset = StringCoder.Encode(frame, offset, namespaceURI, indirect, msg);
@@ -909,9 +911,9 @@ namespace IBM.XMS.Formats.JMF.Impl
                 System.String namespaceURI = (System.String) StringCoder.Decode(frame, o, indirect, msg);
                 System.String localName = (System.String) StringCoder.Decode(frame, nextOffset, indirect, msg);
                 System.String prefix = (System.String) StringCoder.Decode(frame, nextnextOffset, indirect, msg);
-                // An empty or null prefix yields the bare local name; otherwise the name is
+                // A null prefix yields the bare local name; otherwise the name is
                 // rebuilt as prefix:local.
-                System.String qualifiedName = (prefix == null || prefix.Length == 0) ? localName : prefix + ":" + localName;
+                System.String qualifiedName = (prefix == null) ? localName : prefix + ":" + localName;
                 System.Xml.XmlQualifiedName value1 = new System.Xml.XmlQualifiedName(qualifiedName, namespaceURI);
                 return value1;
             }

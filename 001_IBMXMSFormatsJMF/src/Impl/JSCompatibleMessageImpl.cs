@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using IBM.XMS.Formats.JMF.Impl.Tokens;
 
 namespace IBM.XMS.Formats.JMF.Impl
 {

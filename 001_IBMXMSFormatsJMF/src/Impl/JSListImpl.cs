@@ -321,7 +321,9 @@ namespace IBM.XMS.Formats.JMF.Impl {
             offset         = newOffset;
             sharedContents = false;
          }
-         if (cache != null) {
+         // Only an assembled list has its elements in the moved frame; an unassembled one has no
+         // offsets to hand on.
+         if (contents != null && cache != null) {
             for (int t = 0; t < cache.Length; t++) {
                try {
                   Object val = cache[t];

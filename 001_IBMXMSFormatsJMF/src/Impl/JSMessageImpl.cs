@@ -191,6 +191,7 @@ namespace IBM.XMS.Formats.JMF.Impl
       this.dataOffset = original.dataOffset;
       this.reallocated = original.reallocated;
       this.length = original.length;
+      this.isBox = original.isBox;
 
       this.map = original.map;
       if (original.oTable != null)
@@ -599,7 +600,7 @@ namespace IBM.XMS.Formats.JMF.Impl
           }
 
           sz =
-          map.multiChoice.ToByteArray().Length + 2 + sz;
+          EncodedMultiChoice.ToByteArray().Length + 2 + sz;
 
           if (master == this)
           {
@@ -668,6 +669,18 @@ namespace IBM.XMS.Formats.JMF.Impl
 
           return sz;
         }
+      }
+    }
+
+    /// <summary>
+    /// The choice code written in the JMF model: a box writes its code plus one, as in the DMF
+    /// model (MessageMap.MultiChoice), because decoding a box takes one off.
+    /// </summary>
+    private BigInteger EncodedMultiChoice
+    {
+      get
+      {
+        return isBox ? map.multiChoice.Add(BigInteger.One) : map.multiChoice;
       }
     }
 
@@ -748,7 +761,7 @@ namespace IBM.XMS.Formats.JMF.Impl
         }
 
         // Write multiple-case info
-        byte[] multiChoiceArr = map.multiChoice.ToByteArray();
+        byte[] multiChoiceArr = EncodedMultiChoice.ToByteArray();
         ArrayUtil.WriteShort(buffer, offset, (short)multiChoiceArr.Length);
         offset += 2;
         ArrayUtil.WriteBytes(buffer, offset, multiChoiceArr);

@@ -19,9 +19,8 @@ namespace IBM.XMS.Formats.JMF.Impl
         internal const int ENUM = 6;
 
         /// <summary>
-        /// Prefix marker for a field that carries a non-normal priority. GetByte returns a byte
-        /// (0..255), so this -1 case in CreateJSType only matches if the byte read is compared as a
-        /// signed value.
+        /// Prefix marker for a field that carries a non-normal priority, written as the byte 0xFF;
+        /// CreateJSType reads type codes as signed bytes, so it reads the marker back as -1.
         /// </summary>
         internal const int PRIORITY = -1;
 
@@ -244,7 +243,7 @@ namespace IBM.XMS.Formats.JMF.Impl
         internal static JSType CreateJSType(byte[] frame, int[] limits, bool isDMF)
         {
 
-            int typeCode = GetByte(frame, limits);
+            int typeCode = (sbyte)GetByte(frame, limits);
 
             JSType jsType = null;
 

@@ -404,6 +404,10 @@ namespace IBM.XMS.Formats.JMF.Impl
             // Frames are stored last item first, so they are reversed here to restore the index
             // order.
             for (int i = 0; i < list.Count; i++) cache[list.Count - i - 1] = list[i];
+
+            // Every element is now decoded into the cache, so the list no longer reads from the
+            // frame: its length and encoding are computed from the cache.
+            this.contents = null;
         }
 
         protected override JSMessageData GetCopyInternal()

@@ -149,10 +149,11 @@ namespace IBM.XMS.Formats.JMF.Impl
             accessor -= variants.Length;
             if (accessor >= boxed.Length)
                     return (null);
-            // A boxed entry is resolved through the field's own box schema, using the inner
-            // accessor.
-            JSVariant fld = (JSVariant) fields[boxed[accessor][0]];
-            return fld.Boxed.GetFieldDef(boxed[accessor][1]);
+            // A boxed entry is resolved through the field's own box schema (of a boxed variant or
+            // of a list-element tuple), using the inner accessor.
+            JSField fld = fields[boxed[accessor][0]];
+            JMFSchema box = (fld is JSVariant) ? ((JSVariant) fld).Boxed : ((JSTuple) fld).Boxed;
+            return box.GetFieldDef(boxed[accessor][1]);
     }
 
 

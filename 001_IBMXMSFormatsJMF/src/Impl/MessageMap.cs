@@ -133,7 +133,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 
 		private void SetChoices(BigInteger multiChoice, JSchema schema) 
 		{
-			JSType root = schema.JMFType;
+			JSType root = (JSType) schema.JMFType;
 			JSVariant variant = root as JSVariant;
 			if(variant != null) 
 			{
@@ -216,7 +216,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 			GetMultiChoice(int [] choices, JSchema schema) 
 		{
 			if(choices == null || choices.Length == 0) return BigInteger.Zero;
-			JSType root = schema.JMFType;
+			JSType root = (JSType) schema.JMFType;
 			JSVariant variant = root as JSVariant;
 			JSTuple tuple = root as JSTuple;
 			// The root is either a variant or a tuple

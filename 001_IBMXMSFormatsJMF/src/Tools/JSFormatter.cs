@@ -7,9 +7,7 @@ using IBM.XMS.Formats.JMF.Impl;
 namespace IBM.XMS.Formats.JMF.Tools
 {
 	using SupportClass = IBM.XMS.Util.SupportClass;
-	using JMF_Constants = IBM.XMS.Formats.JMF.JMF_Constants;
 	using JMFNativePart = IBM.XMS.Formats.JMF.JMFNativePart;
-	using JMFNumber = IBM.XMS.Formats.JMF.JMFNumber;
 	using JMFSchema = IBM.XMS.Formats.JMF.JMFSchema;
 	using JMFMessage = IBM.XMS.Formats.JMF.JMFMessage;
 	using TraceComponent = IBM.XMS.Util.TraceComponent;

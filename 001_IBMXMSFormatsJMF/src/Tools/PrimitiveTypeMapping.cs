@@ -53,6 +53,7 @@ namespace IBM.XMS.Formats.JMF.Tools
 				{ "decimal", TypeCodeType.DECIMAL},
 				{ "short", TypeCodeType.SHORT},
 				{ "char", TypeCodeType.CHAR},
+				{ "unsignedShort", TypeCodeType.CHAR},
 				{ "int", TypeCodeType.INT},
 				{ "long", TypeCodeType.LONG},
 				{ "float", TypeCodeType.FLOAT},

@@ -567,7 +567,7 @@ namespace IBM.XMS.Formats.MFP.SIB
         /// </summary>
         public void UnsetReportPAN()
         {
-            Api.SetField(MfpConstants.API_REPORT_PAN, MfpConstants.CHOICE_NOT_SET);
+            Api.SetChoiceField(52, MfpConstants.CHOICE_NOT_SET);
         }
 
         // getter and setter for Boolean reportNAN

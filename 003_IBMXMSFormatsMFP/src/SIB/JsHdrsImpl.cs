@@ -589,7 +589,7 @@ namespace IBM.XMS.Formats.MFP.SIB
 
         public virtual void UnsetReportExpiry()
         {
-            Hdr2.SetChoiceField(60, 0);
+            Hdr2.SetChoiceField(59, 0);
         }
 
 
@@ -659,7 +659,7 @@ namespace IBM.XMS.Formats.MFP.SIB
 
         public virtual void UnsetReportCOA()
         {
-            Hdr2.SetChoiceField(60, 0);
+            Hdr2.SetChoiceField(61, 0);
         }
 
 
@@ -1742,7 +1742,7 @@ namespace IBM.XMS.Formats.MFP.SIB
             {
                 // A message is produced only when choice 67 is not variant 0. The reason code is
                 // appended to the format text and the inserts are passed as format arguments.
-                if (jmo_.GetChoiceField(67) != 0)
+                if (Hdr2.GetChoiceField(67) != 0)
                 {
                     return (String.Format("Failed to deliver message.DELIVERY_ERROR_SIRC_" + ExceptionReason, ExceptionInserts));
                 }

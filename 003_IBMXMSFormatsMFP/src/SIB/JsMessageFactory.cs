@@ -1,5 +1,4 @@
 using System;
-using IBM.XMS.Formats.MFP.Internal;
 using IBM.XMS.Util;
 
 namespace IBM.XMS.Formats.MFP.SIB

@@ -5,7 +5,6 @@ using IBM.XMS;
 using IBM.XMS.Core;
 using IBM.XMS.Util;
 using IBM.XMS.Formats.JMF;
-using IBM.XMS.Formats.MFP.SIB.IL;
 using IBM.XMS.Formats.MFP.SIB.TRM;
 using IBM.XMS.Formats.MFP.Schema;
 

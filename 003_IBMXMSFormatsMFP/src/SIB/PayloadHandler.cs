@@ -1,8 +1,5 @@
 using System;
-using IBM.XMS.Formats.MFP.Header;
-using IBM.XMS.Formats.MFP.Payload;
 using IBM.XMS.Util;
-using IBM.XMS.Formats.MFP.Internal;
 
 namespace IBM.XMS.Formats.MFP.SIB
 {

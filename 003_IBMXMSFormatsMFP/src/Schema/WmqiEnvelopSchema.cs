@@ -571,6 +571,6 @@ namespace IBM.XMS.Formats.MFP.Schema
     // Creates an instance using the default schema definition.
     //------------------------------------------------------------------------
     public WmqiEnvelopSchema()
-      : base(DMFParser.Parse(new StringReader(schemaStr_)), true) {}
+      : base((JSType)DMFParser.Parse(new StringReader(schemaStr_)), true) {}
   }
 }

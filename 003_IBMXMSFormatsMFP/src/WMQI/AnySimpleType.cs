@@ -3,7 +3,6 @@ using System.Collections;
 
 using IBM.XMS.Util;
 using IBM.XMS.Formats.JMF;
-using IBM.XMS.Formats.JMF.TypeCodec;
 
 namespace IBM.XMS.Formats.MFP.WMQI
 {
@@ -25,6 +24,17 @@ namespace IBM.XMS.Formats.MFP.WMQI
 
 	internal class AnySimpleType
 	{
+		/* --------------------------------------------------------- */
+		// Cases of the typed value choice of a property list entry in the envelope schema.
+		internal const int BooleanType = 1;
+		internal const int ByteType = 2;
+		internal const int ShortType = 3;
+		internal const int IntType = 4;
+		internal const int LongType = 5;
+		internal const int FloatType = 6;
+		internal const int DoubleType = 7;
+		internal const int StringType = 8;
+
 		/* --------------------------------------------------------- */
 
         private Hashtable typeToAccessor = new Hashtable();

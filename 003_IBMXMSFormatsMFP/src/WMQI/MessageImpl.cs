@@ -1,6 +1,5 @@
 using System.Collections;
 using IBM.XMS.Util;
-using IBM.XMS.Formats.JMF.TypeCodec;
 
 namespace IBM.XMS.Formats.MFP.WMQI
 {

@@ -1,9 +1,7 @@
 using System.Collections;
 
 using IBM.XMS.Formats.JMF;
-using IBM.XMS.Formats.JMF.TypeCodec;
 using IBM.XMS.Formats.MFP.Schema;
-using IBM.XMS.ExceptionDetails;
 using IBM.XMS.Core;
 using IBM.XMS.Util;
 

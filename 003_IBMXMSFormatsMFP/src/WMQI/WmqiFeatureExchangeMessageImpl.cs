@@ -39,7 +39,7 @@ namespace IBM.XMS.Formats.MFP.WMQI {
 				// Four bytes for the flag plus a rough 100 bytes per feature row; for example, 3
 				// rows give 4 + 300 = 304.
 				int result = 4;
-				IList t = (IList)jmo_.GetField(160);
+				IList t = (IList)jmo_.GetField(43);
 				result += (t.Count * 100);
 				return result;
 			}

@@ -4,11 +4,7 @@ using IBM.XMS;
 
 using IBM.XMS.Util;
 
-using IBM.XMS.Formats.MFP.Msg;
-using IBM.XMS.Client.Impl;
-using IBM.XMS.Mfp.Expression;
 
-using IBM.XMS.Formats.MFP.JsCommon;
 
 namespace IBM.XMS.Formats.MFP.WMQI
 {

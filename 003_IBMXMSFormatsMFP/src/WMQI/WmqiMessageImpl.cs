@@ -5,7 +5,6 @@ using IBM.XMS;
 using IBM.XMS.Core;
 using IBM.XMS.Formats.JMF;
 using IBM.XMS.Formats.MFP;
-using IBM.XMS.Formats.MFP.Schema.Common;
 using IBM.XMS.Util;
 
 namespace IBM.XMS.Formats.MFP.WMQI

@@ -4,8 +4,6 @@ using IBM.XMS.Util;
 
 using IBM.XMS.Formats.MFP;
 using IBM.XMS.Formats.MFP.Schema;
-using IBM.XMS.Formats.MFP.Schema.Common;
-using IBM.XMS.Formats.MFP.Schema.Admin;
 
 namespace IBM.XMS.Formats.MFP.WMQI
 {

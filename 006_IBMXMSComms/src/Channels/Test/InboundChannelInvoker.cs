@@ -2,7 +2,6 @@ using System;
 
 using NUnit.Framework;
 
-using IBM.XMS.Framework;
 using System.Threading;
 
 namespace IBM.XMS.Comms.Channels.Test
@@ -102,15 +101,17 @@ namespace IBM.XMS.Comms.Channels.Test
                 ISocket soc = listener.EndAccept(result);
                 // Accept callbacks can run at the same time on pool threads, so the slot write and
                 // the increment happen under one lock.
+                bool last;
                 lock (this)
                 {
                     sockets[socketIndex] = soc;
                     socketIndex++;
+                    last = (socketIndex == NumSocketsRequired);
                 }
                 Assert.IsNotNull(soc, "The accepted socket is null");
-                // The count is read outside the lock, so two callbacks can both see the final
-                // value and create the channel twice.
-                if (socketIndex == NumSocketsRequired)
+                // The count is taken inside the lock, so only the callback that filled the last
+                // slot creates the channel.
+                if (last)
                 {
                     CreateInboundChannel(sockets);
                     allCommunicationReceived = true;

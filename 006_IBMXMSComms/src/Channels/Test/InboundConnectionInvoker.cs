@@ -116,17 +116,18 @@ namespace IBM.XMS.Comms.Channels.Test
 
         // Accept callbacks can run concurrently, so the slot store and index increment must happen
         // together under the lock.
+        bool last;
         lock(this)
         {
           sockets[socketIndex] = sock;
           ++socketIndex;
-
+          last = (socketIndex == NumSocketsRequired);
         }
         Assert.IsNotNull(sock, "The accepted socket is null");
 
         // Only the callback that fills the last slot builds the inbound connection and releases
         // the spinning transmission threads.
-        if(socketIndex == NumSocketsRequired)
+        if(last)
         {
           IChannel serverChannel = CreateInboundChannel(sockets);
           connection = new Connection(serverChannel);

@@ -1,0 +1,10 @@
+namespace IBM.XMS.Formats.MFP.WMQI
+{
+  /// <summary>
+  /// Answers a release request with a status.
+  /// </summary>
+  public interface IWmqiControlReleaseReply : IWmqiControlMessage
+  {
+    int Status { get; set; }
+  }
+}

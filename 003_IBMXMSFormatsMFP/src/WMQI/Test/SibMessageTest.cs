@@ -1,0 +1,69 @@
+using System;
+using System.Collections;
+using IBM.XMS.Core;
+using IBM.XMS.Formats.MFP;
+using IBM.XMS.Formats.MFP.SIB;
+using NUnit.Framework;
+
+namespace IBM.XMS.Formats.MFP.SIB.Test
+{
+  /// <summary>
+  /// A SIB (messaging engine) JMS message built by the JMS factory, encoded as the comms layer
+  /// sends it and decoded by the message factory as the receiving side does.
+  /// </summary>
+  [TestFixture]
+  public class SibMessageTest
+  {
+    /// <summary>
+    /// The wire form is the encoded buffers one after the other: the header buffer, then the
+    /// payload buffer.
+    /// </summary>
+    private static byte[] Join(IList buffers)
+    {
+      int length = 0;
+      foreach (byte[] buffer in buffers)
+        length += buffer.Length;
+      byte[] wire = new byte[length];
+      int offset = 0;
+      foreach (byte[] buffer in buffers)
+      {
+        Array.Copy(buffer, 0, wire, offset, buffer.Length);
+        offset += buffer.Length;
+      }
+      return wire;
+    }
+
+    [Test]
+    public void TestTextMessage()
+    {
+      IJsJmsTextMessage message = JsJmsMessageFactory.GetInstance(ConnectionType.SIB).CreateJmsTextMessage();
+      message.Text = "Hello World";
+      message.Discriminator = "prices/today";
+      message.Priority = 7;
+      message.JmsType = "quote";
+      message.CorrelationId = "order 42";
+      message.SetObjectProperty("StringProperty", "test string property");
+      message.SetObjectProperty("IntegerProperty", 0x1234);
+      message.SetObjectProperty("BooleanProperty", true);
+
+      byte[] wire = Join(message.Encode(null));
+      IJsMessage decoded = JsMessageFactory.Instance.CreateInboundJsMessage(wire, 0, wire.Length);
+
+      Assert.IsInstanceOf(typeof(IJsJmsTextMessage), decoded);
+      IJsJmsTextMessage text = (IJsJmsTextMessage)decoded;
+      Assert.AreEqual(JmsBodyType.Text, text.BodyType);
+      Assert.AreEqual("Hello World", text.Text);
+      Assert.AreEqual("prices/today", text.Discriminator);
+      Assert.AreEqual(7, text.Priority);
+      Assert.AreEqual("quote", text.JmsType);
+      Assert.AreEqual("order 42", text.CorrelationId);
+      Assert.AreEqual(PersistenceType.Persistent, text.JmsDeliveryMode);
+      Assert.AreEqual("test string property", text.GetObjectProperty("StringProperty"));
+      Assert.AreEqual(0x1234, text.GetObjectProperty("IntegerProperty"));
+      Assert.AreEqual(true, text.GetObjectProperty("BooleanProperty"));
+
+      // Left unchanged, the decoded message encodes to the same bytes.
+      Assert.AreEqual(wire, Join(text.Encode(null)));
+    }
+  }
+}

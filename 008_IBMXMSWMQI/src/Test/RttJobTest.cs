@@ -1,0 +1,135 @@
+using System;
+using System.Collections;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using IBM.XMS;
+using NUnit.Framework;
+using RttBroker;
+
+namespace IBM.XMS.WMQI.Test
+{
+    /// <summary>
+    /// Job 9, connection type RTT, run from XMSFactoryFactory.GetInstance against the broker
+    /// stand-in started in-process on a free loopback port.
+    /// </summary>
+    [TestFixture]
+    public class RttJobTest
+    {
+        private Broker broker;
+
+        [TestFixtureSetUp]
+        public void StartBroker()
+        {
+            broker = new Broker();
+            broker.Start(0);
+        }
+
+        [TestFixtureTearDown]
+        public void StopBroker()
+        {
+            broker.Stop();
+        }
+
+        private static IConnectionFactory Factory(int port)
+        {
+            XMSFactoryFactory ff = XMSFactoryFactory.GetInstance(XMSC.CT_RTT);
+            IConnectionFactory cf = ff.CreateConnectionFactory();
+            cf.SetStringProperty(XMSC.XMSC_RTT_HOST_NAME, "127.0.0.1");
+            cf.SetIntProperty(XMSC.XMSC_RTT_PORT, port);
+            return cf;
+        }
+
+        [Test]
+        public void Job9PublishesToASelectingAndADurableSubscriber()
+        {
+            IConnectionFactory cf = Factory(broker.Port);
+            cf.SetStringProperty(XMSC.XMSC_CLIENT_ID, "job9");
+            IConnection connection = cf.CreateConnection();
+            try
+            {
+                ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination topic = session.CreateTopic("news/sport");
+                IMessageConsumer reds = session.CreateConsumer(topic, "colour = 'red'");
+
+                ISession listening = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IMessageConsumer durable = listening.CreateDurableSubscriber(listening.CreateTopic("news/sport"), "all-news");
+                ArrayList heard = ArrayList.Synchronized(new ArrayList());
+                ManualResetEvent allHeard = new ManualResetEvent(false);
+                durable.MessageListener = delegate(IMessage m)
+                {
+                    heard.Add(m);
+                    if (heard.Count == 3) allHeard.Set();
+                };
+                connection.Start();
+
+                IMessageProducer producer = session.CreateProducer(topic);
+                ITextMessage text = session.CreateTextMessage("hello");
+                text.SetStringProperty("colour", "red");
+                producer.Send(text);
+                IBytesMessage bytes = session.CreateBytesMessage();
+                bytes.WriteBytes(new byte[] { 4, 2 });
+                bytes.SetStringProperty("colour", "blue");
+                producer.Send(bytes);
+                IMapMessage map = session.CreateMapMessage();
+                map.SetString("name", "value");
+                map.SetStringProperty("colour", "red");
+                producer.Send(map);
+
+                Assert.AreEqual("hello", ((ITextMessage)reds.Receive(5000)).Text);
+                Assert.AreEqual("value", ((IMapMessage)reds.Receive(5000)).GetString("name"));
+                Assert.IsNull(reds.Receive(300), "the selector let a blue message through");
+
+                Assert.IsTrue(allHeard.WaitOne(10000), "the durable subscriber's listener missed messages");
+                Assert.AreEqual("hello", ((ITextMessage)heard[0]).Text);
+                byte[] body = new byte[3];
+                Assert.AreEqual(2, ((IBytesMessage)heard[1]).ReadBytes(body));
+                Assert.AreEqual(new byte[] { 4, 2, 0 }, body);
+                Assert.AreEqual("value", ((IMapMessage)heard[2]).GetString("name"));
+
+                reds.Close();
+                durable.Close();
+                listening.Unsubscribe("all-news");
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
+
+        [Test]
+        public void RefusesAMissingBrokerAndASelectorThatDoesNotParse()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int unusedPort = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            try
+            {
+                Factory(unusedPort).CreateConnection();
+                Assert.Fail("connected with no broker on port " + unusedPort);
+            }
+            catch (XMSException)
+            {
+            }
+
+            IConnection connection = Factory(broker.Port).CreateConnection();
+            try
+            {
+                ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                try
+                {
+                    session.CreateConsumer(session.CreateTopic("news/sport"), "colour = = 'red'");
+                    Assert.Fail("a selector that does not parse was accepted");
+                }
+                catch (InvalidSelectorException)
+                {
+                }
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
+    }
+}
