@@ -5,6 +5,12 @@ namespace IBM.XMS.SIB.Comms
 	class CommsConstants
 	{
 		/// <summary>
+		/// Trace group and message file of the SIB comms classes.
+		/// </summary>
+		public const string MSG_GROUP = "XmsSibComms";
+		public const string MSG_BUNDLE = "IBM.XMS.NLS.CWSICMessages";
+
+		/// <summary>
 		/// Values for the handshake type byte telling client and messaging engine apart.
 		/// </summary>
 		public const Byte HANDSHAKE_CLIENT =                            0x01;

@@ -23,12 +23,12 @@ namespace IBM.XMS.SIB.JFAP
 		}
 
 		/// <summary>
-		/// Delegates with null properties.
+		/// Delegates with empty properties (no comms properties, no local address).
 		/// </summary>
 		public IConversation Connect(EndPoint remoteHost, IConversationReceiveListener conversationReceiveListener,
 									 TransportChain transport)
 		{
-			return Connect(remoteHost, conversationReceiveListener, transport, null);
+			return Connect(remoteHost, conversationReceiveListener, transport, new SICoreConnectionProperties());
 		}
 
 		/// <summary>

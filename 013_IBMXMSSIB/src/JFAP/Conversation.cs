@@ -17,6 +17,12 @@ namespace IBM.XMS.SIB.JFAP
 		}
 	}
 
+	/// <summary>
+	/// Raised by a JFAPConnection when a conversation is opened on it, or closed.
+	/// </summary>
+	delegate void NewConversationEventHandler(object sender, ConversationEventArgs args);
+	delegate void CloseConversationEventHandler(object sender, ConversationEventArgs args);
+
 	#endregion The events
 
 	/// <summary>

@@ -863,7 +863,8 @@ namespace IBM.XMS.SIB.JFAP
 
     /// <summary>
     /// Only the first call does anything. Dispose closes the conversation on the connection without
-    /// the logical close handshake.
+    /// the logical close handshake; once the conversation has left Open, Close or Invalidate has
+    /// already taken it off the connection.
     /// </summary>
     private void Dispose(bool disposing)
     {
@@ -872,7 +873,7 @@ namespace IBM.XMS.SIB.JFAP
         return;
       }
 
-      if(disposing)
+      if(disposing && state_ == ConversationState.Open)
       {
         conn_.CloseConversation(id_);
       }

@@ -113,6 +113,11 @@ namespace IBM.XMS.SIB.JFAP
             // Each call takes a new packet number, including segments that belong to the same
             // request.
             byte packetNumber = packetNumGen.Next();
+
+            // Each packet gets its own header buffer: the send of the previous packet of the same
+            // request completes on another thread, and that completion still moves the position
+            // of the header buffer it was given.
+            headerBuffer_ = ByteBufferFactory.Instance.Make(PrimaryHeader.HeaderLength + ConversationHeader.HeaderLength + SegmentStartHeader.HeaderLength);
             
             switch (layout_)
             {

@@ -8,7 +8,6 @@ using IBM.XMS.Util;
 using IBM.XMS.SIB;
 using IBM.XMS.SIB.JFAP;
 using IBM.XMS.SIB.JFAP.Packets;
-using NUnit.Framework;
 
 namespace IBM.XMS.SIB.JFAP
 {

@@ -3,11 +3,9 @@ using System.Collections;
 using System.Threading;
 
 using IBM.XMS;
-using IBM.XMS.Admin;
 using IBM.XMS.Comms;
 using IBM.XMS.Formats.MFP;
 using IBM.XMS.Formats.MFP.SIB;
-using IBM.XMS.Formats.MFP.SIB.Discrimination.Selector;
 using IBM.XMS.SIB.Comms.Client.ProxyQueue;
 using IBM.XMS.SIB.JFAP;
 using IBM.XMS.Util;

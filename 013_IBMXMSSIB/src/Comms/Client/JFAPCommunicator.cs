@@ -61,6 +61,14 @@ internal abstract class JFAPCommunicator
     protected const long API_MINOR_VERSION = 0;
 
     /// <summary>
+    /// Sizes in bytes of the fields written into requests (a SIBUuid8 is 8 bytes).
+    /// </summary>
+    protected const int SIZE_OF_SHORT = 2;
+    protected const int SIZE_OF_INT = 4;
+    protected const int SIZE_OF_LONG = 8;
+    protected const int SIZE_OF_SIBUUID = 8;
+
+    /// <summary>
     /// The conversation state associated with this communicator.
     /// </summary>
     /// 

@@ -1,6 +1,5 @@
 using IBM.XMS.Util;
 using IBM.XMS.Comms;
-using IBM.XMS.SIB.Matching;
 using IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl;
 using IBM.XMS.SIB.Comms.Client.ProxyQueue;
 using IBM.XMS.Formats.MFP;

@@ -57,6 +57,7 @@ namespace IBM.XMS.SIB.JFAP.Test
         }
 
         [Test]
+        [Ignore("Connects to a random, non-loopback address: an outside host.")]
         [ExpectedException(typeof(JFAPConnectionBrokenException))]
         public void TestConnectWithBadHost()
         {

@@ -115,6 +115,7 @@ namespace IBM.XMS.SIB.JFAP.Test.PingPong
 
         /// tests http transport
         [Test]
+        [Ignore("Sets the apartment state of the running test thread, which only Windows allows (Mono throws ThreadStateException).")]
         public void HTTPTest()
         {
             Thread.CurrentThread.ApartmentState = ApartmentState.MTA;
@@ -234,7 +235,7 @@ namespace IBM.XMS.SIB.JFAP.Test.PingPong
             {
                 Console.WriteLine("server is " + Thread.CurrentThread.ApartmentState);
                 server = new PingPongServer(
-                    new IPEndPoint(IPAddress.Any, portNum), 
+                    new IPEndPoint(IPAddress.Loopback, portNum), 
                     heartbeatInterval, 
                     maxTransmissionSize, 
                     transport);

@@ -7,6 +7,7 @@ using NUnit.Framework;
 
 using IBM.XMS.Util;
 using IBM.XMS.Util.Test;
+using IBM.XMS.Core;
 using IBM.XMS.Comms;
 
 namespace IBM.XMS.SIB.JFAP.Test.PingPong

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 
-using IBM.XMS.SIB.Matching;
 using IBM.XMS.Util;
 
 namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Asynch

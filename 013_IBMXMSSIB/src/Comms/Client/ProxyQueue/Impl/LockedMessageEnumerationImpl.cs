@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using IBM.XMS.Core;
 using IBM.XMS.Util;
-using IBM.XMS.SIB.ME;
 using IBM.XMS.Formats.MFP;
 using IBM.XMS.SIB.JFAP;
 using IBM.XMS.SIB.Comms.Client.ProxyQueue.Queue;

@@ -1,0 +1,12 @@
+namespace IBM.XMS.SIB.JFAP
+{
+	/// <summary>
+	/// State of a JFAP connection; sends are only accepted while Open.
+	/// </summary>
+	enum ConnectionState
+	{
+		Open,
+		Invalidating,
+		Closed
+	}
+}

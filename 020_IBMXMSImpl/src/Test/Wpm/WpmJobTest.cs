@@ -1,0 +1,199 @@
+using System;
+using System.Collections;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using IBM.XMS;
+using IBM.XMS.SIB.Engine;
+using NUnit.Framework;
+
+namespace IBM.XMS.Impl.Test
+{
+    /// <summary>
+    /// Job 10, connection type WPM, run from XMSFactoryFactory.GetInstance against the messaging
+    /// engine stand-in started in-process on a free loopback port.
+    /// </summary>
+    [TestFixture]
+    public class WpmJobTest
+    {
+        private MessagingEngine engine;
+
+        [TestFixtureSetUp]
+        public void StartEngine()
+        {
+            engine = new MessagingEngine("BUS1", "ME1");
+            engine.DefineQueue("Q1");
+            engine.Start(0);
+        }
+
+        [TestFixtureTearDown]
+        public void StopEngine()
+        {
+            engine.Stop();
+        }
+
+        private static IConnectionFactory Factory(int port, string bus)
+        {
+            XMSFactoryFactory ff = XMSFactoryFactory.GetInstance(XMSC.CT_WPM);
+            IConnectionFactory cf = ff.CreateConnectionFactory();
+            cf.SetStringProperty(XMSC.XMSC_WPM_PROVIDER_ENDPOINTS, "127.0.0.1:" + port + ":BootstrapBasicMessaging");
+            cf.SetStringProperty("busName", bus);
+            return cf;
+        }
+
+        private static string Text(IMessage message)
+        {
+            Assert.IsNotNull(message, "no message came");
+            return ((ITextMessage)message).Text;
+        }
+
+        [Test]
+        public void Job10QueuesTopicsBrowsingTransactionsAndATemporaryQueue()
+        {
+            IConnectionFactory cf = Factory(engine.Port, "BUS1");
+            cf.SetStringProperty(XMSC.XMSC_CLIENT_ID, "job10");
+            cf.SetStringProperty("durableSubscriptionHome", "ME1");
+            IConnection connection = cf.CreateConnection();
+            try
+            {
+                connection.Start();
+                ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination queue = session.CreateQueue("Q1");
+                IMessageProducer producer = session.CreateProducer(queue);
+                IMessageConsumer receiver = session.CreateConsumer(queue);
+
+                producer.Send(session.CreateTextMessage("text"));
+                IBytesMessage bytes = session.CreateBytesMessage();
+                bytes.WriteInt(42);
+                producer.Send(bytes);
+                IMapMessage map = session.CreateMapMessage();
+                map.SetString("key", "value");
+                producer.Send(map);
+                Assert.AreEqual("text", Text(receiver.Receive(5000)));
+                Assert.AreEqual(42, ((IBytesMessage)receiver.Receive(5000)).ReadInt());
+                Assert.AreEqual("value", ((IMapMessage)receiver.Receive(5000)).GetString("key"));
+                Assert.IsNull(receiver.ReceiveNoWait());
+
+                producer.Send(session.CreateTextMessage("browsed"));
+                IQueueBrowser browser = session.CreateBrowser(queue);
+                ArrayList browsed = new ArrayList();
+                foreach (IMessage m in browser) browsed.Add(Text(m));
+                browser.Close();
+                Assert.AreEqual(new string[] { "browsed" }, browsed.ToArray());
+                Assert.AreEqual("browsed", Text(receiver.Receive(5000)), "browsing took the message");
+                receiver.Close();
+
+                ISession listening = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IMessageConsumer listener = listening.CreateConsumer(listening.CreateQueue("Q1"));
+                ArrayList heard = ArrayList.Synchronized(new ArrayList());
+                ManualResetEvent allHeard = new ManualResetEvent(false);
+                listener.MessageListener = delegate(IMessage m)
+                {
+                    heard.Add(Text(m));
+                    if (heard.Count == 2) allHeard.Set();
+                };
+                producer.Send(session.CreateTextMessage("first"));
+                producer.Send(session.CreateTextMessage("second"));
+                Assert.IsTrue(allHeard.WaitOne(10000), "the listener missed messages");
+                Assert.AreEqual(new string[] { "first", "second" }, heard.ToArray());
+                listener.Close();
+
+                IDestination topic = session.CreateTopic("news");
+                IMessageConsumer subscriber = session.CreateConsumer(topic);
+                IMessageConsumer durable = session.CreateDurableSubscriber(topic, "job10");
+                IMessageProducer publisher = session.CreateProducer(topic);
+                publisher.Send(session.CreateTextMessage("news"));
+                Assert.AreEqual("news", Text(subscriber.Receive(5000)));
+                Assert.AreEqual("news", Text(durable.Receive(5000)));
+                durable.Close();
+                publisher.Send(session.CreateTextMessage("kept"));
+                durable = session.CreateDurableSubscriber(topic, "job10");
+                Assert.AreEqual("kept", Text(durable.Receive(5000)), "the durable subscription lost a message");
+                durable.Close();
+                session.Unsubscribe("job10");
+
+                ISession transacted = connection.CreateSession(true, AcknowledgeMode.SessionTransacted);
+                IMessageProducer sender = transacted.CreateProducer(queue);
+                IMessageConsumer taker = transacted.CreateConsumer(queue);
+                sender.Send(transacted.CreateTextMessage("rolled back"));
+                transacted.Rollback();
+                sender.Send(transacted.CreateTextMessage("committed"));
+                Assert.IsNull(taker.ReceiveNoWait(), "an uncommitted send was delivered");
+                transacted.Commit();
+                Assert.AreEqual("committed", Text(taker.Receive(5000)));
+                transacted.Rollback();
+                Assert.AreEqual("committed", Text(taker.Receive(5000)), "a rolled back receive was lost");
+                transacted.Commit();
+                Assert.IsNull(taker.ReceiveNoWait());
+
+                IDestination replies = session.CreateTemporaryQueue();
+                IMessageConsumer replyReceiver = session.CreateConsumer(replies);
+                ISession serving = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IMessageConsumer requests = serving.CreateConsumer(serving.CreateQueue("Q1"));
+                ITextMessage request = session.CreateTextMessage("ping");
+                request.JMSReplyTo = replies;
+                producer.Send(request);
+                IMessage received = requests.Receive(5000);
+                Assert.AreEqual("ping", Text(received));
+                serving.CreateProducer(received.JMSReplyTo).Send(serving.CreateTextMessage("pong"));
+                Assert.AreEqual("pong", Text(replyReceiver.Receive(5000)));
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
+
+        [Test]
+        public void RefusesAnUnknownDestinationAWrongBusAndAPortWithNoEngine()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int unusedPort = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            try
+            {
+                Factory(unusedPort, "BUS1").CreateConnection();
+                Assert.Fail("connected with no engine on port " + unusedPort);
+            }
+            catch (XMSException)
+            {
+            }
+            try
+            {
+                Factory(engine.Port, "NOBUS").CreateConnection();
+                Assert.Fail("connected to bus NOBUS on an engine of bus BUS1");
+            }
+            catch (XMSException)
+            {
+            }
+
+            IConnection connection = Factory(engine.Port, "BUS1").CreateConnection();
+            try
+            {
+                ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination missing = session.CreateQueue("NO.SUCH.QUEUE");
+                try
+                {
+                    session.CreateProducer(missing);
+                    Assert.Fail("a producer was made for an unknown queue");
+                }
+                catch (InvalidDestinationException)
+                {
+                }
+                try
+                {
+                    session.CreateConsumer(missing);
+                    Assert.Fail("a consumer was made for an unknown queue");
+                }
+                catch (InvalidDestinationException)
+                {
+                }
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
+    }
+}
