@@ -4,4 +4,4 @@
 set -eu
 cd "$(dirname "$0")"
 dotnet build XMS.slnx -nologo -v q
-nunit-console -nologo -labels XMS.nunit -xml=TestResult.xml
+nunit-console -nologo -labels -domain=Multiple XMS.nunit -xml=TestResult.xml

@@ -35,6 +35,11 @@ namespace IBM.XMS.Impl
 		private const int INT_ENCODING_NORMAL = 1;
 
 		/// <summary>
+		/// Reversed (little-endian) integer encoding.
+		/// </summary>
+		private const int INT_ENCODING_REVERSED = 2;
+
+		/// <summary>
 		/// Normal (big-endian) IEEE float encoding.
 		/// </summary>
 		private const int FLOAT_ENCODING_IEEE_NORMAL = 256;
@@ -354,25 +359,27 @@ namespace IBM.XMS.Impl
 					dataBuffer_ = writeBytes_.ToArray();
 					dataStart_ = 0;
 
+					// DataWriter writes numbers in the machine's (little-endian) order, so the copy
+					// holds reversed integers and IEEE reversed floats whatever intEncoding_ and
+					// floatEncoding_ say; the conversions below start from that order.
 					// Reversing each recorded span in place swaps the byte order of every integer
 					// written so far. Plain bytes, booleans and UTF strings are never recorded, so
 					// they are left untouched.
-					if (reqIntEncoding != intEncoding_)
+					if (reqIntEncoding != INT_ENCODING_REVERSED)
 					{
 						// Offsets and sizes are paired by index. RecordInteger must always add to
 						// both lists together, or this loop reverses the wrong spans.
 						for (int ii = 0, size = intOffsets_.Count; ii < size; ii++)
 							ArrayUtil.Reverse(dataBuffer_, (long)intOffsets_[ii], (int) intSizes_[ii]);
-
-						// The new encoding is stored so that later reads of IntegerEncoding report
-						// the order the body was exported in.
-						intEncoding_ = reqIntEncoding;
 					}
+					// The new encoding is stored so that later reads of IntegerEncoding report
+					// the order the body was exported in.
+					intEncoding_ = reqIntEncoding;
 
 					// Floats are re-encoded from their recorded values rather than by reversing
 					// bytes. floatValues_ is null until the first float or double is written, so a
 					// body with no floats skips this block.
-					if (reqFloatEncoding != floatEncoding_ && floatValues_ != null)
+					if (reqFloatEncoding != FLOAT_ENCODING_IEEE_REVERSED && floatValues_ != null)
 					{
 						// Do the floats
 						for (int ii = 0, size = floatOffsets_.Count; ii < size; ii++)
@@ -431,8 +438,8 @@ namespace IBM.XMS.Impl
 								Array.Copy(b, 0, dataBuffer_, floatOffset, 8);
 							}
 						}
-						floatEncoding_ = reqFloatEncoding;
 					}
+					floatEncoding_ = reqFloatEncoding;
 				}
 				else
 				{
@@ -550,7 +557,7 @@ namespace IBM.XMS.Impl
 				msg.SetObjectProperty("JMS_IBM_Character_Set", null);
 			}
 
-			// A cleared body is written in normal integer and normal IEEE float encoding until
+			// A cleared body is exported in normal integer and normal IEEE float encoding until
 			// JMS_IBM_Encoding is set again.
 			intEncoding_ = INT_ENCODING_NORMAL;
 			floatEncoding_ = FLOAT_ENCODING_IEEE_NORMAL;

@@ -79,10 +79,8 @@ namespace IBM.XMS.Impl {
                             if( tc.DebugEnabled ) Tr.Debug( tc, "ObtainMFPFactory: Retrieving reference to WPM MFP factory." );
                             wpmJmsMsgFactory_ = JsJmsMessageFactory.GetInstance( ConnectionType.WPM );
                         }
-                        // encodingUtils_ is shared by both connection types; whichever type is
-                        // obtained first supplies it for all later messages.
-                        if( encodingUtils_ == null ) {
-                            encodingUtils_ = ((XMSFactoryFactoryImpl)XMSFactoryFactoryImpl.GetInstance( ConnectionType.WPM )).DestEncodingUtils;
+                        if( wpmEncodingUtils_ == null ) {
+                            wpmEncodingUtils_ = ((XMSFactoryFactoryImpl)XMSFactoryFactoryImpl.GetInstance( ConnectionType.WPM )).DestEncodingUtils;
                         }
                         break;
                     case ConnectionType.MQ   :
@@ -90,8 +88,8 @@ namespace IBM.XMS.Impl {
                             if( tc.DebugEnabled ) Tr.Debug( tc, "ObtainMFPFactory: Retrieving reference to WMQI MFP factory." );
                             wmqiJmsMsgFactory_ = JsJmsMessageFactory.GetInstance( ConnectionType.MQ );
                         }
-                        if( encodingUtils_ == null ) {
-                            encodingUtils_ = ((XMSFactoryFactoryImpl)XMSFactoryFactoryImpl.GetInstance( ConnectionType.MQ )).DestEncodingUtils;
+                        if( wmqiEncodingUtils_ == null ) {
+                            wmqiEncodingUtils_ = ((XMSFactoryFactoryImpl)XMSFactoryFactoryImpl.GetInstance( ConnectionType.MQ )).DestEncodingUtils;
                         }
                         break;
                 }
@@ -1076,7 +1074,7 @@ namespace IBM.XMS.Impl {
                             if( tc.DebugEnabled ) Tr.Debug( tc, "JMSReplyTo.get(): Retrieved bytes from JmsReplyTo." );
                             // The encoded reply field is tried first; the reverse routing path is
                             // only used when it is absent or decodes to null.
-                            tempReplyTo = (Destination)encodingUtils_.GetDestinationFromMsgRepresentation( repToBytes ); // 187434.2 - as above
+                            tempReplyTo = (Destination)EncodingUtils.GetDestinationFromMsgRepresentation( repToBytes ); // 187434.2 - as above
                         } else if( tc.DebugEnabled ) 
                             Tr.Debug( tc, "JMSReplyTo.get(): Null was returned by msg_.JmsReplyTo." );
 
@@ -1188,7 +1186,7 @@ namespace IBM.XMS.Impl {
 					
                     if( destBytes != null ) {
                         if( tc.DebugEnabled ) Tr.Debug( tc, "JMSDestination.get(): byte[] was retrieved from JmsDestination." );
-                        dest_ = encodingUtils_.GetDestinationFromMsgRepresentation( destBytes ); // This populates the name, domain, and type  
+                        dest_ = EncodingUtils.GetDestinationFromMsgRepresentation( destBytes ); // This populates the name, domain, and type  
                     } else {
                         if( tc.EntryEnabled ) Tr.Debug( tc, "JMSDestination.get(): null was returned by JmsDestination.");
                         dest_ = null;
@@ -2049,7 +2047,14 @@ namespace IBM.XMS.Impl {
         private static JsJmsMessageFactory wmqiJmsMsgFactory_ = null;
         private static SIDestinationAddressFactory destAddressFactory_ = null;
 
-        private static IMessageDestEncodingUtils encodingUtils_;
+        private static IMessageDestEncodingUtils wpmEncodingUtils_;
+        private static IMessageDestEncodingUtils wmqiEncodingUtils_;
+
+        /// <summary>The destination encoding utils of this message's connection type, the ones
+        /// its destinations were encoded with.</summary>
+        private IMessageDestEncodingUtils EncodingUtils {
+            get { return connectionType_ == ConnectionType.WPM ? wpmEncodingUtils_ : wmqiEncodingUtils_; }
+        }
 
         /// <summary>Message traceComponent. Static across all instances of this
         /// class since we will re-use the same object in the recieve path.</summary>

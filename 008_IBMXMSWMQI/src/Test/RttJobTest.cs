@@ -68,6 +68,7 @@ namespace IBM.XMS.WMQI.Test
                 text.SetStringProperty("colour", "red");
                 producer.Send(text);
                 IBytesMessage bytes = session.CreateBytesMessage();
+                bytes.WriteInt(42);
                 bytes.WriteBytes(new byte[] { 4, 2 });
                 bytes.SetStringProperty("colour", "blue");
                 producer.Send(bytes);
@@ -83,6 +84,7 @@ namespace IBM.XMS.WMQI.Test
                 Assert.IsTrue(allHeard.WaitOne(10000), "the durable subscriber's listener missed messages");
                 Assert.AreEqual("hello", ((ITextMessage)heard[0]).Text);
                 byte[] body = new byte[3];
+                Assert.AreEqual(42, ((IBytesMessage)heard[1]).ReadInt());
                 Assert.AreEqual(2, ((IBytesMessage)heard[1]).ReadBytes(body));
                 Assert.AreEqual(new byte[] { 4, 2, 0 }, body);
                 Assert.AreEqual("value", ((IMapMessage)heard[2]).GetString("name"));
