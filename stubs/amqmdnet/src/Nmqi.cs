@@ -421,7 +421,7 @@ namespace IBM.WMQ.Nmqi
         public int Value { get { return value; } }
     }
 
-    /// <summary>Holds the connection handle that MQ calls fill in.</summary>
+    /// <summary>Holds the connection handle that the queue-manager calls fill in.</summary>
     public class Phconn
     {
         public Phconn(NmqiEnvironment env)
@@ -454,7 +454,7 @@ namespace IBM.WMQ.Nmqi
         }
     }
 
-    /// <summary>Holds the object handle that MQ calls fill in.</summary>
+    /// <summary>Holds the object handle that the queue-manager calls fill in.</summary>
     public class Phobj
     {
         public Phobj()
