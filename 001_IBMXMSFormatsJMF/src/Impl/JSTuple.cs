@@ -15,10 +15,9 @@ namespace IBM.XMS.Formats.JMF.Impl
     /// of the tuple's own schema (its box).
     /// </summary>
     internal sealed class JSTuple
-      : JSField, JMFTupleType, JMFFieldDef
+      : JSBoxedField, JMFTupleType, JMFFieldDef
     {
         private ArrayList fields = new ArrayList();
-        private JSchema boxed;
         private JSVariant[] dominatedVariants;
 
         public JSTuple()
@@ -140,68 +139,6 @@ namespace IBM.XMS.Formats.JMF.Impl
             {
                 ((JSType)fields[i]).UpdateAssociations(other.GetField(i));
             }
-        }
-
-        //
-        // *** JMFFieldDef IMPLEMENTATION (a value is one box)
-        //
-
-        public override Object Validate(Object val, int indirect)
-        {
-            JSMessageImpl box = val as JSMessageImpl;
-            if (box == null || box.JMFSchema != boxed)
-                throw new JMFSchemaViolationException((val == null) ? "null" : val.GetType().FullName);
-            return val;
-        }
-
-        /// <summary>
-        /// A box is written as a 4-byte length followed by the box's encoding.
-        /// </summary>
-        public override int GetEncodedLength(Object val, int indirect, JMFMessage message)
-        {
-            return 4 + ((JSMessageImpl)val).EncodedLength;
-        }
-
-        public override int Encode(byte[] frame, int offset, Object val, int indirect, JMFMessage message)
-        {
-            JSMessageImpl box = (JSMessageImpl)val;
-            int length = box.EncodedLength;
-            ArrayUtil.WriteInt(frame, offset, length);
-            box.ToByteArray(frame, offset + 4, length);
-            return offset + 4 + length;
-        }
-
-        public override Object Decode(byte[] frame, int offset, int indirect, JMFMessage message)
-        {
-            int length = ArrayUtil.ReadInt(frame, offset);
-            JSListCoder.SanityCheck(length, frame, offset);
-            return new JSMessageImpl(boxed, frame, offset + 4, length, false, true);
-        }
-
-        public override int GetDMFEncodedLength(Object val, int indirect, JMFMessage message)
-        {
-            return 4 + ((JSMessageImpl)val).DMFEncodedLength;
-        }
-
-        public override int EncodeDMF(byte[] frame, int offset, Object val, int indirect, JMFMessage message)
-        {
-            JSMessageImpl box = (JSMessageImpl)val;
-            int length = box.DMFEncodedLength;
-            ArrayUtil.WriteInt(frame, offset, length);
-            box.ToDMFByteArray(frame, offset + 4, length);
-            return offset + 4 + length;
-        }
-
-        public override Object DecodeDMF(byte[] frame, int offset, int indirect, JMFMessage message)
-        {
-            int length = ArrayUtil.ReadInt(frame, offset);
-            JSListCoder.SanityCheck(length, frame, offset);
-            return new JSMessageImpl(boxed, frame, offset + 4, length, false, true);
-        }
-
-        public override Object Copy(Object val, int indirect)
-        {
-            return ((JSMessageImpl)val).GetCopy();
         }
 
         //

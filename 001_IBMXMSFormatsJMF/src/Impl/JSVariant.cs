@@ -20,11 +20,10 @@ namespace IBM.XMS.Formats.JMF.Impl
     /// field), and each list element is a message of that box schema.
     /// </remarks>
     internal sealed class JSVariant
-      : JSField, JMFVariantType, JMFFieldDef
+      : JSBoxedField, JMFVariantType, JMFFieldDef
     {
         private ArrayList cases = new ArrayList();
         private int index = -1;
-        private JSchema boxed;
         private JSVariant boxedBy;
         private BoxAccessorEntry boxAccessor;
         private JSVariant[][] dominatedVariants;
@@ -213,68 +212,6 @@ namespace IBM.XMS.Formats.JMF.Impl
             {
                 ((JSType)cases[i]).UpdateAssociations(other.GetCase(i));
             }
-        }
-
-        //
-        // *** JMFFieldDef IMPLEMENTATION (a value of a boxed variant is one box)
-        //
-
-        public override Object Validate(Object val, int indirect)
-        {
-            JSMessageImpl box = val as JSMessageImpl;
-            if (box == null || box.JMFSchema != boxed)
-                throw new JMFSchemaViolationException((val == null) ? "null" : val.GetType().FullName);
-            return val;
-        }
-
-        /// <summary>
-        /// A box is written as a 4-byte length followed by the box's encoding.
-        /// </summary>
-        public override int GetEncodedLength(Object val, int indirect, JMFMessage message)
-        {
-            return 4 + ((JSMessageImpl)val).EncodedLength;
-        }
-
-        public override int Encode(byte[] frame, int offset, Object val, int indirect, JMFMessage message)
-        {
-            JSMessageImpl box = (JSMessageImpl)val;
-            int length = box.EncodedLength;
-            ArrayUtil.WriteInt(frame, offset, length);
-            box.ToByteArray(frame, offset + 4, length);
-            return offset + 4 + length;
-        }
-
-        public override Object Decode(byte[] frame, int offset, int indirect, JMFMessage message)
-        {
-            int length = ArrayUtil.ReadInt(frame, offset);
-            JSListCoder.SanityCheck(length, frame, offset);
-            return new JSMessageImpl(boxed, frame, offset + 4, length, false, true);
-        }
-
-        public override int GetDMFEncodedLength(Object val, int indirect, JMFMessage message)
-        {
-            return 4 + ((JSMessageImpl)val).DMFEncodedLength;
-        }
-
-        public override int EncodeDMF(byte[] frame, int offset, Object val, int indirect, JMFMessage message)
-        {
-            JSMessageImpl box = (JSMessageImpl)val;
-            int length = box.DMFEncodedLength;
-            ArrayUtil.WriteInt(frame, offset, length);
-            box.ToDMFByteArray(frame, offset + 4, length);
-            return offset + 4 + length;
-        }
-
-        public override Object DecodeDMF(byte[] frame, int offset, int indirect, JMFMessage message)
-        {
-            int length = ArrayUtil.ReadInt(frame, offset);
-            JSListCoder.SanityCheck(length, frame, offset);
-            return new JSMessageImpl(boxed, frame, offset + 4, length, false, true);
-        }
-
-        public override Object Copy(Object val, int indirect)
-        {
-            return ((JSMessageImpl)val).GetCopy();
         }
 
         //
