@@ -1002,6 +1002,7 @@ namespace IBM.XMS.WMQ
         if (cachedFailIfQuiesce.exists) props[cachedFailIfQuiesce.name] = cachedFailIfQuiesce.value;
         if (cachedTargetClient.exists) props[cachedTargetClient.name] = cachedTargetClient.value;
         if (cachedRemoteQueueManager.exists) props[cachedRemoteQueueManager.name] = cachedRemoteQueueManager.value;
+        if (cachedDurSubQ.exists) props[cachedDurSubQ.name] = cachedDurSubQ.value;
     }
 
     /// <summary>
@@ -1023,6 +1024,7 @@ namespace IBM.XMS.WMQ
         cachedFailIfQuiesce.Clear();
         cachedTimeToLive.Clear();
         cachedRemoteQueueManager.Clear();
+        cachedDurSubQ.Clear();
     }
 
     /// <summary>
@@ -1051,8 +1053,8 @@ namespace IBM.XMS.WMQ
     {
         CacheProperty cacheProp = null;
 
-        // Only nine names are matched here. brokerVersion and brokerDurSubQueue are given slots
-        // but are never looked up, so they are handled as user properties.
+        // Ten names are matched here. brokerVersion is given a slot but is never looked up, so it
+        // is handled as a user property.
         if (key.Equals(cachedDestinationName.name))
         {
             cacheProp = cachedDestinationName;
@@ -1088,6 +1090,10 @@ namespace IBM.XMS.WMQ
         else if (key.Equals(cachedRemoteQueueManager.name))
         {
             cacheProp = cachedRemoteQueueManager;
+        }
+        else if (key.Equals(cachedDurSubQ.name))
+        {
+            cacheProp = cachedDurSubQ;
         }
         return cacheProp;
     }

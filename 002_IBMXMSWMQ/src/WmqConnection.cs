@@ -53,6 +53,8 @@ namespace IBM.XMS.WMQ
 
 			connectedUsingCcdt = isCCDTSet;
 			properties_ = connectionProps;
+			// The cleanup of the report queue connects again through a factory over the same properties.
+			factory_ = new WmqConnectionFactory(connectionProps);
 
 			// Get the MQ properties based on the client xms properties.
 			WmqEnvironment env    = new WmqEnvironment(this, userName, password);

@@ -333,6 +333,10 @@ namespace IBM.WMQ
                 {
                     QmCommandServer.Process(this, md, data);
                 }
+                else if (QmBroker.Takes(h.Queue))
+                {
+                    QmBroker.Process(this, h.Queue, md, data, syncpoint);
+                }
                 else
                 {
                     QmDefinition d = Store.FindQueue(h.Queue);
@@ -394,7 +398,7 @@ namespace IBM.WMQ
             md.ApplOriginData = PadBytes("", 4);
         }
 
-        private void Store_Add(string queue, MQMessageDescriptor md, byte[] data, bool syncpoint)
+        internal void Store_Add(string queue, MQMessageDescriptor md, byte[] data, bool syncpoint)
         {
             QmQueueContent c = Store.LoadQueue(queue);
             QmMessage m = new QmMessage();

@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using NUnit.Framework;
+using IBM.XMS;
+
+namespace IBM.XMS.WMQ.Test
+{
+  /// <summary>
+  /// Job 15 (queued broker): with provider version 6 the older provider publishes and subscribes
+  /// through the broker of the queue-manager stand-in, over the broker and JMS system queues.
+  /// </summary>
+  [TestFixture]
+  public class V6PublishSubscribeTest
+  {
+    private string dataDir_;
+
+    [TestFixtureSetUp]
+    public void DefineQueueManager()
+    {
+      dataDir_ = Path.Combine(Path.GetTempPath(), "xms-v6ps-test-" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(Path.Combine(dataDir_, "QMPS"));
+      File.WriteAllText(Path.Combine(Path.Combine(dataDir_, "QMPS"), "definitions"),
+                        "qmgr\nmodel SYSTEM.DEFAULT.MODEL.QUEUE\nlocal SYSTEM.BROKER.CONTROL.QUEUE\n" +
+                        "local SYSTEM.BROKER.DEFAULT.STREAM\nlocal SYSTEM.JMS.REPORT.QUEUE\n" +
+                        "local SYSTEM.JMS.ND.SUBSCRIBER.QUEUE\nlocal SYSTEM.JMS.D.SUBSCRIBER.QUEUE\n");
+      Environment.SetEnvironmentVariable("XMS_QM_DATA", dataDir_);
+    }
+
+    [TestFixtureTearDown]
+    public void RemoveQueueManager()
+    {
+      Environment.SetEnvironmentVariable("XMS_QM_DATA", null);
+      Directory.Delete(dataDir_, true);
+    }
+
+    private static string Text(IMessageConsumer consumer)
+    {
+      ITextMessage m = (ITextMessage)consumer.Receive(5000);
+      return m == null ? null : m.Text;
+    }
+
+    [Test]
+    public void PublishesToNonDurableAndDurableSubscribersAndUnsubscribes()
+    {
+      IConnectionFactory cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
+      cf.SetStringProperty(XMSC.XMSC_WMQ_PROVIDER_VERSION, "6");
+      cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, "QMPS");
+      IConnection connection = cf.CreateConnection();
+      try
+      {
+        connection.ClientID = "v6client";
+        ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+        IDestination topic = session.CreateTopic("news/v6");
+        IMessageConsumer first = session.CreateConsumer(topic);
+        IMessageConsumer second = session.CreateConsumer(topic);
+        IMessageConsumer durable = session.CreateDurableSubscriber(topic, "keeper");
+        IMessageProducer producer = session.CreateProducer(topic);
+        connection.Start();
+
+        producer.Send(session.CreateTextMessage("one"));
+        Assert.AreEqual("one", Text(first));
+        Assert.AreEqual("one", Text(second));
+        Assert.AreEqual("one", Text(durable));
+
+        durable.Close();
+        producer.Send(session.CreateTextMessage("two"));
+        Assert.AreEqual("two", Text(first));
+        Assert.AreEqual("two", Text(second));
+        Assert.IsNull(first.ReceiveNoWait());
+        durable = session.CreateDurableSubscriber(topic, "keeper");
+        Assert.AreEqual("two", Text(durable));
+        Assert.IsNull(durable.ReceiveNoWait());
+
+        // After the unsubscribe, a subscription of that name starts empty, and a second unsubscribe finds none.
+        durable.Close();
+        producer.Send(session.CreateTextMessage("three"));
+        session.Unsubscribe("keeper");
+        Assert.AreEqual("three", Text(second));
+        durable = session.CreateDurableSubscriber(topic, "keeper");
+        Assert.IsNull(durable.ReceiveNoWait());
+        durable.Close();
+        session.Unsubscribe("keeper");
+        Assert.Throws<InvalidDestinationException>(() => session.Unsubscribe("keeper"));
+        first.Close();
+      }
+      finally
+      {
+        connection.Close();
+      }
+    }
+  }
+}
