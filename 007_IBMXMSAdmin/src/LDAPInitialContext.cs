@@ -100,6 +100,8 @@ namespace IBM.XMS.Admin
             }
 	    // try to find the object
             currEntry = topEntry.Children.Find(name);
+            // Mono's Find gives null for a missing child, where ADSI throws the COMException below.
+            if (currEntry == null) return null;
             currEntry.AuthenticationType = AuthenticationTypes.None;
 
 	    // create the reference

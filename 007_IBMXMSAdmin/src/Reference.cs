@@ -373,7 +373,7 @@ namespace IBM.XMS.Admin
       while (de.MoveNext())
       {
         string key = (string) de.Key;
-        string decodedVal = (string) de.Value;
+        string decodedVal = Convert.ToString(de.Value);
 
         try
         {
@@ -468,20 +468,20 @@ namespace IBM.XMS.Admin
       while (de.MoveNext())
       {
         string key = (string) de.Key;
-        string val = (string) de.Value;
+        string val = Convert.ToString(de.Value);
 
         // Keys not listed are dropped. baseQueueName and baseTopicName both map to QU, so a map
         // holding both makes Add throw.
         switch (key)
         {
           case "targetClient":
-            properties.Add("TCM", val);
+            properties.Add("TC", val);
             break;
           case "failIfQuiesce":
             properties.Add("FIQ", val);
             break;
           case "CCSID":
-            properties.Add("CCSID", val);
+            properties.Add("CCS", val);
             break;
           case "encoding":
             properties.Add("ENC", val);
@@ -500,7 +500,7 @@ namespace IBM.XMS.Admin
             properties.Add("QU", val);
             break;
           case "baseQueueManagerName":
-            properties.Add("BQM", val);
+            properties.Add("QMGR", val);
             break;
           case "brokerDurSubQueue":
             properties.Add("BDSUB", val);

@@ -179,8 +179,12 @@ namespace IBM.XMS.Client.Impl
                                     try
                                     {
                                         // Each property is set on its own, so one rejected value
-                                        // does not stop the rest from being applied.
-                                        aCfPropCtx.SetObjectProperty((String)entry.Key, entry.Value);
+                                        // does not stop the rest from being applied. The table names
+                                        // a queue DEST_NAME and a topic DEST_DISCRIM; the destinations
+                                        // take the name as XMSC_DESTINATION_NAME.
+                                        String key = (String)entry.Key;
+                                        if (key == "DEST_NAME" || key == "DEST_DISCRIM") key = "XMSC_DESTINATION_NAME";
+                                        aCfPropCtx.SetObjectProperty(key, entry.Value);
                                     }
                                     catch (XMSException)
                                     {
