@@ -3,7 +3,7 @@ using System.Web.Services;
 using System.Web.Services.Protocols;
 
 [WebService(Namespace="http://stock.samples")]
-public class SQDNNonInline:SoapHttpClientProtocol {
+public class SQDNNonInline:WebService {
   
     [SoapRpcMethod(OneWay=true)][WebMethod]
     public void getNonInlineQuoteOneWay(String symbol) {
