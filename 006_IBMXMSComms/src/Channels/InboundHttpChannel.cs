@@ -20,19 +20,11 @@ namespace IBM.XMS.Comms.Channels
 	/// </summary>
 	internal class InboundHttpChannel : AbstractHttpChannel
 	{
-		/// <summary>
-		/// Both buffers are fixed at 3200 bytes and never grow or rewind, so a connection can carry
-		/// at most 3200 bytes in each direction.
-		/// </summary>
-		const int MAXINT = 3200;
 		const String CONTENT_LENGTH = "Content-Length";
 		const String EXPECT = "Expect";
 
 		private Hashtable headers;
 		private bool keepAlive;
-
-	    private volatile byte[] sendStorage;
-		private volatile byte[] receiveStorage;
 
 		private volatile int sendOffset;
 		private volatile int receiveOffset;
@@ -51,15 +43,13 @@ namespace IBM.XMS.Comms.Channels
 
 			this.headers = new Hashtable();
 
-			this.receiveStorage = new byte[MAXINT];
-			this.sendStorage = new byte[MAXINT];
 			this.sendOffset =  0;
 			this.receiveOffset = 0;
 
-			// Each MemoryStream wraps its array directly, so its Position and the matching offset
-			// field index the same bytes.
-			this.bufferedSendStream = new System.IO.MemoryStream(sendStorage);
-			this.bufferedReceiveStream = new System.IO.MemoryStream(receiveStorage);
+			// Each MemoryStream grows as needed and is emptied once all it holds has been passed on,
+			// so its Position and the matching offset field index the same bytes.
+			this.bufferedSendStream = new System.IO.MemoryStream();
+			this.bufferedReceiveStream = new System.IO.MemoryStream();
 
 			// Register send and receive channels for I/O or else we'll fall
 			// on our faces.
@@ -244,21 +234,23 @@ namespace IBM.XMS.Comms.Channels
 
 			int contentLength = request.ContentLength;
 
-			// The whole body must fit in the remaining receive buffer. For example, with 3000
-			// bytes already held, a 300-byte body is refused.
-			if (contentLength > this.receiveStorage.Length - this.receiveOffset)
+			if (contentLength > -1) 
 			{
-				WriteResult(HttpStatusCode.RequestEntityTooLarge, channel);
-			}
-			else if (contentLength > -1) 
-			{
-				int amountRead = channel.Receive(this.receiveStorage, 
-												 this.receiveOffset,
-												 contentLength);
-				
-				// The receive offset advances by what the channel returned, which may be less than
-				// contentLength.
-				receiveOffset += amountRead;
+				// The channel may return less than asked, so it is read until the body is complete.
+				byte[] body = new byte[contentLength];
+				int amountRead = 0, n = 1;
+				while (n > 0 && amountRead < contentLength)
+					amountRead += n = channel.Receive(body, amountRead, contentLength - amountRead);
+
+				// The body goes after the data not yet read; the read position stays where it is.
+				lock(this.bufferedReceiveStream)
+				{
+					long readPosition = bufferedReceiveStream.Position;
+					bufferedReceiveStream.Position = receiveOffset;
+					bufferedReceiveStream.Write(body, 0, amountRead);
+					receiveOffset = (int) bufferedReceiveStream.Position;
+					bufferedReceiveStream.Position = readPosition;
+				}
 				
                 if (tc.DebugEnabled) Tr.Debug(tc, "we read! we read!");
 
@@ -278,38 +270,48 @@ namespace IBM.XMS.Comms.Channels
             if (tc.EntryEnabled)
                 Tr.Entry(tc, "HandleGet");
 
-			byte[] buffer = this.sendStorage;
+			byte[] buffer;
+			int actualSendLength;
 
-			// Bytes that Send has buffered but no GET has returned yet: the stream's write
-			// position minus the sendOffset already sent.
-			int sendLength = ((int)this.bufferedSendStream.Position) - sendOffset;
-
-            if (tc.DebugEnabled)
-                Tr.Debug(tc, "We have " + bufferedSendStream.Position + 
-                         "- " + sendOffset + 
-                         " = " + sendLength + 
-                         "available to send");
-
-			
-			int actualSendLength = sendLength;
-
-			// if we have been asked to, we can constrain the length
-			// of the data we are sending. this is because the client
-			// could be communicating through a proxy and this limits
-			// the number of times they have to poll the server.
-			if (request.MaxLength > -1)
+			lock(this.bufferedSendStream)
 			{
-				actualSendLength = Math.Min(sendLength, request.MaxLength);
+				// Bytes that Send has buffered but no GET has returned yet: the stream's write
+				// position minus the sendOffset already sent.
+				int sendLength = ((int)this.bufferedSendStream.Position) - sendOffset;
+
+				if (tc.DebugEnabled)
+					Tr.Debug(tc, "We have " + bufferedSendStream.Position + 
+							 "- " + sendOffset + 
+							 " = " + sendLength + 
+							 "available to send");
+
+				actualSendLength = sendLength;
+
+				// if we have been asked to, we can constrain the length
+				// of the data we are sending. this is because the client
+				// could be communicating through a proxy and this limits
+				// the number of times they have to poll the server.
+				if (request.MaxLength > -1)
+				{
+					actualSendLength = Math.Min(sendLength, request.MaxLength);
+				}
+
+				// The bytes are copied out, so Send may go on buffering while they go out.
+				buffer = new byte[actualSendLength];
+				Array.Copy(((MemoryStream) bufferedSendStream).GetBuffer(), sendOffset, buffer, 0, actualSendLength);
+				sendOffset += actualSendLength;
+				if (sendOffset == bufferedSendStream.Position)
+				{
+					bufferedSendStream.SetLength(0);
+					sendOffset = 0;
+				}
 			}
 
 			// The Content-Length header must carry the clamped length so it matches the bytes sent
 			// next.
 			WriteResult(HttpStatusCode.OK, actualSendLength, channel);
 
-			channel.Send(this.sendStorage, this.sendOffset, 
-							   actualSendLength);
-
-			sendOffset += actualSendLength;
+			channel.Send(buffer, 0, actualSendLength);
 
             if (tc.EntryEnabled)
                 Tr.Exit(tc, "HandleGet");
@@ -420,6 +422,11 @@ namespace IBM.XMS.Comms.Channels
 						int amountToRead = Math.Min(bytesRead, count);
 						
 						result = this.bufferedReceiveStream.Read(buffer, offset, amountToRead);
+						if (bufferedReceiveStream.Position == receiveOffset)
+						{
+							bufferedReceiveStream.SetLength(0);
+							receiveOffset = 0;
+						}
 
                         if (tc.DebugEnabled)
                             Tr.Debug(tc, "server: received " + result);

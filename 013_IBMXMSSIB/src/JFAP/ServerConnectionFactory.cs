@@ -72,6 +72,8 @@ namespace IBM.XMS.SIB.JFAP
             {
                 Interlocked.Decrement(ref outstandingAccepts);
 
+                // Accepts complete on pool threads, so one at a time fills the batch.
+                lock (this)
                 try
                 {
                     // Accepted sockets are collected in completion order until NumSocketsRequired
@@ -331,9 +333,11 @@ namespace IBM.XMS.SIB.JFAP
 
         public void Dispose()
         {
-            // Only the acceptor from the last ListenOn call is disposed. Acceptors stored in
-            // acceptors_ for other endpoints are not.
-            ae.Dispose();
+            foreach (AcceptorEntry entry in syncAcceptors_.Values)
+            {
+                entry.Dispose();
+            }
+            syncAcceptors_.Clear();
         }
     }
 }

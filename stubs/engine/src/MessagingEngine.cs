@@ -103,6 +103,21 @@ namespace IBM.XMS.SIB.Engine
             {
                 throw new InvalidOperationException("The engine is already started on port " + port_);
             }
+            port_ = Listen(port, TransportChain.TCPIP);
+            if (tc.EntryEnabled) Tr.Exit(tc, "Start");
+        }
+
+        /// <summary>
+        /// Once started, also listens for the HTTP tunnel (chain BootstrapTunneledMessaging) on
+        /// 127.0.0.1 at the given port, or at a free one for port 0; returns that port. Stop ends it.
+        /// </summary>
+        public int StartTunnel(int port)
+        {
+            return Listen(port, TransportChain.HTTP);
+        }
+
+        private int Listen(int port, TransportChain chain)
+        {
             if (port == 0)
             {
                 TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
@@ -113,9 +128,8 @@ namespace IBM.XMS.SIB.Engine
             ServerConnectionFactory.Instance.ListenOn(new IPEndPoint(IPAddress.Loopback, port),
                                                       new NewConversationEventHandler(NewConversation),
                                                       new CloseConversationEventHandler(CloseConversation),
-                                                      TransportChain.TCPIP);
-            port_ = port;
-            if (tc.EntryEnabled) Tr.Exit(tc, "Start");
+                                                      chain);
+            return port;
         }
 
         /// <summary>

@@ -1,5 +1,5 @@
 // Stand-in for the messaging engine (a server that can't be had): the program that runs it.
-//   engine PORT [-b BUS] [-m ME] [-q QUEUE]... [-t TOPICSPACE]...
+//   engine PORT [-h HTTPPORT] [-b BUS] [-m ME] [-q QUEUE]... [-t TOPICSPACE]...
 // It listens on 127.0.0.1:PORT until it is interrupted (Ctrl+C) or killed; its state is in memory only.
 using System;
 using System.Threading;
@@ -9,8 +9,9 @@ namespace IBM.XMS.SIB.Engine
     public static class Program
     {
         private const string Usage =
-            "usage: engine PORT [-b BUS] [-m ME] [-q QUEUE]... [-t TOPICSPACE]...\n" +
-            "  listens on 127.0.0.1:PORT as messaging engine ME (default ME1) of bus BUS (default BUS1),\n" +
+            "usage: engine PORT [-h HTTPPORT] [-b BUS] [-m ME] [-q QUEUE]... [-t TOPICSPACE]...\n" +
+            "  listens on 127.0.0.1:PORT (and for the HTTP tunnel on 127.0.0.1:HTTPPORT)\n" +
+            "  as messaging engine ME (default ME1) of bus BUS (default BUS1),\n" +
             "  with the queues and topic spaces named (Default.Topic.Space is always there)";
 
         public static int Main(string[] args)
@@ -23,6 +24,7 @@ namespace IBM.XMS.SIB.Engine
             }
             string bus = "BUS1";
             string me = "ME1";
+            int httpPort = 0;
             var queues = new System.Collections.Generic.List<string>();
             var spaces = new System.Collections.Generic.List<string>();
             for (int i = 1; i < args.Length; i++)
@@ -35,6 +37,10 @@ namespace IBM.XMS.SIB.Engine
                 string value = args[++i];
                 switch (args[i - 1])
                 {
+                    case "-h":
+                        if (int.TryParse(value, out httpPort) && httpPort > 0 && httpPort <= 65535) break;
+                        Console.Error.WriteLine(Usage);
+                        return 1;
                     case "-b": bus = value; break;
                     case "-m": me = value; break;
                     case "-q": queues.Add(value); break;
@@ -50,6 +56,11 @@ namespace IBM.XMS.SIB.Engine
             foreach (string t in spaces) engine.DefineTopicSpace(t);
             engine.Start(port);
             Console.WriteLine("Messaging engine {0} of bus {1} listening on 127.0.0.1:{2}", me, bus, port);
+            if (httpPort > 0)
+            {
+                engine.StartTunnel(httpPort);
+                Console.WriteLine("HTTP tunnel listening on 127.0.0.1:{0}", httpPort);
+            }
 
             // In-memory state only: the program runs until it is interrupted or killed.
             Thread.Sleep(Timeout.Infinite);

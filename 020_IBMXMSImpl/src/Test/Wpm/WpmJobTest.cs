@@ -145,6 +145,37 @@ namespace IBM.XMS.Impl.Test
         }
 
         [Test]
+        public void Job15QueueOverTheHttpTunnelWithAListener()
+        {
+            IConnectionFactory cf = Factory(engine.Port, "BUS1");
+            cf.SetStringProperty(XMSC.XMSC_WPM_PROVIDER_ENDPOINTS, "127.0.0.1:" + engine.StartTunnel(0) + ":BootstrapTunneledMessaging");
+            IConnection connection = cf.CreateConnection();
+            try
+            {
+                ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                ISession listening = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IMessageConsumer listener = listening.CreateConsumer(listening.CreateQueue("Q1"));
+                string[] sent = { "first", new string('x', 70 * 1024), "third", "last" };
+                ArrayList heard = ArrayList.Synchronized(new ArrayList());
+                ManualResetEvent allHeard = new ManualResetEvent(false);
+                listener.MessageListener = delegate(IMessage m)
+                {
+                    heard.Add(Text(m));
+                    if (heard.Count == sent.Length) allHeard.Set();
+                };
+                connection.Start();
+                IMessageProducer producer = session.CreateProducer(session.CreateQueue("Q1"));
+                foreach (string text in sent) producer.Send(session.CreateTextMessage(text));
+                Assert.IsTrue(allHeard.WaitOne(30000), "the listener missed messages");
+                Assert.AreEqual(sent, heard.ToArray());
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
+
+        [Test]
         public void RefusesAnUnknownDestinationAWrongBusAndAPortWithNoEngine()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
