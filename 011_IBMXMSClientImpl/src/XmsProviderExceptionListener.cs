@@ -267,7 +267,7 @@ namespace IBM.XMS.Client.Impl
 
                         Hashtable data = new Hashtable();
                         data.Add("XMSC_INSERT_EXCEPTION", exception);
-                        XMSException connectionBrokenEx = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "OnException(Exception,Boolean)", new Object[] { "XMSCC3035", data }, exception, null); // PK03879
+                        XMSException connectionBrokenEx = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "XMSCC3035", new Object[] { "OnException(Exception,Boolean)", data }, exception, null); // PK03879
 
                         if (tc.DebugEnabled)
                             Tr.Exception(tc, connectionBrokenEx);

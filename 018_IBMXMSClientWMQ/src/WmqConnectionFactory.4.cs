@@ -237,7 +237,7 @@ namespace IBM.XMS.Client.WMQ
                 if (tc.EntryEnabled) Tr.Exit(tc, "CheckClientConnectionAllowed()");
                 return;
             }
-            throw (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_TRANSPORT\tMODE_CWSMQ0010");
+            throw (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_TRANSPORT_MODE_CWSMQ0010");
         }
 
      

@@ -33,7 +33,7 @@ namespace IBM.XMS.Util.Test
     /// <summary>
     /// An API exception carries the key as its error code and the cause as LinkedException; a
     /// framework exception gets the text as its message (not as a parameter name) and the cause
-    /// as its inner exception. Without message resources the text starts with the key.
+    /// as its inner exception. The text starts with the message id and severity of the key.
     /// </summary>
     [Test]
     public void TestExceptionHelperCreate()
@@ -46,7 +46,7 @@ namespace IBM.XMS.Util.Test
       Assert.IsInstanceOfType(typeof(IllegalStateException), e);
       Assert.AreEqual("SESSION_CLOSED_CWSMQ0060", ((XMSException)e).ErrorCode);
       Assert.AreSame(cause, ((XMSException)e).LinkedException);
-      StringAssert.StartsWith("SESSION_CLOSED_CWSMQ0060", e.Message);
+      StringAssert.StartsWith("CWSMQ0060E:", e.Message);
 
       e = ExceptionHelper.Create(typeof(ArgumentOutOfRangeException), "VALUE_OUT_OF_RANGE_CWSCS0040",
                                  new object[] { "offset", 5 }, nls, this, cause, null);

@@ -318,7 +318,13 @@ namespace IBM.XMS.Client.WMQ.Test
                 Connect("NO.SUCH.QM");
                 Assert.Fail("connected to an unknown queue manager");
             }
-            catch (XMSException) { }
+            catch (XMSException e)
+            {
+                // The text, its inserts (the reason code) and the shared explanation come from the bundles.
+                StringAssert.StartsWith("CWSMQ0006E: ", e.Message);
+                StringAssert.Contains("2058", e.Message);
+                Assert.IsFalse(e.Message.Contains(".explanation"), e.Message);
+            }
 
             IConnection connection = Connect();
             try

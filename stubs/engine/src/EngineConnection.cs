@@ -490,7 +490,7 @@ namespace IBM.XMS.SIB.Engine
                         string failure = CheckBus(attach.BusName);
                         if (failure == null && attach.MeName != null && attach.MeName.Length > 0 && attach.MeName != engine_.MEName)
                         {
-                            failure = "ME_NOT_FOUND";
+                            failure = "ME_NOT_FOUND_CWSIT0012";
                         }
                         if (failure == null)
                         {
@@ -515,7 +515,7 @@ namespace IBM.XMS.SIB.Engine
 
         private string CheckBus(string busName)
         {
-            return busName == engine_.BusName ? null : "BUS_NOT_FOUND";
+            return busName == engine_.BusName ? null : "BUS_NOT_FOUND_CWSIT0011";
         }
 
         /// <summary>Makes this conversation a connection and tells the client its ids (ProxyReceiveListener.ProcessConnectionInfo).</summary>

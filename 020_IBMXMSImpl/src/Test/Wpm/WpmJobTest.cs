@@ -164,8 +164,11 @@ namespace IBM.XMS.Impl.Test
                 Factory(engine.Port, "NOBUS").CreateConnection();
                 Assert.Fail("connected to bus NOBUS on an engine of bus BUS1");
             }
-            catch (XMSException)
+            catch (XMSException e)
             {
+                StringAssert.StartsWith("CWSIA0241E: ", e.Message);
+                StringAssert.StartsWith("CWSIT0006E: ", e.LinkedException.Message);
+                StringAssert.Contains("NOBUS", e.LinkedException.Message);
             }
 
             IConnection connection = Factory(engine.Port, "BUS1").CreateConnection();
