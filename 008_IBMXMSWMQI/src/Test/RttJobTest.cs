@@ -100,6 +100,44 @@ namespace IBM.XMS.WMQI.Test
         }
 
         [Test]
+        public void ReopenedDurableSubscriberGetsWhatItMissedAndNoSubscriberGetsAMessageTwice()
+        {
+            IConnectionFactory cf = Factory(broker.Port);
+            cf.SetStringProperty(XMSC.XMSC_CLIENT_ID, "reopened");
+            IConnection connection = cf.CreateConnection();
+            try
+            {
+                ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination topic = session.CreateTopic("news/weather");
+                IMessageConsumer plain = session.CreateConsumer(topic);
+                IMessageConsumer durable = session.CreateDurableSubscriber(topic, "weather");
+                connection.Start();
+                IMessageProducer producer = session.CreateProducer(topic);
+
+                producer.Send(session.CreateTextMessage("one"));
+                Assert.AreEqual("one", ((ITextMessage)durable.Receive(5000)).Text);
+                Assert.AreEqual("one", ((ITextMessage)plain.Receive(5000)).Text);
+                durable.Close();
+                producer.Send(session.CreateTextMessage("two"));
+                Assert.AreEqual("two", ((ITextMessage)plain.Receive(5000)).Text);
+                durable = session.CreateDurableSubscriber(topic, "weather");
+                producer.Send(session.CreateTextMessage("three"));
+
+                Assert.AreEqual("two", ((ITextMessage)durable.Receive(5000)).Text);
+                Assert.AreEqual("three", ((ITextMessage)durable.Receive(5000)).Text);
+                Assert.AreEqual("three", ((ITextMessage)plain.Receive(5000)).Text);
+                Assert.IsNull(durable.Receive(300), "the durable subscriber got a message twice");
+                Assert.IsNull(plain.Receive(300), "the non-durable subscriber got a message twice");
+                durable.Close();
+                session.Unsubscribe("weather");
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
+
+        [Test]
         public void RefusesAMissingBrokerAndASelectorThatDoesNotParse()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);

@@ -5,6 +5,8 @@ using System.IO;
 using System.Net.Sockets;
 using System.Threading;
 
+using IBM.XMS.Formats.JMF;
+using IBM.XMS.Formats.MFP;
 using IBM.XMS.Formats.MFP.WMQI;
 using IBM.XMS.Util;
 using IBM.XMS.WMQI;
@@ -199,9 +201,13 @@ namespace RttBroker
 
         /// <summary>
         /// The reply carries the subscription id; a durable one also its reconnect id (its name)
-        /// and empty catch-up tables, and is followed by what was kept for it. Multicast is never
-        /// granted. Publications from other connections wait until the reply is written, so none
-        /// overtakes it.
+        /// and its catch-up: what was kept for it follows, each sent to the subscription (its tid),
+        /// then the end of catch-up. The tmins table names, for each publisher end of a kept
+        /// persistent publication, the timestamp of the last one kept; the client holds back that
+        /// end's untargeted persistent publications from the subscription until the end of catch-up
+        /// lists it. No start times are sent: the client then counts nothing of those ends as
+        /// delivered. Multicast is never granted. Publications from other connections wait until
+        /// all this is written, so none overtakes it.
         /// </summary>
         private void Subscribe(IWmqiSubscribeRequest request)
         {
@@ -215,20 +221,44 @@ namespace RttBroker
                 IWmqiSubscribeReply reply = broker.Factory.CreateSubscribeReply();
                 reply.Track = request.Track;
                 reply.Id = result;
+                ArrayList kept = new ArrayList();
+                Hashtable tmins = new Hashtable();
                 if (durableName != null && result > 0)
                 {
                     reply.ReconnId = durableName;
                     reply.TminsTable = null;
                     reply.StartTimeTable = null;
+                    foreach (byte[] segment in replay)
+                    {
+                        IWmqiNormalMessage publication =
+                            (IWmqiNormalMessage)broker.Factory.CreateInboundWmqiMessage(segment, 0, segment.Length);
+                        publication.Tid = result;
+                        if (publication.Persistent) tmins[publication.PubendId] = ((IJsMessage)publication).Timestamp;
+                        kept.Add(publication);
+                    }
+                    foreach (DictionaryEntry tmin in tmins)
+                    {
+                        reply.TminsTable.AddRow(tmin.Key, tmin.Value);
+                    }
                 }
                 Reply(reply);
 
                 if (replay != null)
                 {
-                    foreach (byte[] segment in replay)
+                    foreach (IWmqiNormalMessage publication in kept)
                     {
-                        Write(segment);
+                        Reply(publication);
                     }
+                    IWmqiEndOfCatchupMessage end = broker.Factory.CreateEndOfCatchupMessage();
+                    end.Id = result;
+                    end.PubEndsTable = ArrayList.Repeat(JMFList_Fields.MISSING, tmins.Count);
+                    int row = 0;
+                    foreach (long pubend in tmins.Keys)
+                    {
+                        // Each row is one column: the publisher end.
+                        ((JMFMessageData)end.PubEndsTable[row++]).SetValue(0, pubend);
+                    }
+                    Reply(end);
                 }
             }
         }
