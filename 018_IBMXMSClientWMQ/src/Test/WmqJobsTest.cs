@@ -301,7 +301,8 @@ namespace IBM.XMS.Client.WMQ.Test
                 ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
                 session.CreateConsumer(session.CreateQueue("Q.LOST")).MessageListener = delegate(IMessage m) { };
                 connection.Start();
-                Directory.Delete(qmDir, true);
+                // Moved away in one step: a delete, file by file, races with the consumer's polls.
+                Directory.Move(qmDir, qmDir + ".gone");
                 Assert.IsTrue(heard.WaitOne(10000), "the exception listener was not called");
             }
             finally

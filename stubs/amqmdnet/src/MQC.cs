@@ -17,7 +17,7 @@ namespace IBM.WMQ
         public const int MQRC_Q_MGR_NAME_ERROR = 2058;
         public const int MQRC_UNKNOWN_OBJECT_NAME = 2085;
         public const int MQRC_Q_MGR_QUIESCING = 2161;
-        public const int MQRC_Q_MGR_NOT_AVAILABLE = 2601;
+        public const int MQRC_Q_MGR_NOT_AVAILABLE = 2059;    // the broken-connection check's literal 2059
         public const int MQRC_HOST_NOT_AVAILABLE = 2602;
         public const int MQRC_MODULE_NOT_FOUND = 2603;
         public const int MQRC_NOT_AUTHORIZED = 2604;
