@@ -100,6 +100,38 @@ namespace IBM.XMS.WMQI.Test
         }
 
         [Test]
+        public void MulticastSubscriberGetsThePublicationsByUdp()
+        {
+            Broker multicasting = new Broker();
+            multicasting.MulticastGroup = "239.255.17.17";
+            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                multicasting.MulticastPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            }
+            multicasting.Start(0);
+            IConnectionFactory cf = Factory(multicasting.Port);
+            cf.SetStringProperty(XMSC.XMSC_RTT_LOCAL_ADDRESS, "127.0.0.1");
+            cf.SetIntProperty("multicast", 7);
+            IConnection connection = cf.CreateConnection();
+            try
+            {
+                ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination topic = session.CreateTopic("news/weather");
+                IMessageConsumer consumer = session.CreateConsumer(topic);
+                connection.Start();
+                IMessageProducer producer = session.CreateProducer(topic);
+                for (int i = 0; i < 3; i++) producer.Send(session.CreateTextMessage("forecast " + i));
+                for (int i = 0; i < 3; i++) Assert.AreEqual("forecast " + i, ((ITextMessage)consumer.Receive(5000)).Text);
+                Assert.AreEqual(3, multicasting.MulticastSent, "the publications did not come by multicast");
+            }
+            finally
+            {
+                connection.Close();
+                multicasting.Stop();
+            }
+        }
+
+        [Test]
         public void RefusesAMissingBrokerAndASelectorThatDoesNotParse()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);

@@ -10,6 +10,7 @@ using System.Net.Sockets;
 using System.Threading;
 
 using IBM.XMS.Formats.MFP.WMQI;
+using IBM.XMS.Util;
 using IBM.XMS.WMQI;
 
 namespace RttBroker
@@ -42,6 +43,15 @@ namespace RttBroker
         private volatile bool stopped;
 
         internal readonly WmqiMessageFactory Factory = WmqiMessageFactory.Instance;
+
+        /// <summary>
+        /// The multicast group and data port offered (none while the group is null), and the
+        /// number of publications sent there.
+        /// </summary>
+        public string MulticastGroup;
+        public int MulticastPort;
+        public int MulticastSent;
+        private UdpClient multicastSender;
 
         /// <summary>
         /// The port listened on (the one chosen when started on port 0).
@@ -128,11 +138,13 @@ namespace RttBroker
         internal void Publish(byte[] segment, string topic)
         {
             ArrayList targets = new ArrayList();
+            bool multicast = false;
             lock (this)
             {
                 foreach (BrokerConnection connection in connections)
                 {
-                    if (connection.Delivering && connection.Matches(topic)) targets.Add(connection);
+                    if (connection.Delivering && connection.Matches(topic, false)) targets.Add(connection);
+                    multicast |= connection.Delivering && connection.Matches(topic, true);
                 }
                 foreach (DurableSubscription durable in durables.Values)
                 {
@@ -145,6 +157,31 @@ namespace RttBroker
             foreach (BrokerConnection connection in targets)
             {
                 connection.Write(segment);
+            }
+            if (multicast) SendMulticast(topic, segment);
+        }
+
+        /// <summary>
+        /// Sends a publication once to the group from 127.0.0.1, in the framing of the multicast
+        /// receiver library: <c>[u16 tag length][tag: the topic][i64 stream id: 1][segment]</c>.
+        /// </summary>
+        private void SendMulticast(string topic, byte[] segment)
+        {
+            byte[] tag = System.Text.Encoding.UTF8.GetBytes(topic);
+            byte[] datagram = new byte[2 + tag.Length + 8 + segment.Length];
+            ArrayUtil.WriteUShort(datagram, 0, (ushort)tag.Length);
+            tag.CopyTo(datagram, 2);
+            ArrayUtil.WriteLong(datagram, 2 + tag.Length, 1);
+            segment.CopyTo(datagram, 2 + tag.Length + 8);
+            lock (this)
+            {
+                if (multicastSender == null)
+                {
+                    multicastSender = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+                    multicastSender.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
+                }
+                multicastSender.Send(datagram, datagram.Length, MulticastGroup, MulticastPort);
+                MulticastSent++;
             }
         }
 
@@ -236,6 +273,7 @@ namespace RttBroker
         internal readonly int Id;
         internal readonly object[][] Pattern;
         internal DurableSubscription Durable;
+        internal bool Multicast;
 
         internal Subscription(int id, string topic)
         {

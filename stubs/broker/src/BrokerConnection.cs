@@ -54,13 +54,13 @@ namespace RttBroker
         }
 
         /// <summary>
-        /// Called under the broker's lock.
+        /// Whether a subscription with this multicast setting matches. Called under the broker's lock.
         /// </summary>
-        internal bool Matches(string topic)
+        internal bool Matches(string topic, bool multicast)
         {
             foreach (Subscription subscription in Subscriptions)
             {
-                if (TopicHandler.TopicMatch(subscription.Pattern, topic, '/')) return true;
+                if (subscription.Multicast == multicast && TopicHandler.TopicMatch(subscription.Pattern, topic, '/')) return true;
             }
             return false;
         }
@@ -150,9 +150,15 @@ namespace RttBroker
             }
             else if (message is IWmqiFeatureExchangeMessage && ((IWmqiFeatureExchangeMessage)message).Query)
             {
-                // No features (multicast included) are offered: the answer's table is empty.
+                // Multicast, the only feature, is offered with the data port and the interface the
+                // publications come from; otherwise the answer's table is empty.
                 IWmqiFeatureExchangeMessage reply = broker.Factory.CreateFeatureExchangeMessage();
                 reply.Query = false;
+                if (broker.MulticastGroup != null)
+                {
+                    reply.Features.AddRow("MULTICAST", "MULTICAST_DATA_PORT", "" + broker.MulticastPort);
+                    reply.Features.AddRow("MULTICAST", "MULTICAST_MULTICAST_INTERFACE", "127.0.0.1");
+                }
                 Reply(reply);
             }
             else if (message is IWmqiSubscribeRequest)
@@ -199,9 +205,9 @@ namespace RttBroker
 
         /// <summary>
         /// The reply carries the subscription id; a durable one also its reconnect id (its name)
-        /// and empty catch-up tables, and is followed by what was kept for it. Multicast is never
-        /// granted. Publications from other connections wait until the reply is written, so none
-        /// overtakes it.
+        /// and empty catch-up tables, and is followed by what was kept for it. Multicast, when asked
+        /// for and offered, is granted with one topic row naming the group. Publications from other
+        /// connections wait until the reply is written, so none overtakes it.
         /// </summary>
         private void Subscribe(IWmqiSubscribeRequest request)
         {
@@ -215,6 +221,13 @@ namespace RttBroker
                 IWmqiSubscribeReply reply = broker.Factory.CreateSubscribeReply();
                 reply.Track = request.Track;
                 reply.Id = result;
+                if (broker.MulticastGroup != null && request.MulticastEnabled && result > 0)
+                {
+                    reply.MulticastEnabled = true;
+                    reply.TopicsTable = null;
+                    reply.TopicsTable.AddRow(request.Subject, null, broker.MulticastGroup, true, request.ReliableMulticast, (byte)1, new byte[0], 0L);
+                    lock (broker) foreach (Subscription s in Subscriptions) s.Multicast |= s.Id == result;
+                }
                 if (durableName != null && result > 0)
                 {
                     reply.ReconnId = durableName;

@@ -133,6 +133,9 @@ namespace IBM.XMS.SIB.Engine
         /// <summary>The connection whose publications a no-local subscription does not get.</summary>
         public EngineConnection Owner;
 
+        /// <summary>The multicast stream its consumer gets its messages on; null: none.</summary>
+        public string Stream;
+
         public Subscription(TopicSpace space, string topic, string selector, bool noLocal,
                             string durableKey, EngineConnection owner)
             : base(space.Name + ":" + topic)

@@ -159,7 +159,7 @@ namespace IBM.XMS.SIB.Engine
         }
 
         /// <summary>The encoded form of a stored message, with its current redelivery count.</summary>
-        private byte[] Encode(StoredMessage m)
+        internal byte[] Encode(StoredMessage m)
         {
             m.Message.RedeliveredCount = m.Redelivered;
             link_.SchemaConversation = conversation_;
@@ -742,9 +742,21 @@ namespace IBM.XMS.SIB.Engine
             sessions_[consumer.Id] = consumer;
             store.Consumers.Add(consumer);
 
-            IByteBuffer reply = Wire.Make(8 + 2 + 2);
-            reply.WriteLong(engine_.NewMessageProcessorId());
-            reply.WriteShort((short)(flags & ~(CF_READAHEAD | CF_MULTICAST | CF_RELIABLE_MULTICAST)));
+            // A subscriber that asks for multicast gets it when the engine has a group: the reply
+            // then names the group, the data port and the subscription's own stream.
+            long id = engine_.NewMessageProcessorId();
+            bool multicast = subscription != null && engine_.MulticastGroup != null && (flags & CF_MULTICAST) != 0;
+            CommsString group = new CommsString(engine_.MulticastGroup), stream = new CommsString(store.Name + ":" + id);
+            IByteBuffer reply = Wire.Make(8 + 2 + 2 + group.EncodingLength + 2 + stream.EncodingLength);
+            reply.WriteLong(id);
+            reply.WriteShort((short)(flags & ~(CF_READAHEAD | CF_RELIABLE_MULTICAST | (multicast ? 0 : CF_MULTICAST))));
+            if (multicast)
+            {
+                subscription.Stream = stream.String;
+                group.Encode(reply);
+                reply.WriteShort((short)engine_.MulticastPort);
+                stream.Encode(reply);
+            }
             reply.WriteShort(consumer.Id);
             reply.Flip();
             Send(JFAPSegmentType.CreateConsumerSessReply, reqNo, priority, reply);

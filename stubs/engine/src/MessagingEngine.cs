@@ -347,9 +347,45 @@ namespace IBM.XMS.SIB.Engine
                 {
                     continue;
                 }
+                if (s.Stream != null)
+                {
+                    SendMulticast(s.Stream, s.Owner.Encode(new StoredMessage(message.SystemMessageValue, message, origin)));
+                    continue;
+                }
                 s.Put(new StoredMessage(message.SystemMessageValue, message, origin));
                 Dispatch(s);
             }
+        }
+
+        /// <summary>
+        /// The multicast group and data port offered to subscribers (none while the group is
+        /// null), and the number of messages sent there.
+        /// </summary>
+        public string MulticastGroup;
+        public int MulticastPort;
+        public int MulticastSent;
+        private UdpClient multicastSender_;
+
+        /// <summary>
+        /// Sends a message to the group from 127.0.0.1, in the framing of the multicast receiver
+        /// library ([u16 tag length][tag: the stream][i64 stream id][packet]); the packet is what
+        /// the client reads (SibMulticastConstants): BE EF, i32 packet length, i16 flags, packet
+        /// number, segment type MulticastMessage, i64 message length, message.
+        /// </summary>
+        private void SendMulticast(string stream, byte[] message)
+        {
+            byte[] tag = System.Text.Encoding.UTF8.GetBytes(stream);
+            IByteBuffer datagram = Wire.Make(2 + tag.Length + 8 + 18 + message.Length);
+            datagram.WriteShort((short)tag.Length).Write(tag).WriteLong(1);
+            datagram.Write(new byte[] { 0xBE, 0xEF }).WriteInt(18 + message.Length).WriteShort(0);
+            datagram.Write((byte)0).Write((byte)JFAPSegmentType.MulticastMessage).WriteLong(message.Length).Write(message);
+            if (multicastSender_ == null)
+            {
+                multicastSender_ = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+                multicastSender_.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
+            }
+            multicastSender_.Send(datagram.ByteArray, datagram.ByteArray.Length, MulticastGroup, MulticastPort);
+            MulticastSent++;
         }
 
         /// <summary>

@@ -87,7 +87,8 @@ namespace IBM.XMS.Comms.Multicast.RmmImpl
             // To save object churn (in C++ we could always instantiate an object),
             // see if there is a streamReceiver with this ID, if not then create one.
             RMMStreamReceiver retVal = (RMMStreamReceiver)streamReceivers_[protocolType];
-            if (retVal == null)
+            // One whose last user closed it is stopped, and a new one takes its place.
+            if (retVal == null || retVal.Stopped)
             {
                 retVal = new RMMStreamReceiver(properties);
                 streamReceivers_[protocolType] = retVal;

@@ -269,6 +269,11 @@ namespace IBM.XMS.Comms.Multicast.RmmImpl
 			usageCount++;
 		}
 
+		internal bool Stopped
+		{
+			get { return usageCount == 0; }
+		}
+
 		public virtual bool JoinMulticastGroup(string groupAddress) 
 		{
 			if (tc.EntryEnabled)

@@ -2586,13 +2586,16 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
     bool multicastEnabled = state.MulticastEnabled;
     bool tryUnicastFirst = state.MulticastEnabled && !state.UnicastEnabled;
 
-    // Multicast is only supported for the queue destination type
-    if (destinationType != CoreDestinationType.QUEUE)
+    // Multicast is only supported for the topic space destination type
+    if (destinationType != CoreDestinationType.TopicSpace)
     {
        if (tc.DebugEnabled)
           Tr.Debug(tc, "Disabling multicast for this destination type: " + destinationType);
        multicastEnabled = false;
     }
+
+    // Multicast messages come unasked, onto the read-ahead proxy queue that is converted below
+    enableReadAhead = enableReadAhead || multicastEnabled;
 
     lock (methodLock_)
     {

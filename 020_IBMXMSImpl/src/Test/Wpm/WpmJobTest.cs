@@ -145,6 +145,35 @@ namespace IBM.XMS.Impl.Test
         }
 
         [Test]
+        public void MulticastSubscriberGetsThePublicationsByUdp()
+        {
+            engine.MulticastGroup = "239.255.17.18";
+            using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                engine.MulticastPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            }
+            IConnectionFactory cf = Factory(engine.Port, "BUS1");
+            cf.SetIntProperty("multicast", 1);
+            cf.SetStringProperty(XMSC.XMSC_WPM_MULTICAST_INTERFACE, "127.0.0.1");
+            IConnection connection = cf.CreateConnection();
+            try
+            {
+                ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination topic = session.CreateTopic("weather");
+                IMessageConsumer subscriber = session.CreateConsumer(topic);
+                connection.Start();
+                IMessageProducer publisher = session.CreateProducer(topic);
+                for (int i = 0; i < 3; i++) publisher.Send(session.CreateTextMessage("forecast " + i));
+                for (int i = 0; i < 3; i++) Assert.AreEqual("forecast " + i, Text(subscriber.Receive(5000)));
+                Assert.AreEqual(3, engine.MulticastSent, "the publications did not come by multicast");
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
+
+        [Test]
         public void RefusesAnUnknownDestinationAWrongBusAndAPortWithNoEngine()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
