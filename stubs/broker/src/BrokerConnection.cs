@@ -56,13 +56,13 @@ namespace RttBroker
         }
 
         /// <summary>
-        /// Called under the broker's lock.
+        /// Whether a subscription with this multicast setting matches. Called under the broker's lock.
         /// </summary>
-        internal bool Matches(string topic)
+        internal bool Matches(string topic, bool multicast)
         {
             foreach (Subscription subscription in Subscriptions)
             {
-                if (TopicHandler.TopicMatch(subscription.Pattern, topic, '/')) return true;
+                if (subscription.Multicast == multicast && TopicHandler.TopicMatch(subscription.Pattern, topic, '/')) return true;
             }
             return false;
         }
@@ -152,9 +152,15 @@ namespace RttBroker
             }
             else if (message is IWmqiFeatureExchangeMessage && ((IWmqiFeatureExchangeMessage)message).Query)
             {
-                // No features (multicast included) are offered: the answer's table is empty.
+                // Multicast, the only feature, is offered with the data port and the interface the
+                // publications come from; otherwise the answer's table is empty.
                 IWmqiFeatureExchangeMessage reply = broker.Factory.CreateFeatureExchangeMessage();
                 reply.Query = false;
+                if (broker.MulticastGroup != null)
+                {
+                    reply.Features.AddRow("MULTICAST", "MULTICAST_DATA_PORT", "" + broker.MulticastPort);
+                    reply.Features.AddRow("MULTICAST", "MULTICAST_MULTICAST_INTERFACE", "127.0.0.1");
+                }
                 Reply(reply);
             }
             else if (message is IWmqiSubscribeRequest)
@@ -206,8 +212,9 @@ namespace RttBroker
         /// persistent publication, the timestamp of the last one kept; the client holds back that
         /// end's untargeted persistent publications from the subscription until the end of catch-up
         /// lists it. No start times are sent: the client then counts nothing of those ends as
-        /// delivered. Multicast is never granted. Publications from other connections wait until
-        /// all this is written, so none overtakes it.
+        /// delivered. Multicast, when asked for and offered, is granted with one topic row naming the
+        /// group. Publications from other connections wait until all this is written, so none
+        /// overtakes it.
         /// </summary>
         private void Subscribe(IWmqiSubscribeRequest request)
         {
@@ -221,6 +228,13 @@ namespace RttBroker
                 IWmqiSubscribeReply reply = broker.Factory.CreateSubscribeReply();
                 reply.Track = request.Track;
                 reply.Id = result;
+                if (broker.MulticastGroup != null && request.MulticastEnabled && result > 0)
+                {
+                    reply.MulticastEnabled = true;
+                    reply.TopicsTable = null;
+                    reply.TopicsTable.AddRow(request.Subject, null, broker.MulticastGroup, true, request.ReliableMulticast, (byte)1, new byte[0], 0L);
+                    lock (broker) foreach (Subscription s in Subscriptions) s.Multicast |= s.Id == result;
+                }
                 ArrayList kept = new ArrayList();
                 Hashtable tmins = new Hashtable();
                 if (durableName != null && result > 0)
