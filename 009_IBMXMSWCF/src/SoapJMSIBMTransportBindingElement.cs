@@ -17,7 +17,7 @@ namespace IBM.XMS.WCF
   /// It allows channel constructors to CreateChannelFactory and CreateChannelListener.
   /// </para>
   /// </remarks>
-  public class SoapJmsIbmTransportBindingElement : TransportBindingElement, IPolicyExportExtension
+  public class SoapJmsIbmTransportBindingElement : TransportBindingElement, IPolicyExportExtension, IWsdlExportExtension
 
   {    
     private static readonly TraceHelper trace_ =
@@ -180,6 +180,13 @@ namespace IBM.XMS.WCF
       //underlying binding elements to get properties from context
       //push that thread in the BindingContext.
       T retVal = context.GetInnerProperty<T>();
+
+      // Without an encoding element the channels use the default encoder, so its message version
+      // is the binding's.
+      if (retVal == null && typeof(T) == typeof(MessageVersion))
+      {
+        retVal = (T)(object)XmsConstants.MessageVersion;
+      }
 
       if (trace_.EntryEnabled)
       {
@@ -420,7 +427,7 @@ namespace IBM.XMS.WCF
       System.Collections.Generic.ICollection<XmlElement> assertionCollection = context.GetBindingAssertions();
       XmlDocument document = new XmlDocument();
       // This marker assertion identifies the transport in the exported policy.
-      XmlElement assertion = document.CreateElement("ibmxms","ibmxms", "http://xmlns.example/prod/wmq/xms/wcf/soapjmsibm");
+      XmlElement assertion = document.CreateElement(XmsPolicyStrings.Prefix, XmsPolicyStrings.TransportAssertion, XmsPolicyStrings.XmsNamespace);
       assertionCollection.Add(assertion);
 
       bool implicitEncoder = false;
@@ -536,7 +543,7 @@ namespace IBM.XMS.WCF
       if (sb != null)
       {
         // Marks the WSDL SOAP binding as using this transport rather than HTTP.
-        sb.Transport = "http://xmlns.example/prod/wmq/xms/wcf/soapjmsibm";
+        sb.Transport = XmsPolicyStrings.XmsNamespace;
       }
 
       if (context.WsdlPort != null)
@@ -618,31 +625,10 @@ namespace IBM.XMS.WCF
         trace_.Entry("GetSoapBinding(WsdlEndpointConversionContext,WsdlExporter)", endpointContext, exporter);
       }
 
-      EnvelopeVersion version = null;
-
       System.Web.Services.Description.SoapBinding soapBinding = null;
-      object state = null;
-      // The key is a fresh object, so the lookup in the exporter state can never match. The
-      // version therefore stays null, the None check never returns early, and the method always
-      // searches the binding extensions.
-      object key = new object();
 
-      if (exporter.State.TryGetValue(key, out state) && (state != null) && ((Dictionary<System.Web.Services.Description.Binding, EnvelopeVersion>)state).ContainsKey(endpointContext.WsdlBinding))
-      {
-          version = ((Dictionary<System.Web.Services.Description.Binding, EnvelopeVersion>)state)[endpointContext.WsdlBinding];
-      }
-      
-      if (version == EnvelopeVersion.None)
-      {
-        if (trace_.EntryEnabled)
-        {
-          trace_.Exit("GetSoapBinding(WsdlEndpointConversionContext,WsdlExporter)", null, 1);
-        }
-        return null;
-      }
-      
-      // If the binding carries more than one SOAP binding extension, the last one found is
-      // returned.
+      // A binding without a SOAP envelope has no SOAP binding extension. If the binding carries
+      // more than one, the last one found is returned.
       foreach (object obj in endpointContext.WsdlBinding.Extensions)
       {
         if (obj is System.Web.Services.Description.SoapBinding)

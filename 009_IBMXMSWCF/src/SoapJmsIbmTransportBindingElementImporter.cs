@@ -80,7 +80,7 @@ namespace IBM.XMS.WCF
       // Remove both finds the assertion and takes it out of the collection. This marks the
       // assertion as handled, so the importer does not report it as unrecognised. Only an element
       // named "ibmxms" in this namespace matches.
-      XmlElement bindingStyle = bindingAssertions.Remove("ibmxms", "http://www.ibm.com/xmlns/prod/wmq/xms/wcf/soapjmsibm");
+      XmlElement bindingStyle = bindingAssertions.Remove(XmsPolicyStrings.TransportAssertion, XmsPolicyStrings.XmsNamespace);
       if (bindingStyle != null)
       {
         // The new element carries only its own defaults. None of the configured sizes, connection

@@ -418,9 +418,12 @@ namespace IBM.XMS.WCF
                     message.Headers.Action = null;
                 }
 
-                // Int32.MaxValue places no size limit on the encoded message. The returned segment
-                // comes from bufferManager.
-                ArraySegment<byte> encodedMessage = encoder.WriteMessage(message, Int32.MaxValue, bufferManager);
+                // Written to a stream, which places no size limit on the encoded message, then
+                // copied into a buffer from bufferManager, which holds the returned segment.
+                System.IO.MemoryStream stream = new System.IO.MemoryStream();
+                encoder.WriteMessage(message, stream);
+                ArraySegment<byte> encodedMessage = new ArraySegment<byte>(bufferManager.TakeBuffer((int)stream.Length), 0, (int)stream.Length);
+                Buffer.BlockCopy(stream.GetBuffer(), 0, encodedMessage.Array, 0, encodedMessage.Count);
 
                 if (trace_.EntryEnabled) trace_.Exit("EncodeWCFMessage(Message,EndpointAddress,MessageEncoder,BufferManager)", encodedMessage);
                 return encodedMessage;

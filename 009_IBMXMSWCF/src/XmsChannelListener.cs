@@ -226,8 +226,8 @@ namespace IBM.XMS.WCF
         public override T GetProperty<T>()
         {
             if (trace_.EntryEnabled) trace_.Entry("GetProperty<T>()");
-            // Transaction notification queries are answered first; after that the encoder is
-            // asked, then MessageVersion, then the base class.
+            // Transaction notification queries are answered first; after that MessageVersion, then
+            // the encoder is asked, then the base class.
             Object value = LocalTransactionNotifications.ProcessListenerNotification(typeof(T), transactionManager_);
 
             T typedValue;
@@ -238,17 +238,17 @@ namespace IBM.XMS.WCF
                 return typedValue;
             }
 
-            typedValue = messageEncoderFactory_.Encoder.GetProperty<T>();
-            if (typedValue != null)
-            {
-                if (trace_.EntryEnabled) trace_.Exit("GetProperty<T>()", typedValue, 2);
-                return typedValue;
-            }
-
             if (typeof(T) == typeof(MessageVersion))
             {
                 typedValue = (T)(object)messageEncoderFactory_.Encoder.MessageVersion;
                 if (trace_.EntryEnabled) trace_.Exit("GetProperty<T>()", typedValue, 3);
+                return typedValue;
+            }
+
+            typedValue = messageEncoderFactory_.Encoder.GetProperty<T>();
+            if (typedValue != null)
+            {
+                if (trace_.EntryEnabled) trace_.Exit("GetProperty<T>()", typedValue, 2);
                 return typedValue;
             }
             typedValue = base.GetProperty<T>();
@@ -453,8 +453,9 @@ namespace IBM.XMS.WCF
                 else if(CanCreateChannel() == false)
                 {
                     // We cannot return as we'll cause the
-                    // dispatcher loop to spin
+                    // dispatcher loop to spin; OnChannelClosed serves it once a channel has closed
                     innerAr = asyncIOHelper_.BeginAsync(timeout, callback, state);
+                    pendingAcceptResults_.Enqueue(innerAr);
                     completeSelf = false;
                     channel = default(TShape);
                 }
@@ -539,6 +540,7 @@ namespace IBM.XMS.WCF
                 else if (CanCreateChannel() == false)
                 {
                     innerAr = asyncIOHelper_.BeginAsync(timeout, callback, state);
+                    pendingWaitResults_.Enqueue(innerAr);
                     completeSelf = false;
                 }
                 else if (channelOpenPending_)
@@ -591,6 +593,14 @@ namespace IBM.XMS.WCF
         private void OnChannelClosed(object sender, EventArgs args)
         {
             if (trace_.EntryEnabled) trace_.Entry("OnChannelClosed(object,EventArgs)", new object[] { sender, args });
+            // A closed channel frees its slot, so queued accepts and waits are served as when a
+            // channel has opened.
+            lock (thisLock_)
+            {
+                numChannels--;
+                channelOpenPending_ = true;
+            }
+            OnChannelOpened(sender, args);
             if (trace_.EntryEnabled) trace_.Exit("OnChannelClosed(object,EventArgs)");
         }
 
@@ -716,8 +726,7 @@ namespace IBM.XMS.WCF
                     // Opened drives the release of queued accepts and waits through
                     // OnChannelOpened.
                     channel.Opened += new EventHandler(OnChannelOpened);
-                    // numChannels is never decremented in this class. Once it reaches the maximum,
-                    // CanCreateChannel stays false from then on.
+                    // OnChannelClosed gives the slot back.
                     numChannels++;
                     channelCreated = true;
                 }

@@ -157,17 +157,8 @@ namespace IBM.XMS.WCF
                 return retVal;
             }
 
-            // try with encoder
-            if ((retVal = encoder_.GetProperty<T>()) != null)
-            {
-                if (trace_.EntryEnabled)
-                {
-                    trace_.Exit("GetProperty<T>()", retVal, 2);
-                }
-                return retVal;
-            }
-
-            retVal = base.GetProperty<T>();
+            // the listener answers for its channels, with the encoder and the message version
+            retVal = listener_.GetProperty<T>();
             if (trace_.EntryEnabled)
             {
                 trace_.Exit("GetProperty<T>()", retVal, 3);
