@@ -297,7 +297,7 @@ namespace IBM.XMS.Client.Impl
 					{
 						if (value < 0 || value > 9)
 						{
-							ThrowInvalidValue(new object[] { value, "Priority" });
+							ThrowInvalidValue(new object[] { "Priority", value });
 						}
 					}
 					SetIntProperty("priority", value);
@@ -351,7 +351,7 @@ namespace IBM.XMS.Client.Impl
 					// A TTL of 0 means unlimited, so only negative values are rejected.
 					if (value < 0)
 					{
-						ThrowInvalidValue(new object[] { value, "TimeToLive" });
+						ThrowInvalidValue(new object[] { "TimeToLive", value });
 					}
 					SetLongProperty("timeToLive", value);
 				}

@@ -345,6 +345,9 @@ namespace IBM.XMS.Client.WMQ.Test
                 }
                 catch (XMSException) { }
 
+                XMSException badPriority = Assert.Throws<XMSException>(() => session.CreateProducer(session.CreateQueue("Q.ERRORS")).Priority = 12);
+                StringAssert.StartsWith("CWSMQ0007E: The value 12 is not valid for Priority.", badPriority.Message);
+
                 connection.Start();
                 IMessageConsumer consumer = session.CreateConsumer(session.CreateQueue("Q.ERRORS"));
                 DateTime before = DateTime.Now;
