@@ -497,9 +497,9 @@ namespace IBM.XMS.WMQI
 
             foreach (SubscriptionInfo subInfo in subscriptions)
             {
-                // Each subscription gets its own RTTMessage wrapper, because delivery sets
-                // per-subscription fields on it.
-                RTTMessage rttMsg = new RTTMessage(msg);
+                // Each subscription gets its own RTTMessage wrapper around its own copy, because
+                // delivery sets per-subscription fields on it and each session decodes its body.
+                RTTMessage rttMsg = new RTTMessage((IWmqiMessage)msg.Received);
                 if (match.DoesThisMatch(this, subInfo, rttMsg))
                 {
                     rttMsg.subInfo = subInfo;

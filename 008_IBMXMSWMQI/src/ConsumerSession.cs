@@ -469,12 +469,12 @@ namespace IBM.XMS.WMQI
                 return true;
             }
 
-            // A message already claimed by another consumer is wrapped again, so the consumer,
-            // disposable and connection fields set below do not overwrite the other consumer's
-            // copy.
+            // A message already claimed by another consumer is copied and wrapped again, so the
+            // consumer, disposable and connection fields set below do not overwrite the other
+            // consumer's, and the two session threads do not decode one body at the same time.
             if (msg.consumer != null)
             {
-                msg = new RTTMessage(msg.wmqiMessage);
+                msg = new RTTMessage((IWmqiMessage)msg.wmqiMessage.Received);
             }
 
             msg.consumer = this;

@@ -137,8 +137,7 @@ namespace IBM.XMS.WMQI.Test
             }
         }
 
-        [Test]
-        public void MulticastSubscriberGetsThePublicationsByUdp()
+        private static Broker MulticastingBroker()
         {
             Broker multicasting = new Broker();
             multicasting.MulticastGroup = "239.255.17.17";
@@ -147,10 +146,22 @@ namespace IBM.XMS.WMQI.Test
                 multicasting.MulticastPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
             }
             multicasting.Start(0);
+            return multicasting;
+        }
+
+        private static IConnectionFactory MulticastFactory(Broker multicasting)
+        {
             IConnectionFactory cf = Factory(multicasting.Port);
             cf.SetStringProperty(XMSC.XMSC_RTT_LOCAL_ADDRESS, "127.0.0.1");
             cf.SetIntProperty("multicast", 7);
-            IConnection connection = cf.CreateConnection();
+            return cf;
+        }
+
+        [Test]
+        public void MulticastSubscriberGetsThePublicationsByUdp()
+        {
+            Broker multicasting = MulticastingBroker();
+            IConnection connection = MulticastFactory(multicasting).CreateConnection();
             try
             {
                 ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
@@ -166,6 +177,59 @@ namespace IBM.XMS.WMQI.Test
             {
                 connection.Close();
                 multicasting.Stop();
+            }
+        }
+
+        [TestCase(false)]
+        [TestCase(true)]
+        public void ListenersInFourSessionsOfOneConnectionEachGetEveryMapWhole(bool multicast)
+        {
+            Broker serving = multicast ? MulticastingBroker() : broker;
+            IConnection connection = (multicast ? MulticastFactory(serving) : Factory(serving.Port)).CreateConnection();
+            try
+            {
+                int[] whole = new int[4];
+                CountdownEvent delivered = new CountdownEvent(4 * 200);
+                for (int s = 0; s < 4; s++)
+                {
+                    int listener = s;
+                    ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                    session.CreateConsumer(session.CreateTopic("t/x")).MessageListener = delegate(IMessage m)
+                    {
+                        try
+                        {
+                            IMapMessage map = (IMapMessage)m;
+                            int i = map.GetInt("i");
+                            if (map.GetString("a") == "a" + i && map.GetString("b") == "bb" + i && map.GetString("c") == "ccc" + i)
+                            {
+                                Interlocked.Increment(ref whole[listener]);
+                            }
+                        }
+                        finally
+                        {
+                            delivered.Signal();
+                        }
+                    };
+                }
+                ISession publishing = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IMessageProducer producer = publishing.CreateProducer(publishing.CreateTopic("t/x"));
+                connection.Start();
+                for (int i = 0; i < 200; i++)
+                {
+                    IMapMessage map = publishing.CreateMapMessage();
+                    map.SetInt("i", i);
+                    map.SetString("a", "a" + i);
+                    map.SetString("b", "bb" + i);
+                    map.SetString("c", "ccc" + i);
+                    producer.Send(map);
+                }
+                Assert.IsTrue(delivered.Wait(20000), "not every listener got every message");
+                Assert.AreEqual(new int[] { 200, 200, 200, 200 }, whole, "maps delivered with entries missing");
+            }
+            finally
+            {
+                connection.Close();
+                if (multicast) serving.Stop();
             }
         }
 
