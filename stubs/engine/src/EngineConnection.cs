@@ -6,6 +6,7 @@
 // Payload layouts are those the client's proxies write and read (013 Comms/Client/*.cs).
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using IBM.XMS.Core;
@@ -47,12 +48,16 @@ namespace IBM.XMS.SIB.Engine
         private readonly HashSet<short> orderContexts_ = new HashSet<short>();
         private readonly Dictionary<int, LocalTransaction> transactions_ = new Dictionary<int, LocalTransaction>();
         private readonly List<object> temporaries_ = new List<object>();
+        private readonly BlockingCollection<Action> outgoing_ = new BlockingCollection<Action>();
 
         public EngineConnection(MessagingEngine engine, EngineLink link, IConversation conversation)
         {
             engine_ = engine;
             link_ = link;
             conversation_ = conversation;
+            Thread sender = new Thread(delegate() { foreach (Action send in outgoing_.GetConsumingEnumerable()) send(); });
+            sender.IsBackground = true;
+            sender.Start();
         }
 
         public bool Closed
@@ -123,30 +128,38 @@ namespace IBM.XMS.SIB.Engine
         // --------------------------------------------------------------------------------------
 
         /// <summary>
-        /// Queues a segment for the client; false if the conversation can no longer send, in which
-        /// case the connection is closed.
+        /// Queues a segment for the client; false if the connection is closed, in which case nothing
+        /// is queued. The connection's own thread sends the queued segments in order until the
+        /// connection closes: a socket send completes on a pool thread, so the thread JFAP hands a
+        /// segment to never waits for one. A send that fails closes the connection.
         /// </summary>
-        private bool Send(JFAPSegmentType segmentType, ushort requestNumber, IoPriority priority,
-                          params IByteBuffer[] data)
+        internal bool Send(JFAPSegmentType segmentType, ushort requestNumber, IoPriority priority,
+                           params IByteBuffer[] data)
         {
+            if (closed_)
+            {
+                return false;
+            }
             if (data.Length == 0)
             {
                 data = new IByteBuffer[] { ByteBufferFactory.Instance.Make(new byte[0]) };
             }
-            try
+            outgoing_.Add(delegate
             {
-                conversation_.Send(data, segmentType, requestNumber, priority, false, null, null, null);
-                return true;
-            }
-            catch (Exception e)
-            {
-                if (tc.DebugEnabled) Tr.Debug(tc, "Send(): " + segmentType + " not sent: " + e.Message);
-                if (!closed_)
+                try
                 {
-                    CloseAll();
+                    conversation_.Send(data, segmentType, requestNumber, priority, false, null, null, null);
                 }
-                return false;
-            }
+                catch (Exception e)
+                {
+                    if (tc.DebugEnabled) Tr.Debug(tc, "Send(): " + segmentType + " not sent: " + e.Message);
+                    lock (engine_.Sync)
+                    {
+                        CloseAll();
+                    }
+                }
+            });
+            return true;
         }
 
         private void Reply(JFAPSegmentType segmentType, ushort requestNumber, IoPriority priority,
@@ -162,7 +175,7 @@ namespace IBM.XMS.SIB.Engine
         internal byte[] Encode(StoredMessage m)
         {
             m.Message.RedeliveredCount = m.Redelivered;
-            link_.SchemaConversation = conversation_;
+            link_.SchemaConnection = this;
             IList parts = m.Message.Encode(link_);
             int length = 0;
             foreach (byte[] part in parts)
@@ -337,8 +350,9 @@ namespace IBM.XMS.SIB.Engine
                     // Read-ahead flow control: the engine sends browse messages only when asked.
                     break;
                 case JFAPSegmentType.CloseConnectionRequest:
-                    CloseAll();
+                    // Queued before the close, which ends the sending thread once it has sent it.
                     Reply(JFAPSegmentType.CloseConnectionReply, reqNo, priority, exchange);
+                    CloseAll();
                     break;
                 default:
                     throw new EngineException(CommsConstants.SI_NOT_SUPPORTED_EXCEPTION,
@@ -1243,6 +1257,7 @@ namespace IBM.XMS.SIB.Engine
                 return;
             }
             closed_ = true;
+            outgoing_.CompleteAdding();
             foreach (EngineSession session in new List<EngineSession>(sessions_.Values))
             {
                 if (session is ConsumerSession)

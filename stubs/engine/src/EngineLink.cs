@@ -14,7 +14,7 @@ namespace IBM.XMS.SIB.Engine
         private readonly object jfapConnection_;
         private readonly string info_;
         private IConversation first_;
-        private IConversation schemaConversation_;
+        private EngineConnection schemaConnection_;
 
         /// <summary>The connections (conversations) the client process opened on this link.</summary>
         public readonly List<EngineConnection> Connections = new List<EngineConnection>();
@@ -41,10 +41,10 @@ namespace IBM.XMS.SIB.Engine
             set { if (first_ == null) first_ = value; }
         }
 
-        /// <summary>The conversation a message is being encoded for; schemas it needs go on it.</summary>
-        public IConversation SchemaConversation
+        /// <summary>The connection a message is being encoded for; schemas it needs go on it.</summary>
+        public EngineConnection SchemaConnection
         {
-            set { schemaConversation_ = value; }
+            set { schemaConnection_ = value; }
         }
 
         public object UniqueLinkObject
@@ -68,8 +68,8 @@ namespace IBM.XMS.SIB.Engine
         /// </summary>
         public void SendMFPSchema(byte[] data)
         {
-            schemaConversation_.Send(ByteBufferFactory.Instance.Make(data), JFAPSegmentType.SendSchemaNoReply, 0,
-                                     IoPriority.MsgHighest, false, null, null, null);
+            schemaConnection_.Send(JFAPSegmentType.SendSchemaNoReply, 0, IoPriority.MsgHighest,
+                                   ByteBufferFactory.Instance.Make(data));
         }
 
         // The exchanges below are started by a client; the engine only answers them.

@@ -175,6 +175,41 @@ namespace IBM.XMS.Impl.Test
             }
         }
 
+        [Test, Timeout(60000)]
+        public void ThreeListeningSessionsOfOneConnectionHearEveryPublication()
+        {
+            IConnection connection = Factory(engine.Port, "BUS1").CreateConnection();
+            try
+            {
+                ArrayList[] heard = { new ArrayList(), new ArrayList(), new ArrayList() };
+                string[] sent = new string[30];
+                ManualResetEvent allHeard = new ManualResetEvent(false);
+                foreach (ArrayList mine in heard)
+                {
+                    ISession listening = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                    listening.CreateConsumer(listening.CreateTopic("sessions")).MessageListener = delegate(IMessage m)
+                    {
+                        lock (heard)
+                        {
+                            mine.Add(Text(m));
+                            if (heard[0].Count + heard[1].Count + heard[2].Count == 3 * sent.Length) allHeard.Set();
+                        }
+                    };
+                }
+                connection.Start();
+                ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IMessageProducer publisher = session.CreateProducer(session.CreateTopic("sessions"));
+                publisher.DeliveryMode = DeliveryMode.NonPersistent;
+                for (int i = 0; i < sent.Length; i++) publisher.Send(session.CreateTextMessage(sent[i] = "publication " + i));
+                Assert.IsTrue(allHeard.WaitOne(20000), "the listeners missed messages");
+                foreach (ArrayList mine in heard) Assert.AreEqual(sent, mine.ToArray());
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
+
         [Test]
         public void MulticastSubscriberGetsThePublicationsByUdp()
         {
