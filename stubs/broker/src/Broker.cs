@@ -180,8 +180,8 @@ namespace RttBroker
                     multicastSender = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
                     multicastSender.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
                 }
-                multicastSender.Send(datagram, datagram.Length, MulticastGroup, MulticastPort);
                 MulticastSent++;
+                multicastSender.Send(datagram, datagram.Length, MulticastGroup, MulticastPort);
             }
         }
 

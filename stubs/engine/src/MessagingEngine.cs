@@ -398,8 +398,8 @@ namespace IBM.XMS.SIB.Engine
                 multicastSender_ = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
                 multicastSender_.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
             }
-            multicastSender_.Send(datagram.ByteArray, datagram.ByteArray.Length, MulticastGroup, MulticastPort);
             MulticastSent++;
+            multicastSender_.Send(datagram.ByteArray, datagram.ByteArray.Length, MulticastGroup, MulticastPort);
         }
 
         /// <summary>
