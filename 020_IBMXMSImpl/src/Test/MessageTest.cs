@@ -589,7 +589,7 @@ namespace IBM.XMS.Impl.Test
 			if (Util.ToggleAccessAsObject(accessAsObject_, msg))
 			{
 				Object obj = msg.ReadObject();
-				// On this path only the array length is compared, not the contents.
+				// On this path both the array length and the contents are compared.
 				if (obj is byte[])
 				{
 					result = (byte[])obj;
@@ -597,6 +597,13 @@ namespace IBM.XMS.Impl.Test
 					if(result.Length != value_.Length) 
 					{
 						return false;
+					}
+					for(int i=0; i<value_.Length; i++)
+					{
+						if(value_[i] != result[i]) 
+						{
+							return false;
+						}
 					}
 					return true;
 				}
