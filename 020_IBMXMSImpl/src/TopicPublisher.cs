@@ -99,9 +99,8 @@ namespace IBM.XMS.Impl
         if (tc.DebugEnabled) Tr.Debug(tc, "Publish(): priority : " + priority);
         if (tc.DebugEnabled) Tr.Debug(tc, "publish(): timeToLive : " + timeToLive);
 
-        // The send uses the publisher's own DeliveryMode, Priority and TimeToLive properties. The
-        // deliveryMode, priority and timeToLive arguments are traced but not used.
-        Send(topic, message, DeliveryMode, Priority, TimeToLive);
+        // The send uses the caller's deliveryMode, priority and timeToLive arguments.
+        Send(topic, message, deliveryMode, priority, timeToLive);
       }
       finally
       {
@@ -166,7 +165,7 @@ namespace IBM.XMS.Impl
         if (tc.DebugEnabled) Tr.Debug(tc, "Publish(): priority = " + priority);
         if (tc.DebugEnabled) Tr.Debug(tc, "Publish(): timeToLive = " + timeToLive);
 
-        // Unlike the overload that takes a topic, this one passes the caller's delivery mode,
+        // Like the overload that takes a topic, this one passes the caller's delivery mode,
         // priority and time to live through to Send.
         Send(message, deliveryMode, priority, timeToLive);
       }
