@@ -345,14 +345,13 @@ namespace IBM.XMS.Impl
 
 					if (namePart.Equals(FORWARD_RP))
 					{
-						// Split takes the characters '<', '#' and '>' each as a separator, not the
-						// three-character string.
-						string[] values = valuePart.Split("<#>".ToCharArray());
+						// Split takes the three-character string "<#>" as a single separator.
+						string[] values = valuePart.Split(new string[]{"<#>"}, StringSplitOptions.None);
 						((Destination) dest).ForwardRoutingPath = values;
 					}
 					else if (namePart.Equals(REVERSE_RP))
 					{
-						string[] values  = valuePart.Split("<#>".ToCharArray());
+						string[] values  = valuePart.Split(new string[]{"<#>"}, StringSplitOptions.None);
 						((Destination) dest).ReverseRoutingPath = values;
 					}
 					else

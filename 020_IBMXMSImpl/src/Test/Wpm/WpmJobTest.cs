@@ -59,6 +59,8 @@ namespace IBM.XMS.Impl.Test
                 connection.Start();
                 ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
                 IDestination queue = session.CreateQueue("Q1");
+                Assert.AreEqual("queue://Q1?forwardRP=A<#>B", session.CreateQueue("queue://Q1?forwardRP=A<#>B").ToString(),
+                    "the queue's routing path did not keep its two destinations");
                 IMessageProducer producer = session.CreateProducer(queue);
                 IMessageConsumer receiver = session.CreateConsumer(queue);
 
