@@ -1,5 +1,5 @@
 // Stand-in for an ASP.NET web server (such as xsp) hosting .asmx web services, here the stock-quote
-// sample of 019_part. Usage: asmxhost PORT, run from the bin/ folder of an application folder that
+// sample of SQDNNonInline. Usage: asmxhost PORT, run from the bin/ folder of an application folder that
 // holds the .asmx files (bin/ holds their assemblies and asmxhost.exe, which ASP.NET loads there).
 // The host listens on 127.0.0.1:PORT until it is ended.
 using System;
