@@ -14,7 +14,7 @@ using NUnit.Framework;
 namespace IBM.XMS.Admin.Test
 {
   /// <summary>
-  /// Job 11 for the queue-manager connection type: a connection factory and a queue looked up from a
+  /// Lookups for the queue-manager connection type: a connection factory and a queue looked up from a
   /// bindings file, from LDAP (a slapd started here) and from the SOAP naming stand-in, then one
   /// message sent and received through them on the queue-manager stand-in (XMS_QM_DATA).
   /// </summary>
