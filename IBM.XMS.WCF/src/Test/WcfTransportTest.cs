@@ -38,7 +38,7 @@ namespace IBM.XMS.WCF.Test
 
     /// <summary>
     /// The SOAP-over-messaging transport on the queue-manager stand-in (its data directory is
-    /// named by XMS_QM_DATA): 021's one-way client, request/reply, and metadata.
+    /// named by XMS_QM_DATA): the sample contract's one-way client, request/reply, and metadata.
     /// </summary>
     [TestFixture]
     public class WcfTransportTest
