@@ -37,10 +37,10 @@ namespace IBM.XMS.Util
             {
                 return "null";
             }
-            byte[] bytes = new byte[values.Length * 4];
+            byte[] bytes = new byte[values.Length * ArrayUtil.INT_SIZE];
             for (int i = 0; i < values.Length; i++)
             {
-                ArrayUtil.WriteInt(bytes, i * 4, values[i]);
+                ArrayUtil.WriteInt(bytes, i * ArrayUtil.INT_SIZE, values[i]);
             }
             return ToString(bytes);
         }
