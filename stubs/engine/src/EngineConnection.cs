@@ -429,7 +429,7 @@ namespace IBM.XMS.SIB.Engine
             reply.Write((byte)0);
             reply.WriteShort((short)HandshakeProperties.FAPLevel);
             reply.WriteShort((short)2);
-            reply.WriteShort((short)2);
+            reply.WriteShort(VersionDefs.CURRENT_FAP_VERSION);
             reply.WriteShort((short)HandshakeProperties.MaxMessageSize);
             reply.WriteShort((short)8);
             reply.WriteLong(MAX_MESSAGE_SIZE);
@@ -440,10 +440,10 @@ namespace IBM.XMS.SIB.Engine
             reply.WriteShort((short)2);
             reply.WriteShort((short)conversation_.HeartbeatInterval);
             // The engine answers bootstrap requests itself and never redirects, so the
-            // non-Java-bootstrap capability (8) is not offered.
+            // non-Java-bootstrap capability is not offered.
             reply.WriteShort((short)HandshakeProperties.Capabilities);
             reply.WriteShort((short)2);
-            reply.WriteShort((short)(capabilities & ~8));
+            reply.WriteShort((short)(capabilities & ~CapabilityDefs.CAPABILITIY_REQUIRES_NONJAVA_BOOTSTRAP));
             reply.WriteShort((short)HandshakeProperties.ProductId);
             reply.WriteShort((short)2);
             reply.WriteShort((short)ProductId.DotNet);
