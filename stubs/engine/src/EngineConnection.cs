@@ -15,6 +15,7 @@ using IBM.XMS.Formats.MFP.SIB;
 using IBM.XMS.Formats.MFP.SIB.TRM;
 using IBM.XMS.SIB.Comms;
 using IBM.XMS.SIB.JFAP;
+using IBM.XMS.SIB.Trm;
 using IBM.XMS.Util;
 
 namespace IBM.XMS.SIB.Engine
@@ -482,7 +483,7 @@ namespace IBM.XMS.SIB.Engine
                         if (failure == null)
                         {
                             Attach(bootstrap.UserId, priority);
-                            answer.ReturnCode = 0;
+                            answer.ReturnCode = (int)TrmReturnCode.Ok;
                             answer.FailureReason = new ArrayList();
                         }
                         else
@@ -509,7 +510,7 @@ namespace IBM.XMS.SIB.Engine
                         if (failure == null)
                         {
                             Attach(attach.UserId, priority);
-                            answer.ReturnCode = 0;
+                            answer.ReturnCode = (int)TrmReturnCode.Ok;
                             answer.FailureReason = new ArrayList();
                         }
                         else
