@@ -11,6 +11,7 @@ using IBM.XMS.Comms;
 using IBM.XMS.Core;
 using IBM.XMS.Formats.MFP;
 using IBM.XMS.SIB.Comms;
+using IBM.XMS.SIB.Comms.Multicast;
 using IBM.XMS.SIB.JFAP;
 using IBM.XMS.Util;
 
@@ -389,9 +390,9 @@ namespace IBM.XMS.SIB.Engine
         private void SendMulticast(string stream, byte[] message)
         {
             byte[] tag = System.Text.Encoding.UTF8.GetBytes(stream);
-            IByteBuffer datagram = Wire.Make(2 + tag.Length + 8 + 18 + message.Length);
+            IByteBuffer datagram = Wire.Make(2 + tag.Length + 8 + SibMulticastConstants.JFAP_PROXY_MESSAGE_HEADER_END + message.Length);
             datagram.WriteShort((short)tag.Length).Write(tag).WriteLong(1);
-            datagram.Write(new byte[] { 0xBE, 0xEF }).WriteInt(18 + message.Length).WriteShort(0);
+            datagram.Write(SibMulticastConstants.HDR_EYE_CATCHER).WriteInt(SibMulticastConstants.JFAP_PROXY_MESSAGE_HEADER_END + message.Length).WriteShort(0);
             datagram.Write((byte)0).Write((byte)JFAPSegmentType.MulticastMessage).WriteLong(message.Length).Write(message);
             if (multicastSender_ == null)
             {
