@@ -15,6 +15,7 @@ using IBM.XMS.Formats.MFP.SIB;
 using IBM.XMS.Formats.MFP.SIB.TRM;
 using IBM.XMS.SIB.Comms;
 using IBM.XMS.SIB.JFAP;
+using IBM.XMS.SIB.Trm;
 using IBM.XMS.Util;
 
 namespace IBM.XMS.SIB.Engine
@@ -429,7 +430,7 @@ namespace IBM.XMS.SIB.Engine
             reply.Write((byte)0);
             reply.WriteShort((short)HandshakeProperties.FAPLevel);
             reply.WriteShort((short)2);
-            reply.WriteShort((short)2);
+            reply.WriteShort(VersionDefs.CURRENT_FAP_VERSION);
             reply.WriteShort((short)HandshakeProperties.MaxMessageSize);
             reply.WriteShort((short)8);
             reply.WriteLong(MAX_MESSAGE_SIZE);
@@ -440,10 +441,10 @@ namespace IBM.XMS.SIB.Engine
             reply.WriteShort((short)2);
             reply.WriteShort((short)conversation_.HeartbeatInterval);
             // The engine answers bootstrap requests itself and never redirects, so the
-            // non-Java-bootstrap capability (8) is not offered.
+            // non-Java-bootstrap capability is not offered.
             reply.WriteShort((short)HandshakeProperties.Capabilities);
             reply.WriteShort((short)2);
-            reply.WriteShort((short)(capabilities & ~8));
+            reply.WriteShort((short)(capabilities & ~CapabilityDefs.CAPABILITIY_REQUIRES_NONJAVA_BOOTSTRAP));
             reply.WriteShort((short)HandshakeProperties.ProductId);
             reply.WriteShort((short)2);
             reply.WriteShort((short)ProductId.DotNet);
@@ -482,7 +483,7 @@ namespace IBM.XMS.SIB.Engine
                         if (failure == null)
                         {
                             Attach(bootstrap.UserId, priority);
-                            answer.ReturnCode = 0;
+                            answer.ReturnCode = (int)TrmReturnCode.Ok;
                             answer.FailureReason = new ArrayList();
                         }
                         else
@@ -509,7 +510,7 @@ namespace IBM.XMS.SIB.Engine
                         if (failure == null)
                         {
                             Attach(attach.UserId, priority);
-                            answer.ReturnCode = 0;
+                            answer.ReturnCode = (int)TrmReturnCode.Ok;
                             answer.FailureReason = new ArrayList();
                         }
                         else
