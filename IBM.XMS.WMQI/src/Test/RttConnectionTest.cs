@@ -10,11 +10,11 @@ using RttBroker;
 namespace IBM.XMS.WMQI.Test
 {
     /// <summary>
-    /// Job 9, connection type RTT, run from XMSFactoryFactory.GetInstance against the broker
+    /// Connection type RTT, run from XMSFactoryFactory.GetInstance against the broker
     /// stand-in started in-process on a free loopback port.
     /// </summary>
     [TestFixture]
-    public class RttJobTest
+    public class RttConnectionTest
     {
         private Broker broker;
 
@@ -41,10 +41,10 @@ namespace IBM.XMS.WMQI.Test
         }
 
         [Test]
-        public void Job9PublishesToASelectingAndADurableSubscriber()
+        public void PublishesToASelectingAndADurableSubscriber()
         {
             IConnectionFactory cf = Factory(broker.Port);
-            cf.SetStringProperty(XMSC.XMSC_CLIENT_ID, "job9");
+            cf.SetStringProperty(XMSC.XMSC_CLIENT_ID, "selecting-and-durable");
             IConnection connection = cf.CreateConnection();
             try
             {
