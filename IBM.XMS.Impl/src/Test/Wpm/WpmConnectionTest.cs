@@ -10,11 +10,11 @@ using NUnit.Framework;
 namespace IBM.XMS.Impl.Test
 {
     /// <summary>
-    /// Job 10, connection type WPM, run from XMSFactoryFactory.GetInstance against the messaging
+    /// Connection type WPM, run from XMSFactoryFactory.GetInstance against the messaging
     /// engine stand-in started in-process on a free loopback port.
     /// </summary>
     [TestFixture]
-    public class WpmJobTest
+    public class WpmConnectionTest
     {
         private MessagingEngine engine;
 
@@ -48,10 +48,10 @@ namespace IBM.XMS.Impl.Test
         }
 
         [Test]
-        public void Job10QueuesTopicsBrowsingTransactionsAndATemporaryQueue()
+        public void QueuesTopicsBrowsingTransactionsAndATemporaryQueue()
         {
             IConnectionFactory cf = Factory(engine.Port, "BUS1");
-            cf.SetStringProperty(XMSC.XMSC_CLIENT_ID, "job10");
+            cf.SetStringProperty(XMSC.XMSC_CLIENT_ID, "queues-and-topics");
             cf.SetStringProperty("durableSubscriptionHome", "ME1");
             IConnection connection = cf.CreateConnection();
             try
@@ -102,17 +102,17 @@ namespace IBM.XMS.Impl.Test
 
                 IDestination topic = session.CreateTopic("news");
                 IMessageConsumer subscriber = session.CreateConsumer(topic);
-                IMessageConsumer durable = session.CreateDurableSubscriber(topic, "job10");
+                IMessageConsumer durable = session.CreateDurableSubscriber(topic, "kept-news");
                 IMessageProducer publisher = session.CreateProducer(topic);
                 publisher.Send(session.CreateTextMessage("news"));
                 Assert.AreEqual("news", Text(subscriber.Receive(5000)));
                 Assert.AreEqual("news", Text(durable.Receive(5000)));
                 durable.Close();
                 publisher.Send(session.CreateTextMessage("kept"));
-                durable = session.CreateDurableSubscriber(topic, "job10");
+                durable = session.CreateDurableSubscriber(topic, "kept-news");
                 Assert.AreEqual("kept", Text(durable.Receive(5000)), "the durable subscription lost a message");
                 durable.Close();
-                session.Unsubscribe("job10");
+                session.Unsubscribe("kept-news");
 
                 ISession transacted = connection.CreateSession(true, AcknowledgeMode.SessionTransacted);
                 IMessageProducer sender = transacted.CreateProducer(queue);
@@ -147,7 +147,7 @@ namespace IBM.XMS.Impl.Test
         }
 
         [Test]
-        public void Job15QueueOverTheHttpTunnelWithAListener()
+        public void QueueOverTheHttpTunnelWithAListener()
         {
             IConnectionFactory cf = Factory(engine.Port, "BUS1");
             cf.SetStringProperty(XMSC.XMSC_WPM_PROVIDER_ENDPOINTS, "127.0.0.1:" + engine.StartTunnel(0) + ":BootstrapTunneledMessaging");
