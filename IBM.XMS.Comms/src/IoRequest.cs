@@ -154,10 +154,10 @@ namespace IBM.XMS.Comms
 			while (ioRequest != null)
 			{
 				// next_ is read before Clear, because Clear sets it to null.
-				IoRequest ioRequest2 = ioRequest;
+				IoRequest freedRequest = ioRequest;
 				ioRequest = ioRequest.next_;
-				ioRequest2.Clear();
-				IoRequest.poolManager_.Checkin(ioRequest2);
+				freedRequest.Clear();
+				IoRequest.poolManager_.Checkin(freedRequest);
 			}
 			if (IoRequest.tc.EntryEnabled)
 			{
@@ -264,15 +264,14 @@ namespace IBM.XMS.Comms
 			// StartIo tells the two apart.
 			this.numAssocReqs_ = buffers.Length;
 			IoRequest ioRequest = this;
-			IByteBuffer[] array = buffers;
-			foreach (IByteBuffer buffer in array)
+			foreach (IByteBuffer buffer in buffers)
 			{
 				// The head is passed as the user state, so that AssocRequestCompleteCallback can
 				// find the head that owns this buffer's request.
-				IoRequest ioRequest2 = IoRequest.Allocate(op, channel, buffer, false, IoRequest.assocReqCompleteCallback, null, this);
-				ioRequest2.numAssocReqs_ = this.numAssocReqs_;
-				ioRequest.next_ = ioRequest2;
-				ioRequest = ioRequest2;
+				IoRequest assocRequest = IoRequest.Allocate(op, channel, buffer, false, IoRequest.assocReqCompleteCallback, null, this);
+				assocRequest.numAssocReqs_ = this.numAssocReqs_;
+				ioRequest.next_ = assocRequest;
+				ioRequest = assocRequest;
 			}
 			this.state_ = IoRequest.State.Initialized;
 			if (IoRequest.tc.EntryEnabled)
@@ -375,7 +374,7 @@ namespace IBM.XMS.Comms
 				// numPosted_ is set to the full count before any chained request starts, because a
 				// request that finishes early decrements it from its completion callback.
 				this.numPosted_ = this.numAssocReqs_;
-				int num = 0;
+				int startedCount = 0;
 				try
 				{
 					// The next link is read before a request starts: once the last one has started,
@@ -384,21 +383,21 @@ namespace IBM.XMS.Comms
 					{
 						nextRequest = ioRequest.next_;
 						ioRequest.StartIo();
-						num++;
+						startedCount++;
 					}
 				}
 				catch (Exception e)
 				{
-					if (num > 0)
+					if (startedCount > 0)
 					{
 						// Requests that were never started will never decrement numPosted_.
 						// Example: with 4 requests of which 1 started, the count is 3 once the
 						// started one completes. The compare-exchange only succeeds if it still
 						// equals the unstarted count, so this path and AssocIoComplete do not both
 						// report completion.
-						int num2 = this.numAssocReqs_ - num;
+						int unstartedCount = this.numAssocReqs_ - startedCount;
 	
-						if (Interlocked.CompareExchange(ref this.numPosted_, 0, num2) == num2)
+						if (Interlocked.CompareExchange(ref this.numPosted_, 0, unstartedCount) == unstartedCount)
 						{
 							if (this.exception_ == null)
 							{
