@@ -42,7 +42,7 @@ namespace IBM.XMS.SIB.JFAP
 		private int nextConversationIdGenerator_;
 
 		// Set once the conversation id generator has gone round the whole id range
-		private int flag;
+		private int conversationIdsWrapped_;
 
 		// Conversation id limit
 		private const uint CONVERSATION_ID_LIMIT = 65536;
@@ -518,7 +518,7 @@ namespace IBM.XMS.SIB.JFAP
 			uint conv_id;
 
 			// if we have gone around the entire loop
-			if(flag == 0) {
+			if(conversationIdsWrapped_ == 0) {
 				// generate a new id and if it is 0, regenerate a new id as 0 is not allowed
 				do {
 					// Conversation id's are in the range of 0 - 65535
@@ -526,7 +526,7 @@ namespace IBM.XMS.SIB.JFAP
 					conv_id = (uint) Interlocked.Increment(ref nextConversationIdGenerator_);
 					// Now set the flag indicating we have gone round the id loop.
 					if (conv_id == 65535) {
-					    flag = 1;
+					    conversationIdsWrapped_ = 1;
 					}
 				} while(conv_id == 0); // don't allow a conversation_id of 0
 			}
