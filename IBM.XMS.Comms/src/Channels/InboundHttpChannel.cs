@@ -238,9 +238,9 @@ namespace IBM.XMS.Comms.Channels
 			{
 				// The channel may return less than asked, so it is read until the body is complete.
 				byte[] body = new byte[contentLength];
-				int amountRead = 0, n = 1;
-				while (n > 0 && amountRead < contentLength)
-					amountRead += n = channel.Receive(body, amountRead, contentLength - amountRead);
+				int amountRead = 0, lastRead = 1;
+				while (lastRead > 0 && amountRead < contentLength)
+					amountRead += lastRead = channel.Receive(body, amountRead, contentLength - amountRead);
 
 				// The body goes after the data not yet read; the read position stays where it is.
 				lock(this.bufferedReceiveStream)
