@@ -3,7 +3,6 @@ using System.Collections;
 
 using IBM.XMS.Core;
 using IBM.XMS.Formats.JMF;
-using IBM.XMS.Formats.MFP;
 using IBM.XMS.Formats.MFP.WMQI;
 using IBM.XMS.Util;
 
@@ -188,7 +187,7 @@ namespace IBM.XMS.WMQI
             }
             else
             {
-                match.MatchAndDeliver(connection, msg.Persistent, msg.PubendId, ((IJsMessage)msg).Timestamp, rttMessage);
+                match.MatchAndDeliver(connection, msg.Persistent, msg.PubendId, msg.Timestamp, rttMessage);
             }
         }
     }
