@@ -4,9 +4,8 @@ namespace IBM.XMS.Core
   /// The quality of service of a message, lowest first: the engine compares values, e.g. a
   /// consumer does not acknowledge messages at or below its unrecoverable reliability. Stored as
   /// a byte, the type of the reliability field of the message header.
-  /// The other names are the spellings the callers use. The XMS persistence-mapping codes
-  /// 0/5/15/25/35/45 are the names LookupReliability gives them, in the order of the admin value
-  /// mapping (None, BestEffort, Express, ReliableNonPersistent, ReliablePersistent, Assured).
+  /// The other names are the spellings the callers use. LookupReliability maps the XMS
+  /// persistence-mapping codes 0/5/15/25/35/45 to the six values in order.
   /// </summary>
   public enum Reliability : byte
   {
@@ -15,30 +14,24 @@ namespace IBM.XMS.Core
     /// </summary>
     None = 0,
     NONE = None,
-    AtMostOnceHP = None,
     QuickAckPersistence = None,
 
     BestEffortNonPersistent = 1,
     BEST_EFFORT_NONPERSISTENT = BestEffortNonPersistent,
     BEST_EFFORT_NP = BestEffortNonPersistent,
-    NotReliable = BestEffortNonPersistent,
 
     ExpressNonPersistent = 2,
     EXPRESS_NONPERSISTENT = ExpressNonPersistent,
     Express = ExpressNonPersistent,
     ExpressAckPersistence = ExpressNonPersistent,
-    ReliableSelectorDefault = ExpressNonPersistent,
 
     ReliableNonPersistent = 3,
     Reliable = ReliableNonPersistent,
-    ReliableAtMostOnce = ReliableNonPersistent,
 
     ReliablePersistent = 4,
-    AssuredDelivery = ReliablePersistent,
 
     AssuredPersistent = 5,
     ASSURED_PERSISTENT = AssuredPersistent,
-    Unreliable = AssuredPersistent,
     MaxValue = AssuredPersistent,
 
     /// <summary>

@@ -332,27 +332,27 @@ namespace IBM.XMS.Impl
       switch (xmsReliability)
       {
         case 0:
-          outRel = Reliability.AtMostOnceHP;
+          outRel = Reliability.None;
           break;
 
         case 45:
-          outRel = Reliability.Unreliable;
+          outRel = Reliability.AssuredPersistent;
           break;
 
         case 5:
-          outRel = Reliability.NotReliable;
+          outRel = Reliability.BestEffortNonPersistent;
           break;
 
         case 25:
-          outRel = Reliability.ReliableAtMostOnce;
+          outRel = Reliability.ReliableNonPersistent;
           break;
 
         case 35:
-          outRel = Reliability.AssuredDelivery;
+          outRel = Reliability.ReliablePersistent;
           break;
 
         case 15:
-          outRel = Reliability.ReliableSelectorDefault;
+          outRel = Reliability.ExpressNonPersistent;
           break;
 
         default:
@@ -387,9 +387,9 @@ namespace IBM.XMS.Impl
     private long inTTLOverride_ = NO_TTL_OVERRIDE;
 
     private Reliability nonPerReliability_
-      = Reliability.ReliableSelectorDefault;
+      = Reliability.ExpressNonPersistent;
     private Reliability perReliability_
-      = Reliability.AssuredDelivery;
+      = Reliability.ReliablePersistent;
     private IDictionary properties_ = new Hashtable();
   }
 }
