@@ -161,7 +161,7 @@ namespace IBM.WMQ
                     copy.ReplyToQueueMgr = QmConnection.PadBytes("", 48);
                 }
                 if (r.CorrelId.Length > 0) copy.CorrelId = FromHex(r.CorrelId);
-                conn.Store_Add(r.Queue, copy, body, syncpoint);
+                conn.AddMessage(r.Queue, copy, body, syncpoint);
             }
         }
 

@@ -346,7 +346,7 @@ namespace IBM.WMQ
                     {
                         throw new QmError(MQC.MQRC_PUT_INHIBITED);
                     }
-                    Store_Add(h.Queue, md, data, syncpoint);
+                    AddMessage(h.Queue, md, data, syncpoint);
                 }
             });
         }
@@ -398,7 +398,7 @@ namespace IBM.WMQ
             md.ApplOriginData = PadBytes("", 4);
         }
 
-        internal void Store_Add(string queue, MQMessageDescriptor md, byte[] data, bool syncpoint)
+        internal void AddMessage(string queue, MQMessageDescriptor md, byte[] data, bool syncpoint)
         {
             QmQueueContent c = Store.LoadQueue(queue);
             QmMessage m = new QmMessage();
@@ -421,7 +421,7 @@ namespace IBM.WMQ
         internal void PutReply(string queue, MQMessageDescriptor md, byte[] data)
         {
             if (Store.FindQueue(queue) == null) return;
-            Store_Add(queue, md, data, false);
+            AddMessage(queue, md, data, false);
         }
 
         /// <summary>Copies a publication to the queue of every subscription whose topic and selector match.</summary>
@@ -432,7 +432,7 @@ namespace IBM.WMQ
                 if (!s.Matches(topic)) continue;
                 if (s.Selector.Length > 0 && !QmSelector.Compile(s.Selector).Matches(md, data)) continue;
                 if (Store.FindQueue(s.Queue) == null) continue;
-                Store_Add(s.Queue, md, data, syncpoint);
+                AddMessage(s.Queue, md, data, syncpoint);
             }
         }
 
