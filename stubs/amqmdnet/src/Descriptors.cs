@@ -49,17 +49,17 @@ namespace IBM.WMQ
             Expiry = MQC.MQEI_UNLIMITED;
             Feedback = MQC.MQFB_NONE;
             Encoding = MQC.MQENC_NATIVE;
-            Format = Blanks(8);
+            Format = Blanks(MQC.MQ_FORMAT_LENGTH);
             Priority = MQC.MQPRI_PRIORITY_AS_Q_DEF;
             Persistence = MQC.MQPER_PERSISTENCE_AS_Q_DEF;
             MsgId = new byte[24];
-            CorrelId = new byte[24];
-            ReplyToQueue = Blanks(48);
-            ReplyToQueueMgr = Blanks(48);
+            CorrelId = new byte[MQC.MQ_CORREL_ID_LENGTH];
+            ReplyToQueue = Blanks(MQC.MQ_Q_NAME_LENGTH);
+            ReplyToQueueMgr = Blanks(MQC.MQ_Q_MGR_NAME_LENGTH);
             UserID = Blanks(12);
             AccountingToken = new byte[32];
             ApplIdentityData = Blanks(32);
-            PutApplName = Blanks(28);
+            PutApplName = Blanks(MQC.MQ_PUT_APPL_NAME_LENGTH);
             PutDate = Blanks(8);
             PutTime = Blanks(8);
             ApplOriginData = Blanks(4);
@@ -254,7 +254,7 @@ namespace IBM.WMQ
     {
         public MQChannelDefinition()
         {
-            QMgrName = new byte[48];
+            QMgrName = new byte[MQC.MQ_Q_MGR_NAME_LENGTH];
             RemoteUserIdentifier = new byte[64];
             RemotePassword = new byte[32];
             MCAName = new byte[20];
@@ -263,7 +263,7 @@ namespace IBM.WMQ
             RemoteSecurityID = new byte[40];
             ModeName = new byte[8];
             TPName = new byte[64];
-            XmitQName = new byte[48];
+            XmitQName = new byte[MQC.MQ_Q_NAME_LENGTH];
             MsgRetryExit = new byte[128];
             MsgRetryUserData = new byte[32];
             HdrCompList = new ArrayList();

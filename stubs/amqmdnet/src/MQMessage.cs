@@ -28,7 +28,7 @@ namespace IBM.WMQ
             Priority = MQC.MQPRI_PRIORITY_AS_Q_DEF;
             Persistence = MQC.MQPER_PERSISTENCE_AS_Q_DEF;
             MessageId = new byte[24];
-            CorrelationId = new byte[24];
+            CorrelationId = new byte[MQC.MQ_CORREL_ID_LENGTH];
             GroupId = new byte[24];
             ReplyToQueueName = "";
             ReplyToQueueManagerName = "";
@@ -217,13 +217,13 @@ namespace IBM.WMQ
             md.MsgId = Id(MessageId);
             md.CorrelId = Id(CorrelationId);
             md.BackoutCount = BackoutCount;
-            md.ReplyToQueue = QmConnection.PadBytes(ReplyToQueueName, 48);
-            md.ReplyToQueueMgr = QmConnection.PadBytes(ReplyToQueueManagerName, 48);
+            md.ReplyToQueue = QmConnection.PadBytes(ReplyToQueueName, MQC.MQ_Q_NAME_LENGTH);
+            md.ReplyToQueueMgr = QmConnection.PadBytes(ReplyToQueueManagerName, MQC.MQ_Q_MGR_NAME_LENGTH);
             md.UserID = QmConnection.PadBytes(UserId, 12);
             md.AccountingToken = Fixed(System.Text.Encoding.ASCII.GetBytes(AccountingToken ?? ""), 32);
             md.ApplIdentityData = QmConnection.PadBytes(ApplicationIdData, 32);
             md.PutApplType = PutApplicationType;
-            md.PutApplName = QmConnection.PadBytes(PutApplicationName, 28);
+            md.PutApplName = QmConnection.PadBytes(PutApplicationName, MQC.MQ_PUT_APPL_NAME_LENGTH);
             md.PutDate = System.Text.Encoding.ASCII.GetBytes(PutDateTime.ToUniversalTime().ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture));
             md.PutTime = System.Text.Encoding.ASCII.GetBytes(PutDateTime.ToUniversalTime().ToString("HHmmssff", System.Globalization.CultureInfo.InvariantCulture));
             md.ApplOriginData = QmConnection.PadBytes(ApplicationOriginData, 4);

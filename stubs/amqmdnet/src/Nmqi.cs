@@ -557,13 +557,13 @@ namespace IBM.WMQ.Nmqi
             p = Text(buffer, p, "DLH ", 4);
             p = Int(buffer, p, 1);
             p = Int(buffer, p, Reason);
-            p = Text(buffer, p, DestQName, 48);
-            p = Text(buffer, p, DestQMgrName, 48);
+            p = Text(buffer, p, DestQName, MQC.MQ_Q_NAME_LENGTH);
+            p = Text(buffer, p, DestQMgrName, MQC.MQ_Q_MGR_NAME_LENGTH);
             p = Int(buffer, p, Encoding);
             p = Int(buffer, p, CodedCharSetId);
-            p = Text(buffer, p, Format, 8);
+            p = Text(buffer, p, Format, MQC.MQ_FORMAT_LENGTH);
             p = Int(buffer, p, PutApplType);
-            p = Text(buffer, p, PutApplName, 28);
+            p = Text(buffer, p, PutApplName, MQC.MQ_PUT_APPL_NAME_LENGTH);
             p = Text(buffer, p, putDate, 8);
             p = Text(buffer, p, putTime, 8);
             return p;

@@ -157,8 +157,8 @@ namespace IBM.WMQ
                 {
                     // The report and its reply-to queue were asked of the broker, not of the subscribers.
                     copy.Report &= ~(MQC.MQRO_PAN | MQC.MQRO_NAN);
-                    copy.ReplyToQueue = QmConnection.PadBytes("", 48);
-                    copy.ReplyToQueueMgr = QmConnection.PadBytes("", 48);
+                    copy.ReplyToQueue = QmConnection.PadBytes("", MQC.MQ_Q_NAME_LENGTH);
+                    copy.ReplyToQueueMgr = QmConnection.PadBytes("", MQC.MQ_Q_MGR_NAME_LENGTH);
                 }
                 if (r.CorrelId.Length > 0) copy.CorrelId = FromHex(r.CorrelId);
                 conn.AddMessage(r.Queue, copy, body, syncpoint);

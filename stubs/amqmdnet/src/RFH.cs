@@ -30,7 +30,7 @@ namespace IBM.WMQ
             int strucLength = msg.ReadInt();
             Encoding = msg.ReadInt();
             Ccsid = msg.ReadInt();
-            Format = System.Text.Encoding.ASCII.GetString(msg.ReadBytes(8));
+            Format = System.Text.Encoding.ASCII.GetString(msg.ReadBytes(MQC.MQ_FORMAT_LENGTH));
             msg.ReadInt();
             NameValueString = System.Text.Encoding.UTF8.GetString(msg.ReadBytes(strucLength - FixedLength)).TrimEnd(' ', '\0');
             msg.DataOffset = start + strucLength;
@@ -102,7 +102,7 @@ namespace IBM.WMQ
             msg.WriteInt(FixedLength + nv.Length);
             msg.WriteInt(Encoding);
             msg.WriteInt(Ccsid);
-            msg.Write(System.Text.Encoding.ASCII.GetBytes(QmConnection.Pad(Format, 8)));
+            msg.Write(System.Text.Encoding.ASCII.GetBytes(QmConnection.Pad(Format, MQC.MQ_FORMAT_LENGTH)));
             msg.WriteInt(0);
             msg.Write(nv);
         }
@@ -134,7 +134,7 @@ namespace IBM.WMQ
             int strucLength = msg.ReadInt();
             Encoding = msg.ReadInt();
             Ccsid = msg.ReadInt();
-            Format = System.Text.Encoding.ASCII.GetString(msg.ReadBytes(8));
+            Format = System.Text.Encoding.ASCII.GetString(msg.ReadBytes(MQC.MQ_FORMAT_LENGTH));
             msg.ReadInt();
             msg.ReadInt();
             StringBuilder all = new StringBuilder();
@@ -163,7 +163,7 @@ namespace IBM.WMQ
             msg.WriteInt(FixedLength + 4 + nv.Length);
             msg.WriteInt(Encoding);
             msg.WriteInt(Ccsid);
-            msg.Write(System.Text.Encoding.ASCII.GetBytes(QmConnection.Pad(Format, 8)));
+            msg.Write(System.Text.Encoding.ASCII.GetBytes(QmConnection.Pad(Format, MQC.MQ_FORMAT_LENGTH)));
             msg.WriteInt(0);
             msg.WriteInt(1208);
             msg.WriteInt(nv.Length);
