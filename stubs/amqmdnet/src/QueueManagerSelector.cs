@@ -225,10 +225,10 @@ namespace IBM.WMQ
 
         private static void ReadRfh2(int encoding, byte[] d, Dictionary<string, object> p)
         {
-            if (d == null || d.Length < 36 || Encoding.ASCII.GetString(d, 0, 4) != "RFH ") return;
+            if (d == null || d.Length < RFH2.FixedLength || Encoding.ASCII.GetString(d, 0, 4) != "RFH ") return;
             bool reversed = (encoding & MQC.MQENC_INTEGER_MASK) == MQC.MQENC_INTEGER_REVERSED;
             int strucLength = ReadInt(d, 8, reversed);
-            int pos = 36;
+            int pos = RFH2.FixedLength;
             while (pos + 4 <= strucLength && pos + 4 <= d.Length)
             {
                 int len = ReadInt(d, pos, reversed);
