@@ -914,8 +914,7 @@ namespace IBM.XMS.Formats.JMF.Impl
                 // A null prefix yields the bare local name; otherwise the name is
                 // rebuilt as prefix:local.
                 System.String qualifiedName = (prefix == null) ? localName : prefix + ":" + localName;
-                System.Xml.XmlQualifiedName value1 = new System.Xml.XmlQualifiedName(qualifiedName, namespaceURI);
-                return value1;
+                return new System.Xml.XmlQualifiedName(qualifiedName, namespaceURI);
             }
             public override System.Object Copy(System.Object val, int indirect)
             {
