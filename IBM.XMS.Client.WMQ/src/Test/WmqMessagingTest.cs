@@ -8,11 +8,11 @@ using NUnit.Framework;
 namespace IBM.XMS.Client.WMQ.Test
 {
     /// <summary>
-    /// Jobs 2 to 7 of the queue-manager connection type, run from XMSFactoryFactory.GetInstance
+    /// Messaging over the queue-manager connection type, run from XMSFactoryFactory.GetInstance
     /// against the queue-manager stand-in (its data directory is named by XMS_QM_DATA).
     /// </summary>
     [TestFixture]
-    public class WmqJobsTest
+    public class WmqMessagingTest
     {
         private const string QM = "QM1";
         private string dataDir;
@@ -25,11 +25,11 @@ namespace IBM.XMS.Client.WMQ.Test
             File.WriteAllText(Path.Combine(Path.Combine(dataDir, QM), "definitions"),
                 "qmgr dead-letter-queue=DLQ pubsub=enabled\n" +
                 "local DLQ\n" +
-                "local Q.JOB2\n" +
-                "local Q.JOB3\n" +
-                "local Q.JOB4\n" +
-                "local Q.JOB5\n" +
-                "local Q.JOB6\n" +
+                "local Q.SEND.RECEIVE\n" +
+                "local Q.LISTENER\n" +
+                "local Q.BROWSE\n" +
+                "local Q.TRANSACTED\n" +
+                "local Q.REQUESTS\n" +
                 "local Q.ERRORS\n" +
                 "local Q.POISON backout-threshold=1 backout-queue=Q.POISON.BACKOUT\n" +
                 "local Q.POISON.BACKOUT\n" +
@@ -61,13 +61,13 @@ namespace IBM.XMS.Client.WMQ.Test
         }
 
         [Test]
-        public void Job2SendsAndReceivesEachMessageTypeWithASelector()
+        public void SendsAndReceivesEachMessageTypeWithASelector()
         {
             IConnection connection = Connect();
             try
             {
                 ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
-                IDestination queue = session.CreateQueue("Q.JOB2");
+                IDestination queue = session.CreateQueue("Q.SEND.RECEIVE");
                 IMessageProducer producer = session.CreateProducer(queue);
                 IMessageConsumer consumer = session.CreateConsumer(queue);
                 connection.Start();
@@ -122,13 +122,13 @@ namespace IBM.XMS.Client.WMQ.Test
         }
 
         [Test]
-        public void Job3DeliversToAMessageListener()
+        public void DeliversToAMessageListener()
         {
             IConnection connection = Connect();
             try
             {
                 ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
-                IDestination queue = session.CreateQueue("Q.JOB3");
+                IDestination queue = session.CreateQueue("Q.LISTENER");
                 IMessageConsumer consumer = session.CreateConsumer(queue);
                 ManualResetEvent arrived = new ManualResetEvent(false);
                 string got = null;
@@ -146,13 +146,13 @@ namespace IBM.XMS.Client.WMQ.Test
         }
 
         [Test]
-        public void Job4BrowsesWithoutRemoving()
+        public void BrowsesWithoutRemoving()
         {
             IConnection connection = Connect();
             try
             {
                 ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
-                IDestination queue = session.CreateQueue("Q.JOB4");
+                IDestination queue = session.CreateQueue("Q.BROWSE");
                 IMessageProducer producer = session.CreateProducer(queue);
                 producer.Send(session.CreateTextMessage("one"));
                 producer.Send(session.CreateTextMessage("two"));
@@ -173,14 +173,14 @@ namespace IBM.XMS.Client.WMQ.Test
         }
 
         [Test]
-        public void Job5CommitsRollsBackAndRecovers()
+        public void CommitsRollsBackAndRecovers()
         {
             IConnection connection = Connect();
             try
             {
                 connection.Start();
                 ISession transacted = connection.CreateSession(true, AcknowledgeMode.SessionTransacted);
-                IDestination queue = transacted.CreateQueue("Q.JOB5");
+                IDestination queue = transacted.CreateQueue("Q.TRANSACTED");
                 IMessageProducer producer = transacted.CreateProducer(queue);
                 producer.Send(transacted.CreateTextMessage("kept"));
                 producer.Send(transacted.CreateTextMessage("dropped"));
@@ -212,14 +212,14 @@ namespace IBM.XMS.Client.WMQ.Test
         }
 
         [Test]
-        public void Job6RequestReplyThroughATemporaryQueue()
+        public void RequestReplyThroughATemporaryQueue()
         {
             IConnection connection = Connect();
             try
             {
                 connection.Start();
                 ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
-                IDestination requests = session.CreateQueue("Q.JOB6");
+                IDestination requests = session.CreateQueue("Q.REQUESTS");
                 IDestination replies = session.CreateTemporaryQueue();
                 ITextMessage request = session.CreateTextMessage("ping");
                 request.JMSReplyTo = replies;
@@ -237,17 +237,17 @@ namespace IBM.XMS.Client.WMQ.Test
         }
 
         [Test]
-        public void Job7PublishesToNonDurableAndDurableSubscribers()
+        public void PublishesToNonDurableAndDurableSubscribers()
         {
             IConnection connection = Connect();
             try
             {
-                connection.ClientID = "job7";
+                connection.ClientID = "pricesClient";
                 connection.Start();
                 ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
-                IDestination topic = session.CreateTopic("prices/job7");
+                IDestination topic = session.CreateTopic("prices/all");
                 IMessageConsumer plain = session.CreateConsumer(topic);
-                IMessageConsumer durable = session.CreateDurableSubscriber(topic, "sub7");
+                IMessageConsumer durable = session.CreateDurableSubscriber(topic, "pricesSub");
                 IMessageProducer publisher = session.CreateProducer(topic);
                 publisher.Send(session.CreateTextMessage("first"));
                 Assert.AreEqual("first", ((ITextMessage)plain.Receive(5000)).Text);
@@ -255,10 +255,10 @@ namespace IBM.XMS.Client.WMQ.Test
 
                 durable.Close();
                 publisher.Send(session.CreateTextMessage("while away"));
-                durable = session.CreateDurableSubscriber(topic, "sub7");
+                durable = session.CreateDurableSubscriber(topic, "pricesSub");
                 Assert.AreEqual("while away", ((ITextMessage)durable.Receive(5000)).Text);
                 durable.Close();
-                session.Unsubscribe("sub7");
+                session.Unsubscribe("pricesSub");
             }
             finally
             {
@@ -266,7 +266,7 @@ namespace IBM.XMS.Client.WMQ.Test
             }
         }
             [Test]
-        public void Job2InBindingsMode()
+        public void SendsAndReceivesInBindingsMode()
         {
             XMSFactoryFactory ff = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ);
             IConnectionFactory cf = ff.CreateConnectionFactory();
@@ -277,7 +277,7 @@ namespace IBM.XMS.Client.WMQ.Test
             {
                 connection.Start();
                 ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
-                IDestination queue = session.CreateQueue("Q.JOB2");
+                IDestination queue = session.CreateQueue("Q.SEND.RECEIVE");
                 session.CreateProducer(queue).Send(session.CreateTextMessage("bound"));
                 Assert.AreEqual("bound", ((ITextMessage)session.CreateConsumer(queue).Receive(5000)).Text);
             }
@@ -288,12 +288,12 @@ namespace IBM.XMS.Client.WMQ.Test
         }
 
         [Test]
-        public void Job3ExceptionListenerHearsOfALostQueueManager()
+        public void ExceptionListenerHearsOfALostQueueManager()
         {
-            string qmDir = Path.Combine(dataDir, "QM3");
+            string qmDir = Path.Combine(dataDir, "QMLOST");
             Directory.CreateDirectory(qmDir);
             File.WriteAllText(Path.Combine(qmDir, "definitions"), "qmgr\nlocal Q.LOST\n");
-            IConnection connection = Connect("QM3");
+            IConnection connection = Connect("QMLOST");
             try
             {
                 ManualResetEvent heard = new ManualResetEvent(false);
@@ -369,7 +369,7 @@ namespace IBM.XMS.Client.WMQ.Test
             }
         }
             [Test]
-        public void Job5MovesAMessageBackedOutTooOftenToTheBackoutQueue()
+        public void MovesAMessageBackedOutTooOftenToTheBackoutQueue()
         {
             IConnection connection = Connect();
             try
