@@ -8,7 +8,7 @@ using IBM.XMS;
 namespace IBM.XMS.WMQ.Test
 {
   /// <summary>
-  /// Job 8: a connection factory with provider version 6 connects through the older provider and
+  /// A connection factory with provider version 6 connects through the older provider and
   /// sends and receives text and bytes messages on a queue of the queue-manager stand-in, whose
   /// state lives under the folder named by XMS_QM_DATA.
   /// </summary>

@@ -6,8 +6,8 @@ using IBM.XMS;
 namespace IBM.XMS.WMQ.Test
 {
   /// <summary>
-  /// Job 15 (queued broker): with provider version 6 the older provider publishes and subscribes
-  /// through the broker of the queue-manager stand-in, over the broker and JMS system queues.
+  /// With provider version 6 the older provider publishes and subscribes through the queued broker
+  /// of the queue-manager stand-in, over the broker and JMS system queues.
   /// </summary>
   [TestFixture]
   public class V6PublishSubscribeTest
