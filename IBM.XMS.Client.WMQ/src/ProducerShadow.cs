@@ -331,7 +331,7 @@ abstract internal class ProducerShadow
 
         // "*" or no value means use the queue manager the session resolved; an empty result leaves
         // ObjectQMgrName unset.
-        string queueManagerName = (string)destination.GetStringProperty("XMSC_WMQ_QUEUE_MANAGER");
+        string queueManagerName = destination.GetStringProperty("XMSC_WMQ_QUEUE_MANAGER");
         if (queueManagerName == null || queueManagerName == "*")
         {
             queueManagerName = session.GetStringProperty("XMSC_WMQ_RESOLVED_QUEUE_MANAGER");

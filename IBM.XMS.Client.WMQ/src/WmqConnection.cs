@@ -195,7 +195,7 @@ namespace IBM.XMS.Client.WMQ
 
         helper = new WmqConsumerOwnerShadow(this, queueManagerName);
 
-        string setting = (string)WmqConnectionFactory.propertyStore.GetStringProperty(persistenceFromMDProperty);
+        string setting = WmqConnectionFactory.propertyStore.GetStringProperty(persistenceFromMDProperty);
         // The persistence-from-MD option is on only for the exact ON value. Null or any other
         // value turns it off.
         if (setting != null && setting.Equals(XMSC.WMQ_XMS_OPTION_PERSISTENCEFROMMD_ON))
@@ -615,7 +615,7 @@ namespace IBM.XMS.Client.WMQ
         if (metaData == null)
         {
           string productIdentifier =
-            (string)GetStringProperty(WmqConstants.XMSC_WMQ_PROVIDER_VERSION);
+            GetStringProperty(WmqConstants.XMSC_WMQ_PROVIDER_VERSION);
 
           metaData = new WmqMetaData(productIdentifier);
         }
@@ -1041,7 +1041,7 @@ namespace IBM.XMS.Client.WMQ
         if (null == certStores)
         {
           string certStoresString =
-              (string)GetStringProperty(
+              GetStringProperty(
                   WmqConstants.XMSC_WMQ_SSL_CERT_STORES_STR);
           if (null != certStoresString && !certStoresString.Trim().Equals(""))
           {

@@ -82,7 +82,7 @@ namespace IBM.XMS.Client.WMQ
 								}, null, null);
 								if (tc.DebugEnabled)
 								{
-									Tr.Exception(tc, (Exception)(e));
+									Tr.Exception(tc, e);
 								}
 								ValidatorTraceExit("Validate(Object,Object)", false, 4);
 								throw e;
@@ -108,7 +108,7 @@ namespace IBM.XMS.Client.WMQ
 								XMSException e = (XMSException)NLSHelper.CreateException("MQXMS_EXCEPTION_BAD_VALUE", substitution);
 								if (tc.DebugEnabled)
 								{
-									Tr.Exception(tc, (Exception)(e));
+									Tr.Exception(tc, e);
 								}
 								ValidatorTraceExit("Validate(Object,Object)", false, 7);
 								throw e;
@@ -165,7 +165,7 @@ namespace IBM.XMS.Client.WMQ
 							}, null, null);
 							if (tc.DebugEnabled)
 							{
-								Tr.Exception(tc, (Exception)(e));
+								Tr.Exception(tc, e);
 							}
 							throw (e);
 						}
@@ -176,7 +176,7 @@ namespace IBM.XMS.Client.WMQ
 					{
 						if (tc.DebugEnabled)
 						{
-							Tr.Exception(tc, (Exception)(e));
+							Tr.Exception(tc, e);
 						}
 						ValidatorTraceExit("Validate(Object,Object)", false, 3);
 						throw (e);

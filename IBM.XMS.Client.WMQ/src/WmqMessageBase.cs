@@ -494,7 +494,7 @@ namespace IBM.XMS.Client.WMQ
           Tr.Entry(tc, "JMSIBMArmCorrelator.get()");
         }
 
-        String returnValue = (String)GetStringProperty("JMS_IBM_ArmCorrelator");
+        String returnValue = GetStringProperty("JMS_IBM_ArmCorrelator");
 
         if (returnValue == null)
         {
@@ -560,7 +560,7 @@ namespace IBM.XMS.Client.WMQ
           Tr.Entry(tc, "JMSIBMWrmCorrelator.get()");
         }
 
-        String returnValue = (String)GetStringProperty("JMS_IBM_RMCorrelator");
+        String returnValue = GetStringProperty("JMS_IBM_RMCorrelator");
 
         if (returnValue == null)
         {
@@ -2961,7 +2961,7 @@ namespace IBM.XMS.Client.WMQ
 
       if (PropertyExists("JMS_IBM_ConnectionID"))
       {
-        String uci = (String)GetStringProperty("JMS_IBM_ConnectionID");
+        String uci = GetStringProperty("JMS_IBM_ConnectionID");
 
         if (uci != null)
         {
@@ -2999,7 +2999,7 @@ namespace IBM.XMS.Client.WMQ
       // Retrieve JMSXGroupSeq
       if (PropertyExists("JMSXGroupSeq"))
       {
-        int seq = (int)GetIntProperty("JMSXGroupSeq");
+        int seq = GetIntProperty("JMSXGroupSeq");
         // An empty type means no dt attribute, so the reader parses Seq as a string and
         // ParseJmsFolder converts it with Convert.ToInt32.
         FormatElement(PROP_GROUPSEQ_NAME, "", seq.ToString(), buf);

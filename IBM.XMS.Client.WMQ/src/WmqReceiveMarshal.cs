@@ -448,7 +448,7 @@ namespace IBM.XMS.Client.WMQ
         {
             if (tc.EntryEnabled) Tr.Entry(tc, "CreateProviderMessage()");
 
-            int messageBodyStyle = (int)destination.GetIntProperty("messageBody");
+            int messageBodyStyle = destination.GetIntProperty("messageBody");
 
             // Parse the headers and create a message of the appropriate type, adding
             // properties from the relevant folders. Returns the offset after the headers.
