@@ -749,19 +749,19 @@ namespace IBM.XMS.Client.WMQ
 				return null;
 			}
 
-			String text1 = text.Trim();
+			String trimmed = text.Trim();
 
-			if (text1.Length == 0) {
+			if (trimmed.Length == 0) {
 				if (tc.EntryEnabled)
 					Tr.Exit(tc, "Trim(String)");
 				return null;
 			}
 
-			for (int i = 0; i < text1.Length; i++)
-				if (text1.ToCharArray()[i] != '*') {
+			for (int i = 0; i < trimmed.Length; i++)
+				if (trimmed.ToCharArray()[i] != '*') {
 					if (tc.EntryEnabled)
 						Tr.Exit(tc, "Trim(String)");
-					return text1;
+					return trimmed;
 				}
 			if (tc.EntryEnabled)
 				Tr.Exit(tc, "Trim(String)");

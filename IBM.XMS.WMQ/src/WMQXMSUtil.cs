@@ -197,9 +197,7 @@ namespace IBM.XMS.WMQ
                 // of up to 48. Example: padding "" to 100 appends 48, then 48, then 4.
                 for(int j = len - i; j > 0; j = len - str.Length)
                 {
-                    string s = str;
-                    string s1 = WMQXMSUtil.BLANK48;
-                    str = s + s1.Substring(0, (j < 48 ? j : 48));
+                    str = str + WMQXMSUtil.BLANK48.Substring(0, (j < 48 ? j : 48));
                 }
 
             }
