@@ -197,10 +197,10 @@ namespace IBM.XMS.Client.WMQ
 				}
 				if (value is int)
 				{
-					int num = (int)value;
+					int duration = (int)value;
 					// Keyword and numeric input meet here after conversion, so "SHORT" and 1 take
 					// the same path.
-					switch (num)
+					switch (duration)
 					{
 					case 0:
 					case 1:
@@ -220,7 +220,7 @@ namespace IBM.XMS.Client.WMQ
 						XMSException ex2 = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new object[]
 						{
 							"XMSC_WMQ_PROCESS_DURATION",
-							num
+							duration
 						});
 						if (WmqConnectionFactory.tc.DebugEnabled)
 						{
@@ -282,15 +282,15 @@ namespace IBM.XMS.Client.WMQ
 				}
 				if (value is int)
 				{
-					int num = (int)value;
-					// The -1 test is redundant with num < 0 for the range it guards; the effect is
+					int interval = (int)value;
+					// The -1 test is redundant with interval < 0 for the range it guards; the effect is
 					// that every negative number, -1 included, throws.
-					if (num != -1 && num < 0)
+					if (interval != -1 && interval < 0)
 					{
 						XMSException ex2 = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new object[]
 						{
 							"XMSC_WMQ_PUB_ACK_INTERVAL",
-							num
+							interval
 						});
 						if (tc.DebugEnabled)
 						{
@@ -394,14 +394,14 @@ namespace IBM.XMS.Client.WMQ
 				}
 				if (value is int)
 				{
-					int num = (int)value;
+					int interval = (int)value;
 					// Zero is allowed; negative intervals throw with the property name and value.
-					if (num < 0)
+					if (interval < 0)
 					{
 						XMSException ex2 = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new object[]
 						{
 							"XMSC_WMQ_RESCAN_INTERVAL",
-							num
+							interval
 						});
 						if (tc.DebugEnabled)
 						{
@@ -485,14 +485,14 @@ namespace IBM.XMS.Client.WMQ
 				}
 				if (value is int)
 				{
-					int num = (int)value;
+					int count = (int)value;
 					// A count of zero passes; negative counts throw rather than returning false.
-					if (num < 0)
+					if (count < 0)
 					{
 						XMSException ex2 = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new object[]
 						{
 							"XMSC_WMQ_SEND_CHECK_COUNT",
-							num
+							count
 						});
 						if (tc.DebugEnabled)
 						{

@@ -70,9 +70,9 @@ namespace IBM.XMS.Client.WMQ
                 if (o != null)
                 {
                     // The validator gets the whole property context, not just this value.
-                    bool b = ((WmqStandardValidators.WmqPropertyValidator)o).Validate(value, xmsPropertyContext);
+                    bool valid = ((WmqStandardValidators.WmqPropertyValidator)o).Validate(value, xmsPropertyContext);
                     if (tc.EntryEnabled) Tr.Exit(tc, "ValidateProperty(String,Object)");
-                    return b;
+                    return valid;
                 }
                 else
                 {
@@ -93,7 +93,7 @@ namespace IBM.XMS.Client.WMQ
         public override string CrossPropertyValidate()
         {
             if (tc.EntryEnabled) Tr.Entry(tc, "CrossPropertyValidate()");
-            bool flag = true;
+            bool allValid = true;
             String propErrorList = "";
             if (propertyValidators.Count > 0)
             {
@@ -102,21 +102,21 @@ namespace IBM.XMS.Client.WMQ
                     Object validatorObject = propertyValidators[o];
                     if (validatorObject != null)
                     {
-                        bool b = true;
+                        bool valid = true;
                         try
                         {
-                            b = ((WmqStandardValidators.WmqPropertyValidator)validatorObject).CrossPropertyValidate(xmsPropertyContext);
+                            valid = ((WmqStandardValidators.WmqPropertyValidator)validatorObject).CrossPropertyValidate(xmsPropertyContext);
                         }
                         catch (XMSException e)
                         {
                             // Catch/drop XMSExceptions; the property is then not reported as failing.
                             if (tc.DebugEnabled) Tr.Exception(tc, e);
                         }
-                        // b starts true, so a validator that threw an XMSException leaves b true
+                        // valid starts true, so a validator that threw an XMSException leaves valid true
                         // and does not mark the whole check as failed.
-                        if (!b)
+                        if (!valid)
                         {
-                            flag = false;
+                            allValid = false;
                             propErrorList += o.ToString() + ", ";
                         }
                     }
@@ -124,7 +124,7 @@ namespace IBM.XMS.Client.WMQ
             }
             // Null means every validator passed or none is registered. Otherwise the result is a
             // comma-separated list of the failing property keys.
-            if (flag)
+            if (allValid)
             {
                 if (tc.EntryEnabled) Tr.Exit(tc, "CrossPropertyValidate()");
                 return null;
@@ -149,7 +149,7 @@ namespace IBM.XMS.Client.WMQ
         private bool CheckConnectionV7Capable(WmqConnection connection, String requestedProviderVersion, bool throwException)
         {
             if (tc.EntryEnabled) Tr.Entry(tc, "CheckConnectionV7Capable(WmqConnection,String,bool)");
-            bool b = false;
+            bool capable = false;
             int CmdLevel = 0;
             int sharingConversations = 0;
             try
@@ -189,7 +189,7 @@ namespace IBM.XMS.Client.WMQ
                         throw XMSErrUtils.NewException(typeof(XMSException), "XMSFMQ0003", new Object[] { requestedProviderVersion, CmdLevel });
                     }
                     else
-                        b = false;
+                        capable = false;
                 }
                 else if ((sharingConversations != -1) && (sharingConversations == 0))
                 {
@@ -199,12 +199,12 @@ namespace IBM.XMS.Client.WMQ
                         throw XMSErrUtils.NewException(typeof(XMSException), "XMSFMQ0004", new Object[] { requestedProviderVersion, sharingConversations });
                     }
                     else
-                        b = false;
+                        capable = false;
                 }
                 else
                 {
                     if (tc.DebugEnabled) Tr.Debug(tc, "CheckConnectionPV7Capable(WmqConnection) v7 capable QM and/or connection");
-                    b = true;
+                    capable = true;
                 }                   
                 
             }
@@ -212,7 +212,7 @@ namespace IBM.XMS.Client.WMQ
             {
                 if (tc.EntryEnabled) Tr.Exit(tc, "CheckConnectionV7Capable(WmqConnection,String,bool)");
             }
-            return b;
+            return capable;
         }
 
 
