@@ -39,11 +39,9 @@ namespace IBM.XMS.Core
     // The same values under the names the callers use.
     Unknown = Unspecified,
     SIB = WPM, sib = WPM, Sib = WPM, Wpm = WPM, CT_WPM = WPM, CONNECTION_TYPE_SI = WPM,
-    Core = WPM, Comms = WPM, Client = WPM, CLIENT = WPM, CompHandshakeClient = WPM,
-    Connection = WPM,
     wmqi = WMQI, CT_WMQI = WMQI, Rtt = WMQI, RTT = WMQI, RealTimeTransport = WMQI,
-    WmqiRtt = WMQI, MQ = WMQI, RA = WMQI, TransportType_Direct = WMQI,
-    Mq = WMQ, WebsphereMQ = WMQ, WmqRrc = WMQ,
+    WmqiRtt = WMQI, TransportType_Direct = WMQI,
+    Mq = WMQ, WmqRrc = WMQ,
 
     /// <summary>
     /// A local (bindings) connection, which no connection of this client is.

@@ -59,9 +59,9 @@ namespace IBM.XMS.Impl
 	        // Likewise, XMSC_VERSION maps to Version, which reads XMSC_JMS_VERSION.
 	        propAccessors.AddMapping(this, "XMSC_VERSION", "Version", typeof(String)); ;
 
-	        // Only a full Connection advertises JMSX properties; every other type keeps the empty
+	        // Only a WPM connection advertises JMSX properties; every other type keeps the empty
 	        // array.
-	        if (connType_ == ConnectionType.Connection)
+	        if (connType_ == ConnectionType.WPM)
 	        {
 	            supportedJMSXProps_ = new String[] {
 	            "JMSXUserID",

@@ -146,7 +146,7 @@ namespace IBM.XMS.Impl
 			{
 				propAccessors.AddMapping(this, "busName", "BusName", typeof(String));
 			}
-			else if (connType_ == ConnectionType.RA)
+			else if (connType_ == ConnectionType.WMQI)
 			{
 	            propAccessors.AddMapping(this, "multicast", "Multicast", typeof(int));
 			}

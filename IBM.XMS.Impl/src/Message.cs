@@ -83,13 +83,13 @@ namespace IBM.XMS.Impl {
                             wpmEncodingUtils_ = ((XMSFactoryFactoryImpl)XMSFactoryFactoryImpl.GetInstance( ConnectionType.WPM )).DestEncodingUtils;
                         }
                         break;
-                    case ConnectionType.MQ   :
+                    case ConnectionType.WMQI   :
                         if( wmqiJmsMsgFactory_ == null ) {
                             if( tc.DebugEnabled ) Tr.Debug( tc, "ObtainMFPFactory: Retrieving reference to WMQI MFP factory." );
-                            wmqiJmsMsgFactory_ = JsJmsMessageFactory.GetInstance( ConnectionType.MQ );
+                            wmqiJmsMsgFactory_ = JsJmsMessageFactory.GetInstance( ConnectionType.WMQI );
                         }
                         if( wmqiEncodingUtils_ == null ) {
-                            wmqiEncodingUtils_ = ((XMSFactoryFactoryImpl)XMSFactoryFactoryImpl.GetInstance( ConnectionType.MQ )).DestEncodingUtils;
+                            wmqiEncodingUtils_ = ((XMSFactoryFactoryImpl)XMSFactoryFactoryImpl.GetInstance( ConnectionType.WMQI )).DestEncodingUtils;
                         }
                         break;
                 }
@@ -122,7 +122,7 @@ namespace IBM.XMS.Impl {
             // Connection types other than WPM and MQ get null, and InstantiateMessage would then
             // fail on the null factory.
             if( connType == ConnectionType.WPM ) return wpmJmsMsgFactory_;
-            else if( connType == ConnectionType.MQ ) return wmqiJmsMsgFactory_;
+            else if( connType == ConnectionType.WMQI ) return wmqiJmsMsgFactory_;
             else return null;
         } // end GetJmsMessageFactory()
 
@@ -182,7 +182,7 @@ namespace IBM.XMS.Impl {
             } else {
                 // Without a session the connection type is inferred from the wrapped message's
                 // namespace: SIB types mean WPM, anything else MQ.
-                connectionType_ = newMsg.GetType().FullName.StartsWith( "IBM.XMS.Formats.MFP.SIB" ) ? ConnectionType.WPM : ConnectionType.MQ;
+                connectionType_ = newMsg.GetType().FullName.StartsWith( "IBM.XMS.Formats.MFP.SIB" ) ? ConnectionType.WPM : ConnectionType.WMQI;
             }
 
             ObtainMFPFactory( connectionType_ );
@@ -1287,7 +1287,7 @@ namespace IBM.XMS.Impl {
                 // REPLICATED is refused on MQ connections here; on other connection types it is
                 // refused by the switch default below, so only PERSISTENT and NON_PERSISTENT are
                 // ever stored.
-                if( connectionType_ == ConnectionType.MQ && value == DeliveryMode.REPLICATED ) {
+                if( connectionType_ == ConnectionType.WMQI && value == DeliveryMode.REPLICATED ) {
                     throw XMSErrUtil.NewException( 
                         typeof( XMSException ),
                         "INVALID_VALUE_CWSIA0116",

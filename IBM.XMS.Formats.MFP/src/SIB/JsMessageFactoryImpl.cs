@@ -38,7 +38,7 @@ namespace IBM.XMS.Formats.MFP.SIB
                         // If GetInstance throws, the failure is only recorded and the field stays
                         // null, so the next access retries and a JMS message would then hit a null
                         // factory.
-                        jmsFactory_ = (JsJmsMessageFactoryImpl)JsJmsMessageFactory.GetInstance(ConnectionType.CLIENT);
+                        jmsFactory_ = (JsJmsMessageFactoryImpl)JsJmsMessageFactory.GetInstance(ConnectionType.WPM);
                     }
                     catch (Exception e)
                     {

@@ -59,7 +59,7 @@ namespace IBM.XMS.Formats.MFP.SIB
     private static JsJmsMessageFactoryImpl JmsFactory {
       get {
         try {
-          return (JsJmsMessageFactoryImpl)JsJmsMessageFactory.GetInstance(ConnectionType.Client);
+          return (JsJmsMessageFactoryImpl)JsJmsMessageFactory.GetInstance(ConnectionType.WPM);
         } catch (Exception e) {
           FFDCFilter.ProcessException(e,
                                       "IBM.XMS.Formats.MFP.WPM.JsMessageImpl.JmsFactory",

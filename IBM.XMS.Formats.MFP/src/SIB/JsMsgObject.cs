@@ -480,7 +480,7 @@ namespace IBM.XMS.Formats.MFP.SIB
                     // now we have a connection of at least V1, we can send schemas.
                     if (conn != null) {
                         AbstractSchemaManager sm = AbstractSchemaManager.GetSchemaManager(
-                            ConnectionType.Comms);
+                            ConnectionType.WPM);
                         // Schemas are sent before the bytes are produced, so a peer decoding with
                         // InitializePart can find them.
                         sm.SendSchemas(conn,

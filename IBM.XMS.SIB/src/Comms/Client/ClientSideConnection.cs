@@ -113,7 +113,7 @@ namespace IBM.XMS.SIB.Comms.Client
 
 					try
 					{
-						ICompHandshake co = (ICompHandshake)CompHandshakeFactory.GetInstance(ConnectionType.Core); 
+						ICompHandshake co = (ICompHandshake)CompHandshakeFactory.GetInstance(ConnectionType.WPM); 
 						co.CompStartHandshake(this, clientMajorVersion);
 					}
 					catch (Exception e)
@@ -389,7 +389,7 @@ namespace IBM.XMS.SIB.Comms.Client
 		{
 			try
 			{
-				ICompHandshake co = (ICompHandshake)CompHandshakeFactory.GetInstance(ConnectionType.Core);
+				ICompHandshake co = (ICompHandshake)CompHandshakeFactory.GetInstance(ConnectionType.WPM);
 				// Close errors are swallowed so this notification never throws back into the
 				// caller.
 				co.CompClose(this);

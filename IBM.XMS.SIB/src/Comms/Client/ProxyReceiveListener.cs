@@ -815,7 +815,7 @@ namespace IBM.XMS.SIB.Comms.Client
 
         ICompHandshake compHandshake =
               (ICompHandshake) CompHandshakeFactory.GetInstance(
-                               ConnectionType.CompHandshakeClient );
+                               ConnectionType.WPM );
         // Ask the client side comp handshake instance to process the
         // schema for the negotiated version.
         compHandshake.CompData( connection, majorVersion, schema );
