@@ -14,8 +14,6 @@ namespace IBM.XMS.Formats.MFP
     // non persistent one.
     NON_PERSISTENT = NonPersistent,
     PERSISTENT = Persistent,
-    DEFAULT_NON_PERSISTENT = Unknown,
-    RECOVERABLE = NonPersistent,
-    RELIABLE = Persistent
+    DEFAULT_NON_PERSISTENT = Unknown
   }
 }

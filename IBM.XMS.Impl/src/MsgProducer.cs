@@ -147,15 +147,15 @@ namespace IBM.XMS.Impl
 				session_ = session;
 				sessionSyncLock_ = session_.SessionSyncLock;
                 
-				PersistenceType pt = PersistenceType.RELIABLE;
-				// RTT connections start with a NON_PERSISTENT default and RECOVERABLE persistence,
+				PersistenceType pt = PersistenceType.PERSISTENT;
+				// RTT connections start with a NON_PERSISTENT default and persistence type,
 				// so that a default send passes ValidateDeliveryMode, which rejects PERSISTENT on
 				// RTT.
 				if (((Connection)session.Connection).ConnType == IBM.XMS.Core.ConnectionType.RTT)
 
 				{
 					defDeliveryMode_ = DeliveryMode.NON_PERSISTENT;
-					pt = PersistenceType.RECOVERABLE;
+					pt = PersistenceType.NON_PERSISTENT;
 				}
 
 				try
@@ -675,7 +675,7 @@ namespace IBM.XMS.Impl
 					Destination destRef = destination as Destination;
 
 					PersistenceType exformat = deliveryMode == DeliveryMode.PERSISTENT
-						? PersistenceType.RELIABLE : PersistenceType.RECOVERABLE;
+						? PersistenceType.PERSISTENT : PersistenceType.NON_PERSISTENT;
 					// Fresh properties are built for each unidentified send so that this
 					// destination's settings and these per-send values never leak into the
 					// producer's shared properties.
@@ -1135,7 +1135,7 @@ namespace IBM.XMS.Impl
 				int priority = props.EffectivePriority;
 				long timeToLive = props.EffectiveTTL;
 				// Ensure that the actual delivery mode is valid and not null
-				DeliveryMode tempDM = reliability == PersistenceType.RELIABLE
+				DeliveryMode tempDM = reliability == PersistenceType.PERSISTENT
 					? DeliveryMode.PERSISTENT : DeliveryMode.NON_PERSISTENT;
 				ValidateDeliveryMode(tempDM);
 				ValidateTimeToLive(timeToLive);
