@@ -421,16 +421,16 @@ namespace IBM.XMS.Impl
                     {
                         // Type 2 builds the host, port and ping settings. Protocol 1 selects
                         // BasicMessaging, and every other value keeps InboundBasicMessaging.
-                        TransportChain weit = TransportChain.InboundBasicMessaging;
+                        TransportChain chain = TransportChain.InboundBasicMessaging;
                         int ptl = me.GetIntProperty("XMSC_RTT_CONNECTION_PROTOCOL");
                         if (ptl == 1)
                         {
-                            weit = TransportChain.BasicMessaging;
+                            chain = TransportChain.BasicMessaging;
                         }
 
                         cf.HostName = me.GetStringProperty("XMSC_RTT_HOST_NAME");
                         cf.Port = me.GetIntProperty("XMSC_RTT_PORT");
-                        cf.Transport = weit;
+                        cf.Transport = chain;
 
                         cf.SubscriptionProtocol =
                             SubscriptionProtocol.TCP;
@@ -476,20 +476,20 @@ namespace IBM.XMS.Impl
         {
             if (tc.EntryEnabled) Tr.Entry(tc, "TransportChainToXMSConnectionProtocol");
             int ptl = 0;
-            TransportChain weit = (TransportChain)Transport;
-            if (weit == TransportChain.BasicMessaging)
+            TransportChain chain = (TransportChain)Transport;
+            if (chain == TransportChain.BasicMessaging)
             {
                 ptl = 1;
             }
-            else if (weit == TransportChain.SSLBasicMessaging)
+            else if (chain == TransportChain.SSLBasicMessaging)
             {
                 ptl = 2;
             }
-            else if (weit == TransportChain.OutboundBasicMessaging)
+            else if (chain == TransportChain.OutboundBasicMessaging)
             {
                 ptl = 3;
             }
-            else if (weit == TransportChain.SSLOutboundBasicMessaging)
+            else if (chain == TransportChain.SSLOutboundBasicMessaging)
             {
                 ptl = 4;
             }
