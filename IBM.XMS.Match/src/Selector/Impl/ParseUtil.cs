@@ -122,20 +122,20 @@ namespace IBM.XMS.Match.Selector.Impl
 		internal static ISelector ConvertSet(ISelector expr, IList list)
 		{
 			// Each operand gets its own clone of expr, so the tests never share an expr node.
-			// Tests are chained left-deep under op 47 in list order, so operands a, b, c give
-			// 47(47(ta, tb), tc). An empty list returns null.
+			// Tests are chained left-deep under OR in list order, so operands a, b, c give
+			// OR(OR(ta, tb), tc). An empty list returns null.
 			ISelector accum = null;
 			for (int i = 0; i < list.Count; i++)
 			{
 				ISelector operand = ( ISelector ) list[i];
-				ISelector test = new OperatorImpl(45, ( ISelector ) expr.Clone(), operand);
+				ISelector test = new OperatorImpl(SelectorConstants.EQ, ( ISelector ) expr.Clone(), operand);
                 if (null == accum)
                 {
                     accum = test;
                 }
                 else
                 {
-                    accum = new OperatorImpl(47, accum, test);
+                    accum = new OperatorImpl(SelectorConstants.OR, accum, test);
                 }
 			}
 			return accum;
@@ -145,7 +145,7 @@ namespace IBM.XMS.Match.Selector.Impl
 		internal static ISelector ConvertRange(ISelector expr, ISelector bound1, ISelector bound2)
 		{
 			// expr is cloned once per bound so the two comparisons do not share a node.
-			ISelector test = new OperatorImpl(46, new OperatorImpl(43, ( ISelector ) expr.Clone(), bound1), new OperatorImpl(44, ( ISelector ) expr.Clone(), bound2));
+			ISelector test = new OperatorImpl(SelectorConstants.AND, new OperatorImpl(SelectorConstants.GE, ( ISelector ) expr.Clone(), bound1), new OperatorImpl(SelectorConstants.LE, ( ISelector ) expr.Clone(), bound2));
 			return test;
 		}
 
