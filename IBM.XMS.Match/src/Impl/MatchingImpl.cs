@@ -92,15 +92,15 @@ namespace IBM.XMS.Match.Impl
       }
       else if (pat == Pattern.matchMany)
       {
-        return CreateOperator(1, (ISelector) CreateOperator(3, ar));
+        return CreateOperator(SelectorConstants.NOT, (ISelector) CreateOperator(SelectorConstants.ISNULL, ar));
       }
       else if (pat is String)
       {
-        return CreateOperator(45, ar, (ISelector) CreateLiteral(pat));
+        return CreateOperator(SelectorConstants.EQ, ar, (ISelector) CreateLiteral(pat));
       }
       else
       {
-        return new LikeOperatorImpl(4, ar, (Pattern) pat, pattern, escaped, escape);
+        return new LikeOperatorImpl(SelectorConstants.LIKE, ar, (Pattern) pat, pattern, escaped, escape);
       }
     }
     override
@@ -117,17 +117,17 @@ namespace IBM.XMS.Match.Impl
       Object pat = TopicPattern.ParsePattern(pattern);
       if (pat == Pattern.matchMany)
       {
-        return CreateOperator(1, (ISelector) CreateOperator(3, ar));
+        return CreateOperator(SelectorConstants.NOT, (ISelector) CreateOperator(SelectorConstants.ISNULL, ar));
       }
       else if (pat is String)
       {
-        return CreateOperator(45, ar, (ISelector) CreateLiteral(pat));
+        return CreateOperator(SelectorConstants.EQ, ar, (ISelector) CreateLiteral(pat));
       }
       else
       {
         // Topic patterns take no escape character, so escaped is false and the escape is the zero
         // char.
-        return new LikeOperatorImpl(5, ar, (Pattern) pat, pattern, false, (char)0);
+        return new LikeOperatorImpl(SelectorConstants.TOPIC_LIKE, ar, (Pattern) pat, pattern, false, (char)0);
       }
       
     }
