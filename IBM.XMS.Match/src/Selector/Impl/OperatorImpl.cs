@@ -93,7 +93,7 @@ namespace IBM.XMS.Match.Selector.Impl
 
                 // string op
                 case LIKE: this.type = operands[0].MayBeString ? BOOLEAN : INCOMPATIBLE; break;
-                case 5: this.type = operands[0].Type == 3 ? BOOLEAN : INCOMPATIBLE; break;
+                case TOPIC_LIKE: this.type = operands[0].Type == TOPIC ? BOOLEAN : INCOMPATIBLE; break;
 
                 case NE:
                 case EQ:
@@ -102,8 +102,8 @@ namespace IBM.XMS.Match.Selector.Impl
                     // adjust
                     if (left >= INT && left <= DOUBLE) left = NATIVE_INT;
                     if (right >= INT && right <= DOUBLE) right = NATIVE_INT;
-                    if (left == 3) left = STRING;
-                    if (right == 3) right = STRING;
+                    if (left == TOPIC) left = STRING;
+                    if (right == TOPIC) right = STRING;
                     if (left == UNKNOWN)
                     {
                         left = right;
