@@ -144,7 +144,7 @@ namespace IBM.XMS.Match.Impl
 			switch (id.Type)
 			{
 				
-				case -6: 
+				case IIdentifier_Fields.BOOLEAN: 
 					if (tc.DebugEnabled)
 					{
 						Tr.Debug(tc, "CreateMatcher", new object[]{"New BooleanMatcher for id " + id.Name});
@@ -153,8 +153,8 @@ namespace IBM.XMS.Match.Impl
 					break;
 					
 				
-				case -7: 
-				case 0: 
+				case IIdentifier_Fields.OBJECT: 
+				case IIdentifier_Fields.UNTYPED: 
 					if (tc.DebugEnabled)
 					{
 						Tr.Debug(tc, "CreateMatcher", new object[]{"New EqualityMatcher for id " + id.Name});
@@ -163,8 +163,8 @@ namespace IBM.XMS.Match.Impl
 					break;
 					
 				
-				case -5: 
-				case 3: 
+				case IIdentifier_Fields.STRING: 
+				case IIdentifier_Fields.TOPIC: 
 					if (tc.DebugEnabled)
 					{
 						Tr.Debug(tc, "CreateMatcher", new object[]{"New StringMatcher for id " + id.Name});

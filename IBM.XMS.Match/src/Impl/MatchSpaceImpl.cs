@@ -121,15 +121,15 @@ namespace IBM.XMS.Match.Impl
       // The root identifier type chooses the matcher used for the top of the main tree.
       switch (rootId.Type)
       {
-        case -7:
-        case 0:
+        case IIdentifier_Fields.OBJECT:
+        case IIdentifier_Fields.UNTYPED:
           matchTree = new EqualityMatcher(rootId);
           break;
-        case -5:
-        case 3:
+        case IIdentifier_Fields.STRING:
+        case IIdentifier_Fields.TOPIC:
           matchTree = new StringMatcher(rootId);
           break;
-        case -6:
+        case IIdentifier_Fields.BOOLEAN:
           matchTree = new BooleanMatcher(rootId);
           break;
         default:

@@ -18,24 +18,24 @@ namespace IBM.XMS.Match.Selector.Impl
 		{
 			String name = null;
 			// The type code selects a prefix, so the same name under different codes gets separate
-			// positions. Codes -7 and 0 share the U prefix.
+			// positions. Codes OBJECT and UNTYPED share the U prefix.
 			switch (id.Type)
 			{
 				
-				case -6:
+				case IIdentifier_Fields.BOOLEAN:
 					name = "B:" + id.Name;
 					break;
 				
-				case -5:
+				case IIdentifier_Fields.STRING:
 					name = "S:" + id.Name;
 					break;
 				
-				case 3:
+				case IIdentifier_Fields.TOPIC:
 					name = "T:" + id.Name;
 					break;
 				
-				case -7:
-				case 0:
+				case IIdentifier_Fields.OBJECT:
+				case IIdentifier_Fields.UNTYPED:
 					name = "U:" + id.Name;
 					break;
 				
