@@ -160,7 +160,7 @@ namespace IBM.XMS.Match.Impl
           // Only a conjunction whose root test is an exact value test goes to a per-value matcher;
           // all others go to the main tree.
           ISimpleTest test = Factory.FindTest(0, conjunction);
-          if (test != null && test.Kind == 2)
+          if (test != null && test.Kind == SimpleTestConstants.EQ)
           {
             CacheEntry entry = GetCacheEntry(test.Value, true);
 
@@ -727,7 +727,7 @@ namespace IBM.XMS.Match.Impl
         ISimpleTest test = Factory.FindTest(0, conjunction);
         // This decides between exact and main tree removal just as AddTarget does, so a target
         // must be removed with the same conjunction it was added with.
-        if (rootId != null && test != null && test.Kind == 2)
+        if (rootId != null && test != null && test.Kind == SimpleTestConstants.EQ)
         {
           CacheEntry entry = (CacheEntry) matchCache[test.Value];
           // Removing a target whose exact-value entry is missing throws rather than being ignored.
