@@ -10,7 +10,7 @@ namespace IBM.XMS.Match.Selector.Impl
 	internal sealed class SimpleTestImpl : SimpleTestConstants, ISimpleTest
 	{
 		/// <summary>
-		/// Ops 42 and 44 set the upper bound and ops 41 and 43 set the lower one. Only 43 and 44
+		/// Ops LT and LE set the upper bound and ops GT and GE set the lower one. Only GE and LE
 		/// mark the bound inclusive. The other bound is left as it was.
 		/// </summary>
 		private void  RecordNumericComparison(int op, System.ValueType testValue)
@@ -19,20 +19,20 @@ namespace IBM.XMS.Match.Selector.Impl
 			kind = 6;
 			switch (op)
 			{
-				case 42:
+				case Operator_Fields.LT:
 					upper = testValue;
 					break;
 			
-				case 41:
+				case Operator_Fields.GT:
 					lower = testValue;
 					break;
 			
-				case 44:
+				case Operator_Fields.LE:
 					upper = testValue;
 					upIncl = true;
 					break;
 			
-				case 43:
+				case Operator_Fields.GE:
 					lower = testValue;
 					lowIncl = true;
 					break;
@@ -69,22 +69,22 @@ namespace IBM.XMS.Match.Selector.Impl
 				op = InvertComparison(op);
 			}
 			// Peels off one operator per pass until the identifier stands alone, rebuilding right
-			// with the mapped operator. For example, op(48(x, 5), 7) becomes op(x, 49(7, 5)).
+			// with the mapped operator. For example, op(ADD(x, 5), 7) becomes op(x, SUB(7, 5)).
 			while (!(left is Identifier))
 			{
 				IOperator operand = (IOperator) left;
-				if (operand.Op == 2)
+				if (operand.Op == Operator_Fields.NEG)
 				{
 					op = InvertComparison(op);
 					left = operand.Operands[0];
-					right = new OperatorImpl(2, right);
+					right = new OperatorImpl(Operator_Fields.NEG, right);
 					continue;
 				}
 				
 				int operandOp2;
 				ISelector arg;
 				// When the constant is first, the mapping below still runs afterwards. For
-				// example, op(49(5, x), 7) becomes inverted-op(x, 48(2(7), 5)).
+				// example, op(SUB(5, x), 7) becomes inverted-op(x, ADD(NEG(7), 5)).
 				if (0 == operand.Operands[0].NumIds)
 				{
 					
@@ -95,18 +95,18 @@ namespace IBM.XMS.Match.Selector.Impl
 					switch (operand.Op)
 					{
 						
-						case 49:
+						case Operator_Fields.SUB:
 							op = InvertComparison(op);
-							right = new OperatorImpl(2, right);
+							right = new OperatorImpl(Operator_Fields.NEG, right);
 							break;
 						
-						case 51:
+						case Operator_Fields.DIV:
 							op = InvertComparison(op);
-							right = new OperatorImpl(51, new LiteralImpl(1), right);
+							right = new OperatorImpl(Operator_Fields.DIV, new LiteralImpl(1), right);
 							break;
 
-                        case 48:
-                        case 50:
+                        case Operator_Fields.ADD:
+                        case Operator_Fields.MULT:
                             break;
                         default:
                             throw new ArgumentException();
@@ -122,20 +122,20 @@ namespace IBM.XMS.Match.Selector.Impl
 				
 				switch (operand.Op)
 				{
-					case 48:
-						operandOp2 = 49;
+					case Operator_Fields.ADD:
+						operandOp2 = Operator_Fields.SUB;
 						break;
 					
-					case 50: 
-						operandOp2 = 51;
+					case Operator_Fields.MULT: 
+						operandOp2 = Operator_Fields.DIV;
 						break;
 					
-					case 49: 
-						operandOp2 = 48;
+					case Operator_Fields.SUB: 
+						operandOp2 = Operator_Fields.ADD;
 						break;
 					
-					case 51: 
-						operandOp2 = 50;
+					case Operator_Fields.DIV: 
+						operandOp2 = Operator_Fields.MULT;
 						break;
 					
 					default: 
@@ -147,7 +147,7 @@ namespace IBM.XMS.Match.Selector.Impl
 		}
 		
 		/// <summary>
-		/// Ops 40 and 45 come back unchanged, 41 and 42 swap, and 43 and 44 swap. Any other op
+		/// Ops NE and EQ come back unchanged, GT and LT swap, and GE and LE swap. Any other op
 		/// throws.
 		/// </summary>
 		private static int InvertComparison(int op)
@@ -155,25 +155,25 @@ namespace IBM.XMS.Match.Selector.Impl
 			switch (op)
 			{
 				
-				case 40:
-				case 45:
+				case Operator_Fields.NE:
+				case Operator_Fields.EQ:
 					return op;
 				
 				
-				case 42:
-					return 41;
+				case Operator_Fields.LT:
+					return Operator_Fields.GT;
 				
 				
-				case 41:
-					return 42;
+				case Operator_Fields.GT:
+					return Operator_Fields.LT;
 				
 				
-				case 44:
-					return 43;
+				case Operator_Fields.LE:
+					return Operator_Fields.GE;
 				
 				
-				case 43:
-					return 44;
+				case Operator_Fields.GE:
+					return Operator_Fields.LE;
 				
 				
 				default: 
@@ -430,27 +430,27 @@ namespace IBM.XMS.Match.Selector.Impl
 					return identifier;
 
                 case 1:
-                    result = new OperatorImpl(1, identifier);
+                    result = new OperatorImpl(Operator_Fields.NOT, identifier);
                     break;
 				
 				
 				case 5: 
-					result = new OperatorImpl(1, new OperatorImpl(3, identifier));
+					result = new OperatorImpl(Operator_Fields.NOT, new OperatorImpl(Operator_Fields.IS, identifier));
 					break;
 				
 				
 				case 4: 
-					result = new OperatorImpl(3, identifier);
+					result = new OperatorImpl(Operator_Fields.IS, identifier);
 					break;
 				
 				
 				case 2: 
-					result = new OperatorImpl(45, identifier, new LiteralImpl(testValue));
+					result = new OperatorImpl(Operator_Fields.EQ, identifier, new LiteralImpl(testValue));
 					break;
 				
 				
 				case 3: 
-					// The tests are chained left-deep under op 46. An empty list yields null.
+					// The tests are chained left-deep under AND. An empty list yields null.
 					ISelector accum = null;
 					for (int i = 0; i < tests.Length; i++)
 					{
@@ -460,7 +460,7 @@ namespace IBM.XMS.Match.Selector.Impl
 						}
 						else
 						{
-							accum = new OperatorImpl(46, accum, tests[i]);
+							accum = new OperatorImpl(Operator_Fields.AND, accum, tests[i]);
 						}
 					}
 					result = accum;
@@ -469,18 +469,18 @@ namespace IBM.XMS.Match.Selector.Impl
 				
 				case 6: 
 					// Kind 6 holds at least one bound. One bound gives a single comparison, and
-					// two bounds give two comparisons joined by op 46.
+					// two bounds give two comparisons joined by AND.
 					if (null == upper)
 					{
 						System.Diagnostics.Debug.Assert(null != lower);
 						if (true == lowIncl)
 						{
-							result = new OperatorImpl(43, identifier, new LiteralImpl(lower));
+							result = new OperatorImpl(Operator_Fields.GE, identifier, new LiteralImpl(lower));
 							break;
 						}
 						else
 						{
-							result = new OperatorImpl(41, identifier, new LiteralImpl(lower));
+							result = new OperatorImpl(Operator_Fields.GT, identifier, new LiteralImpl(lower));
 							break;
 						}
 					}
@@ -489,16 +489,16 @@ namespace IBM.XMS.Match.Selector.Impl
 						System.Diagnostics.Debug.Assert(null != upper);
 						if (true == upIncl)
 						{
-							result = new OperatorImpl(44, identifier, new LiteralImpl(upper));
+							result = new OperatorImpl(Operator_Fields.LE, identifier, new LiteralImpl(upper));
 							break;
 						}
 						else
 						{
-							result = new OperatorImpl(42, identifier, new LiteralImpl(upper));
+							result = new OperatorImpl(Operator_Fields.LT, identifier, new LiteralImpl(upper));
 							break;
 						}
 					}
-					result = new OperatorImpl(46, new OperatorImpl(lowIncl?43:41 , identifier, new LiteralImpl(lower)), new OperatorImpl(upIncl?44:42, identifier, new LiteralImpl(upper)));
+					result = new OperatorImpl(Operator_Fields.AND, new OperatorImpl(lowIncl?Operator_Fields.GE:Operator_Fields.GT , identifier, new LiteralImpl(lower)), new OperatorImpl(upIncl?Operator_Fields.LE:Operator_Fields.LT, identifier, new LiteralImpl(upper)));
 					break;
 
                 default:
@@ -616,15 +616,15 @@ namespace IBM.XMS.Match.Selector.Impl
                 IOperator oper = (IOperator)sel;
                 switch (oper.Op) 
                 {
-                    case 4:
-                    case 5:
+                    case Operator_Fields.LIKE:
+                    case Operator_Fields.NOTLIKE:
                         identifier = (Identifier)oper.Operands[0];
                         kind = 3;
                         tests = new ISelector[] { sel };
                         break;
-                    case 1:
-                        // Op 1 over an identifier gives kind 1. Over op 4 or 5 the whole
-                        // expression is kept as a kind-3 list, and over op 3 it gives kind 5.
+                    case Operator_Fields.NOT:
+                        // NOT over an identifier gives kind 1. Over LIKE or NOTLIKE the whole
+                        // expression is kept as a kind-3 list, and over IS it gives kind 5.
                         if (oper.Operands[0] is Identifier)
                         {
                             identifier = (Identifier)oper.Operands[0]; 
@@ -636,12 +636,12 @@ namespace IBM.XMS.Match.Selector.Impl
                             identifier = (Identifier)inner.Operands[0];
                             switch (inner.Op) 
                             {
-                                case 4:
-                                case 5:
+                                case Operator_Fields.LIKE:
+                                case Operator_Fields.NOTLIKE:
                                     kind = 3;
                                     tests = new ISelector[] { sel };
                                     break;
-                                case 3:
+                                case Operator_Fields.IS:
                                     kind = 5; 
                                     break;
                                 default:
@@ -649,23 +649,23 @@ namespace IBM.XMS.Match.Selector.Impl
                             }
                         }
                         break;
-                    case 3:
+                    case Operator_Fields.IS:
                         identifier = (Identifier)oper.Operands[0];
                         kind = 4; 
                         break;
-                    case 40:
-                    case 41:
-                    case 42:
-                    case 43:
-                    case 44:
-                    case 45:
+                    case Operator_Fields.NE:
+                    case Operator_Fields.GT:
+                    case Operator_Fields.LT:
+                    case Operator_Fields.GE:
+                    case Operator_Fields.LE:
+                    case Operator_Fields.EQ:
                         // Normalised first so that operand 0 is the identifier, and the other side
-                        // is then evaluated once. Op 45 keeps the value, a string keeps the whole
+                        // is then evaluated once. EQ keeps the value, a string keeps the whole
                         // comparison as a kind-3 list, and any other value becomes a bound.
                         oper = SimpleComparison(oper);
                         identifier = (Identifier)oper.Operands[0];
                         Object val = Matching.Evaluator.Eval(oper.Operands[1]);
-                        if (oper.Op == 45)
+                        if (oper.Op == Operator_Fields.EQ)
                         {
                             kind = 2;
                             testValue = val;
