@@ -16,7 +16,7 @@ namespace IBM.XMS.Match.Selector.Impl
 		private void  RecordNumericComparison(int op, System.ValueType testValue)
 		{
 
-			kind = 6;
+			kind = SimpleTestConstants.NUMERIC;
 			switch (op)
 			{
 				case Operator_Fields.LT:
@@ -194,45 +194,45 @@ namespace IBM.XMS.Match.Selector.Impl
 		public bool Combine(ISimpleTest other)
 		{
 			
-			// True means this test now covers other, so other can be dropped. Kind 5 takes over
-			// all of other's fields, kind 3 may append other's tests, and kind 6 may narrow its
-			// bounds. A kind-5 other is accepted by kinds 2, 3 and 6 without any change.
+			// True means this test now covers other, so other can be dropped. Kind NOTNULL takes over
+			// all of other's fields, kind STRINGOTH may append other's tests, and kind NUMERIC may narrow its
+			// bounds. A NOTNULL other is accepted by kinds EQ, STRINGOTH and NUMERIC without any change.
 			switch (kind)
 			{
 				
-				case 0: 
-				case 1: 
-				case 4: 
+				case SimpleTestConstants.ID: 
+				case SimpleTestConstants.NOTID: 
+				case SimpleTestConstants.NULL: 
 					// other must be same kind to combine
 					return (this.kind == other.Kind);
 				
 				
-				case 2: 
+				case SimpleTestConstants.EQ: 
 					// well, it depends
-					if (other.Kind == 2)
+					if (other.Kind == SimpleTestConstants.EQ)
 					{
 						return ( this.testValue.Equals(other.Value) );
 					}
-					if (other.Kind == 3)
+					if (other.Kind == SimpleTestConstants.STRINGOTH)
 					{
 						// True only when this string value passes every one of other's tests.
 						return Selects((String) this.testValue, other.Tests);
 					}
-					return (other.Kind == 5);
+					return (other.Kind == SimpleTestConstants.NOTNULL);
 				
 				
-				case 5: 
+				case SimpleTestConstants.NOTNULL: 
 					Absorb(other);
 					return true;
 				
 				
-				case 3: 
-					if (other.Kind == 3)
+				case SimpleTestConstants.STRINGOTH: 
+					if (other.Kind == SimpleTestConstants.STRINGOTH)
 					{
 						this.tests = Append(this.tests, other.Tests);
 						return true;
 					}
-					if (other.Kind == 2)
+					if (other.Kind == SimpleTestConstants.EQ)
 					{
 						// If other's value passes all of this list, this test becomes a copy of
 						// other.
@@ -243,15 +243,15 @@ namespace IBM.XMS.Match.Selector.Impl
 						}
 						return false;
 					}
-					return (other.Kind == 5);
+					return (other.Kind == SimpleTestConstants.NOTNULL);
 				
 				
-				case 6: 
-					if (other.Kind == 6)
+				case SimpleTestConstants.NUMERIC: 
+					if (other.Kind == SimpleTestConstants.NUMERIC)
 					{
 						return CombineNumeric(other);
 					}
-					return (other.Kind == 5);
+					return (other.Kind == SimpleTestConstants.NOTNULL);
 
                 default:
                     throw new ArgumentException();
@@ -385,7 +385,7 @@ namespace IBM.XMS.Match.Selector.Impl
 			{
 				// Crossed bounds, or equal bounds that are not both inclusive, return false and
 				// leave this test unchanged, since fields are only written below. Equal inclusive
-				// bounds collapse to kind 2, for example >=4 and <=4 become 4.
+				// bounds collapse to kind EQ, for example >=4 and <=4 become 4.
 				int comp = EvaluatorImpl.Compare(lower, upper);
 				if (comp > 0)
 				{
@@ -395,7 +395,7 @@ namespace IBM.XMS.Match.Selector.Impl
 				{
 					if (lowIncl && upIncl)
 					{
-						kind = 2;
+						kind = SimpleTestConstants.EQ;
 						testValue = upper;
 						this.upper = this.lower = null;
 						this.upIncl = this.lowIncl = false;
@@ -420,36 +420,36 @@ namespace IBM.XMS.Match.Selector.Impl
 		/// <see cref="ISimpleTest.ToSelector"/>
 		public ISelector ToSelector()
 		{
-			// Rebuilds an operator tree from the stored kind. Kind 0 returns the identifier object
+			// Rebuilds an operator tree from the stored kind. Kind ID returns the identifier object
 			// itself.
 			ISelector result;
 			switch (kind)
 			{
 				
-				case 0: 
+				case SimpleTestConstants.ID: 
 					return identifier;
 
-                case 1:
+                case SimpleTestConstants.NOTID:
                     result = new OperatorImpl(Operator_Fields.NOT, identifier);
                     break;
 				
 				
-				case 5: 
+				case SimpleTestConstants.NOTNULL: 
 					result = new OperatorImpl(Operator_Fields.NOT, new OperatorImpl(Operator_Fields.IS, identifier));
 					break;
 				
 				
-				case 4: 
+				case SimpleTestConstants.NULL: 
 					result = new OperatorImpl(Operator_Fields.IS, identifier);
 					break;
 				
 				
-				case 2: 
+				case SimpleTestConstants.EQ: 
 					result = new OperatorImpl(Operator_Fields.EQ, identifier, new LiteralImpl(testValue));
 					break;
 				
 				
-				case 3: 
+				case SimpleTestConstants.STRINGOTH: 
 					// The tests are chained left-deep under AND. An empty list yields null.
 					ISelector accum = null;
 					for (int i = 0; i < tests.Length; i++)
@@ -467,8 +467,8 @@ namespace IBM.XMS.Match.Selector.Impl
 					break;
 				
 				
-				case 6: 
-					// Kind 6 holds at least one bound. One bound gives a single comparison, and
+				case SimpleTestConstants.NUMERIC: 
+					// Kind NUMERIC holds at least one bound. One bound gives a single comparison, and
 					// two bounds give two comparisons joined by AND.
 					if (null == upper)
 					{
@@ -523,7 +523,7 @@ namespace IBM.XMS.Match.Selector.Impl
 			// Only the first LIKE test without mid-clauses is kept as the core test, and every
 			// other test goes to residual. When none is found, all tests go to residual, false is
 			// returned and tests is left unchanged.
-			if (kind != 3)
+			if (kind != SimpleTestConstants.STRINGOTH)
 			{
 				// No restructuring necessary
 				return true;
@@ -609,7 +609,7 @@ namespace IBM.XMS.Match.Selector.Impl
             if (sel is Identifier) 
             {
                 identifier = (Identifier)sel; 
-                kind = 0; 
+                kind = SimpleTestConstants.ID; 
             } 
             else if (sel is IOperator) 
             {
@@ -619,16 +619,16 @@ namespace IBM.XMS.Match.Selector.Impl
                     case Operator_Fields.LIKE:
                     case Operator_Fields.NOTLIKE:
                         identifier = (Identifier)oper.Operands[0];
-                        kind = 3;
+                        kind = SimpleTestConstants.STRINGOTH;
                         tests = new ISelector[] { sel };
                         break;
                     case Operator_Fields.NOT:
-                        // NOT over an identifier gives kind 1. Over LIKE or NOTLIKE the whole
-                        // expression is kept as a kind-3 list, and over IS it gives kind 5.
+                        // NOT over an identifier gives kind NOTID. Over LIKE or NOTLIKE the whole
+                        // expression is kept as a STRINGOTH list, and over IS it gives kind NOTNULL.
                         if (oper.Operands[0] is Identifier)
                         {
                             identifier = (Identifier)oper.Operands[0]; 
-                            kind = 1; 
+                            kind = SimpleTestConstants.NOTID; 
                         }  
                         else
                         {
@@ -638,11 +638,11 @@ namespace IBM.XMS.Match.Selector.Impl
                             {
                                 case Operator_Fields.LIKE:
                                 case Operator_Fields.NOTLIKE:
-                                    kind = 3;
+                                    kind = SimpleTestConstants.STRINGOTH;
                                     tests = new ISelector[] { sel };
                                     break;
                                 case Operator_Fields.IS:
-                                    kind = 5; 
+                                    kind = SimpleTestConstants.NOTNULL; 
                                     break;
                                 default:
                                     throw new ArgumentException();
@@ -651,7 +651,7 @@ namespace IBM.XMS.Match.Selector.Impl
                         break;
                     case Operator_Fields.IS:
                         identifier = (Identifier)oper.Operands[0];
-                        kind = 4; 
+                        kind = SimpleTestConstants.NULL; 
                         break;
                     case Operator_Fields.NE:
                     case Operator_Fields.GT:
@@ -661,18 +661,18 @@ namespace IBM.XMS.Match.Selector.Impl
                     case Operator_Fields.EQ:
                         // Normalised first so that operand 0 is the identifier, and the other side
                         // is then evaluated once. EQ keeps the value, a string keeps the whole
-                        // comparison as a kind-3 list, and any other value becomes a bound.
+                        // comparison as a STRINGOTH list, and any other value becomes a bound.
                         oper = SimpleComparison(oper);
                         identifier = (Identifier)oper.Operands[0];
                         Object val = Matching.Evaluator.Eval(oper.Operands[1]);
                         if (oper.Op == Operator_Fields.EQ)
                         {
-                            kind = 2;
+                            kind = SimpleTestConstants.EQ;
                             testValue = val;
                         }
                         else if (val is string)
                         {
-                            kind = 3;
+                            kind = SimpleTestConstants.STRINGOTH;
                             tests = new ISelector[] { oper };
                         }
                         else
