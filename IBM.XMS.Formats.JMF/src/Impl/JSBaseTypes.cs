@@ -911,6 +911,8 @@ namespace IBM.XMS.Formats.JMF.Impl
                 System.String namespaceURI = (System.String) StringCoder.Decode(frame, o, indirect, msg);
                 System.String localName = (System.String) StringCoder.Decode(frame, nextOffset, indirect, msg);
                 System.String prefix = (System.String) StringCoder.Decode(frame, nextnextOffset, indirect, msg);
+                if (localName == null)
+                    return null;
                 // A null prefix yields the bare local name; otherwise the name is
                 // rebuilt as prefix:local.
                 System.String qualifiedName = (prefix == null) ? localName : prefix + ":" + localName;

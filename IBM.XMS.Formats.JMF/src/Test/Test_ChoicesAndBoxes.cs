@@ -193,5 +193,21 @@ namespace IBM.XMS.Formats.JMF.Test
 
             Assert.AreEqual(name, registry_.Decode(schema, frame, 0, length).GetValue(0));
         }
+
+        /// <summary>
+        /// A null qualified name reads back as null.
+        /// </summary>
+        [Test]
+        public void NullQNameRoundTrips()
+        {
+            JMFSchema schema = registry_.CreateJMFSchema(JSParser.Parse(new StringReader("q: [ n: QName ]")));
+            JMFMessage message = registry_.NewMessage(schema);
+            message.SetValue(0, null);
+            int length = message.EncodedLength;
+            byte[] frame = new byte[length];
+            message.ToByteArray(frame, 0, length);
+
+            Assert.IsNull(registry_.Decode(schema, frame, 0, length).GetValue(0));
+        }
     }
 }
