@@ -243,14 +243,14 @@ namespace IBM.XMS.Formats.JMF.Impl
             else
             {
                 // Any other model is looked up in the registry as an encapsulation manager. The
-                // manager gets the data from offset+8 and the length as stored, without the 12
-                // subtracted.
+                // manager gets the data from offset+8 and the stored length less the 4-byte
+                // model word.
                 JMFEncapsulationManager emanager =
                   (JMFEncapsulationManager)JMFRegistryFactory.Instance.Retrieve(model);
                 if (emanager == null)
                     throw new JMFModelNotImplementedException("No encapsulation manager for model: " + model);
 
-                return emanager.Deencapsulate(frame, offset + 8, length, message);
+                return emanager.Deencapsulate(frame, offset + 8, length - 4, message);
             }
         }
 
@@ -260,22 +260,22 @@ namespace IBM.XMS.Formats.JMF.Impl
         /// </summary>
         public override Object DecodeDMF(byte[] frame, int offset, int indirect, JMFMessage message)
         {
-            // Reads the standard layout, which has the model at offset+4, not the version-and-id
-            // layout that EncodeDMF writes.
+            // Reads the version-and-id layout that EncodeDMF writes: version at offset+4,
+            // schema id at offset+6, body at offset+14.
             int length = ArrayUtil.ReadInt(frame, offset);
             JSListCoder.SanityCheck(length, frame, offset);
 
-            int model = ArrayUtil.ReadInt(frame, offset + 4);
+            int model = SCHEMA_MODEL;
             if (model == SCHEMA_MODEL)
             {
-                length -= 12;
+                length -= 10;
 
-                long schemaID = ArrayUtil.ReadLong(frame, offset + 8);
+                long schemaID = ArrayUtil.ReadLong(frame, offset + 6);
                 JSchema schema = (JSchema)JMFRegistryFactory.Instance.Retrieve(schemaID);
                 if (schema == null)
                     throw new JMFSchemaViolationException("No schema: " + schemaID);
 
-                return new JSMessageImpl(schema, frame, offset + 16, length, false);
+                return new JSMessageImpl(schema, frame, offset + 14, length, false);
             }
             else
             {

@@ -178,6 +178,45 @@ namespace IBM.XMS.Formats.JMF.Test
         }
 
         /// <summary>
+        /// A message held in a Dynamic field of a DMF schema reads back from the DMF encoding.
+        /// </summary>
+        [Test]
+        public void DynamicFieldOfADMFSchemaRoundTrips()
+        {
+            JMFSchema schema = DMFSchema("m: { t [ a: int  d: Dynamic ] }");
+            JMFSchema inner = DMFSchema("n: { u [ i: int ] }");
+            JMFMessage message = registry_.NewMessage(schema);
+            message.SetInt(schema.GetAccessor("t/a"), 7);
+            JMFNativePart part = message.NewNativePart(inner);
+            part.SetInt(inner.GetAccessor("u/i"), 42);
+            message.SetValue(schema.GetAccessor("t/d"), part);
+            byte[] frame = EncodeDMF(message);
+
+            JMFMessage decoded = registry_.Decode(schema, frame, 0, frame.Length);
+            Assert.AreEqual(42, ((JMFNativePart)decoded.GetValue(schema.GetAccessor("t/d"))).GetInt(inner.GetAccessor("u/i")));
+        }
+
+        /// <summary>
+        /// A MISSING entry keeps its slot, so the elements after it stay at their indexes and the
+        /// slot can be filled in later.
+        /// </summary>
+        [Test]
+        public void ListWithAMissingEntryKeepsTheIndexes()
+        {
+            JMFSchema schema = registry_.CreateJMFSchema(JSParser.Parse(new StringReader("b: [ l: *( i: int )* ]")));
+            JMFMessage message = registry_.NewMessage(schema);
+            message.SetValue(0, new object[] { JMFList_Fields.MISSING, 2 });
+            ((JMFList)message.GetValue(0))[0] = 1;
+            int length = message.EncodedLength;
+            byte[] frame = new byte[length];
+            message.ToByteArray(frame, 0, length);
+
+            JMFList decoded = (JMFList)registry_.Decode(schema, frame, 0, length).GetValue(0);
+            Assert.AreEqual(1, decoded[0]);
+            Assert.AreEqual(2, decoded[1]);
+        }
+
+        /// <summary>
         /// A qualified name whose prefix is empty keeps its colon.
         /// </summary>
         [Test]
