@@ -22,8 +22,7 @@ namespace IBM.XMS.Formats.JMF.Impl {
          }
 
          // Each element that is not MISSING is taken in through SetValue and checked. MISSING
-         // entries are skipped and leave their slots null, while the later elements move up into
-         // those slots.
+         // entries are skipped and leave their slots null.
          cacheSize = GetSize(values);
          cache     = new Object[cacheSize];
 
@@ -32,8 +31,9 @@ namespace IBM.XMS.Formats.JMF.Impl {
          while (e.MoveNext()) {
             Object v = e.Current;
             if (v != JMFList_Fields.MISSING) {
-               SetValue(i++, v);
+               SetValue(i, v);
             }
+            i++;
          }
       }
 
@@ -95,7 +95,9 @@ namespace IBM.XMS.Formats.JMF.Impl {
             if (contents == null) {
                length = ComputeDMFLengthFromCache();
             }
-            return length + 4;
+            // EncodeDMF here writes an 8-byte header; JSVaryingListImpl's own EncodeDMF (the
+            // repeated tuples of a DMF schema) writes 4 bytes more than its computed length.
+            return length + ((this is JSVaryingListImpl) ? 4 : 8);
          }
       } // DMFEncodedLength
 
