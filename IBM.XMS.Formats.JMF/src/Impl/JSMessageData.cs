@@ -309,6 +309,7 @@ namespace IBM.XMS.Formats.JMF.Impl {
                   if (parent != null) {
                      // Go to just before contents and force full reunassemble.
                      Unassemble();
+                     Changed(field);
                      return;
                   }
 
