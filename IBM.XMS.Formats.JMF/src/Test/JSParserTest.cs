@@ -59,6 +59,15 @@ namespace IBM.XMS.Formats.JMF.Test
 
 
         [Test]
+        public void ParseSchemaThatReferencesOneTypeTwice()
+        {
+            JMFTupleType parsed = (JMFTupleType)JSParser.Parse(new StringReader("a: [ x: <b>, y: <b> ], b: [ i: int ]"));
+
+            Assert.AreEqual("b", ((JMFDynamicType)parsed.GetField(0)).ExpectedType.FeatureName);
+            Assert.AreEqual("b", ((JMFDynamicType)parsed.GetField(1)).ExpectedType.FeatureName);
+        }
+
+        [Test]
         public void ParseSchema()
         {
             JMFSchema schema = RandomSchemaGenerator.RandomSchema(RandomObjectGenerator.RandomBoolean(rand), rand);

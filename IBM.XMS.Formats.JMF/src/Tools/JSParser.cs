@@ -120,7 +120,8 @@ namespace IBM.XMS.Formats.JMF.Tools
 				JMFType target = (JMFType) produced[refname];
 				if (target != null)
 				{
-					((JMFDynamicType) cursor.Value).ExpectedType = target;
+					foreach (JMFDynamicType dynamicRef in (ArrayList) cursor.Value)
+						dynamicRef.ExpectedType = target;
 				}
 				else
 				{
@@ -451,9 +452,15 @@ namespace IBM.XMS.Formats.JMF.Tools
 			
 			JMFDynamicType result = jmfRegistry.CreateJMFDynamicType();
 			System.String refName = ParseIdentifier();
-			// Each reference name may appear only once in a schema, because a second Add with the
-			// same key throws.
-			dangleRefs.Add(refName, result);
+			// A reference name may appear more than once in a schema, so every reference to the
+			// same name is kept in one list.
+			ArrayList refs = (ArrayList) dangleRefs[refName];
+			if (refs == null)
+			{
+				refs = new ArrayList();
+				dangleRefs.Add(refName, refs);
+			}
+			refs.Add(result);
 			
 			Symbol theSymbol = symbolReader.GrabSymbol();
 			if (theSymbol != Symbol.RANGLE)
