@@ -210,11 +210,13 @@ namespace IBM.XMS.WMQ
                     message.CharacterSet= 0;
                     message.Format      = MQConstants.MQFMT_DEAD_LETTER_HEADER;
 
-                    // Reads MessageLength bytes from the current read position, so the body is
-                    // only copied in full when that position is at the start.
+                    // Reads MessageLength bytes from the start of the message, so the whole body is
+                    // copied, then returns to the start so the header and body overwrite it.
+                    message.Seek(0);
                     Int32 length  = message.MessageLength;
                     Byte[] bTemp = new Byte[length];
                     bTemp = message.ReadBytes(length);
+                    message.Seek(0);
 
                     // The header is written before the saved body goes back in, so the body now
                     // comes after the header, where the header's encoding, CCSID and format fields
@@ -312,9 +314,8 @@ namespace IBM.XMS.WMQ
                     WriteDLHFields(deadMsg);
 
                     // Reads what is left in deadMsg from its read position, which after
-                    // WriteDLHFields may include the header just written, depending on that
-                    // position.
-                    w.Write(deadMsg.ReadBytes(deadMsg.MessageLength));
+                    // WriteDLHFields is whatever follows the header just written.
+                    w.Write(deadMsg.ReadBytes(deadMsg.DataLength));
                     w.Write(bTemp);
                     deadMsg.Write(s.ToArray());
                 }
