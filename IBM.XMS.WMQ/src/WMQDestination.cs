@@ -932,7 +932,7 @@ namespace IBM.XMS.WMQ
         // destProps under their URI name, or removed from it when they equal the default.
         if (cacheProp != null)
         {//it is a destination property
-            cacheProp.value = value;
+            cacheProp.SetValue(value);
             if (cacheProp.baseProperty) this.destBaseChanged = true;
             else
             {
@@ -1321,9 +1321,10 @@ namespace IBM.XMS.WMQ
             return false;
         }
         WmqDestination compareTo = (WmqDestination) obj;
-    	// The fields are refreshed on this side only; compareTo's fields are compared as they were
-    	// last loaded. failIfQuiesce, the names and the user properties take no part in equality.
+    	// The fields are refreshed on both sides before they are compared. failIfQuiesce, the names
+    	// and the user properties take no part in equality.
     	GetDestinationProperties();
+    	compareTo.GetDestinationProperties();
         bool boo =	(expiry == compareTo.expiry)
                 && (priority == compareTo.priority)
                 && (persistence	== compareTo.persistence)
@@ -1380,9 +1381,8 @@ namespace IBM.XMS.WMQ
         GetDestinationProperties();
         // Only the low 32 bits of expiry take part. Each field is shifted by a different amount
         // before the XOR, so with expiry -2, priority 4, persistence 2, CCSID 1208 and encoding
-        // 546 the terms are 0xFFFFFFFE, 0x40, 0x200, 0x4B8 and 0x2220000, each XORed together with
-        // the properties table's hash.
-        int hashCode = ((int)(expiry&0xFFFFFFFF) ^ properties.GetHashCode()
+        // 546 the terms are 0xFFFFFFFE, 0x40, 0x200, 0x4B8 and 0x2220000, each XORed together.
+        int hashCode = ((int)(expiry&0xFFFFFFFF)
             ^ (priority<<4) ^ (persistence<<8) ^ (ccsid)
             ^ (targetClient<<12) ^ (encoding<<16) );
         return hashCode;
