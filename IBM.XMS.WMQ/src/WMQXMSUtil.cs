@@ -149,7 +149,7 @@ namespace IBM.XMS.WMQ
 				{
 					IBM.WMQ.PCF.PCFMessage pcfResp = new IBM.WMQ.PCF.PCFMessage(requestMessage);
 					if (pcfResp.GetParameterCount() == 1)
-						result = pcfResp.GetStringListParameterValue(18);
+						result = pcfResp.GetStringListParameterValue(CMQCFC.MQCACF_Q_NAMES);
 				}
 			
 				return result;

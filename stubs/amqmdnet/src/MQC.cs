@@ -244,5 +244,6 @@ namespace IBM.WMQ.PCF
     public class CMQCFC
     {
         public const int MQCMD_INQUIRE_Q_NAMES = 18;
+        public const int MQCACF_Q_NAMES = 3011;
     }
 }
