@@ -149,7 +149,9 @@ namespace IBM.XMS.WMQ
 		    lock (suspendLock_)
 		    {
 		        // Releases callers blocked in ControlAsyncServices so they do not wait forever
-		        // once the thread has ended.
+		        // once the thread has ended. The state is set under the same lock so a caller
+		        // checking it there cannot miss this pulse.
+		        State = WmqAsyncState.Stopped;
 		        Monitor.PulseAll(suspendLock_);
 		    }
             // Cannot set the thread variables to null unless the Connection and
@@ -539,11 +541,11 @@ namespace IBM.XMS.WMQ
             suspendAsyncThread_  = true;
             try
             {
-                // If the state becomes Stopped between this check and the Wait, End's pulse can be
-                // missed and the caller blocks until interrupted.
-                if (State != WmqAsyncState.Stopped)
+                // The state is checked under suspendLock_, which End also holds when it sets the
+                // state to Stopped and pulses, so End's pulse cannot be missed.
+                lock (suspendLock_)
                 {
-                    lock (suspendLock_)
+                    if (State != WmqAsyncState.Stopped)
                     {
                         // No timeout: this returns only on a pulse from the idle path or from End,
                         // or on interrupt.
@@ -626,9 +628,9 @@ namespace IBM.XMS.WMQ
                 // Taking the next consumer always releases the previous one first, so at most one
                 // consumer is locked at a time.
                 UnlockCurrent();
-                // With a single consumer the index is reset each time, so that consumer is handed
-                // back on every call and a batch pass never ends with null.
-                if ( reset || consumers_.Count == 1)
+                // The index is reset only when asked, so a pass always ends with null past the
+                // last consumer.
+                if ( reset )
                     idx_ = -1;
                 // Returns null once past the last consumer; callers treat null as the end of a
                 // round.
