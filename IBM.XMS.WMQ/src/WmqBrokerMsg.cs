@@ -488,7 +488,7 @@ namespace IBM.XMS.WMQ
 				    } 
 					else 
 					{
-				        nameValuePairs.Add(name, updateValue);
+				        nameValuePairs.Add(name, finalValue);
 				    }
 				} 
 				else if (currentValue != null) 
@@ -505,6 +505,7 @@ namespace IBM.XMS.WMQ
 									null,
 									tc,
 									null);
+					throw e;
 				} 
 				else 
 				{
@@ -996,10 +997,9 @@ namespace IBM.XMS.WMQ
 							structId = (fb1 << 24) + (fb2 << 16) + (fb3 << 8) + fb4;
 							break;
 						case MQConstants.MQENC_INTEGER_NORMAL:
-							// Normal integer encoding puts the first byte in the low-order
-							// position. The same four bytes therefore give a different structId
-							// here.
-							structId = (fb4 << 24) + (fb3 << 16) + (fb2 << 8) + fb1;
+							// The StructId is character data, so normal integer encoding also
+							// puts the first byte in the high-order position.
+							structId = (fb1 << 24) + (fb2 << 16) + (fb3 << 8) + fb4;
 							break;
 						default:
 							if (tc.DebugEnabled)
