@@ -108,6 +108,7 @@ namespace IBM.XMS.WMQ
                             Tr.Debug(tc, "ctor(WmqConnection) : Error creating queue manager");
                             Tr.Exception(tc, mqe);
                         }
+                        throw;
                     }
 
                     // Use this connection to determine what qmgr name has been 
@@ -855,7 +856,7 @@ namespace IBM.XMS.WMQ
                                 // as a deregistration response even when its command field
                                 // differs.
                                 if ("DeregSub".Equals(cmd) ||
-                                    reasonText.Equals("MQRCCF_NOT_REGISTERED"))         // WMQ V6
+                                    "MQRCCF_NOT_REGISTERED".Equals(reasonText))         // WMQ V6
                                 {
                                     if (compCode != null && compCode.Equals("0"))
                                     {
@@ -1790,11 +1791,12 @@ namespace IBM.XMS.WMQ
                         }
                     }
 
-                    // An option error is only recorded; any other error is thrown.
+                    // An option error is thrown as TransactionInProgressException so that the
+                    // removal is retried later; any other error is thrown as IllegalStateException.
 
                     if (e.ReasonCode == MQC.MQRC_OPTION_NOT_VALID_FOR_TYPE)      // WMQ V6
                     {
-                        XMSErrUtil.NewException(
+                        Exception tipe = XMSErrUtil.NewException(
                                           typeof(TransactionInProgressException),
                                           "EXCEPTION_RECEIVED_CWSMQ0006",
                                           new Object[] { e, "WmqCleanup.RemoveDynamicQueue (#3)" },
@@ -1802,6 +1804,7 @@ namespace IBM.XMS.WMQ
                                           null,
                                           tc,
                                           null);
+                        throw tipe;
                     }
                     else
                     {
