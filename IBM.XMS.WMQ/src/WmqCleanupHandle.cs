@@ -197,27 +197,25 @@ namespace IBM.XMS.WMQ
                 {
                     if(tc.DebugEnabled) Tr.Debug(tc, "AddCleanupHandle() : Got updateLock");
 
-                    // A key already in handles_, or a cleanup instance already recorded under
-                    // another key, returns without registering; the handle then has no entry of
-                    // its own, so closing it later removes whatever entry shares its key.
-                    if(handles_.ContainsKey(ch.queueManagerName_) || handles_.ContainsValue(ch.cleanupInstance_))
+                    // Every handle gets an entry of its own; a cleanup instance already recorded
+                    // for another handle is not started again.
+                    bool exists = handles_.ContainsValue(ch.cleanupInstance_);
+                    if(exists)
                     {
                         if(tc.DebugEnabled) Tr.Debug(tc, "AddCleanupHandle() : Cleanup already exists so not starting new thread");
-                        return;
                     }
 
-                    handles_.Add(ch.queueManagerName_, ch.cleanupInstance_);
+                    handles_.Add(ch, ch.cleanupInstance_);
 
                     ch.cleanupInstance_.SetCleanupInterval(ch.timeInterval_);
 
-                    // This counts distinct cleanup keys, not handles; the thread starts only while
-                    // exactly one key exists, so a second key added later gets no thread started
-                    // here.
+                    // This counts distinct cleanup keys, not handles; the thread starts for the
+                    // first handle of each cleanup instance.
                     int users = cleanups_.Count;
 
                     if(tc.DebugEnabled) Tr.Debug(tc, "AddCleanupHandle() : Now " + users + " users with key " + ch.queueManagerName_);
 
-                    if(users == 1)
+                    if(!exists)
                         start = true;
                 }
 
@@ -264,13 +262,13 @@ namespace IBM.XMS.WMQ
 
                     // Removing a key that is not present does nothing, so closing a handle twice
                     // or closing one that was never registered is tolerated.
-                    handles_.Remove(ch.queueManagerName_);
+                    handles_.Remove(ch);
 
                     int handles = handles_.Count;
 
-                    // The stop decision looks at the total over all keys: the shared cleanup is
-                    // stopped and dropped from cleanups_ only when no handle of any key remains.
-                    if(handles > 0)
+                    // The shared cleanup is stopped and dropped from cleanups_ only when no
+                    // handle using it remains.
+                    if(handles_.ContainsValue(ch.cleanupInstance_))
                     {
                         // Other handles remain, so the shared instance keeps running and its
                         // interval is set again.
@@ -321,7 +319,7 @@ namespace IBM.XMS.WMQ
         // Map of cleanup objects keyed by the queue manager name used in transport mode
         private static readonly Hashtable cleanups_  = Hashtable.Synchronized(new Hashtable());
 
-        // Map of cleanup objects keyed by queue manager name - these are only objects which
+        // Map of cleanup objects keyed by cleanup handle - these are only objects which
         // have a valid list of open connections/sessions
         private static readonly Hashtable handles_  = Hashtable.Synchronized(new Hashtable());
 
