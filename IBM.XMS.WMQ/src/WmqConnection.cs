@@ -731,22 +731,28 @@ namespace IBM.XMS.WMQ
 			try
 			{
                 // The connection ID comes from the queue manager. A put generates a fresh
-                // MessageId, and the put is then backed out so no message stays on
-                // SYSTEM.JMS.REPORT.QUEUE.
+                // MessageId, and the message is then got back by that ID so no message stays on
+                // SYSTEM.JMS.REPORT.QUEUE. Neither call takes part in a unit of work, so any
+                // uncommitted session work on the shared connection is left untouched.
                 MQQueue tempQueue = initialQmgr_.AccessQueue( "SYSTEM.JMS.REPORT.QUEUE", MQC.MQOO_OUTPUT + MQC.MQOO_INPUT_SHARED );
 				if ( tc.DebugEnabled ) Tr.Debug( tc, "CreateUniqueID() : Queue created" );
 				MQMessage msg = new MQMessage( );
 				MQPutMessageOptions pmo = new MQPutMessageOptions( );
-				// The put must be under syncpoint. Without it, Backout would have nothing to undo
-				// and the empty message would stay on the queue.
-				pmo.Options |= MQC.MQPMO_SYNCPOINT;
-				// This clears the no-syncpoint bit so that the two bits never conflict in the
+				// The put must be outside syncpoint, so that it does not join the unit of work of
+				// a session sharing this connection.
+				pmo.Options |= MQC.MQPMO_NO_SYNCPOINT;
+				// This clears the syncpoint bit so that the two bits never conflict in the
 				// options value.
-				pmo.Options &= ~MQC.MQPMO_NO_SYNCPOINT;
+				pmo.Options &= ~MQC.MQPMO_SYNCPOINT;
 				if ( tc.DebugEnabled ) Tr.Debug( tc, "CreateUniqueID() : About to put with pmo.Options = " + pmo.Options );
 				tempQueue.Put( msg, pmo );
-				if ( tc.DebugEnabled ) Tr.Debug( tc, "CreateUniqueID() : Put successful. Backing out. = " + pmo.Options );
-				initialQmgr_.Backout( );
+				if ( tc.DebugEnabled ) Tr.Debug( tc, "CreateUniqueID() : Put successful. Removing message. = " + pmo.Options );
+				MQMessage putMsg = new MQMessage( );
+				putMsg.MessageId = msg.MessageId;
+				MQGetMessageOptions gmo = new MQGetMessageOptions( );
+				gmo.Options = MQC.MQGMO_NO_SYNCPOINT;
+				gmo.MatchOptions = MQC.MQMO_MATCH_MSG_ID;
+				tempQueue.Get( putMsg, gmo );
 				tempQueue.Close();
 				// MQ message IDs are 24 bytes, so this gives a 48-character hex string.
 				uid = WMQXMSUtil.BytesToHex( msg.MessageId );

@@ -22,7 +22,7 @@ namespace IBM.XMS.WMQ.Test
       File.WriteAllText(Path.Combine(Path.Combine(dataDir_, "QMPS"), "definitions"),
                         "qmgr\nmodel SYSTEM.DEFAULT.MODEL.QUEUE\nlocal SYSTEM.BROKER.CONTROL.QUEUE\n" +
                         "local SYSTEM.BROKER.DEFAULT.STREAM\nlocal SYSTEM.JMS.REPORT.QUEUE\n" +
-                        "local SYSTEM.JMS.ND.SUBSCRIBER.QUEUE\nlocal SYSTEM.JMS.D.SUBSCRIBER.QUEUE\n");
+                        "local SYSTEM.JMS.ND.SUBSCRIBER.QUEUE\nlocal SYSTEM.JMS.D.SUBSCRIBER.QUEUE\nlocal Q.PS.TX\n");
       Environment.SetEnvironmentVariable("XMS_QM_DATA", dataDir_);
     }
 
@@ -82,6 +82,31 @@ namespace IBM.XMS.WMQ.Test
         session.Unsubscribe("keeper");
         Assert.Throws<InvalidDestinationException>(() => session.Unsubscribe("keeper"));
         first.Close();
+      }
+      finally
+      {
+        connection.Close();
+      }
+    }
+  
+
+    [Test]
+    public void KeepsATransactedSendWhenTheSessionFirstPublishes()
+    {
+      IConnectionFactory cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
+      cf.SetStringProperty(XMSC.XMSC_WMQ_PROVIDER_VERSION, "6");
+      cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, "QMPS");
+      IConnection connection = cf.CreateConnection();
+      try
+      {
+        ISession session = connection.CreateSession(true, AcknowledgeMode.SessionTransacted);
+        IDestination queue = session.CreateQueue("Q.PS.TX");
+        session.CreateProducer(queue).Send(session.CreateTextMessage("kept"));
+        session.CreateProducer(session.CreateTopic("news/tx")).Send(session.CreateTextMessage("published"));
+        session.Commit();
+        connection.Start();
+        Assert.AreEqual("kept", Text(session.CreateConsumer(queue)));
+        session.Commit();
       }
       finally
       {
