@@ -119,10 +119,10 @@ namespace IBM.XMS.WMQ
                 propertyValidators["BSUB"]                 = new WMQBrokerSubQPropertyValidator(WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN);
 
 
-                // The admin key registered here is "BROKERVERPUBQ", while the validator itself
-                // records "BROKERVER" as its admin name. GetCanonicalKey goes through the
-                // validator, so lookups by either spelling behave differently.
+                // The admin name "BROKERVER" recorded by the validator is registered, and
+                // "BROKERVERPUBQ" is kept as a further admin key for the same validator.
                 propertyValidators["brokerVersion"] = new WMQBrokerVersionPropertyValidator(WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL);
+                propertyValidators["BROKERVER"]     = new WMQBrokerVersionPropertyValidator(WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN);
                 propertyValidators["BROKERVERPUBQ"] = new WMQBrokerVersionPropertyValidator(WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN);
                 propertyValidators["BVER"]          = new WMQBrokerVersionPropertyValidator(WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN);
 
