@@ -388,14 +388,18 @@ namespace IBM.XMS.WMQ
 				}
 				uriName = tmp;
 
-				// Only parsed queue or topic URIs refill both caches. Otherwise the caches keep
-				// their old validity.
+				// Only parsed queue or topic URIs refill both caches. Otherwise the base cache is
+				// marked for rebuilding.
 				if (isQueueOrTopicURI)
 				{
 					uriOutputTxtBaseCache = uriOutputTxt;
 					uriOutputTxtPropsCache = uriPropsTxt;
 					uriOutputTxtBaseCacheValid = true;
 					uriOutputTxtPropsCacheValid = true;
+				}
+				else
+				{
+					uriOutputTxtBaseCacheValid = false;
 				}
 
 				if (tc.EntryEnabled) Tr.Exit(tc, "setUri(String)");
