@@ -710,7 +710,7 @@ namespace IBM.XMS.WMQ
                                 {
                                     //It used username, password but for some reason
                                     //it didn't follow the right format
-                                    ThrowInvalidCRL(slashRemoved, "Unexpected number of tokens in string. Tokenized using /.");
+                                    ThrowInvalidCRL(spaceRemoved, "Unexpected number of tokens in string. Tokenized using /.");
                                 }
                             }
                             else
@@ -721,7 +721,7 @@ namespace IBM.XMS.WMQ
                         }
                         else
                         {
-                            ThrowInvalidCRL(servers[i].Trim(), "Unexpected number of tokens in string. Tokenized using @.");
+                            ThrowInvalidCRL(atSignRemoved[atSignRemoved.Length - 1], "Unexpected number of tokens in string. Tokenized using @.");
                         }
                     }
                     else
