@@ -4,6 +4,7 @@ using System.Web;
 using System.Text;
 using System.Xml;
 using System.IO;
+using System.Globalization;
 
 using IBM.XMS.Util;
 using IBM.XMS.Client.Impl;
@@ -674,6 +675,7 @@ namespace IBM.XMS.WMQ
       try
       {
         string jmsType = JMSType;
+        msDomain = msSet = msType = msFormat = null;
 
         // If the jms type is an mcd URI, take the message descriptors from it
         if (jmsType != null && jmsType.StartsWith(MCD_URI_PREFIX))
@@ -1967,12 +1969,12 @@ namespace IBM.XMS.WMQ
       else if (value is float)
       {
         output.Append(DATATYPE_FLOAT);
-        output.Append((float)value);
+        output.Append(((float)value).ToString("R", CultureInfo.InvariantCulture));
       }
       else if (value is double)
       {
         output.Append(DATATYPE_DOUBLE);
-        output.Append((double)value);
+        output.Append(((double)value).ToString("R", CultureInfo.InvariantCulture));
       }
       else if (value is byte[])
       {
@@ -2177,11 +2179,11 @@ namespace IBM.XMS.WMQ
             break;
 
           case WmqMessageBase.DT_ATTR_FLOAT :
-            result = Convert.ToSingle(eltValue);
+            result = Convert.ToSingle(eltValue, CultureInfo.InvariantCulture);
             break;
 
           case WmqMessageBase.DT_ATTR_DOUBLE :
-            result = Convert.ToDouble(eltValue);
+            result = Convert.ToDouble(eltValue, CultureInfo.InvariantCulture);
             break;
 
           case WmqMessageBase.DT_ATTR_BYTEARRAY :
