@@ -107,6 +107,7 @@ namespace IBM.XMS.WMQ {
                 topicSpec_ = (WmqDestination) dest;
             }
 
+            BrokerConnectionInfo previousInfo = publisherInfo_;
             publisherInfo_ = new BrokerConnectionInfo();
             publisherInfo_.BrokerPublishQueueName =
                 session_.Connection.BrokerPublishQueue;
@@ -142,11 +143,17 @@ namespace IBM.XMS.WMQ {
                 brokerQMgr = session_.QueueManager.Name;
             }
 
-            // A separate queue manager connection is created only when the broker is elsewhere.
+            // A separate queue manager connection is used only when the broker is elsewhere; it is
+            // created once and then reused by later publishes.
             // The names are compared exactly, so they differ even when only the case differs.
             if (!brokerQMgr.Equals(session_.QueueManager.Name)) {
-                publisherInfo_.BrokerQMgr =
-                    session_.Connection.CreateQueueManager(brokerQMgr);
+                if (previousInfo.BrokerQMgr != null
+                        && previousInfo.BrokerQMgr != session_.QueueManager) {
+                    publisherInfo_.BrokerQMgr = previousInfo.BrokerQMgr;
+                } else {
+                    publisherInfo_.BrokerQMgr =
+                        session_.Connection.CreateQueueManager(brokerQMgr);
+                }
             } else {
                 publisherInfo_.BrokerQMgr = session_.QueueManager;
             }
@@ -880,9 +887,8 @@ namespace IBM.XMS.WMQ {
 
             try
             {
-                // Only the handle matching the current mode is closed. Send can switch modes, so a
-                // handle opened in the other mode stays open here.
-                if (setForPTP_)
+                // Send can switch modes, so any handle opened in either mode is closed here.
+                if (setForPTP_ || mqQueue_ != null)
                 {
                     if (mqQueue_ != null)
                     {
@@ -891,7 +897,8 @@ namespace IBM.XMS.WMQ {
 
                         mqQueue_ = null;
                     }
-                } else if (setForPubSub_) {
+                }
+                if (setForPubSub_ || mqPubQ_ != null) {
 
                     if (mqPubQ_ != null)
                     {
@@ -900,6 +907,13 @@ namespace IBM.XMS.WMQ {
 
                         mqPubQ_ = null;
                     }
+                }
+
+                // A broker queue manager connection made for this producer is ended with it.
+                if (publisherInfo_.BrokerQMgr != null && publisherInfo_.BrokerQMgr != session_.QueueManager)
+                {
+                    publisherInfo_.BrokerQMgr.Disconnect();
+                    publisherInfo_.BrokerQMgr = null;
                 }
 
                 // closed_ is set only when closing succeeds. When MQ fails to close, the producer
