@@ -250,6 +250,8 @@ namespace IBM.XMS.WMQ
 				messageData = new byte[mqMessage.MessageLength];
 				if (tc.DebugEnabled)
 					Tr.Debug(tc, "CreateXMSMessage() : mqMessage message length = " + mqMessage.MessageLength);
+				// The whole message is read from its start, wherever an earlier read left the cursor.
+				mqMessage.Seek(0);
 				if (mqMessage.MessageLength > 0)
 					mqMessage.ReadFully(ref messageData, 0, mqMessage.MessageLength);
 
@@ -1257,11 +1259,11 @@ namespace IBM.XMS.WMQ
 				dataBuffer.Write(mqMessage.Priority);
 				dataBuffer.Write(mqMessage.Persistence);
 		    	if (messageId != null) 
-					dataBuffer.Write(conversionEncoding.GetBytes(messageId));
+					dataBuffer.Write(mqMessage.MessageId);
 	    	    else 
 	    	    	dataBuffer.Write(mqMessage.MessageId);
 	    	    if (correlationId != null) 
-					dataBuffer.Write(conversionEncoding.GetBytes(correlationId));
+					dataBuffer.Write(mqMessage.CorrelationId);
 	    	    else 
 	    	    	dataBuffer.Write(mqMessage.CorrelationId);
 		    	dataBuffer.Write(mqMessage.BackoutCount);
@@ -1367,6 +1369,10 @@ namespace IBM.XMS.WMQ
 					WriteRFH2(jmsMessage, bodyCharacterSet);
 				}
 
+				// the descriptor names the leading RFH header
+				if (pubSubRFH)
+					mqMessage.Format = MQFMT_RF_HEADER_1;
+
 				if (tc.DebugEnabled)
 					Tr.Debug(tc, "CreateMQMessage() : Exporting body.");
 				byte[] body = jmsMessage.ExportBody(mqMessage.Encoding, bodyCharacterSet);
@@ -1469,11 +1475,12 @@ namespace IBM.XMS.WMQ
 				}
 				else 
 				{
-					// An "ID:" prefix is stripped and the rest is taken as UTF8 bytes, not decoded
-					// as hex.
+					// An "ID:" prefix is stripped and the rest is decoded as hex; other
+					// values are taken as UTF8 bytes.
 					if (correlationId.Length >= 3 && correlationId.Substring(0, 3).Equals("ID:" ))
-						correlationId = correlationId.Substring(3, correlationId.Length - 3);
-					SetCorrelationId(System.Text.Encoding.UTF8.GetBytes(correlationId));
+						SetCorrelationId(WMQXMSUtil.HexToBin(correlationId, 3));
+					else
+						SetCorrelationId(System.Text.Encoding.UTF8.GetBytes(correlationId));
 				}
 			}
 			int persistence = jmsMessage.Persistence;

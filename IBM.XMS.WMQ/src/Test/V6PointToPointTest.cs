@@ -23,7 +23,8 @@ namespace IBM.XMS.WMQ.Test
       dataDir_ = Path.Combine(Path.GetTempPath(), "xms-v6-test-" + Guid.NewGuid().ToString("N"));
       Directory.CreateDirectory(Path.Combine(dataDir_, "QMV6"));
       File.WriteAllText(Path.Combine(Path.Combine(dataDir_, "QMV6"), "definitions"),
-                        "qmgr\nlocal Q.V6\nmodel SYSTEM.DEFAULT.MODEL.QUEUE\n");
+                        "qmgr\nlocal Q.V6\nmodel SYSTEM.DEFAULT.MODEL.QUEUE\n" +
+                        "local Q.POISON backout-threshold=1 backout-queue=Q.POISON.BACKOUT\nlocal Q.POISON.BACKOUT\n");
       Environment.SetEnvironmentVariable("XMS_QM_DATA", dataDir_);
     }
 
@@ -34,14 +35,18 @@ namespace IBM.XMS.WMQ.Test
       Directory.Delete(dataDir_, true);
     }
 
-    [Test]
-    public void SendsAndReceivesTextAndBytesSynchronouslyAndWithAListener()
+    private static IConnection Connect()
     {
       IConnectionFactory cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
       cf.SetStringProperty(XMSC.XMSC_WMQ_PROVIDER_VERSION, "6");
       cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, "QMV6");
+      return cf.CreateConnection();
+    }
 
-      IConnection connection = cf.CreateConnection();
+    [Test]
+    public void SendsAndReceivesTextAndBytesSynchronouslyAndWithAListener()
+    {
+      IConnection connection = Connect();
       try
       {
         ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
@@ -83,6 +88,32 @@ namespace IBM.XMS.WMQ.Test
 
         Assert.IsTrue(twoHeard.WaitOne(20000), "listener heard: " + heard);
         Assert.AreEqual("text two5", heard.ToString());
+      }
+      finally
+      {
+        connection.Close();
+      }
+    }
+
+    [Test]
+    public void MovesAMessageBackedOutTooOftenToTheBackoutQueue()
+    {
+      IConnection connection = Connect();
+      try
+      {
+        connection.Start();
+        ISession session = connection.CreateSession(true, AcknowledgeMode.SessionTransacted);
+        IDestination queue = session.CreateQueue("Q.POISON");
+        session.CreateProducer(queue).Send(session.CreateTextMessage("poison"));
+        session.Commit();
+        IMessageConsumer consumer = session.CreateConsumer(queue);
+        Assert.AreEqual("poison", ((ITextMessage)consumer.Receive(5000)).Text);
+        session.Rollback();
+        Assert.IsNull(consumer.Receive(500));
+        session.Commit();
+        IMessageConsumer backout = session.CreateConsumer(session.CreateQueue("Q.POISON.BACKOUT"));
+        Assert.AreEqual("poison", ((ITextMessage)backout.Receive(5000)).Text);
+        session.Commit();
       }
       finally
       {
