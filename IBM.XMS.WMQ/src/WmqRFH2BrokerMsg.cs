@@ -118,10 +118,10 @@ namespace IBM.XMS.WMQ
                     Tr.Debug( tc, "searched for pscr folder. Got index " + pscFolderIndex + " and " + pscFolderEndIndex );
                 }
 
-                // The test is "> 0" and not ">= 0", so a folder that starts at index 0 of the
-                // name/value string is skipped. The end tag is found with IndexOf, so only the
+                // The test is ">= 0", so a folder that starts at index 0 of the
+                // name/value string is also read. The end tag is found with IndexOf, so only the
                 // first folder of each kind is ever read.
-                if ( pscFolderIndex > 0 && pscFolderEndIndex > 0 )
+                if ( pscFolderIndex >= 0 && pscFolderEndIndex > 0 )
                 {
                     // The length adds 7, the length of "</pscr>", so the substring ends with the
                     // closing tag. For example, a start at 10 and an end tag at 40 give 37
@@ -153,7 +153,7 @@ namespace IBM.XMS.WMQ
                     Tr.Debug( tc, "searched for psc folder. Got index " + pscFolderIndex + " and " + pscFolderEndIndex );
                 }
 
-                if ( pscFolderIndex > 0 && pscFolderEndIndex > 0 )
+                if ( pscFolderIndex >= 0 && pscFolderEndIndex > 0 )
                 {
                     if ( tc.DebugEnabled )
                     {
