@@ -134,6 +134,7 @@ namespace IBM.XMS.WMQ
             // -------------------------------------
             // Get the queue manager's dead letter queue name.
 
+            if (queueManager_ != null)
             try
             {
                 int[] selectors = new int[1]{MQC.MQCA_DEAD_LETTER_Q_NAME};
