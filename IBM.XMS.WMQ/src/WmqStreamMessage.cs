@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Collections;
+using System.Globalization;
 
 using IBM.XMS;
 using IBM.XMS.Provider;
@@ -481,6 +482,15 @@ namespace IBM.XMS.WMQ
     {
       if (tc.EntryEnabled) Tr.Entry(tc, "WriteObject(Object)");
 
+      if (value != null && !datatypeElements.ContainsKey(value.GetType()))
+      {
+        Hashtable inserts = new Hashtable();
+        inserts.Add("XMSC_INSERT_TYPE", value.GetType().ToString());
+        XMSException e = (XMSException)NLSHelper.CreateException("UNSUPPORTED_TYPE", inserts);
+        if (tc.DebugEnabled) Tr.Exception(tc, e);
+        throw e;
+      }
+
       stream.Add(value);
 
       if (tc.EntryEnabled) Tr.Exit(tc, "WriteObject(Object)");
@@ -563,6 +573,10 @@ namespace IBM.XMS.WMQ
         // Bytes go out as signed values, and DeformatTypedElement reads "i1" back as SByte. For
         // example, 200 is written as -56.
         buffer.Append((sbyte)((Byte)value));
+      }
+      else if (value is Single || value is Double)
+      {
+        buffer.Append(((IFormattable)value).ToString("R", CultureInfo.InvariantCulture));
       }
       else
       {
@@ -703,10 +717,10 @@ namespace IBM.XMS.WMQ
           converted_value = System.Convert.ToInt64(value);
           break;
         case RFH2_DT_R4:
-          converted_value = System.Convert.ToSingle(value);
+          converted_value = System.Convert.ToSingle(value, CultureInfo.InvariantCulture);
           break;
         case RFH2_DT_R8:
-          converted_value = System.Convert.ToDouble(value);
+          converted_value = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
           break;
         case RFH2_DT_CHAR:
           // A char element decodes to the first character after escape expansion, so "&amp;" gives
@@ -768,6 +782,12 @@ namespace IBM.XMS.WMQ
           {
             sb.Append('>');
             index = index + 3;
+          }
+          else if (escapeSeq.StartsWith("#x"))
+          {
+            int end = input.IndexOf(';', index);
+            sb.Append(Char.ConvertFromUtf32(Convert.ToInt32(input.Substring(index + 3, end - (index + 3)), 16)));
+            index = end;
           }
           else if (input.Substring(index + 1, (index + 1 + 4) - (index + 1)).Equals("amp;"))
           {

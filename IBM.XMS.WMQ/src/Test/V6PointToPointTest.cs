@@ -23,7 +23,7 @@ namespace IBM.XMS.WMQ.Test
       dataDir_ = Path.Combine(Path.GetTempPath(), "xms-v6-test-" + Guid.NewGuid().ToString("N"));
       Directory.CreateDirectory(Path.Combine(dataDir_, "QMV6"));
       File.WriteAllText(Path.Combine(Path.Combine(dataDir_, "QMV6"), "definitions"),
-                        "qmgr\nlocal Q.V6\nmodel SYSTEM.DEFAULT.MODEL.QUEUE\n" +
+                        "qmgr\nlocal Q.V6\nlocal Q.V6.STREAM\nmodel SYSTEM.DEFAULT.MODEL.QUEUE\n" +
                         "local Q.POISON backout-threshold=1 backout-queue=Q.POISON.BACKOUT\nlocal Q.POISON.BACKOUT\n");
       Environment.SetEnvironmentVariable("XMS_QM_DATA", dataDir_);
     }
@@ -88,6 +88,33 @@ namespace IBM.XMS.WMQ.Test
 
         Assert.IsTrue(twoHeard.WaitOne(20000), "listener heard: " + heard);
         Assert.AreEqual("text two5", heard.ToString());
+      }
+      finally
+      {
+        connection.Close();
+      }
+    }
+
+    [Test]
+    public void SendsAndReceivesAStreamBody()
+    {
+      IConnection connection = Connect();
+      try
+      {
+        ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+        IDestination queue = session.CreateQueue("Q.V6.STREAM");
+        IMessageProducer producer = session.CreateProducer(queue);
+        IMessageConsumer consumer = session.CreateConsumer(queue);
+        connection.Start();
+
+        IStreamMessage stream = session.CreateStreamMessage();
+        stream.WriteString("smile \U0001F600");
+        stream.WriteDouble(Math.PI);
+        producer.Send(stream);
+
+        IStreamMessage gotStream = (IStreamMessage)consumer.Receive(5000);
+        Assert.AreEqual("smile \U0001F600", gotStream.ReadString());
+        Assert.AreEqual(Math.PI, gotStream.ReadDouble());
       }
       finally
       {
