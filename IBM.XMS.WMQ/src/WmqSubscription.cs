@@ -230,7 +230,7 @@ namespace IBM.XMS.WMQ
                                                 // The number 16 is the length of 'NON_PERSISTENT'
                                                 // including both quotes. The text after the literal
                                                 // resumes at strInx + 16.
-                                                filter_ = filter_.Substring(0, strInx + 1) +
+                                                filter_ = filter_.Substring(0, strInx) +
                                                           1 +
                                                           filter_.Substring(strInx + 16, (filter_.Length - (strInx + 16)));
                                             }
@@ -241,7 +241,7 @@ namespace IBM.XMS.WMQ
                                                     // The number 12 is the length of 'PERSISTENT'
                                                     // including both quotes. The text after the literal
                                                     // resumes at strInx + 12.
-                                                    filter_ = filter_.Substring(0, strInx + 1) +
+                                                    filter_ = filter_.Substring(0, strInx) +
                                                               2 +
                                                               filter_.Substring(strInx + 12, (filter_.Length - (strInx + 12)));
                                                 }
