@@ -523,18 +523,33 @@ namespace IBM.XMS.WMQ
                         subMessage.MessageType = CMQC.MQMT_REQUEST;
                         subMessage.Report = CMQC.MQRO_NONE;
 
-                        // If the broker answers with the fixed subscriber queue name, that queue
-                        // is opened by name, because it does not end in "*". Otherwise the queue
+                        // If the broker answers with the fixed subscriber queue name, the
+                        // subscription is new and receives on the dynamic queue opened before the
+                        // first register. Otherwise that queue is closed and deleted, and the queue
                         // the broker already holds is opened, and its name replaces QueueName.
                         if (brokerQueueName.Equals(SubscriberQueueName))
                         {
-                            // Open the subscriber queue for the subscription
-                            subNew.SubscriberQueue = OpenSubscriberQueue(s, subNew, session_.Fiq);
+                            subNew.QueueName = subNew.SubscriberQueue.Name.Trim();
 
                             if (tc.DebugEnabled) Tr.Debug(tc, "OpenDurableSubscription() : Opened new dynamic queue : " + subNew.QueueName);
                         }
                         else
                         {
+                            if (subNew.SubscriberQueue.IsOpen)
+                            {
+                                try
+                                {
+                                    if (qName.EndsWith("*"))
+                                        subNew.SubscriberQueue.CloseOptions = CMQC.MQCO_DELETE_PURGE;
+                                    subNew.SubscriberQueue.Close();
+                                }
+                                catch (MQException mqe)
+                                {
+                                    if (tc.DebugEnabled)
+                                        Tr.Exception(tc, mqe);
+                                }
+                            }
+
                             // Use the queue the broker already holds for this subscription
                             subNew.QueueName = brokerQueueName;
                             subNew.SubscriberQueue = OpenSubscriberQueue(s, subNew, session_.Fiq);
@@ -703,9 +718,9 @@ namespace IBM.XMS.WMQ
                 }
 
                 // The broker's queue manager and queue names must exactly match the local queue
-                // manager name and the qName argument. Any difference undoes everything and throws
-                // CWSMQ0116.
-                if (!session_.QueueManager.Name.Trim().Equals(qmgrFromBroker) || !qName.Equals(queueFromBroker))
+                // manager name and the resolved subscriber queue name. Any difference undoes
+                // everything and throws CWSMQ0116.
+                if (!session_.QueueManager.Name.Trim().Equals(qmgrFromBroker) || !subNew.QueueName.Equals(queueFromBroker != null ? queueFromBroker.Trim() : null))
                 {
                     // Q or Qmgr Mismatch - return an exception - but first cleanup registered subscriber and deferred
                     cancelDeferred = true;
@@ -1343,6 +1358,37 @@ namespace IBM.XMS.WMQ
                 }
                 catch (Exception pde)
                 {
+                    // The cancel flags set above are acted on here, because this exception
+                    // leaves before the step 4 handler.
+                    if (needToCancelRegistration)
+                    {
+                        try
+                        {
+                            subWeFound.QueueName = brokerResponse.Get("MQPSQName");
+                            subWeFound.Topic = brokerResponse.Get("MQPSTopic");
+                            SendBrokerMessageInternal("DeregSub", 1, subWeFound, subMessage, null, false);
+                        }
+                        catch (Exception pube)
+                        {
+                            if (tc.DebugEnabled)
+                                Tr.Exception(tc, pube);
+                        }
+                    }
+
+                    if (needToCancelDeferred)
+                    {
+                        try
+                        {
+                            subWeFound.DeferredMessageId = deferredMsgId;
+                            CancelDeferredMessage(session_, subWeFound);
+                        }
+                        catch (Exception pube)
+                        {
+                            if (tc.DebugEnabled)
+                                Tr.Exception(tc, pube);
+                        }
+                    }
+
                     throw pde;
                 }
 
@@ -1848,8 +1894,8 @@ namespace IBM.XMS.WMQ
                     {
                         Tr.Debug(tc, "CleanupUnconsumedMessages() : Exception caught whilst trying to clean the subscriber queue");
                         Tr.Exception(tc, qe);
-                        throw qe;
                     }
+                    throw qe;
                 }
                 
                 // Remove the locked response message from the report queue
@@ -1962,8 +2008,8 @@ namespace IBM.XMS.WMQ
                     {
                         Tr.Debug(tc, "CloseSubscription() : Exception thrown dealing with broker response and subscriber queue cleanup");
                         Tr.Exception(tc, e);
-                        throw e;
                     }
+                    throw e;
                 }
                 
                 // Only a shared queue is closed here. A non-shared queue is removed during

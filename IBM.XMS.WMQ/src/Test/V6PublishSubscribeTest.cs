@@ -22,7 +22,7 @@ namespace IBM.XMS.WMQ.Test
       File.WriteAllText(Path.Combine(Path.Combine(dataDir_, "QMPS"), "definitions"),
                         "qmgr\nmodel SYSTEM.DEFAULT.MODEL.QUEUE\nlocal SYSTEM.BROKER.CONTROL.QUEUE\n" +
                         "local SYSTEM.BROKER.DEFAULT.STREAM\nlocal SYSTEM.JMS.REPORT.QUEUE\n" +
-                        "local SYSTEM.JMS.ND.SUBSCRIBER.QUEUE\nlocal SYSTEM.JMS.D.SUBSCRIBER.QUEUE\nlocal Q.PS.TX\n");
+                        "local SYSTEM.JMS.ND.SUBSCRIBER.QUEUE\nlocal SYSTEM.JMS.D.SUBSCRIBER.QUEUE\nlocal Q.PS.TX\nmodel SYSTEM.JMS.MODEL.QUEUE deftype=permanent-dynamic\n");
       Environment.SetEnvironmentVariable("XMS_QM_DATA", dataDir_);
     }
 
@@ -88,7 +88,6 @@ namespace IBM.XMS.WMQ.Test
         connection.Close();
       }
     }
-  
 
     [Test]
     public void KeepsATransactedSendWhenTheSessionFirstPublishes()
@@ -107,6 +106,43 @@ namespace IBM.XMS.WMQ.Test
         connection.Start();
         Assert.AreEqual("kept", Text(session.CreateConsumer(queue)));
         session.Commit();
+      }
+      finally
+      {
+        connection.Close();
+      }
+    }
+
+    [Test]
+    public void KeepsADurableSubscriptionOnItsOwnDynamicQueue()
+    {
+      IConnectionFactory cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
+      cf.SetStringProperty(XMSC.XMSC_WMQ_PROVIDER_VERSION, "6");
+      cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, "QMPS");
+      IConnection connection = cf.CreateConnection();
+      try
+      {
+        connection.ClientID = "v6dynamic";
+        ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+        IDestination topic = session.CreateTopic("news/dynamic");
+        topic.SetStringProperty("brokerDurSubQueue", "SYSTEM.JMS.D.*");
+        IDestination other = session.CreateTopic("news/other");
+        other.SetStringProperty("brokerDurSubQueue", "SYSTEM.JMS.D.*");
+        IMessageConsumer durable = session.CreateDurableSubscriber(topic, "own");
+        IMessageConsumer otherDurable = session.CreateDurableSubscriber(other, "other");
+        IMessageProducer producer = session.CreateProducer(topic);
+        connection.Start();
+        producer.Send(session.CreateTextMessage("one"));
+        Assert.IsNull(otherDurable.Receive(500));
+        Assert.AreEqual("one", Text(durable));
+        durable.Close();
+        producer.Send(session.CreateTextMessage("two"));
+        durable = session.CreateDurableSubscriber(topic, "own");
+        Assert.AreEqual("two", Text(durable));
+        durable.Close();
+        otherDurable.Close();
+        session.Unsubscribe("own");
+        session.Unsubscribe("other");
       }
       finally
       {
