@@ -388,14 +388,16 @@ namespace IBM.XMS.WMQ
 		public void Join()
 		{
 			if (tc.EntryEnabled) Tr.Entry(tc, "Join()");
-			// The wait happens inside the lock, so every other member of this wrapper blocks until
-			// the joined thread ends; a Join from the wrapped thread itself would never return.
+			// The wait happens outside the lock, so other members of this wrapper stay usable while
+			// the joined thread runs; a Join from the wrapped thread itself would never return.
+			Thread joinTarget;
 			lock (this.threadStateLock_)
 			{
 				if(tc.DebugEnabled) Tr.Debug(tc, "Join() : Current ThreadState = " + this.threadField_.ThreadState.ToString());
-				threadField_.Join();
-				if (tc.DebugEnabled) Tr.Debug(tc, "Join() : New ThreadState = " + this.threadField_.ThreadState.ToString());
+				joinTarget = this.threadField_;
 			}
+			joinTarget.Join();
+			if (tc.DebugEnabled) Tr.Debug(tc, "Join() : New ThreadState = " + joinTarget.ThreadState.ToString());
 			if (tc.EntryEnabled) Tr.Exit(tc, "Join()");
 		}
 
