@@ -1442,6 +1442,11 @@ namespace IBM.XMS.Formats.MFP.SIB
                     // deleting JMSXAppId resets it
                     JmsXAppId = null;
                 }
+                else if (name.Equals("JMSXUserID"))
+                {
+                    // userid is one of the separate JMSxxx props, so deleting it resets it
+                    UserId = null;
+                }
 
                 else
                 {

@@ -1169,10 +1169,13 @@ namespace IBM.XMS.Formats.MFP.WMQI
                 {
                     JmsXAppId = null;
                 }
+                else if (name.Equals("JMSXUserID"))
+                {
+                    // JMSXUserID lives in the UserId header, so deleting it resets that
+                    UserId = null;
+                }
                 else
                 {
-                    // JMSXUserID falls into this branch, so removing it affects only the map entry
-                    // and not the UserId header.
                     JmsPropertyMap.Remove(name);
                 }
             }
