@@ -394,13 +394,12 @@ namespace IBM.XMS.Formats.MFP.SIB
                             schema = JMFRegistryFactory.Instance.Retrieve(encId);
                         }
                     }
+                }
 
-                    if (schema == null) {
-                        if (tc.DebugEnabled) Tr.Debug(tc, "Unable to retrieve message schema " + this.DebugId(encId));
-                        // This check only runs when a connection is present. Without a connection,
-                        // a null schema goes on to Decode.
-                        throw new MessageDecodeFailedException("No schema registered for schema id " + encId);
-                    }
+                // With or without a connection, a schema that is still unknown fails the decode.
+                if (schema == null) {
+                    if (tc.DebugEnabled) Tr.Debug(tc, "Unable to retrieve message schema " + this.DebugId(encId));
+                    throw new MessageDecodeFailedException("No schema registered for schema id " + encId);
                 }
 
                 if (tc.DebugEnabled) Tr.Debug(tc, "Decoding: JMF version=" + jmfVer + " encoding schema=" + encId + " access schema=" + this.DebugId(schema.ID));
