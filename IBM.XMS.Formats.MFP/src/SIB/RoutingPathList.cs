@@ -184,19 +184,10 @@ namespace IBM.XMS.Formats.MFP.SIB{
 		        }
 		        else
 		        {
-		            // an inefficient implementation
-		            // because we would create a new object every time
-		            string name = (string) jmfNames_[index];
-
-		            // Each read builds a new address object, so two reads of the same index return
-		            // different instances.
-		            byte[] me = (byte[]) jmfMEs_[index];
-		            string bus = (string) jmfBuses_[index];
-		            bool localOnly = getFlag(jmfLocalOnlys_, index);
-		            // A null ME entry means the address has no target ME.
-		            SIBUuid8 targetME = me == null ? null : new SIBUuid8(me);
-		            
-		            return new JsDestinationAddressImpl(name, localOnly, targetME, bus);
+		            // The first read converts the path to the uncoded form, so later reads of the
+		            // same index return the same instance.
+		            CopyLists();
+		            return addrList_[index];
 		        }
 		    }
 		    set {}
