@@ -54,7 +54,7 @@ namespace IBM.XMS.Formats.MFP.SIB {
 		/// Maps instances of ConnectionProxies to sets of message schema identifiers
 		/// Or in low level terms, Maps destination identifers to sets of schema identifers
 		/// </summary> 
-		private static IDictionary destinations_ = new Hashtable();
+		private static IDictionary destinations_ = Hashtable.Synchronized(new Hashtable());
 
 		private SchemaManager() {}
 
