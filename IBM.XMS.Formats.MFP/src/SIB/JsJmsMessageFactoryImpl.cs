@@ -70,7 +70,7 @@ namespace IBM.XMS.Formats.MFP.SIB
       catch (MessageDecodeFailedException mfX)
       {
         if (tc.DebugEnabled) Tr.Debug(tc, "CreateJmsMapMessage(): Exception caught " + mfX);
-        throw mfX;
+        throw new MessageCreateFailedException(mfX);
       }
       finally
       {

@@ -80,9 +80,9 @@ namespace IBM.XMS.Formats.MFP.WMQI
                     Tr.Debug(tc, "CreateJmsMapMessage(): Exception caught " + e);
                 }
 
-                // Unlike the other create methods, this one rethrows the decode exception itself
-                // rather than wrapping it.
-                throw (e);
+                // Like the other create methods, this one wraps the decode exception
+                // in a creation failure.
+                throw new MessageCreateFailedException(e);
             }
         }
 
