@@ -633,7 +633,8 @@ namespace IBM.XMS.Formats.MFP.WMQI
                     else
                     {
                         // Build empty property map
-                        map = new JsMsgMap(null, null);
+                        m_jmsPropertyMap = new JsMsgMap(null, null);
+                        map = m_jmsPropertyMap;
                     }
                 }
                 else
