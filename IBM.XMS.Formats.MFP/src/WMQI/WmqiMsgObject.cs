@@ -157,6 +157,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
 				               "WmqiMsgObject#1",
 				               this,
 				               new Object[] {rawMessage, offset, length});
+        throw ex;
       }
     }
     
