@@ -1355,9 +1355,9 @@ namespace IBM.XMS.Formats.MFP.SIB
             {
                 long totalTime;
                 long curTime = this.Timestamp;
-                // A message with no timestamp has expiration 0, whatever its TimeToLive. Otherwise
-                // expiration = Timestamp + TimeToLive, so 1000 + 500 gives 1500.
-                if (curTime == 0)
+                // A message with no timestamp, or one that never expires (TimeToLive 0), has
+                // expiration 0. Otherwise expiration = Timestamp + TimeToLive, so 1000 + 500 gives 1500.
+                if (curTime == 0 || TimeToLive == 0)
                     totalTime = 0;
                 else
                 {

@@ -503,8 +503,8 @@ namespace IBM.XMS.Formats.MFP.WMQI
             {
                 long jmsTimestamp = Timestamp;
 
-                // if unset, i.e. zero, then return zero
-                if (jmsTimestamp == 0)
+                // if unset, i.e. zero, or never expiring, then return zero
+                if (jmsTimestamp == 0 || TimeToLive == 0)
                     return 0;
                 else
                 {
