@@ -83,9 +83,8 @@ namespace IBM.XMS.Comms.Channels
         {
           activeSend = (HttpAsyncResult)pendingSends.Dequeue();
           IByteBuffer hackBuffer = activeSend.SendBuffer;
-          // Passes Limit as the count argument; this matches an element count only when the
-          // buffer's position is zero.
-          activeSend.DelegateAsyncResult = sendDelegate.BeginInvoke(hackBuffer.ByteArray, hackBuffer.Position, hackBuffer.Limit, new AsyncCallback(SendCompleteCallback), activeSend);
+          // Passes Limit minus Position as the count argument, the number of elements queued.
+          activeSend.DelegateAsyncResult = sendDelegate.BeginInvoke(hackBuffer.ByteArray, hackBuffer.Position, hackBuffer.Limit - hackBuffer.Position, new AsyncCallback(SendCompleteCallback), activeSend);
         }
         else
           activeSend = null;
@@ -103,7 +102,7 @@ namespace IBM.XMS.Comms.Channels
         {
           activeReceive = (HttpAsyncResult)pendingReceives.Dequeue();
           IByteBuffer hackBuffer = activeReceive.ReceiveBuffer;
-          activeReceive.DelegateAsyncResult = receiveDelegate.BeginInvoke(hackBuffer.ByteArray, hackBuffer.Position, hackBuffer.Limit, new AsyncCallback(ReceiveCompleteCallback), activeReceive);
+          activeReceive.DelegateAsyncResult = receiveDelegate.BeginInvoke(hackBuffer.ByteArray, hackBuffer.Position, hackBuffer.Limit - hackBuffer.Position, new AsyncCallback(ReceiveCompleteCallback), activeReceive);
         }
         else
           activeReceive = null;
@@ -148,14 +147,17 @@ namespace IBM.XMS.Comms.Channels
       HttpAsyncResult hr = (HttpAsyncResult)ar;
       AsyncResult sendAsyncResult;
       int sendNum;
+      // A completion callback that calls EndSend runs before the handle is signalled, so the wait
+      // is skipped once the operation is complete.
+      if (!hr.IsCompleted) hr.AsyncWaitHandle.WaitOne();
       lock (pendingSends.SyncRoot)
       {
         // Read under the lock because a queued request gets its DelegateAsyncResult set from the
         // callback thread.
         sendAsyncResult = (AsyncResult)hr.DelegateAsyncResult;
       }
-      // EndInvoke blocks until that send ends and rethrows any exception from Send. It also covers
-      // queued requests, provided their send has already started.
+      // EndInvoke rethrows any exception from Send. The wait above also covers queued requests,
+      // whose send may not have started when EndSend is called.
       sendNum = ((SendDelegate)sendAsyncResult.AsyncDelegate).EndInvoke(sendAsyncResult);
       if (tc.DebugEnabled) Tr.Debug(tc, "END SEND " + sendNum);
       if (tc.EntryEnabled) Tr.Exit(tc, "EndSend");
@@ -198,6 +200,7 @@ namespace IBM.XMS.Comms.Channels
       HttpAsyncResult hr = (HttpAsyncResult)ar;
       AsyncResult receiveAsyncResult;
       int receiveNum;
+      if (!hr.IsCompleted) hr.AsyncWaitHandle.WaitOne();
       lock (pendingReceives.SyncRoot)
       {
         receiveAsyncResult = (AsyncResult)hr.DelegateAsyncResult;

@@ -57,6 +57,27 @@ namespace IBM.XMS.Comms.Channels.Test
             inboundChannel = new InboundHttpTunnelChannelInvoker(portNum);
         }
 
+        /// <summary>
+        /// A send begun while another is running is queued; ending it at once must wait for it
+        /// and send only its own range of the buffer.
+        /// </summary>
+        [Test, Timeout(20000)]
+        public void ExerciseQueuedSendFromOffset()
+        {
+            byte[] serverBuffer = new byte[count];
+            byte[] serverBuffer2 = new byte[count];
+            IAsyncResult serverResult = inboundChannel.BeginReceive(serverBuffer, 0, count - 1);
+            IAsyncResult serverResult2 = inboundChannel.BeginReceive(serverBuffer2, 0, count - 1);
+            IAsyncResult first = channel.BeginSend(buffer, 1, count - 1, null, null);
+            IAsyncResult second = channel.BeginSend(buffer, 1, count - 1, null, null);
+
+            Assert.AreEqual(count - 1, channel.EndSend(second), "The queued send returned the wrong number.");
+            Assert.AreEqual(count - 1, channel.EndSend(first), "The first send returned the wrong number.");
+            Assert.AreEqual(count - 1, inboundChannel.EndReceive(serverResult));
+            Assert.AreEqual(count - 1, inboundChannel.EndReceive(serverResult2));
+            Assert.AreEqual(ToHex(buffer, 1, count - 1), ToHex(serverBuffer2, 0, count - 1));
+        }
+
 
         /// <summary>
         /// Has no test attribute, so NUnit does not run it unless it is called. It drops the
