@@ -27,8 +27,8 @@ namespace IBM.XMS.Comms.Channels
         private IByteBuffer sendBuffer = null;
         // buffer where we stored the data to be received
         private IByteBuffer receiveBuffer = null;
-        // AutoResetEvent to notify clients of the completion of an asynchronous operation
-        private AutoResetEvent resetEvent = new AutoResetEvent(false);
+        // ManualResetEvent to notify clients of the completion of an asynchronous operation
+        private ManualResetEvent resetEvent = new ManualResetEvent(false);
         #endregion
 
         #region Constructors
@@ -64,8 +64,8 @@ namespace IBM.XMS.Comms.Channels
         // Returns the AsyncWaitHandle
         public WaitHandle AsyncWaitHandle
         {
-            // Callers waiting on this handle share the auto-reset semantics, so only one of
-            // several waiters wakes for each Set.
+            // The handle stays signalled once Set is called, so every waiter wakes, including
+            // later ones.
             get { return resetEvent; }
         }
         // Returns completedSynchronously

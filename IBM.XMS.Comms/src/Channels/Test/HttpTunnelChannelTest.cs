@@ -73,6 +73,8 @@ namespace IBM.XMS.Comms.Channels.Test
 
             Assert.AreEqual(count - 1, channel.EndSend(second), "The queued send returned the wrong number.");
             Assert.AreEqual(count - 1, channel.EndSend(first), "The first send returned the wrong number.");
+            // The handle of a completed send stays signalled for every later wait.
+            Assert.IsTrue(first.AsyncWaitHandle.WaitOne(TIMEOUTTIME, false) && first.AsyncWaitHandle.WaitOne(TIMEOUTTIME, false));
             Assert.AreEqual(count - 1, inboundChannel.EndReceive(serverResult));
             Assert.AreEqual(count - 1, inboundChannel.EndReceive(serverResult2));
             Assert.AreEqual(ToHex(buffer, 1, count - 1), ToHex(serverBuffer2, 0, count - 1));
