@@ -170,6 +170,7 @@ namespace IBM.XMS.Comms.Channels
 					while (list.MoveNext())
 					{
 						val = (String)list.Current;
+						if (header != null) headerLines.Append(HEADER_DELIM);
 						header = (String)keys.Key + HEADER_ASSIGN + " " + val;
 						headerLines.Append(header);
 					}
