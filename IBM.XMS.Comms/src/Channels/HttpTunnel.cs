@@ -317,10 +317,9 @@ namespace IBM.XMS.Comms.Channels
 								retValue = false;
 								if (wasSessionPaused != null)
 								{
-										// Convert.ToBoolean needs "True" or "False". The empty
-										// string that the Paused setter stores makes it throw
-										// FormatException, and then the key is not removed.
-										retValue = Convert.ToBoolean(wasSessionPaused);
+										// An empty value, as the Paused setter stores, means
+										// paused; any other value is read by Convert.ToBoolean.
+										retValue = wasSessionPaused.Length == 0 || Convert.ToBoolean(wasSessionPaused);
 										lock (sessionProperties.SyncRoot)
 										{
 												// Reading this property consumes the pause flag, so
@@ -515,14 +514,14 @@ namespace IBM.XMS.Comms.Channels
 																		int idValue = Convert.ToInt32(outerCookieName.Substring(senderIdEnd, i-senderIdEnd));
 																		if (tc.DebugEnabled)
 																				Tr.Debug(tc,"id is "+idValue);
-																		// The first id seen is adopted. A mismatch only
-																		// throws when debug tracing is on; otherwise the
-																		// other session's properties are still parsed.
+																		// The first id seen is adopted. A mismatch
+																		// throws, whatever the tracing setting.
 																		if (this.SessionId == 0)
 																				this.SessionId = idValue;
-																		if (this.SessionId != idValue && tc.DebugEnabled)
+																		if (this.SessionId != idValue)
 																		{
-																				Tr.Debug(tc,"Error: different session ID received!");
+																				if (tc.DebugEnabled)
+																						Tr.Debug(tc,"Error: different session ID received!");
 																				throw new ArgumentException("Error: different session ID received!");
 																		}
 																		retValue = ParseProperties(outerCookieValue, COOKIE_PROP_DELIM, COOKIE_PROP_ASSIGN);
