@@ -125,10 +125,10 @@ namespace IBM.XMS.Comms.Channels
 										Tr.Exception(tc, ex1);
 								throw ex1;
 						}
-						// A session closed by the server disposes this channel after the data has
-						// been read, unlike Send, which restarts.
+						// A session closed by the server restarts this channel after the data has
+						// been read, as Send does.
 						if (tunnel.Closed)
-								Dispose();
+								Restart();
 						if (tc.DebugEnabled)
 								Tr.Bytes(tc, buffer, offset, totalRead, "HttpTunnelChannel: RECEIVE : exit "+totalRead+"buf:");
 						if (tc.EntryEnabled)
