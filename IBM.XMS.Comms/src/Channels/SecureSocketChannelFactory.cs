@@ -179,16 +179,41 @@ namespace IBM.XMS.Comms.Channels
                                     "IBM.XMS.Comms.Channels.SecureSocketChannelFactory" +
                                     ".MakeSecureSocket",
                                     "XMS_COMMS_12", this);
+        CloseSocket(socket);
         throw se;
+      }
+      catch (Exception)
+      {
+        CloseSocket(socket);
+        throw;
       }
 
       // Connect can return without throwing and still leave the socket unconnected, so this is
       // checked explicitly.
       if (!socket.Connected)
       {
+        CloseSocket(socket);
         throw new Exception("Server not found.");
       }
       return socket;
+    }
+
+    /// <summary>
+    /// Release a socket that will not be handed to a channel.
+    /// </summary>
+    private static void CloseSocket(ISocket socket)
+    {
+      IDisposable disposable = socket as IDisposable;
+      if (disposable != null)
+      {
+        try
+        {
+          disposable.Dispose();
+        }
+        catch (Exception)
+        {
+        }
+      }
     }
     #endregion
   }

@@ -168,6 +168,7 @@ namespace IBM.XMS.Comms.Channels
       }
       catch (System.Net.Sockets.SocketException se)
       {
+        socket.Dispose();
         throw se;
       }
       catch (SecurityException se)
@@ -176,6 +177,7 @@ namespace IBM.XMS.Comms.Channels
                                     "IBM.XMS.Comms.Channels.SocketChannelFactory" +
                                     ".MakeSocket",
                                     "XMS_COMMS_9", this);
+        socket.Dispose();
         throw se;
       }
       // .NetException .NetException not sure what else to do except throw it.
@@ -185,6 +187,7 @@ namespace IBM.XMS.Comms.Channels
                                                "IBM.XMS.Comms.Channels.SocketChannelFactory" +
                                                ".MakeSocket",
                                                "XMS_COMMS_10", this);
+        socket.Dispose();
         throw e;
       }
 
@@ -192,6 +195,7 @@ namespace IBM.XMS.Comms.Channels
       // the socket is returned.
       if (!socket.Connected)
       {
+        socket.Dispose();
         throw new Exception("Server not found.");
       }
       return socket;
