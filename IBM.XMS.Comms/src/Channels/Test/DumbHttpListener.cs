@@ -162,10 +162,11 @@ namespace IBM.XMS.Comms.Channels.Test
       // 50000000 ticks of 100 ns is 5 seconds.
       TimeSpan waitTime = new TimeSpan(50000000);
 
+      while(!completed && exception == null && DateTime.Now - start < waitTime)
+        Thread.Sleep(50);
+
       lock(this)
       {
-        while(!completed && DateTime.Now - start < waitTime)
-          Thread.Sleep(50);
 
         if(!this.communicationReceived)
         {
