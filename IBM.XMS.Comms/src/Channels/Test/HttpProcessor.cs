@@ -57,7 +57,7 @@ namespace IBM.XMS.Comms.Channels.Test
         Interlocked.Increment(ref threads);
         // The cast requires the ISocket to be a Socket instance; NetworkStream needs one.
         ns = new NetworkStream((Socket) s);
-        sr = new StreamReader(ns);
+        sr = new StreamReader(ns, System.Text.Encoding.GetEncoding(28591), false);
         sw = new StreamWriter(ns);
 
         String httpMethod = parseRequest();
@@ -199,10 +199,15 @@ namespace IBM.XMS.Comms.Channels.Test
       {
         contentLen = Convert.ToInt32((String) headers[CONTENT_LENGTH]);
         byte[] bytes = new byte[contentLen];
+        char[] chars = new char[contentLen];
         int startOffset = 0;
-        // A single Read may return fewer than contentLen bytes; only the bytes actually read are
-        // kept.
-        int count = ns.Read(bytes, startOffset, contentLen);
+        // Reads through the reader until contentLen bytes arrive or the stream ends; only the
+        // bytes actually read are kept.
+        int count = 0;
+        int n;
+        while (count < contentLen && (n = sr.Read(chars, startOffset + count, contentLen - count)) > 0)
+          count += n;
+        sr.CurrentEncoding.GetBytes(chars, 0, count, bytes, 0);
 
         Console.WriteLine("we read! we read!");
         bytesRead = this.MakeShorterBuffer(bytes, count);
