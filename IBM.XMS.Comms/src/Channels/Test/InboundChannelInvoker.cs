@@ -189,14 +189,14 @@ namespace IBM.XMS.Comms.Channels.Test
         {
             DateTime start = DateTime.Now;
             TimeSpan waitTime = new TimeSpan((long)ChannelTest.TIMEOUTTIME * ChannelTest.HUNDREDNSPERMS);
-            // The lock is held during the whole poll, so accept callbacks cannot record errors
-            // until the wait ends.
+            // The poll runs outside the lock, so accept callbacks can store their sockets and
+            // errors meanwhile.
+            while (!completed && DateTime.Now - start < waitTime)
+            {
+                Thread.Sleep(50);
+            }
             lock (this)
             {
-                while (!completed && DateTime.Now - start < waitTime)
-                {
-                    Thread.Sleep(50);
-                }
                 // Only the first problem found is kept, because each check runs only when no
                 // exception is set yet.
                 if (!someCommunicationReceived && exception == null)

@@ -222,12 +222,13 @@ namespace IBM.XMS.Comms.Channels.Test
       DateTime start = DateTime.Now;
       TimeSpan waitTime = new TimeSpan(50000000);
 
+      // Stops waiting when the transfer completes, when the count goes negative, or after 5
+      // seconds.
+      while(!completed && transferred >= 0 && DateTime.Now - start < waitTime)
+        Thread.Sleep(50);
+
       lock(this)
       {
-        // Stops waiting when the transfer completes, when the count goes negative, or after 5
-        // seconds.
-        while(!completed && transferred >= 0 && DateTime.Now - start < waitTime)
-          Thread.Sleep(50);
 
         // Only the first problem found is kept; an exception already recorded is never
         // overwritten.
