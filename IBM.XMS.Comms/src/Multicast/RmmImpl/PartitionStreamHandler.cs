@@ -139,6 +139,8 @@ namespace IBM.XMS.Comms.Multicast.RmmImpl
     public override void AddMulticastMessageReceiver(IMulticastStreamReceiveListener mmr)
     {
       if (tc.EntryEnabled) Tr.Entry(tc, "AddMulticastMessageReceiver");
+      lock (this)
+      {
       // When a pending listener attaches, its buffered messages are replayed first, then it joins
       // as a normal listener.
       if (!created)
@@ -168,6 +170,7 @@ namespace IBM.XMS.Comms.Multicast.RmmImpl
         }
       }
       base.AddMulticastMessageReceiver(mmr);
+      }
       if (tc.EntryEnabled) Tr.Exit(tc, "AddMulticastMessageReceiver");
     }
 
@@ -176,6 +179,8 @@ namespace IBM.XMS.Comms.Multicast.RmmImpl
       if (tc.EntryEnabled) Tr.Entry(tc, "RemoveMulticastMessageReceiver");
       if (!created)
       {
+        lock (partitionListeners)
+        {
         if (partitionListeners.Contains(mmr))
         {
           partitionListeners.RemoveAt(partitionListeners.IndexOf(mmr));
@@ -183,6 +188,7 @@ namespace IBM.XMS.Comms.Multicast.RmmImpl
         if (partitionListeners.Count == 0)
         {
           created = true;
+        }
         }
       }
       base.RemoveMulticastMessageReceiver(mmr);
