@@ -164,10 +164,10 @@ namespace IBM.XMS.WMQI
                     idleTime = nextPingTime - end;
                     pingClock = end;
 
-                    // If the thread managed to complete its duties more quickly
-                    // than the shortest acceptable sleep time, has it sleep
-                    // for the remainder of that time
-                    if (idleTime >= minWait)
+                    // The thread sleeps for the remainder of the interval, but
+                    // never for less than the shortest acceptable sleep time
+                    idleTime = Math.Max(idleTime, minWait);
+                    if (idleTime > 0)
                     {
                         // Now sleep
                         XWait(idleTime);
