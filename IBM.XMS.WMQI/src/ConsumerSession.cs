@@ -264,7 +264,7 @@ namespace IBM.XMS.WMQI
             // messages move between queues.
             lock (dispatcher)
             {
-                restart = true;
+                restart = dispatcher.IsStopped;
 
                 if (!dispatcher.IsStopped)
                 {
@@ -324,8 +324,8 @@ namespace IBM.XMS.WMQI
                         sessionLock.ReleaseWriterLock();
                     }
 
-                    // restart is always true, so the dispatcher stopped above is not restarted
-                    // here.
+                    // restart is true when the dispatcher was already stopped on entry, so only a
+                    // dispatcher stopped above is started again here.
                     if (!restart)
                     {
                         dispatcher.Start();
