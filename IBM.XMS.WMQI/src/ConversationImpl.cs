@@ -102,11 +102,12 @@ namespace IBM.XMS.WMQI
                     channel.Close();
 
                     // Interrupt the listener thread
-                    if (listenerThread != null)
+                    Thread thread = listenerThread;
+                    if (thread != null)
                     {
                         // Aborting raises ThreadAbortException in the listener, which
                         // MessageListener treats as a normal exit and does not report as an error.
-                        listenerThread.Abort();
+                        thread.Abort();
                     }
 
                     isClosed = true;
