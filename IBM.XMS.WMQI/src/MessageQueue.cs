@@ -458,7 +458,7 @@ namespace IBM.XMS.WMQI
             lock (this) {
                 //messages for other consumers are held in a temporary queue
                 //and written back afterwards
-                MessageQueue tempq = new MessageQueue(0,enableFlowControl);
+                MessageQueue tempq = new MessageQueue(0,false);
                 lock (otherQueue) {
                     RTTMessage msg;
                     while (priorityQueue.Count!=0) {
@@ -502,12 +502,11 @@ namespace IBM.XMS.WMQI
             lock (this)
             {
                 alive = false;
-                // The close reason and appClose are recorded only while a thread is waiting, so
-                // with no waiter appConnectionClosed keeps its earlier value.
+                // The close reason and appClose are recorded whether or not a thread is waiting.
+                appConnectionClosed = appClose;
+                eConnectionClosed = e;
                 if (blockedThread != null)
                 {
-                    appConnectionClosed = appClose;
-                    eConnectionClosed = e;
                     blockedThread = null;
                     Monitor.PulseAll(this);
                 }
