@@ -97,9 +97,9 @@ namespace IBM.XMS.WMQI.Multicast
 
                 address = splits.GetValue(0).ToString().Trim();
 
-                // Split always returns at least one element and Trim never returns null, so this
-                // test always passes and the host-name branch below it is not reached.
-                if (address != null)
+                // An address given as only a port, such as "(1414)", leaves an empty host part,
+                // so the machine host name is used instead.
+                if (!string.IsNullOrEmpty(address))
                 {
                     localAddress = InternetProtocol.GetIPAddress(address).ToString();
                 }
@@ -310,9 +310,9 @@ namespace IBM.XMS.WMQI.Multicast
                 Tr.Entry(tc, "DeregisterTopic");
             }
 
-            // The receiver deregistration happens first and is unconditional for enabled topics,
-            // even when other subscriptions still use the same topic. Those remaining
-            // subscriptions then stop receiving traffic for it.
+            // The receiver deregistration happens first for enabled topics. RegisterTopic passes
+            // the topic to the receiver once per subscription and the receiver counts each, so
+            // this removes only this subscription's registration.
             if (topic.Enabled)
             {
                 streamReceiver.DeregisterTopic(this, brokerMulticastInterface, topic, connection.IsIPv6);
