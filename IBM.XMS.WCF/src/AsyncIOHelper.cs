@@ -714,10 +714,16 @@ namespace IBM.XMS.WCF
       {
         // The queue is null once the helper has closed internally, so pending concurrent requests
         // are no longer started.
-        if (helper.concurrentRequestIds_ != null && helper.concurrentRequestIds_.Count > 0)
+        IORequest req = null;
+        // Skip queued requests that were already ended and removed from the active table.
+        while (req == null && helper.concurrentRequestIds_ != null && helper.concurrentRequestIds_.Count > 0)
         {
           long reqId = (long)helper.concurrentRequestIds_.Dequeue();
-          IORequest req = (IORequest)helper.activeRequests_[reqId];
+          req = (IORequest)helper.activeRequests_[reqId];
+        }
+
+        if (req != null)
+        {
 
           ConcurrentRequest nextRequest = new ConcurrentRequest(req, helper);
 
@@ -1010,6 +1016,7 @@ namespace IBM.XMS.WCF
             "WCF001005",
             this,
             null);
+          continue;
         }
 
         // The operation runs outside the lock, so new requests can be queued while it blocks.
