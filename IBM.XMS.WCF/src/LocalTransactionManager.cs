@@ -182,6 +182,12 @@ namespace IBM.XMS.WCF
 							//   set can occur
 							CancelCallFreeEvent_.Set();
 
+							// The manager is still free, so pass on the signal consumed above
+							if (currentContext_ == null)
+							{
+								managerContextFreeEvent_.Set();
+							}
+
 							if (trace_.EntryEnabled) trace_.Exit("SetAsCurrent(TransactionContext)", false, 1);
 							return false;
 						}
