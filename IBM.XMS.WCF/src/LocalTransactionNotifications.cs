@@ -274,7 +274,12 @@ namespace IBM.XMS.WCF
 					}
 
 					// Get the current context from the runtime
-					tranContext = SendListenerNotification<NotifyListener_GetCurrentContext>(null, listener).CurrentContext;
+					NotifyListener_GetCurrentContext currentNotification =
+						SendListenerNotification<NotifyListener_GetCurrentContext>(currentOpContext, listener);
+					if (currentNotification != null)
+					{
+						tranContext = currentNotification.CurrentContext;
+					}
 				}
 
 				if (tranContext == null)
