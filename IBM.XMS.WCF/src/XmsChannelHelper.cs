@@ -724,6 +724,18 @@ namespace IBM.XMS.WCF
                         poisonException = ExceptionHelper.Create(typeof(CommunicationException), "POISON_REPLY_MSG_ERROR_DISCARD_WCFCH0322", new Object[] { endpointURI, msg.JMSCorrelationID,  replyDestStr }, trace_, null, exception);
                     }
                 }
+                finally
+                {
+                    // Release the session created only for this poison handling; closing it
+                    // closes its consumer too.
+                    try
+                    {
+                        if (poisonReplySession != null) poisonReplySession.Close();
+                    }
+                    catch
+                    {
+                    }
+                }
             }
             if (trace_.EntryEnabled) trace_.Exit("HandlePoisonReplyMessage(IConnection,IDestination,IDestination,IMessage,Boolean,String)", poisonException);
             return poisonException;
