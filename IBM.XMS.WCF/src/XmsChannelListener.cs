@@ -277,7 +277,7 @@ namespace IBM.XMS.WCF
             if (trace_.EntryEnabled) trace_.Entry("OnAbort()");
 
             // The connection reference is released before outstanding operations are aborted.
-            CloseInternal(true);
+            CloseInternal(false);
 
             Exception transferException = ExceptionHelper.Create(typeof(CommunicationObjectAbortedException),
                 "CHANNEL_ABORTED_WCFCH0330",
