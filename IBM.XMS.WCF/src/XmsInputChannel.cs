@@ -700,8 +700,8 @@ namespace IBM.XMS.WCF
 							// TimeSpan.MaxValue maps to 0, which the consumer's Receive treats as
 							// wait forever; any other non-zero timeout is passed as whole
 							// milliseconds, so 1.5 seconds becomes 1500 and anything under 1 ms
-							// becomes 0, which also blocks with no limit.
-							Int64 xmsTimeout = timeout == TimeSpan.MaxValue ? 0 : (long)timeout.TotalMilliseconds;
+							// becomes 1, so the wait stays limited.
+							Int64 xmsTimeout = timeout == TimeSpan.MaxValue ? 0 : Math.Max(1L, (long)timeout.TotalMilliseconds);
 							xmsMsg = xmsMsgConsumer_.Receive(xmsTimeout);
 						}
 					}
