@@ -803,7 +803,7 @@ namespace IBM.XMS.WCF
             // Timeout mapping for the consumer: TimeSpan.Zero becomes -1, which selects
             // ReceiveNoWait below, TimeSpan.MaxValue becomes 0, which is passed to Receive as the
             // wait-forever value, and any other span is truncated to whole milliseconds, so 1.9 ms
-            // waits 1 ms.
+            // waits 1 ms. A span that truncates to 0 or less also becomes -1.
             IMessage xmsMsg = null;
             Int64 timeoutInMillis;
 
@@ -818,6 +818,10 @@ namespace IBM.XMS.WCF
             else
             {
                 timeoutInMillis = (Int64)(timeout.TotalMilliseconds);
+                if (timeoutInMillis <= 0)
+                {
+                    timeoutInMillis = -1;
+                }
             }
 
             // for transactional pull with TimeSpan.MaxValue, it should be turned off
