@@ -147,7 +147,7 @@ internal class XmsRequestChannel : ChannelBase, IRequestChannel
 
         // With no timeout given, the send and receive budgets are added together. For example, 1
         // minute plus 10 minutes gives one 11 minute budget for the whole round trip.
-        Message r = Request(message, DefaultSendTimeout + DefaultReceiveTimeout);
+        Message r = Request(message, AddTimeouts(DefaultSendTimeout, DefaultReceiveTimeout));
 
         if (trace_.EntryEnabled) trace_.Exit("Request(Message)", r);
         return r;
@@ -321,7 +321,7 @@ internal class XmsRequestChannel : ChannelBase, IRequestChannel
     {
         if (trace_.EntryEnabled) trace_.Entry("BeginRequest(Message,AsyncCallback,object)", new Object[] {message, callback, state});
 
-        IAsyncResult ar = BeginRequest(message, DefaultSendTimeout + DefaultReceiveTimeout, callback, state);
+        IAsyncResult ar = BeginRequest(message, AddTimeouts(DefaultSendTimeout, DefaultReceiveTimeout), callback, state);
 
         if (trace_.EntryEnabled) trace_.Exit("BeginRequest(Message,AsyncCallback,object)", ar);
         return ar;
@@ -456,8 +456,8 @@ internal class XmsRequestChannel : ChannelBase, IRequestChannel
                         else
                         {
                             // MaxValue maps to 0, which an XMS Receive treats as waiting
-                            // indefinitely.
-                            long recvTimeout = dynTimeout == TimeSpan.MaxValue ? 0 : (long)dynTimeout.TotalMilliseconds;
+                            // indefinitely; a budget under 1 ms becomes 1, so the wait stays limited.
+                            long recvTimeout = dynTimeout == TimeSpan.MaxValue ? 0 : Math.Max(1L, (long)dynTimeout.TotalMilliseconds);
 
                             xmsReplyMsg = requestConsumer.Receive(recvTimeout);
                         }
@@ -627,6 +627,17 @@ internal class XmsRequestChannel : ChannelBase, IRequestChannel
 
         if (trace_.EntryEnabled) trace_.Exit("EndRequest(IAsyncResult)", m);
         return m;
+    }
+
+    // Sums two timeouts, giving TimeSpan.MaxValue when the sum would not fit.
+    private static TimeSpan AddTimeouts(TimeSpan a, TimeSpan b)
+    {
+        if (a == TimeSpan.MaxValue || b == TimeSpan.MaxValue ||
+            (b.Ticks > 0 && a.Ticks > TimeSpan.MaxValue.Ticks - b.Ticks))
+        {
+            return TimeSpan.MaxValue;
+        }
+        return a + b;
     }
 
     private EndpointAddress       remoteAddress_;

@@ -116,6 +116,27 @@ namespace IBM.XMS.WCF.Test
         }
 
         [Test]
+        public void RequestWithoutATimeoutOnABindingWithAnInfiniteReceiveTimeoutGetsTheReply()
+        {
+            ServiceHost host = Host(new SampleService(), typeof(IEchoContract), "Q.ECHO");
+            try
+            {
+                CustomBinding binding = new CustomBinding(new SoapJmsIbmTransportBindingElement());
+                binding.ReceiveTimeout = TimeSpan.MaxValue;
+                IChannelFactory<IRequestChannel> factory = binding.BuildChannelFactory<IRequestChannel>();
+                factory.Open();
+                IRequestChannel channel = factory.CreateChannel(new EndpointAddress(Address("Q.ECHO")));
+                channel.Open();
+                Message request = Message.CreateMessage(binding.MessageVersion, "http://IBM.XMS.WCF.samples/IEchoContract/Echo",
+                    System.Xml.XmlReader.Create(new StringReader("<Echo xmlns=\"http://IBM.XMS.WCF.samples\"><text>max</text></Echo>")));
+                Message reply = channel.Request(request);
+                StringAssert.Contains("echo max", reply.GetReaderAtBodyContents().ReadOuterXml());
+                factory.Close();
+            }
+            finally { host.Close(); }
+        }
+
+        [Test]
         public void MetadataExportAndImportKeepTheAddressAndTheTransport()
         {
             WsdlExporter exporter = new WsdlExporter();
