@@ -697,10 +697,12 @@ namespace IBM.XMS.WCF
       catch
       {
         // On a failed or timed-out reply the reply message is closed before the exception is
-        // rethrown. If no message was passed, arg is null and the Close call throws instead of the
-        // original error.
+        // rethrown. If no message was passed, arg is null and there is nothing to close.
         Message ctxt = (Message)arg;
-        ctxt.Close();
+        if (ctxt != null)
+        {
+          ctxt.Close();
+        }
         throw;
       }
 
