@@ -138,7 +138,8 @@ namespace IBM.XMS.WCF
               // Each new attribute is built with the parameterless constructor, so its invoker is
               // not set until ApplyDispatchBehavior(OperationDescription, DispatchOperation) runs
               // on it and installs a wrapping instance.
-              operation.Behaviors.Add(new AssuredDeliveryAttribute());
+              if (operation.Behaviors.Find<AssuredDeliveryAttribute>() == null)
+                operation.Behaviors.Add(new AssuredDeliveryAttribute());
             }
           }
         }

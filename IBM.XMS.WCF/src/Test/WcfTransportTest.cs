@@ -137,6 +137,24 @@ namespace IBM.XMS.WCF.Test
         }
 
         [Test]
+        public void AssuredDeliveryServiceOpensWithTwoEndpointsOfOneContract()
+        {
+            ServiceHost host = new ServiceHost(new SampleService());
+            host.AddServiceEndpoint(typeof(IEchoContract), new CustomBinding(new SoapJmsIbmTransportBindingElement()), Address("Q.ECHO"));
+            host.AddServiceEndpoint(typeof(IEchoContract), new CustomBinding(new SoapJmsIbmTransportBindingElement()), Address("Q.ECHO.CONFIG"));
+            host.Description.Behaviors.Add(new AssuredDeliveryAttribute());
+            host.Open();
+            try
+            {
+                ChannelFactory<IEchoContract> factory = new ChannelFactory<IEchoContract>(
+                    new CustomBinding(new SoapJmsIbmTransportBindingElement()), new EndpointAddress(Address("Q.ECHO.CONFIG")));
+                Assert.AreEqual("echo assured", factory.CreateChannel().Echo("assured"));
+                factory.Close();
+            }
+            finally { host.Abort(); }
+        }
+
+        [Test]
         public void MetadataExportAndImportKeepTheAddressAndTheTransport()
         {
             WsdlExporter exporter = new WsdlExporter();
