@@ -127,9 +127,13 @@ namespace IBM.XMS.Core.Impl
         /// </summary>
         public override int GetHashCode()
         {
-            // Hash is by object identity while Equals compares values, so two equal instances can
-            // land in different hash buckets.
-            return base.GetHashCode();
+            // Hash is by the discriminator and selector string only, since Equals does not always
+            // compare the domain.
+            unchecked
+            {
+                int hash = (discriminator_ == null) ? 0 : discriminator_.GetHashCode();
+                return hash * 31 + ((selectorString_ == null) ? 0 : selectorString_.GetHashCode());
+            }
         }
 
 
