@@ -157,10 +157,11 @@ namespace IBM.XMS.Client.Impl
 
                 lock (stateLock_)
                 {
-                    // The cast throws InvalidCastException for anything that is not a boxed int,
-                    // including another State, and NullReferenceException for null; GetHashCode is
-                    // not overridden to match.
-                    bool condition = state_ == (int)otherState;
+                    // Anything other than a boxed int or another State, including null, compares
+                    // unequal; GetHashCode is not overridden to match.
+                    if (otherState is State)
+                        return Equals((State)otherState);
+                    bool condition = otherState is int && state_ == (int)otherState;
                     return condition;
                 }
 
