@@ -481,10 +481,12 @@ namespace IBM.XMS.Client.Impl
                 this.integerEncoding_ = ENC_INTEGER_REVERSED;
                 this.floatEncoding_ = ENC_FLOAT_IEEE_REVERSED;
 
-                // Array.Initialize does nothing for int arrays. integerCount and integers are also
-                // not reset here.
+                // Array.Initialize does nothing for int arrays. integerCount and integers are
+                // reset here so that no earlier integer positions are kept.
                 this.intOffsets_.Initialize();
                 this.intSizes_.Initialize();
+                this.integerCount = 0;
+                this.integers = null;
                 if(floatValues_!=null)
                 {
                     floatValues_.Clear();
@@ -888,9 +890,9 @@ namespace IBM.XMS.Client.Impl
                             Array.Reverse(b4, 0, 4);
                             return BitConverter.ToSingle(b4, 0);
 
-                        // For an S390 encoding the method returns 0 and does not throw.
+                        // For an S390 encoding the method throws, as that encoding cannot be decoded.
                         case ENC_FLOAT_S390: // unsupported
-                            break;
+                            throw XMSErrUtils.NewException(typeof(XMSException), "BAD_ENCODING_CWSMQ0134", new object[] { floatEncoding_ }, null, this, tc, null);
 
                         default:
                             Hashtable parm = new Hashtable();

@@ -173,6 +173,38 @@ namespace IBM.XMS.Client.WMQ.Test
         }
 
         [Test]
+        public void ResendsAClearedBytesMessageInNormalEncoding()
+        {
+            IConnection connection = Connect();
+            try
+            {
+                connection.Start();
+                ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination queue = session.CreateTemporaryQueue();
+                IMessageProducer producer = session.CreateProducer(queue);
+                int normal = XMSC.WMQ_ENCODING_INTEGER_NORMAL | XMSC.WMQ_ENCODING_FLOAT_IEEE_NORMAL;
+                IBytesMessage bytes = session.CreateBytesMessage();
+                bytes.SetIntProperty("JMS_IBM_Encoding", normal);
+                bytes.WriteInt(42);
+                producer.Send(bytes);
+                bytes.ClearBody();
+                bytes.SetIntProperty("JMS_IBM_Encoding", normal);
+                bytes.WriteBytes(new byte[] { 1, 2, 3, 4 });
+                producer.Send(bytes);
+
+                IMessageConsumer consumer = session.CreateConsumer(queue);
+                consumer.Receive(5000);
+                byte[] body = new byte[4];
+                ((IBytesMessage)consumer.Receive(5000)).ReadBytes(body);
+                Assert.AreEqual(new byte[] { 1, 2, 3, 4 }, body);
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
+
+        [Test]
         public void CommitsRollsBackAndRecovers()
         {
             IConnection connection = Connect();
