@@ -442,7 +442,14 @@ namespace IBM.XMS.Client.Impl
                     iterator = localSessions.GetEnumerator();
                     while (iterator.MoveNext())
                     {
-                        ((XmsSessionImpl)iterator.Current).Close();
+                        try
+                        {
+                            ((XmsSessionImpl)iterator.Current).Close();
+                        }
+                        catch (Exception ex)
+                        {
+                            if (tc.DebugEnabled) Tr.Exception(tc, ex);
+                        }
                     }
                     localSessions.Clear();
                     localSessions = null;
