@@ -111,17 +111,17 @@ namespace IBM.XMS.Client.Impl
                     {
                         if (tc.DebugEnabled)
                             Tr.Exception(tc, x);
-                        // The conversion error is wrapped here but not thrown, so execution goes
-                        // on to the null check below.
+                        // The conversion error is wrapped here and thrown to the caller.
                         MessageConversionFailed mcf = (MessageConversionFailed)
                                                         XMSErrUtils.NewException(
                                                         typeof(MessageConversionFailed),
                                                         XmsErrorMessages.INBOUND_MSG_ERROR,
                                                         new Object[] { pm },
                                                         x);
+                        throw mcf;
                     }
 
-                    // A failed or empty conversion ends up here and is reported as an invalid
+                    // An empty conversion ends up here and is reported as an invalid
                     // enumerator state.
                     if (result == null)
                     {
