@@ -273,8 +273,8 @@ namespace IBM.XMS.Client.Impl
             // PMO 4713 PMR 22365,015,000
             // There is read ahead in the consumer so we must stop (not unconditionally) the session if it started to allow any
             // read ahead messages to be returned to the broker in case they were only for this consumer.
+            doStarted = (session_.State == XMSC.SESSION_STARTED);
             session_.Stop();
-           doStarted = true;
           }           
         }
 
