@@ -1763,12 +1763,20 @@ namespace IBM.XMS.Client.Impl
       {
         ValidatePropertyAndName("SetObjectProperty", name, value);
 
-        // SetObjectProperty stores only null, bool, decimal and string values directly.
+        // SetObjectProperty stores null, bool, byte, short, int, long, float, double, decimal,
+        // char and string values directly.
         // ValidatePropertyAndName has already rejected read-only messages, bad names and
         // reserved-name type mismatches before this point.
         if (value == null ||
             value is bool ||
+            value is byte ||
+            value is short ||
+            value is int ||
+            value is long ||
+            value is float ||
+            value is double ||
             value is decimal ||
+            value is char ||
             value is string)
         {
             providerMessage_.SetObjectProperty(name, value);
@@ -1778,7 +1786,7 @@ namespace IBM.XMS.Client.Impl
         {
           // Only these four names take a byte array. They must stay in step with the byte[]
           // entries in JMS_IBM_Props_. Any other name with a byte[] value, and any value type not
-          // listed above (int, long, double and so on), is rejected with XMSCC0039.
+          // listed above, is rejected with XMSCC0039.
           if (name.Equals("JMS_IBM_MQMD_MsgId") ||
               name.Equals("JMS_IBM_MQMD_CorrelId") ||
               name.Equals("JMS_IBM_MQMD_AccountingToken") ||
@@ -2201,6 +2209,7 @@ namespace IBM.XMS.Client.Impl
               // This is a linear scan for an exact, case-sensitive match against the provider's
               // JMSX names.
               bool found = false;
+              jmsxPropertyNames.Reset();
               while (jmsxPropertyNames.MoveNext())
               {
                 string tmpPropName = (string)jmsxPropertyNames.Current;

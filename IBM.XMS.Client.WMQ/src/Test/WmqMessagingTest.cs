@@ -122,6 +122,29 @@ namespace IBM.XMS.Client.WMQ.Test
         }
 
         [Test]
+        public void CarriesPropertiesSetAsObjects()
+        {
+            IConnection connection = Connect();
+            try
+            {
+                connection.Start();
+                ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination queue = session.CreateTemporaryQueue();
+                ITextMessage text = session.CreateTextMessage("counted");
+                text.SetObjectProperty("count", 3);
+                text.SetCharProperty("grade", 'A');
+                session.CreateProducer(queue).Send(text);
+                IMessage got = session.CreateConsumer(queue).Receive(5000);
+                Assert.AreEqual(3, got.GetIntProperty("count"));
+                Assert.AreEqual('A', got.GetCharProperty("grade"));
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
+
+        [Test]
         public void DeliversToAMessageListener()
         {
             IConnection connection = Connect();
