@@ -58,14 +58,14 @@ namespace IBM.XMS.Client.Impl
 
 				// A null destination is allowed here and makes an unidentified producer that needs
 				// a destination on every send.
+				// Extract the XmsDestination object stored within the SyncDestination object
+				SyncDestination.ExtractMqDestination(ref dest, "XmsMessageProducerImpl.Ctor(IDestination, ISession)");
+
 				CheckNotAlienDestination(dest, "XmsMessageProducerImpl_ctor()");
 
 				destination_ = (XmsDestinationImpl)dest;
 				session_ = session;
 				sessionSyncLock_ = session.SessionSyncLock;
-
-				// Extract the XmsDestination object stored within the SyncDestination object
-				SyncDestination.ExtractMqDestination(ref dest, "XmsMessageProducerImpl.Ctor(IDestination, ISession)");
 
 				// Check if we have a valid producer and isess
 				CheckProducerAndSessionValidity();
@@ -809,7 +809,7 @@ namespace IBM.XMS.Client.Impl
 					// millisecond gives milliseconds since 1970, the form the message headers
 					// hold; for example, 621355968000000000 + 15000 ticks gives 1 ms (integer
 					// division).
-					currTime = (DateTime.Now.Ticks - 621355968000000000L) / TimeSpan.TicksPerMillisecond;
+					currTime = (DateTime.UtcNow.Ticks - 621355968000000000L) / TimeSpan.TicksPerMillisecond;
 				}
 
 				// use effective ttl value (derived from param override or prop) to determine expiry
