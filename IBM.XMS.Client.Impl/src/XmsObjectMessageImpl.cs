@@ -180,7 +180,7 @@ namespace IBM.XMS.Client.Impl
                 formatter_ = new BinaryFormatter();
 
                 messageType_ = XmsMessageImpl.MESSAGETYPE_OBJECT;
-                this.SetObject(objectMessage.GetObject());
+                this.Object = objectMessage.Object;
             }
             finally
             {
@@ -202,7 +202,9 @@ namespace IBM.XMS.Client.Impl
 
             try
             {
-                return (byte[])this.Object;
+                object obj = this.Object;
+                byte[] bytes = obj as byte[];
+                return (bytes != null || obj == null) ? bytes : providerObjectMessage_.SerializedObject;
             }
             catch (Exception xmsException)
             {
@@ -296,7 +298,7 @@ namespace IBM.XMS.Client.Impl
                 {
                     CheckBodyWriteable("Object.set()");
 
-                    if (!value.GetType().IsSerializable)
+                    if (value != null && !value.GetType().IsSerializable)
                     {
                         throw (MessageFormatException)XMSErrUtils.NewException(typeof(MessageFormatException), "SERIALIZATION_EXCEPTION_CWSMQ0145", new object[1], null, this, tc, "XMSCC0053");
                     }
