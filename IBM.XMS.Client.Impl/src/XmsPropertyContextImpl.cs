@@ -147,11 +147,16 @@ namespace IBM.XMS.Client.Impl
 							else
 							{
 								// Other contexts go through ValidateProperty, which passes
-								// everything when no provider context is set. Only an XMSException
-								// counts as a failure here; a false return does not.
+								// everything when no provider context is set. A false return or an
+								// XMSException both count as a failure here.
 								try
 								{
-									ValidateProperty((string) key, value[key]);
+									if (!ValidateProperty((string) key, value[key]))
+									{
+										validationPassed = false;
+
+										validationErrors.Add((string) key + " (" + value[key] + ")");
+									}
 								}
 								catch(XMSException)
 								{
@@ -787,12 +792,17 @@ namespace IBM.XMS.Client.Impl
 		{
 			object foundObject = null;
 
-			// Removal affects only the local table; a value held in the provider cache can be
-			// copied back on the next flush.
+			// Removal affects the local table; when caching is enabled the provider cache is
+			// then reloaded from the local table so the removed value is not copied back.
 			if (Properties.ContainsKey(key))
 			{
 				foundObject = Properties[key];
 				Properties.Remove(key);
+				if (this.ProviderCachingEnabled)
+				{
+					((IPropertyCache)providerPropertyContext_).ClearCachedValueAll();
+					InitCache();
+				}
 			}
 
 			return foundObject;
