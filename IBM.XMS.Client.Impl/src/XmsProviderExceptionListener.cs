@@ -113,15 +113,17 @@ namespace IBM.XMS.Client.Impl
                             /*
 							 * ExceptionListener is being set from ExceptionListener implementation.
 							 * Pause the delive thread to prevent nested delivery from the same connection.
+							 * This is the delivery thread itself, so it is paused here directly.
 							 */
-                            state_ = STATE_DELIVERYPAUSING;
+                            state_ = STATE_DELIVERYPAUSED;
+                            activeDeliveryThread_ = null;
 
                             try
                             {
                                 /*
-								 * Wait for wakeup notification before exiting, or a pre-determined timeout
+								 * Briefly release the lock; no other thread will send a wakeup notification here
 								 */
-                                Monitor.Wait(lock_, 10000);
+                                Monitor.Wait(lock_, 0);
                             }
                             catch (ThreadInterruptedException e)
                             {
@@ -371,12 +373,19 @@ namespace IBM.XMS.Client.Impl
 					 * Need to check for "real" work, as might have timed out, or have been
 					 * woken up from Monitor.Wait by an internal pulse call.
 					 */
-                    if ((state_ == STATE_IDLE) && (exceptions_.Count == 0))
+                    lock (lock_)
                     {
-                        /*
-						 * Out of here !
-						 */
-                        break;
+                        if ((state_ == STATE_IDLE) && (exceptions_.Count == 0))
+                        {
+                            /*
+						     * Out of here !
+						     */
+                            lock (listenerThread)
+                            {
+                                workerThread = null;
+                            }
+                            break;
+                        }
                     }
 
                     lock (lock_)

@@ -367,6 +367,31 @@ namespace IBM.XMS.Client.WMQ.Test
         }
 
         [Test]
+        public void ExceptionListenerClosesTheConnectionWithoutStalling()
+        {
+            string qmDir = Path.Combine(dataDir, "QMCLOSE");
+            Directory.CreateDirectory(qmDir);
+            File.WriteAllText(Path.Combine(qmDir, "definitions"), "qmgr\nlocal Q.LOST\n");
+            IConnection connection = Connect("QMCLOSE");
+            try
+            {
+                ManualResetEvent heard = new ManualResetEvent(false);
+                ManualResetEvent closed = new ManualResetEvent(false);
+                connection.ExceptionListener = delegate(Exception e) { heard.Set(); connection.Close(); closed.Set(); };
+                ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                session.CreateConsumer(session.CreateQueue("Q.LOST")).MessageListener = delegate(IMessage m) { };
+                connection.Start();
+                Directory.Move(qmDir, qmDir + ".gone");
+                Assert.IsTrue(heard.WaitOne(10000), "the exception listener was not called");
+                Assert.IsTrue(closed.WaitOne(5000), "closing the connection from its exception listener stalled");
+            }
+            finally
+            {
+                try { connection.Close(); } catch (XMSException) { }
+            }
+        }
+
+        [Test]
         public void ErrorPaths()
         {
             try
