@@ -175,6 +175,7 @@ namespace IBM.XMS.Client.Impl
                                     }
                                     catch (Exception exc)
                                     {
+                                        retryDelivery = false;
                                         enclosingInstance_.EmergencyClose();
                                     }
                                 }
