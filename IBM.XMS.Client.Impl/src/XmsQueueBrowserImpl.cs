@@ -187,10 +187,11 @@ namespace IBM.XMS.Client.Impl
       }
 
       /// <summary>
-      /// Holds nothing to release; Close is the way to shut the browser down.
+      /// Releases the browser in the same way as Close.
       /// </summary>
       public void Dispose()
       {
+         Close();
       }
    }
 }
