@@ -1875,7 +1875,7 @@ namespace IBM.XMS.Client.Impl
             }
           }
 
-          IEnumerator enumeration = asyncConsumers_.GetEnumerator();
+          IEnumerator enumeration = asyncConsumers_.ToArray().GetEnumerator();
           while (enumeration.MoveNext())
           {
             try
@@ -2267,11 +2267,6 @@ namespace IBM.XMS.Client.Impl
         retVal += 47 * connection_.GetHashCode();
       }
 
-      if (messageListener_ != null)
-      {
-        retVal += 53 * messageListener_.GetHashCode();
-      }
-
       if (providerFactory_ != null)
       {
         retVal += 59 * providerFactory_.GetHashCode();
@@ -2282,7 +2277,6 @@ namespace IBM.XMS.Client.Impl
         retVal += 61 * connectionTypeName_.GetHashCode();
       }
 
-      retVal += 61 * uncommittedReceiveCount_;
       retVal += 67 * dupsCommitThreshold_;
 
       if (state_ != null)
@@ -2543,7 +2537,7 @@ namespace IBM.XMS.Client.Impl
     void IDisposable.Dispose()
     {
       if (tc.EntryEnabled) Tr.Entry(tc, "Dispose()");
-      Dispose(false);
+      Dispose(true);
       if (tc.EntryEnabled) Tr.Exit(tc, "Dispose()");
       GC.SuppressFinalize(this);
     }

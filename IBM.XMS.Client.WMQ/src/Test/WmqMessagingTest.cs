@@ -267,6 +267,28 @@ namespace IBM.XMS.Client.WMQ.Test
         }
 
         [Test]
+        public void DisposingATransactedSessionRollsBackItsReceive()
+        {
+            IConnection connection = Connect();
+            try
+            {
+                connection.Start();
+                ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination queue = session.CreateTemporaryQueue();
+                session.CreateProducer(queue).Send(session.CreateTextMessage("again"));
+                using (ISession transacted = connection.CreateSession(true, AcknowledgeMode.SessionTransacted))
+                {
+                    Assert.IsNotNull(transacted.CreateConsumer(queue).Receive(5000));
+                }
+                Assert.AreEqual("again", ((ITextMessage)session.CreateConsumer(queue).Receive(5000)).Text);
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
+
+        [Test]
         public void RequestReplyThroughATemporaryQueue()
         {
             IConnection connection = Connect();
