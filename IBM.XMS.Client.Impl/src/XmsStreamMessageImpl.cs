@@ -992,6 +992,7 @@ namespace IBM.XMS.Client.Impl
 
         // Reset provider message as well.
         providerStreamMessage_.Reset();
+        SetBodyReadyOnly();
       }
       finally
       {

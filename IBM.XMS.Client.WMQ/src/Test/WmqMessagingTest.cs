@@ -169,6 +169,23 @@ namespace IBM.XMS.Client.WMQ.Test
         }
 
         [Test]
+        public void ReadsAStreamMessageBackAfterReset()
+        {
+            IConnection connection = Connect();
+            try
+            {
+                IStreamMessage stream = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge).CreateStreamMessage();
+                stream.WriteString("first");
+                stream.Reset();
+                Assert.AreEqual("first", stream.ReadString());
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
+
+        [Test]
         public void BrowsesWithoutRemoving()
         {
             IConnection connection = Connect();
