@@ -77,7 +77,7 @@ namespace IBM.XMS.Client.Impl
     }
 
     /// <summary>
-    /// Converts a foreign message: its ToString output becomes the body.
+    /// Converts a foreign text message: its text becomes the body.
     /// </summary>
     internal XmsTextMessageImpl(XmsSessionImpl session,
                                 IMessage textMessage)
@@ -92,7 +92,7 @@ namespace IBM.XMS.Client.Impl
       {
         // Text's setter checks the body is writeable and needs the provider text message, assumed
         // created by the base constructor via CreateProviderMessage.
-        Text = textMessage.ToString();
+        Text = ((ITextMessage)textMessage).Text;
         messageType_ = MESSAGETYPE_TEXT;
       }
       finally
