@@ -281,6 +281,16 @@ namespace IBM.XMS.Comms.SSL
         // call the native proc
         uint rc = SSPI.EncryptMessage(ref context, 0, ref message, 0);
         if (tc.DebugEnabled) Tr.Debug(tc, "EncryptMessage returned " + rc);
+        if (rc != 0) // SEC_E_OK
+        {
+          hmsg4.Free();
+          hmsg3.Free();
+          hmsg2.Free();
+          hmsg1.Free();
+          throw ExceptionHelper.Create(typeof(XMSException),
+            "SEND_DATA_FAILED_XMSCS0080",
+            new object[] {rc}, tc.NLSHelper, this);
+        }
 
         int i = n*3;
 
@@ -571,7 +581,7 @@ namespace IBM.XMS.Comms.SSL
             {
               // check if server returned extra payload
               tkbuf = new byte[inbuf[1].cbBuffer];
-              Marshal.Copy(inbuf[1].pvBuffer, tkbuf, 0, 
+              Array.Copy(buff, tbsize - (int)inbuf[1].cbBuffer, tkbuf, 0,
                             (int)inbuf[1].cbBuffer);
               extraData.cbBuffer   = inbuf[1].cbBuffer;
               extraData.bufferType = SSPIConstants.SECBUFFER_TOKEN;
@@ -611,7 +621,7 @@ namespace IBM.XMS.Comms.SSL
           if (inbuf[1].bufferType == SSPIConstants.SECBUFFER_EXTRA)
           {
             if (tc.DebugEnabled) Tr.Debug(tc, "Save extra data");
-            Marshal.Copy(inbuf[1].pvBuffer, buff, 
+            Array.Copy(buff, tbsize - (int)inbuf[1].cbBuffer, buff,
                 0, (int)inbuf[1].cbBuffer);
             tbsize = (int)inbuf[1].cbBuffer;
           }
