@@ -329,7 +329,7 @@ namespace IBM.XMS.Comms.SSL
       }
 
       // Acquire Credentials
-      int ignored = 0;
+      long ignored = 0;
 
       IntPtr cred = ssl.StructureToPtr(schannelCred);
 			
@@ -463,7 +463,7 @@ namespace IBM.XMS.Comms.SSL
           schannelCred.cCreds = 1;
           schannelCred.paCred = clientCertPtr;
                              
-          int ignored = 0;
+          long ignored = 0;
 
           IntPtr credHandle = ssl.StructureToPtr(schannelCred);
 

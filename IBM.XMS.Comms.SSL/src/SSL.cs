@@ -335,7 +335,7 @@ namespace IBM.XMS.Comms.SSL
                        | SSPIConstants.ISC_REQ_ALLOCATE_MEMORY
                        | SSPIConstants.ISC_REQ_STREAM;
       uint contextAttr = 0;
-      int tsExpiry     = 0;
+      long tsExpiry    = 0;
 
       // 1. Get client credentials
       crypt.GetClientCredentials(ref clientCred);
@@ -445,7 +445,7 @@ namespace IBM.XMS.Comms.SSL
       int rbsize   = 0;
       uint retval;
       uint outflgs = 0;
-      int tsexpiry = 0;
+      long tsexpiry = 0;
       uint contextAttr = 0;
 
       // begin a negotiation

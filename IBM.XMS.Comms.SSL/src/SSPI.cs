@@ -23,7 +23,7 @@ namespace IBM.XMS.Comms.SSL
             IntPtr pGetKeyFn,            //SEC_GET_KEY_FN
             IntPtr pvGetKeyArgument,     //PVOID
             ref    SecHandle  phCredential,      //PSecHandle
-            ref    int        ptsExpiry);        //PTimeStamp
+            ref    long       ptsExpiry);        //PTimeStamp
 
 
     /// <summary>
@@ -45,7 +45,7 @@ namespace IBM.XMS.Comms.SSL
         ref SecHandle phNewContext,
         ref SecBufferDesc      pOutput,
         ref uint        pfContextAttr,
-        ref int         ptsExpiry);
+        ref long        ptsExpiry);
 
 
     /// <summary>
@@ -67,7 +67,7 @@ namespace IBM.XMS.Comms.SSL
             IntPtr     phNewContext,  //PSecHandle
         ref SecBufferDesc      pOutput,
         ref uint        pfContextAttr,
-        ref int         ptsExpiry);
+        ref long        ptsExpiry);
 
     [DllImport("secur32.dll",
       CharSet=CharSet.Auto, 
