@@ -149,14 +149,12 @@
       {
         if (tc.EntryEnabled) Tr.Entry(tc, "OnConnect", new Object[] { });
 
-        // Connect to the socket with the TCP/IP layer.
-        base.EndConnect(result);
-
         AsyncResult mresult = (AsyncResult)result.AsyncState;
 
-        // Now do the TLS handshake, after this socket's connected at the other end.
+        // Connect to the socket with the TCP/IP layer, then do the TLS handshake.
         try
         {
+          base.EndConnect(result);
           sslWrapper.ClientHandshake(this);
         }
         catch (Exception e)
@@ -377,7 +375,14 @@
           }
 
           // SEC_E_INCOMPLETE_MESSAGE
-          if (numberWithheld == -2146893032)
+          if (numberWithheld == -2146893032 && bytesReceived == 0)
+          {
+            // The connection was closed while only an incomplete record was buffered.
+            receiveResult.BytesReceived = 0;
+            StartNextReceive();
+            receiveResult.Set();
+          }
+          else if (numberWithheld == -2146893032)
           {
             if (receiveResult.BytesReceived == receiveResult.ReceiveBuffer.NumberRemaining)
             {
