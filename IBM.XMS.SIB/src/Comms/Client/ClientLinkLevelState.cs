@@ -1,5 +1,6 @@
 namespace IBM.XMS.SIB.Comms.Client
 {
+	using System.Threading;
 	using IBM.XMS;
 	using IBM.XMS.SIB.JFAP;
 
@@ -30,12 +31,12 @@ namespace IBM.XMS.SIB.Comms.Client
 		}
 
 		/// <summary>
-		/// Pre-increment with no lock, so concurrent callers can receive the same ID. Past
-		/// int.MaxValue it wraps to negative in an unchecked context.
+		/// Atomic increment, so concurrent callers each receive a distinct ID. Past
+		/// int.MaxValue it wraps to negative.
 		/// </summary>
 		public int NextTransactionId()
 		{
-			return ++lastTransactionId_;
+			return Interlocked.Increment(ref lastTransactionId_);
 		}
 #endregion
 	}
