@@ -1508,6 +1508,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
       }
       catch (ThreadInterruptedException exc)
       {
+        throw;
       }
     } // synchronized
 

@@ -123,6 +123,7 @@ namespace IBM.XMS.SIB.Comms.Client
             }
             catch (ThreadInterruptedException)
             {
+                throw;
             }
             finally 
             {
