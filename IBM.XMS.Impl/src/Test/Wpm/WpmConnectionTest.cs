@@ -234,6 +234,10 @@ namespace IBM.XMS.Impl.Test
                 for (int i = 0; i < 3; i++) publisher.Send(session.CreateTextMessage("forecast " + i));
                 for (int i = 0; i < 3; i++) Assert.AreEqual("forecast " + i, Text(subscriber.Receive(5000)));
                 Assert.AreEqual(3, engine.MulticastSent, "the publications did not come by multicast");
+                subscriber.MessageListener = delegate(IMessage m) { };
+                subscriber.MessageListener = null;
+                publisher.Send(session.CreateTextMessage("forecast 3"));
+                Assert.AreEqual("forecast 3", Text(subscriber.Receive(5000)), "the subscriber could not receive once its listener was removed");
             }
             finally
             {

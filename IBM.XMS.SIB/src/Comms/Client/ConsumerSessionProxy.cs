@@ -1174,7 +1174,8 @@ namespace IBM.XMS.SIB.Comms.Client
             // The callback is cleared before the proxy queue reference is dropped, so the queue
             // stops delivering to this session.
             proxyQueue_.SetAsynchCallback(null, 0, 0, 0, null);
-            proxyQueue_ = null;
+            if (!isReadAhead_)
+              proxyQueue_ = null;
             if (currentOrderingContext_ != null)
             {
               // the use counter has already been incremented for this consumer
@@ -1374,6 +1375,7 @@ namespace IBM.XMS.SIB.Comms.Client
         for (int i = handles.Length - 1; i >= 0; i--)
         {
           UnlockMulticastMessage(queue, handles[i]);
+          DiscardMessage(handles[i]);
         }
         // Nudge runs while the queue is still locked, after every message has been put back.
         proxyQueue_.Nudge();
