@@ -60,10 +60,15 @@ namespace IBM.XMS.SIB.Comms.Client
             {
                 // A second commit or rollback, in any mix, is refused with a
                 // not-possible-in-current-state error.
-                if (valid_)
+                bool wasValid;
+                lock (this)
                 {
+                    wasValid = valid_;
                     valid_ = false;
+                }
 
+                if (wasValid)
+                {
                     // Rollback any multicast messages.
                     RollbackMulticastMessages();
 
@@ -125,10 +130,15 @@ namespace IBM.XMS.SIB.Comms.Client
 
             try
             {
-                if (valid_)
+                bool wasValid;
+                lock (this)
                 {
+                    wasValid = valid_;
                     valid_ = false;
+                }
 
+                if (wasValid)
+                {
                     // Commit any multicast messages.
                     CommitMulticastMessages();
 
