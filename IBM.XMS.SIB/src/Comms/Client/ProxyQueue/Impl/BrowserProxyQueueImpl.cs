@@ -122,10 +122,13 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
         {
             if (tc.EntryEnabled) IBM.XMS.Util.Tr.Entry(tc, "Reset()");
 
-            // The server is told to restart the browse before the local buffer is purged. Messages
+            // The local buffer is purged before the server is told to restart the browse. Messages
             // from the old cursor that arrive in between are not separated by batch number here.
-            convHelper_.ExchangeResetBrowse();
-            queue_.Purge(proxyQueueId_);
+            lock (lock_)
+            {
+                queue_.Purge(proxyQueueId_);
+                convHelper_.ExchangeResetBrowse();
+            }
 
             if (tc.EntryEnabled) IBM.XMS.Util.Tr.Exit(tc, "Reset()");
         }
