@@ -230,9 +230,8 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
 
                     IJsMessage unlock = messages_[nextIndex_-1];
 
-                    // This condition is true for every reliability, so the unlock is always sent,
-                    // including for unrecoverable messages.
-                    if (unlock.Reliability != Reliability.Express || unlock.Reliability != Reliability.Reliable) {
+                    // Only recoverable messages were locked, so only they are unlocked.
+                    if (IsRecoverable(unlock)) {
                         if (consumerSession_.MulticastEnabled) {
                             consumerSession_.UnlockMulticastMessage(unlock.MessageHandle);
                         } else {
@@ -240,6 +239,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
                                 {unlock.MessageHandle});
                         }
                     }
+                    messages_[nextIndex_-1] = null;
                 }
             } finally {
                 if (tc.EntryEnabled)
@@ -279,6 +279,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
                             }
                         }
                         if (count > 0) {
+                            Array.Resize(ref deleteMessages, count);
                             if (transaction != null)
                             {
                                 lock (transaction)
@@ -310,8 +311,8 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
 
         
         /// <summary>
-        /// Callers may pass an array with null trailing entries (DeleteSeen sizes it before
-        /// filtering), and both branches below read MessageHandle on every element without
+        /// Callers pass arrays without null entries (DeleteSeen trims its batch to the filled
+        /// length), and both branches below read MessageHandle on every element without
         /// checking.
         /// </summary>
         private void DeleteMessages(IJsMessage[] messagesToDelete, ISITransaction transaction) {
@@ -531,8 +532,8 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
             if (tc.EntryEnabled)
                 Tr.Entry(tc, "UnlockUnseen");
 
-            // Sized by all unseen messages but filled only with recoverable ones, so the array
-            // sent may end with null handles.
+            // Sized by all unseen messages but filled only with recoverable ones, then trimmed to
+            // the filled length.
             SIMessageHandle[] unlockMessages = new SIMessageHandle[UnSeenMessageCount];
             int count = 0;
             for (int i=nextIndex_; i<messages_.Length; i++) {
@@ -544,6 +545,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
                     messages_[i] = null;
                 }
             }
+            Array.Resize(ref unlockMessages, count);
 
             if (consumerSession_.MulticastEnabled) {
                 consumerSession_.UnlockMulticastMessages(unlockMessages);
