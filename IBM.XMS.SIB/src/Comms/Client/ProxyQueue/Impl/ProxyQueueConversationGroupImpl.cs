@@ -296,8 +296,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
 
             IAsynchConsumerProxyQueue multicastQueue = null;
 
-            // Locks the queue being converted, not the group, so the map update below does not
-            // hold the group lock.
+            // Locks the queue being converted; the map update below also takes the group lock.
             lock (queue)
             {
                 IBM.XMS.SIB.Comms.Client.ProxyQueue.Queue.ReadAheadQueue raq = (IBM.XMS.SIB.Comms.Client.ProxyQueue.Queue.ReadAheadQueue)proxyQueue.Queue;
@@ -312,7 +311,10 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
                     proxyQueue.ExceptionQueue);
 
                 // Put the new ProxyQ in the mapping
-                idToProxyQMap_[queue.Id] = multicastQueue;
+                lock (this)
+                {
+                    idToProxyQMap_[queue.Id] = multicastQueue;
+                }
             }
 
             if (tc.EntryEnabled)
@@ -466,7 +468,10 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
             {
                 // Ids given by the caller were never allocated, so releasing them raises
                 // IdAllocatorException, which is recorded and not passed on.
-                idAllocator_.ReleaseId(queue.Id);
+                lock (this)
+                {
+                    idAllocator_.ReleaseId(queue.Id);
+                }
             }
             catch (IdAllocatorException idae)
             {
