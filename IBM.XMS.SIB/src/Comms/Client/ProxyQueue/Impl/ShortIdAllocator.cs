@@ -64,7 +64,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
 				Tr.Entry( tc, "<init>", "" + allowZero, "" + maxValueToAllocate );
 			} // End if
 
-			// Zero is accepted, giving a map too small to hold any bit, since (0 + 1) / 8 is 0.
+			// Zero is accepted, giving a map of a single byte.
 			if ( maxValueToAllocate < 0 ) {
 				throw new ArgumentException();
 			} // End if
@@ -73,7 +73,11 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
 			maxId = maxValueToAllocate;
 			// Initialise the allocation map which will be used to keep track of
 			// which ids are available for allocation by using one bit per id.
-			allocMap = new byte[(maxId + 1)/8];
+			allocMap = new byte[(maxId + 8)/8];
+			// Bits beyond maxId in the last byte are marked as in use so they are never handed out.
+			for ( int i = maxId + 1; i < allocMap.Length * 8; i++ ) {
+				allocMap[i / 8] |= (byte)(1 << (i % 8));
+			} // End for
 
 			// To begin with start allocating at the start of the range.
 			if ( allowZero ) {
