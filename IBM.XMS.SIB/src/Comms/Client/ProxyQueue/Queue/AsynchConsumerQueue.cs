@@ -318,7 +318,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Queue {
 			lock (this) {
 				int[] list = new int[queue_.Count];
 				int count = 0;
-				bool batch = false;
+				int batches = 0;
 
 				for (int scan = 0; scan < queue_.Count; scan++) {
 
@@ -326,7 +326,8 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Queue {
 
 					if (qData.ProxyQueue.Id == sessionId) {
 						list[count++] = scan;
-						batch = qData.LastInBatch;
+						if (qData.LastInBatch)
+							batches++;
 					} // End if
 				} // End for
 
@@ -339,10 +340,9 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Queue {
 					queue_.Remove(queue_[list[loop]]);
 				} // End for
 
-				// At most one ready batch is dropped, and only if the session's last removed entry
-				// ended a batch.
-				if (batch)
-					batchesReady_--;
+				// One ready batch is dropped for each removed entry of the session that ended a
+				// batch.
+				batchesReady_ -= batches;
 
 			} // End synch
 
@@ -499,11 +499,12 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Queue {
 			if (tc.EntryEnabled)
 				Tr.Entry(tc, "UnlockAll");
 
-			// Takes a different lock from the other members, which lock on this, so it is not
+			// Takes the same lock as the other members, which lock on this, so it is
 			// serialised with Put or GetBatch.
-			lock (queue_) {
-				// batchesReady_ is left unchanged although all entries are dropped.
+			lock (this) {
+				// batchesReady_ is reset as all entries are dropped.
 				queue_.Clear();
+				batchesReady_ = 0;
 			} // End sync
 
 			if (tc.EntryEnabled)
