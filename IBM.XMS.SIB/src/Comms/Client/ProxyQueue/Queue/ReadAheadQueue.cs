@@ -538,7 +538,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Queue
 				proxyQueue.AsynchConsumerThread = null;
 
 				ConsumerSessionProxy sessProxy = (ConsumerSessionProxy) proxyQueue.DestinationSessionProxy;
-				sessProxy.DeliverAsyncException(ex);
+				sessProxy.DeliverAsyncException(e);
 				try
 				{
 					sessProxy.UnlockAll();
