@@ -54,7 +54,10 @@ namespace IBM.XMS.SIB.JFAP
 			JFAPClientConnection conn1 = new JFAPClientConnection(connection, Sender_InterlockedFactory.Instance, convMetaData);
 			// The reverse map lets CloseConversationHandler find the table key starting from the
 			// connection that raised the event.
-			connToTargetTable.Add(conn1, target);
+			lock (connToTargetTable) 
+			{
+				connToTargetTable.Add(conn1, target);
+			}
 			return conn1;
 		}
 
