@@ -127,7 +127,7 @@ namespace IBM.XMS.SIB.JFAP
 
     /// <summary>
     /// Shared by every conversation on every link; Close enqueues the id it frees. Queue&lt;T&gt;
-    /// is not thread safe, and Close only holds its own instance's monitor while enqueuing.
+    /// is not thread safe, so Close and JFAPConnection.NextConversationId lock the queue itself.
     /// </summary>
     public static Queue<ushort> releasedConvID = new Queue<ushort>();
 
@@ -296,15 +296,15 @@ namespace IBM.XMS.SIB.JFAP
       {
         if (state_ == ConversationState.Open)
         {
-          // The request flag goes out before the state moves to AwaitingPeer, so
-          // ProcessLogicalCloseRequest below follows its AwaitingPeer branch.
+          // The request flag goes out before the state moves to AwaitingPeer; the peer's
+          // response completes the handshake.
           SendLogicalClose(true);
           state_ = ConversationState.AwaitingPeer;
-          // Sends the response byte and moves the state to ParallelClose. The lock is reentrant,
-          // so this nested lock on the same monitor does not deadlock.
-          ProcessLogicalCloseRequest();
           //Release the conversation ID
-          releasedConvID.Enqueue(id_);
+          lock (releasedConvID)
+          {
+            releasedConvID.Enqueue(id_);
+          }
 
           /* Once the conversation is allowed to close locally without going via
           * the corresponding peer conversation, conversations are unreliable and

@@ -531,7 +531,9 @@ namespace IBM.XMS.SIB.JFAP
 				} while(conv_id == 0); // don't allow a conversation_id of 0
 			}
 			else {
-				conv_id = ConversationImpl.releasedConvID.Dequeue();
+				lock (ConversationImpl.releasedConvID) {
+					conv_id = ConversationImpl.releasedConvID.Dequeue();
+				}
 			}
 
 			return (ushort)(conv_id % CONVERSATION_ID_LIMIT);
