@@ -651,6 +651,7 @@ namespace IBM.XMS.SIB.JFAP
 						if (value != HEARTBEAT_DISABLED)
 						{
 							heartbeatInterval_ = value;
+							heartbeatIntervalms_ = value * 1000;
 							livelinessTimer_.Change(timerDueTime_, timerPeriod_);
 						}
 						else
