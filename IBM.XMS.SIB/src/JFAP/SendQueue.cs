@@ -232,18 +232,25 @@ namespace IBM.XMS.SIB.JFAP
             {
                 state_ = State.Closing;
 
-                lock(this)
+                // A non-immediate close completes at once if nothing is queued. Otherwise it
+                // completes on the next Dequeue that finds the queue empty. The writer lock keeps
+                // out every change to the queue, so the queue lock is not taken here.
+                if (Empty)
                 {
-                    // A non-immediate close completes at once if nothing is queued. Otherwise it
-                    // completes on the next Dequeue that finds the queue empty.
-                    if (Empty)
-                    {
-                        state_ = State.Closed;
-                    }
+                    state_ = State.Closed;
                 }
             }
 
+            bool nowClosed = (state_ == State.Closed);
             stateLock_.ReleaseWriterLock();
+
+            if (nowClosed)
+            {
+                lock(closeWaitersMonitor_)
+                {
+                    Monitor.PulseAll(closeWaitersMonitor_);
+                }
+            }
         }
 
         public void WaitForCloseToComplete()
@@ -252,16 +259,16 @@ namespace IBM.XMS.SIB.JFAP
 
             do
             {
-                stateLock_.AcquireReaderLock(Timeout.Infinite);
-                closed = (state_ == State.Closed) ? true : false;
-                stateLock_.ReleaseReaderLock();
-
-                if (closed == false)
+                lock(closeWaitersMonitor_)
                 {
-                    lock(closeWaitersMonitor_)
+                    stateLock_.AcquireReaderLock(Timeout.Infinite);
+                    closed = (state_ == State.Closed) ? true : false;
+                    stateLock_.ReleaseReaderLock();
+
+                    if (closed == false)
                     {
-                        // A close that finishes between the state check and this Wait is not
-                        // signalled again, so the wait relies on a later PulseAll.
+                        // The state is read while holding the monitor, so a close that finishes
+                        // after the check cannot pulse before this Wait begins.
                         Monitor.Wait(closeWaitersMonitor_);
                     }
                 }
