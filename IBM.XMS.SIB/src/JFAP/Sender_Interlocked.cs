@@ -186,6 +186,8 @@ namespace IBM.XMS.SIB.JFAP
 
             if (terminated_)
             {
+                Interlocked.Exchange(ref sending_, 0);
+                Interlocked.Exchange(ref sendLock_, 0);
                 return 0;
             }
 
@@ -322,6 +324,7 @@ namespace IBM.XMS.SIB.JFAP
             // Every request reports to this sender first. AsyncSendComplete then forwards the
             // result to the client callback.
             request.RequestCompleteHandler = sendCompleteCallback_;
+            Interlocked.Increment(ref numSendsOutstanding_);
             queue_.Enqueue((int)request.Priority, request);
             // The send is attempted on the caller's thread. Anything left over is picked up by the
             // watchdog.
