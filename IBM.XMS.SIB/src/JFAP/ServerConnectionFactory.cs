@@ -101,9 +101,8 @@ namespace IBM.XMS.SIB.JFAP
                 catch (Exception e)
                 {
                     Console.WriteLine(e.StackTrace);
-                    // After a failure the buffer is dropped. Any later EndAccept on this entry
-                    // will then fail when it stores into the array.
-                    newSockets = null;
+                    // The buffer is kept after a failure, so later EndAccept calls on this entry
+                    // can still store into the array.
                     throw e;
                 }
             }
@@ -317,9 +316,8 @@ namespace IBM.XMS.SIB.JFAP
                     // hashtable no additional synchronization is required
                     syncConnections_.Add(connectionEntry.jfapConn, connectionEntry);
 
-                    // A new accept round is posted only after a full connection is built. Failed
-                    // accepts and partial HTTP batches are not reposted, so the pool of pending
-                    // accepts can shrink.
+                    // A new accept round is posted after a full connection is built. Partial HTTP
+                    // batches are not reposted; failures repost in the handler below.
                     PostAccepts(acceptorEntry,1);
                 }
             }
@@ -328,6 +326,14 @@ namespace IBM.XMS.SIB.JFAP
                 // Every failure is swallowed here, because an exception escaping an async callback
                 // would otherwise take down the process.
                 Console.WriteLine("gfhgh + " +ex + ex.StackTrace);
+                try
+                {
+                    PostAccepts((AcceptorEntry) ar.AsyncState, 1);
+                }
+                catch (Exception postEx)
+                {
+                    Console.WriteLine(postEx);
+                }
             }
         }
 
