@@ -244,12 +244,12 @@ namespace IBM.XMS.SIB.Trm
         }
 
         /// <summary>
-        /// Inherits the reference-based hash, which is not consistent with the value-based Equals
-        /// below.
+        /// Hashes host and chain, which Equals compares as text; the port is left out so that
+        /// port texts equal as numbers share a hash and a non-numeric port does not throw here.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return host.GetHashCode() ^ chain.GetHashCode();
         }
 
         public override bool Equals(Object o)
