@@ -256,10 +256,10 @@ namespace IBM.XMS.SIB.Trm
                         Tr.Exception(tc, authException);
                     throw authException;
                 }
-                // Otherwise the lost connection is only traced, and null is returned to the
-                // caller.
+                // Otherwise the lost connection is traced and passed on to the caller.
                 if (tc.EventEnabled)
                     Tr.Exception(tc, sce);
+                throw;
             }
 
             if (tc.DebugEnabled)
@@ -405,7 +405,7 @@ namespace IBM.XMS.SIB.Trm
                                 throw new SIErrorException(e);
                             }
 
-                            // Attach may return null if the connection drops without an
+                            // Attach throws if the connection drops, preferring a recorded
                             // authentication error.
                             sc = Attach(credentials, connectionProperties, cap);
                         }
@@ -439,7 +439,7 @@ namespace IBM.XMS.SIB.Trm
                 catch (SIConnectionLostException sce)
                 {
                     // As in Attach, an authentication failure the handler recorded outranks the
-                    // connection-lost error; otherwise null is returned.
+                    // connection-lost error; otherwise the connection-lost error is passed on.
                     SIAuthenticationException authException = bootstrapMe.AuthenticationException;
                     if (authException != null)
                     {
@@ -449,6 +449,7 @@ namespace IBM.XMS.SIB.Trm
                     }
                     if (tc.EventEnabled)
                         Tr.Exception(tc, sce);
+                    throw;
                 }
             }
             else
