@@ -210,13 +210,12 @@ namespace IBM.XMS.Util
         /// </returns>
         public virtual bool Contains ( object value )
         {
-            // Comparison uses == on object, which is reference equality for boxed values and not
-            // Equals; two equal boxed ints are therefore not found.
+            // Comparison uses object.Equals, so equal boxed values and equal strings are found.
             Enumerator listEnumerator = new Enumerator (this, changeCount_);
 
             while ( listEnumerator.MoveNext () )
             {
-                if ( listEnumerator.Current == value )
+                if ( object.Equals (listEnumerator.Current, value) )
                 {
                     return true;
                 }                
@@ -250,12 +249,12 @@ namespace IBM.XMS.Util
         /// </returns>
         public virtual int IndexOf ( object value )
         {
-            // As in Contains, the match is by reference, and -1 is returned when nothing matches.
+            // As in Contains, the match uses Equals, and -1 is returned when nothing matches.
             Enumerator listEnumerator = new Enumerator (this, changeCount_);
 
             while ( listEnumerator.MoveNext () )
             {
-                if ( listEnumerator.Current == value )
+                if ( object.Equals (listEnumerator.Current, value) )
                 {
                     return listEnumerator.CurrentIndex;
                 }

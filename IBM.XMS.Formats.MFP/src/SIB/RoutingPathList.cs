@@ -370,8 +370,7 @@ namespace IBM.XMS.Formats.MFP.SIB{
 				// remove list element: inefficient but it'll do for now
 				for (int index = 0; index < Count; index++) 
 				{
-				    // This compares references, not equal values.
-				    if (this[index] == value)
+				    if (object.Equals(this[index], value))
 				        {
 				        RemoveValueFromList(index);
 				        return;
