@@ -110,7 +110,7 @@ namespace IBM.XMS.Util
 
 			// Use the lower nibble to find how many bits we
 			// need to shift and return that value.
-			sum += leftMostBitNibbleTable_[temp];
+			sum += leftMostBitNibbleTable_[temp & 0x0F];
 
 			return sum;
 		}
