@@ -431,7 +431,10 @@ namespace IBM.XMS.Util
                     sectionData = GetXmlSectionData(xml_, sectionName, secHandler);
 
                     // Finally, we cache this section configuration.
-                    sectionDataCache_[sectionName] = sectionData;
+                    lock (sectionDataCache_)
+                    {
+                        sectionDataCache_[sectionName] = sectionData;
+                    }
                 }
             }
             catch
@@ -573,12 +576,11 @@ namespace IBM.XMS.Util
             // means only the first one reloads and notifies.
             if (!configFileLastChange_.Equals(finfo.LastWriteTime))
             {
-                // Update knowledge of the last change to the .config file.
-                configFileLastChange_ = finfo.LastWriteTime;
-
                 // Re-load the XML document associated with .config file.
                 // This is necessary because we need to know where to look for any new sections.
-                LoadXmlConfigDocument(configFileName_);
+                // Update knowledge of the last change to the .config file only once it loads.
+                if (LoadXmlConfigDocument(configFileName_))
+                    configFileLastChange_ = finfo.LastWriteTime;
 
                 // Invoke any registered callback
                 Monitor.Enter(registeredDelegates);
