@@ -111,10 +111,9 @@ namespace IBM.XMS.Util
                                     if (null != key)
                                     {
                                         formattedMsg.Append(key.ToString());
-                                        // A null value under a non-null key throws a
-                                        // NullReferenceException here, which the FormatException
-                                        // handler below does not catch.
-                                        formattedMsg.Append(((Hashtable)obj)[key].ToString());
+                                        // A null value under a non-null key appends nothing
+                                        // after the key.
+                                        formattedMsg.Append(((Hashtable)obj)[key]);
                                     }
                                 }
                             } // if this arg is a hashtable
