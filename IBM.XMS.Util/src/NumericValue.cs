@@ -484,9 +484,10 @@ namespace IBM.XMS.Util
         /// </summary>
         public override int GetHashCode()
         {
-            // Integer and floating types hash differently, so INT 1 and DOUBLE 1.0 compare equal
-            // but have different hash codes.
-            return type > NumericType.LONG ? doubleVal.GetHashCode() : longVal.GetHashCode();
+            // All types hash through the float value, since comparisons may round to float. From
+            // 2^53 up a LONG can round differently by way of double, so those share one bucket.
+            float f = (float)DoubleValue();
+            return (f == 0 || Math.Abs(f) >= 9007199254740992f) ? 0 : f.GetHashCode();
         }
 
         ///<summary>
