@@ -30,8 +30,9 @@ namespace IBM.XMS.Util
                 }
                 else
                 {
-                    // After the wake, the count is decremented without checking it again.
-                    Monitor.Wait(this);
+                    // After each wake, the count is checked again before it is decremented.
+                    while (count_ <= 0)
+                        Monitor.Wait(this);
                     count_--;
                 }
             }
@@ -60,9 +61,9 @@ namespace IBM.XMS.Util
         {
             lock (this)
             {
-                // A waiter is pulsed only when the count goes up from zero.
-                if (count_++ == 0)
-                    Monitor.Pulse(this);
+                // A waiter is pulsed each time the count goes up.
+                count_++;
+                Monitor.Pulse(this);
             }
         }
 
@@ -72,13 +73,9 @@ namespace IBM.XMS.Util
                 throw new ArgumentOutOfRangeException("releaseCount");
             lock (this)
             {
-                // The count goes up and waiters are woken only when the count was zero. Otherwise
-                // releaseCount is not added.
-                if (count_ == 0)
-                {
-                    count_ += releaseCount;
-                    Monitor.PulseAll(this);
-                }
+                // The count goes up by releaseCount and waiters are woken.
+                count_ += releaseCount;
+                Monitor.PulseAll(this);
             }
         }
 
