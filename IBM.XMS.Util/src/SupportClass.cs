@@ -550,17 +550,17 @@ namespace IBM.XMS.Util
 				public DayOfWeek GetFirstDayOfWeek(System.Globalization.Calendar calendar) 
 				{
 					// An entry that exists but has a null format fails this test, and the else
-					// branch then calls Add with a key that is already present, which throws.
+					// branch then gives that entry a format.
 					if (this[calendar] != null && ((CalendarProperties)this[calendar]).dateTimeFormat != null) 
 						return ((CalendarProperties)this[calendar]).dateTimeFormat.FirstDayOfWeek;
 					else 
 					{
-						CalendarProperties calendarProperties = new CalendarProperties();
-						// CurrentInfo is commonly read-only, so setting FirstDayOfWeek on it can
-						// throw InvalidOperationException.
-						calendarProperties.dateTimeFormat = System.Globalization.DateTimeFormatInfo.CurrentInfo;
+						CalendarProperties calendarProperties = this[calendar] != null ? (CalendarProperties)this[calendar] : new CalendarProperties();
+						// CurrentInfo is commonly read-only and shared, so a copy is stored.
+						calendarProperties.dateTimeFormat = (System.Globalization.DateTimeFormatInfo)System.Globalization.DateTimeFormatInfo.CurrentInfo.Clone();
 						
-						this.Add(calendar, calendarProperties);
+						if (this[calendar] == null)
+							this.Add(calendar, calendarProperties);
 						return GetFirstDayOfWeek(calendar);
 					}
 				}
@@ -578,10 +578,11 @@ namespace IBM.XMS.Util
 					}
 					else 
 					{
-						CalendarProperties calendarProperties = new CalendarProperties();
-						calendarProperties.dateTimeFormat = System.Globalization.DateTimeFormatInfo.CurrentInfo;
+						CalendarProperties calendarProperties = this[calendar] != null ? (CalendarProperties)this[calendar] : new CalendarProperties();
+						calendarProperties.dateTimeFormat = (System.Globalization.DateTimeFormatInfo)System.Globalization.DateTimeFormatInfo.CurrentInfo.Clone();
 						
-						this.Add(calendar, calendarProperties);
+						if (this[calendar] == null)
+							this.Add(calendar, calendarProperties);
 						SetFirstDayOfWeek(calendar, firstDayOfWeek);
 					}
 				}
@@ -605,11 +606,11 @@ namespace IBM.XMS.Util
 				/// <param name="field">A field value</param>
 				public void Clear(System.Globalization.Calendar calendar, int field) 
 				{
-					// This removes the whole entry when it exists. It only writes 0 into the field
-					// when no entry exists, in which case it creates one from now.
+					// This writes 0 into the field. When no entry exists, Set first creates one
+					// from now.
 					if (this[calendar] != null)
 					{
-						this.Remove(calendar);
+						Set(calendar, field, 0);
 					}
 					else
 					{
