@@ -282,9 +282,8 @@ namespace IBM.XMS.Util.Test
         // acquire it.
         for (int i=0; i<11; i++)
         {
-          // The loop waits on mutex, not semaphore, so it blocks on the second call after taking
-          // the single permit.
-          mutex.WaitOn();
+          // The loop takes all 10 permits and then blocks on the eleventh call.
+          semaphore.WaitOn();
         }
 
         // Increment the global.
