@@ -29,9 +29,8 @@ namespace IBM.XMS.Util
       /// </summary>
       public TopicWildcardTranslationImpl()
       {
-         // The match is not anchored, so IsMatch succeeds if any substring matches; in practice
-         // almost any non-empty topic is accepted.
-         sibPattern_ = new Regex("(//)?([^:./*][^:/*]*|[*])(//?([^:./*][^:/*]*|[*]|[.]))*");
+         // The match is anchored, so IsMatch succeeds only if the whole topic matches.
+         sibPattern_ = new Regex("^(//)?([^:./*][^:/*]*|[*])(//?([^:./*][^:/*]*|[*]|[.]))*\\z");
       }
 
       /// <summary>
