@@ -1160,12 +1160,18 @@ namespace IBM.XMS.Util
         {
             if (depthTable.ContainsKey(threadId)) 
             {
-                depthTable[threadId] = ((int) depthTable[threadId] + modifyBy);
+                lock (depthTable.SyncRoot)
+                {
+                    depthTable[threadId] = ((int) depthTable[threadId] + modifyBy);
+                }
                 return;
             } 
             else 
             {
-                depthTable[threadId] = 1;
+                lock (depthTable.SyncRoot)
+                {
+                    depthTable[threadId] = 1;
+                }
                 return;
             }
         }
