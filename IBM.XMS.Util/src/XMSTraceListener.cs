@@ -79,15 +79,15 @@ namespace IBM.XMS.Util
             IsAdvancedFormat = isAdvancedFormat;
             FullFilePath = fullFilePath;
 
-            fileNames_.Add(fullFilePath);
+            traceWriter_ = OpenNewTraceFile(fullFilePath);
+            fileNames_.Add(FullFilePath);
             // Drops ".log" so that rolled-over names look like "base_2024.01.02_03.04.05.log" and
             // not "base.log_...".
-            if ( fullFilePath.EndsWith(".log") )
-                fileNaming_ = fullFilePath.Substring(0, fullFilePath.Length-4);
+            if ( FullFilePath.EndsWith(".log") )
+                fileNaming_ = FullFilePath.Substring(0, FullFilePath.Length-4);
             else
-                fileNaming_ = fullFilePath;
+                fileNaming_ = FullFilePath;
 
-            traceWriter_ = OpenNewTraceFile(fullFilePath);
             PrintExternalTraceHeaders(traceWriter_);
             AddTraceFileHeader(traceWriter_);
             PrintTraceColumnInfo(traceWriter_);
@@ -180,7 +180,7 @@ namespace IBM.XMS.Util
                 bool needMoreSpace = messageLength + traceWriter_.BaseStream.Position >= fileSizeK && !fileEmpty_;
                 // Example: with 2 files in use, a maximum of 2 and a rollover due, 2 - 2 + 1 = 1
                 // old file is removed. This frees a slot for the file about to be renamed.
-                int tooManyFiles   = Math.Max(0, filesInCurrentUse_ - maxNumOfFiles + (needMoreSpace?1:0));
+                int tooManyFiles   = Math.Min(fileNames_.Count - 1, Math.Max(0, filesInCurrentUse_ - maxNumOfFiles + (needMoreSpace?1:0)));
                     
 	            // We will release appopriate number of files.
 	            if ( tooManyFiles > 0 )
