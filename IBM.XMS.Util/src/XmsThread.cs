@@ -90,7 +90,7 @@ namespace IBM.XMS.Util {
 
 				// A second Start is ignored instead of throwing, as Thread.Start would on a thread
 				// already started.
-				if (threadField_.ThreadState == System.Threading.ThreadState.Unstarted)
+				if ((threadField_.ThreadState & System.Threading.ThreadState.Unstarted) != 0)
 				{
 					threadField_.Start();
 
@@ -357,17 +357,22 @@ namespace IBM.XMS.Util {
 				Tr.Entry (tc, "Join()");
 			}
 
-			// Join blocks while holding the lock, so any other member call on this wrapper waits
-			// until the thread ends.
+			// The lock is released before Join blocks, so other member calls on this wrapper
+			// can proceed while the thread runs.
+			Thread joinTarget;
 			lock (threadStateLock_)
 			{		
 				if (tc.DebugEnabled)
 				{
 					Tr.Debug(tc, "Join() : Current ThreadState = " + threadField_.ThreadState);
 				}
+				joinTarget = threadField_;
+			}
 
-				threadField_.Join();
+			joinTarget.Join();
 
+			lock (threadStateLock_)
+			{
 				if (tc.DebugEnabled)
 				{
 					Tr.Debug(tc, "Join() : New ThreadState = " + threadField_.ThreadState);
