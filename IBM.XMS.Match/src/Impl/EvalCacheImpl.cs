@@ -38,7 +38,7 @@ namespace IBM.XMS.Match.Impl
 				{
 					this.generation = 1;
 
-					for (int i = 0; i < size; i++)
+					for (int i = 0; i < this.cacheTag.Length; i++)
 					{
 						this.cacheTag[i] = 0;
 					}
