@@ -70,6 +70,8 @@ namespace IBM.XMS.Match.Test
 		{
 			Assert.AreEqual(true, Eval("n = 0x1F AND m = 017 AND f = 1.5f AND d = 2.5d AND big = 3000000000",
 				new Props("n", 31, "m", 15, "f", 1.5f, "d", 2.5, "big", 3000000000L)));
+			// Short and byte properties are worked as ints.
+			Assert.AreEqual(true, Eval("s * b = 6", new Props("s", (short)2, "b", (byte)3)));
 		}
 
 		/// <summary>Both callers test for type INVALID (2) to refuse a selector.</summary>

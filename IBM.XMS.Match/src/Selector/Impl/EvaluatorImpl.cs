@@ -281,6 +281,10 @@ namespace IBM.XMS.Match.Selector.Impl
 						{
 							v = double.Parse(s);
 						}
+						catch (OverflowException)
+						{
+							v = double.Parse(s);
+						}
 						break;
 				}
 
@@ -548,9 +552,9 @@ namespace IBM.XMS.Match.Selector.Impl
 		{
 			if (val is System.Int32) return INT;
 			if (val is System.Int64) return LONG;
-			if (val is System.Int16) return SHORT;
-			if (val is System.Byte) return BYTE;
-			if (val is System.SByte) return BYTE;
+			if (val is System.Int16) return INT;
+			if (val is System.Byte) return INT;
+			if (val is System.SByte) return INT;
 			if (val is System.Double) return DOUBLE;
 			if (val is System.Single) return FLOAT;
 			throw new System.ArgumentException("Expected numeric type, but found "+val.GetType());
@@ -665,7 +669,7 @@ namespace IBM.XMS.Match.Selector.Impl
 		public static int Hash(Object val)
 		{
 			int hc;
-			if (val is System.ValueType)
+			if (val is System.ValueType && !(val is bool))
 			{
 				long v;
 				// Whole-valued floats hash as their long value, so 3.0 and 3 give the same hash;
@@ -692,8 +696,8 @@ namespace IBM.XMS.Match.Selector.Impl
 		// numeric conversion.
 		public static bool Equals(Object a, Object b)
 		{
-			return (a is System.ValueType) ? 
-				(b is System.ValueType && Compare((System.ValueType)a, (System.ValueType)b) == 0) :
+			return (a is System.ValueType && !(a is bool)) ? 
+				(b is System.ValueType && !(b is bool) && Compare((System.ValueType)a, (System.ValueType)b) == 0) :
 				a.Equals(b);
 		}
     }//evaluator class
