@@ -80,13 +80,13 @@ namespace IBM.XMS.Match.Selector.Impl
             if (o is ILikeOperator)
             {
                 ILikeOperator val = (ILikeOperator)o;
-                return base.Equals(o) && pattern.Equals(val.Pattern) && escaped == val.Escaped && escape == val.Escape;
+                return base.Equals(o) && strPattern.Equals(val.Pattern) && escaped == val.Escaped && escape == val.Escape;
             }
             return false;
         }
         public override int GetHashCode()
         {
-            return base.GetHashCode() + pattern.GetHashCode();
+            return base.GetHashCode() + strPattern.GetHashCode();
         }
         public override string ToString()
         {
