@@ -203,9 +203,10 @@ namespace IBM.XMS.Match.Selector.Impl
 
         public override Object Clone()
         {
-            // MemberwiseClone shares the operands array, so SetOperand here writes into the array
-            // the original also uses.
+            // MemberwiseClone shares the operands array, so the clone is given its own array
+            // before SetOperand fills it.
             IOperator clone = (IOperator)base.Clone();
+            ((OperatorImpl)clone).operands = new ISelector[operands.Length];
             for (int i = 0; i < operands.Length; i++)
             {
                 clone.SetOperand(i, (ISelector)operands[i].Clone());
