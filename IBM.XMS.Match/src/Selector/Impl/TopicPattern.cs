@@ -99,9 +99,9 @@ namespace IBM.XMS.Match.Selector.Impl
 				}
 			}
 			
-			// The remaining range must be non-empty and end on a separator, so the suffix starts
+			// The remaining range must be empty or end on a separator, so the suffix starts
 			// at a level boundary.
-			return (cursor[0] < cursor[1]) && chars[cursor[1] - 1] == MatchSpaceConstants.SUBTOPIC_SEPARATOR_CHAR;
+			return (cursor[0] == cursor[1]) || chars[cursor[1] - 1] == MatchSpaceConstants.SUBTOPIC_SEPARATOR_CHAR;
 		}
 		
 		/// <summary>
