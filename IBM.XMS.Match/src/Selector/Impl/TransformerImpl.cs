@@ -242,8 +242,9 @@ namespace IBM.XMS.Match.Selector.Impl
 
 						
 					default: 
-						// Assumes any other operator is binary; a unary operator reaching here
-						// would fail on Operands[1].
+						// Any other operator is unary or binary; its children are simplified.
+						if (oper.Operands.Length == 1)
+							return new OperatorImpl(oper.Op, SimplifyTree(oper.Operands[0]));
 						return new OperatorImpl(oper.Op, SimplifyTree(oper.Operands[0]), SimplifyTree(oper.Operands[1]));
 
 				}
