@@ -66,10 +66,11 @@ abstract internal class ProducerShadow
             pmo = environment.NewMQPMO();
 
         // Reference comparison: a different WmqDestination object with the same settings still
-        // forces a recompute. The cache also depends on the session's transacted state and on the
-        // message's JMS_IBM_MQMD_MsgId, which are not part of the key, so a later message with
-        // different values reuses the earlier options.
-        if (destination != lastUsedDestination)
+        // forces a recompute. The cache also depends on the session's transacted state, which is
+        // not part of the key, so a later message with a different state reuses the earlier
+        // options. A change in whether the message's JMS_IBM_MQMD_MsgId is kept forces a recompute.
+        bool keepMsgId = destination.GetBooleanProperty("mdWriteEnabled") && message.PropertyExists("JMS_IBM_MQMD_MsgId");
+        if (destination != lastUsedDestination || keepMsgId == ((pmo.Options & MQC.MQPMO_NEW_MSG_ID) != 0))
         {
             int options = 0;
 
