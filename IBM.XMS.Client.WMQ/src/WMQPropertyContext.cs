@@ -896,10 +896,14 @@ namespace IBM.XMS.Client.WMQ
         /// </param>
         public virtual void SetObjectProperty(string name, object value)
         {
-            // Traces the value without masking, so a password set through SetStringProperty still
-            // reaches trace here unmasked as long as debug tracing is on.
+            // Traces the value, with the password value replaced by asterisks.
             if (tc.DebugEnabled)
-                Tr.Debug(tc, "setObjectProperty(String,Object) via WmqPropertyContext", name, value);
+            {
+                if ("XMSC_PASSWORD".Equals(name))
+                    Tr.Debug(tc, "setObjectProperty(String,Object) via WmqPropertyContext", name, "********");
+                else
+                    Tr.Debug(tc, "setObjectProperty(String,Object) via WmqPropertyContext", name, value);
+            }
 
             // Every typed setter ends here. There is no null check on the delegate and no
             // validation, and values are passed on boxed.
