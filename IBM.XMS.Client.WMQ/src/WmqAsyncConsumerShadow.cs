@@ -627,7 +627,7 @@ namespace IBM.XMS.Client.WMQ
 
                 // If we don't currently have a listener, and we are setting a new listener, then we
                 // need to register the messageListener.
-                else if (listener == null || value != null)
+                else if (listener == null && value != null)
                 {
                     // The listener is assigned only after registration succeeds; if registration
                     // throws, the field stays unchanged.
