@@ -65,12 +65,12 @@ namespace IBM.XMS.Client.WMQ
             MQ_TO_CS[1201] = 1201;
             // CCSID 1202 reads as 1200, but 1200 always writes back as CCSID 1200.
             MQ_TO_CS[1202] = 1200;
-            MQ_TO_CS[1232] = 65006;
-            MQ_TO_CS[1234] = 65005;
+            MQ_TO_CS[1232] = 12001;
+            MQ_TO_CS[1234] = 12000;
             CS_TO_MQ[1200] = 1200;
             CS_TO_MQ[1201] = 1201;
-            CS_TO_MQ[65006] = 1232;
-            CS_TO_MQ[65005] = 1234;
+            CS_TO_MQ[12001] = 1232;
+            CS_TO_MQ[12000] = 1234;
 
             // EBCDIC
             MQ_TO_CS[37] = 37;
