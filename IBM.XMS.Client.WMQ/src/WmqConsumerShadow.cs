@@ -188,21 +188,32 @@ namespace IBM.XMS.Client.WMQ
                notifyHconn = helper.GetConnection().GetHconn();
             }
             int blockingFlag = 1;
-            ((NmqiSP)mq).spiNotify(notifyHconn, ref blockingFlag, ndp, out compCode, out reason);
+            int notifyCompCode, notifyReason;
+            ((NmqiSP)mq).spiNotify(notifyHconn, ref blockingFlag, ndp, out notifyCompCode, out notifyReason);
             
             errorResource = destination.IsTopic ? "XMSWMQ2003" : "XMSWMQ2000";
-            if (reason != 2107)
-               WmqMessageConsumer.CheckNmqiCallSuccess(errorResource,
-                                    destination.Name, "XMSC_DESTINATION_NAME", compCode, reason, env, "XN00P001", helper.GetConnection(), hconn);
-
             XMSException pendingException = null;
+            if (notifyReason != 2107)
+            {
+               try
+               {
+                  WmqMessageConsumer.CheckNmqiCallSuccess(errorResource,
+                                    destination.Name, "XMSC_DESTINATION_NAME", notifyCompCode, notifyReason, env, "XN00P001", helper.GetConnection(), hconn);
+               }
+               catch (XMSException e)
+               {
+                  if (tc.DebugEnabled) Tr.Exception(tc, e);
+                  pendingException = e;
+               }
+            }
+
             // The close runs under the same lock as the get, so a get in progress finishes first.
             lock (helper.HconnLock)
             {
                try
                {
                   // The codes are cleared so that a queue kept open for other users is not checked
-                  // against codes left over from the notify call.
+                  // against codes left over from an earlier call.
                   compCode = 0;
                   reason = 0;
                   if (destination.IsQueue)
