@@ -465,10 +465,10 @@ namespace IBM.XMS.Client.WMQ
                 output.Append(((Int64)value));
             } else if (value is System.Single) {
                 output.Append(DATATYPE_FLOAT);
-                output.Append("" + value);
+                output.Append(((Single)value).ToString(System.Globalization.CultureInfo.InvariantCulture));
             } else if (value is System.Double) {
                 output.Append(DATATYPE_DOUBLE);
-                output.Append("" + value);
+                output.Append(((Double)value).ToString(System.Globalization.CultureInfo.InvariantCulture));
             } else if (value is System.Byte[]) {
                 output.Append(DATATYPE_BYTEARRAY);
                 try {

@@ -789,7 +789,7 @@ namespace IBM.XMS.Client.WMQ
       }
       else
       {
-        buffer.Append(value);
+        buffer.Append(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
       }
       buffer.Append("</");
       buffer.Append(name);
@@ -2146,11 +2146,11 @@ namespace IBM.XMS.Client.WMQ
                 break;
 
               case DT_ATTR_FLOAT:
-                objVal = Convert.ToSingle(element);
+                objVal = Convert.ToSingle(element, System.Globalization.CultureInfo.InvariantCulture);
                 break;
 
               case DT_ATTR_DOUBLE:
-                objVal = Convert.ToDouble(element);
+                objVal = Convert.ToDouble(element, System.Globalization.CultureInfo.InvariantCulture);
                 break;
 
               case DT_ATTR_BYTEARRAY:

@@ -512,5 +512,29 @@ namespace IBM.XMS.Client.WMQ.Test
                 connection.Close();
             }
         }
+
+        [Test]
+        public void ReadsADoublePropertySentUnderAnotherCulture()
+        {
+            IConnection connection = Connect();
+            System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                connection.Start();
+                ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination queue = session.CreateQueue("Q.SEND.RECEIVE");
+                ITextMessage message = session.CreateTextMessage("priced");
+                message.SetDoubleProperty("price", 1.5);
+                Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                session.CreateProducer(queue).Send(message);
+                Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+                Assert.AreEqual(1.5, session.CreateConsumer(queue).Receive(5000).GetDoubleProperty("price"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                connection.Close();
+            }
+        }
     }
 }
