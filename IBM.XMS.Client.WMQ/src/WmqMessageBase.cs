@@ -760,7 +760,7 @@ namespace IBM.XMS.Client.WMQ
       }
 
       // Special casing byte since it is unsigned
-      if (value is byte)
+      else if (value is byte)
       {
         // A byte is written as a signed value, which suits the reader's ToSByte for "i1". For
         // example, 200 is written as -56.
@@ -1327,7 +1327,7 @@ namespace IBM.XMS.Client.WMQ
         // 1. <mcd><Msd>jms_text</Msd></mcd>
         // 2. <mcd><Msd>jms_none</Msd><msgbody>...</msgbody></mcd>
 
-        while (!(nextStrtok.Equals(FOLDER_MCD_END.Substring(1))))
+        while (!(nextStrtok.Equals("/" + FOLDER_MCD_NAME)))
         {
           bool hasEmptyInnerFolder = false;
           bool isMessageBody = false;
@@ -1461,7 +1461,7 @@ namespace IBM.XMS.Client.WMQ
           {
             // With an empty element like <Type></Type>, the token after the tag is already the
             // closing tag, so no value is present.
-            if (strmshTemp.Equals((PROP_TYPE_END.Substring(1))))
+            if (strmshTemp.Equals(("/" + PROP_TYPE_NAME)))
             {
               jmsTypeFromType = "";
               hasEmptyInnerFolder = true;
@@ -1474,7 +1474,7 @@ namespace IBM.XMS.Client.WMQ
           //Set
           else if (nextStrtok.Equals(PROP_SET_NAME))
           {
-            if (strmshTemp.Equals(PROP_SET_END.Substring(1)))
+            if (strmshTemp.Equals("/" + PROP_SET_NAME))
             {
               jmsTypeFromSet = "";
               hasEmptyInnerFolder = true;
@@ -1487,7 +1487,7 @@ namespace IBM.XMS.Client.WMQ
           //Format
           else if (nextStrtok.Equals(PROP_FMT_NAME))
           {
-            if (strmshTemp.Equals((PROP_FMT_END.Substring(1))))
+            if (strmshTemp.Equals(("/" + PROP_FMT_NAME)))
             {
               jmsTypeFromFormat = "";
               hasEmptyInnerFolder = true;
