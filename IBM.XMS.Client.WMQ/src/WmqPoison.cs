@@ -510,8 +510,8 @@ namespace IBM.XMS.Client.WMQ
             dlh.PutApplType = MQC.MQAT_JAVA;
 			System.Globalization.GregorianCalendar c = new System.Globalization.GregorianCalendar();
 			int year = c.GetYear(System.DateTime.UtcNow);
-			int month = c.GetMonth(System.DateTime.UtcNow) + 1;
-			int date = c.GetDayOfYear(System.DateTime.UtcNow);
+			int month = c.GetMonth(System.DateTime.UtcNow);
+			int date = c.GetDayOfMonth(System.DateTime.UtcNow);
 			int hour = c.GetHour(System.DateTime.UtcNow);
 			int min =  c.GetMinute(System.DateTime.UtcNow);
 			int sec =  c.GetSecond(System.DateTime.UtcNow);
