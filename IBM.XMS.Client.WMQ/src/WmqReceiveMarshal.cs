@@ -147,8 +147,9 @@ namespace IBM.XMS.Client.WMQ
                 encodingFromLastHeaderBeforeBody = encodingFromMD;
                 formatFromLastHeaderBeforeBody = GetFormatAsString(WmqCcsid.GetDotnetEncoding(ccsidFromMD), fmtArray);
 
-                bufferOffset = 0;
-                int cumulativeHeaderLength = 0;
+                bufferOffset = bufferStart;
+                readCursor = bufferStart;
+                int cumulativeHeaderLength = bufferStart;
                 if (tc.DebugEnabled) Tr.Debug(tc, "ConstructProviderMessageFromRFH2(int) :Message Buffer length = " + rfhBytes.Length);
 
                 while ((formatAsLong & MQHEADER_MASK) == MQHEADER_ASCII ||
