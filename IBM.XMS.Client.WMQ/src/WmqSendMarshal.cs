@@ -911,10 +911,9 @@ namespace IBM.XMS.Client.WMQ
         // account for the message data buffer
         ++jmsPropCount; 
 
-        // The array size is header + present folders + body. It is sized from non-empty strings,
-        // but MCD and JMS are written whenever non-null, so an empty MCD or JMS string would index
-        // past a smaller array.
-        messageDataForSend = new MemoryStream[jmsPropCount];
+        // The array size is header + the fixed MCD and JMS slots + present USR and MQEXT folders
+        // + body, so the fixed slot positions always fit.
+        messageDataForSend = new MemoryStream[JMS_FOLDER_POS + 2 + (needUsrFolder ? 1 : 0) + (needMqExtFolder ? 1 : 0)];
 
         if (mcdfolder != null)
         {
@@ -1012,6 +1011,7 @@ namespace IBM.XMS.Client.WMQ
           // With no USR folder, MQEXT takes slot 3, and the body then moves down to follow
           // whatever was last written.
           mqExtFolderPos = usrFolderPos;
+          msgDataPos = mqExtFolderPos + 1;
         }
         
         if (needMqExtFolder)

@@ -536,5 +536,25 @@ namespace IBM.XMS.Client.WMQ.Test
                 connection.Close();
             }
         }
+
+        [Test]
+        public void SendsAMessageWithAnArmCorrelatorAndNoUserProperty()
+        {
+            IConnection connection = Connect();
+            try
+            {
+                connection.Start();
+                ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination queue = session.CreateQueue("Q.SEND.RECEIVE");
+                ITextMessage message = session.CreateTextMessage("correlated");
+                message.SetStringProperty("JMS_IBM_ArmCorrelator", "abcd");
+                session.CreateProducer(queue).Send(message);
+                Assert.AreEqual("correlated", ((ITextMessage)session.CreateConsumer(queue).Receive(5000)).Text);
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
     }
 }
