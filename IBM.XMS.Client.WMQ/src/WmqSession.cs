@@ -1072,13 +1072,13 @@ namespace IBM.XMS.Client.WMQ
                     new Object[] { operation, syncpoint });
             }
             // A syncpointed operation marks the session so that a later Commit or Rollback acts on
-            // it even when the session is not transacted. Only a syncpointed GET sets the flag
-            // that makes Syncpoint check async puts.
+            // it even when the session is not transacted. Only a syncpointed async put sets the
+            // flag that makes Syncpoint check async puts.
             if (syncpoint)
             {
                 inSyncpoint = true;
 
-                if (Operation.GET == operation)
+                if (Operation.ASYNCPUT == operation)
                 {
                     didRecovAsyncPut = true;
                 }
@@ -1369,8 +1369,8 @@ namespace IBM.XMS.Client.WMQ
                     }
                 } // if( (inSyncpoint || (AcknowledgeMode.Transacted == ackMode) )
 
-                // Only transacted sessions that did a syncpointed GET check async put status at
-                // this point.
+                // Only transacted sessions that did a syncpointed async put check async put status
+                // at this point.
                 if (AcknowledgeMode.Transacted == ackMode
                     && didRecovAsyncPut)
                 {
