@@ -240,7 +240,7 @@ namespace IBM.XMS.Client.WMQ
 
 		/// <summary>
 		/// Closes any open reader and starts a new write buffer with the start tag. The read mode
-		/// flag is left as it was.
+		/// flag is cleared so the message returns to write mode.
 		/// </summary>
 		public override void ClearBody()
 		{
@@ -250,6 +250,7 @@ namespace IBM.XMS.Client.WMQ
 			tr_.Close();
 			dataWritten_ = new StringBuilder();
 			dataWritten_.Append(STREAM_BODY_START);
+			readMode = false;
 			if (tc.EntryEnabled) Tr.Exit(tc, "ClearBody()");
 		}
 

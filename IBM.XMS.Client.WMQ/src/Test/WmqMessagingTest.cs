@@ -556,5 +556,31 @@ namespace IBM.XMS.Client.WMQ.Test
                 connection.Close();
             }
         }
+
+        [Test]
+        public void ResendsAReceivedStreamMessageWithANewBody()
+        {
+            IConnection connection = Connect();
+            try
+            {
+                connection.Start();
+                ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination queue = session.CreateQueue("Q.SEND.RECEIVE");
+                IMessageProducer producer = session.CreateProducer(queue);
+                IMessageConsumer consumer = session.CreateConsumer(queue);
+                IStreamMessage stream = session.CreateStreamMessage();
+                stream.WriteString("old");
+                producer.Send(stream);
+                IStreamMessage got = (IStreamMessage)consumer.Receive(5000);
+                got.ClearBody();
+                got.WriteString("new");
+                producer.Send(got);
+                Assert.AreEqual("new", ((IStreamMessage)consumer.Receive(5000)).ReadString());
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
     }
 }
