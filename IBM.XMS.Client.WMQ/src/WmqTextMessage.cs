@@ -273,10 +273,8 @@ namespace IBM.XMS.Client.WMQ
 					// A null assignment marks the message as null so the text stays null; any
 					// other value clears that mark.
 					isNullMessage = (value != null ? false : true);
-					// Passing the flag as the invalidation argument means a null assignment drops
-					// the cached bytes, while a non-null text keeps bytes that may no longer match
-					// it.
-					SetMessageText(value, isNullMessage);
+					// Cached bytes are always dropped so they cannot disagree with the new text.
+					SetMessageText(value, true);
 				}
 				finally
 				{

@@ -582,5 +582,29 @@ namespace IBM.XMS.Client.WMQ.Test
                 connection.Close();
             }
         }
+
+        [Test]
+        public void ResendsATextMessageWithItsNewText()
+        {
+            IConnection connection = Connect();
+            try
+            {
+                connection.Start();
+                ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+                IDestination queue = session.CreateQueue("Q.SEND.RECEIVE");
+                IMessageProducer producer = session.CreateProducer(queue);
+                ITextMessage message = session.CreateTextMessage("first");
+                producer.Send(message);
+                message.Text = "second";
+                producer.Send(message);
+                IMessageConsumer consumer = session.CreateConsumer(queue);
+                Assert.AreEqual("first", ((ITextMessage)consumer.Receive(5000)).Text);
+                Assert.AreEqual("second", ((ITextMessage)consumer.Receive(5000)).Text);
+            }
+            finally
+            {
+                connection.Close();
+            }
+        }
     }
 }
