@@ -2360,7 +2360,7 @@ namespace IBM.XMS.Client.WMQ
         return new byte[0];
       }
 
-      if (len < 0 && len % 2 != 0)
+      if (len < 0 || len % 2 != 0)
       {
         throw XMSErrUtils.NewException
           (typeof(XMSException),
@@ -2376,7 +2376,6 @@ namespace IBM.XMS.Client.WMQ
 
       try
       {
-        // A trailing odd character is dropped, because len / 2 rounds down.
         for (int j = 0; j < len; j++)
         {
           String s = hex.Substring((2 * j) + start, 2);

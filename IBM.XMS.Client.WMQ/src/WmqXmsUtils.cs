@@ -320,7 +320,7 @@ namespace IBM.XMS.Client.WMQ
             if (length == 0)
                 return new byte[0];
 
-            if (length < 0 && (length % 2 != 0))
+            if (length < 0 || (length % 2 != 0))
             {
                 if (tc.DebugEnabled)
                 {
