@@ -1283,12 +1283,23 @@ namespace IBM.XMS.Impl
                 {
                   try
                   {
-                    // If this throws, the core connection is not closed, but the state has already
-                    // become Closed, so a later Close call will not try again.
+                    // If this throws, the core connection is still closed before the exception is
+                    // passed on, since the state has already become Closed and a later Close call
+                    // will not try again.
                     coreConnection_.RemoveConnectionListener(connListener_);
                   }
                   catch (SIConnectionUnavailableException ex)
                   {
+                    try
+                    {
+                      coreConnection_.Close();
+                    }
+                    catch (SIErrorException)
+                    {
+                    }
+                    catch (SIException)
+                    {
+                    }
                     // Nothing to recover, just re-throw the exception with XMS style
                     throw XMSErrUtil.NewException(typeof(XMSException),
                         "EXCEPTION_RECEIVED_CWSIA0022",
