@@ -125,9 +125,11 @@ namespace IBM.XMS.Impl
 
         // Call the accessors if there is a desired match.
         object value = null;
-        // Properties that have an accessor mapping go through the matching public property, so its
-        // type checks and validation run. Any other name falls through to the raw hashtable.
-        bool accessDone = propAccessors.ExecuteGet(name, out value);
+        // Properties that have an accessor mapping and a stored value go through the matching public
+        // property, so its type checks and validation run. Any other name falls through to the raw hashtable.
+        bool accessDone = false;
+        if (properties_[name] != null)
+          accessDone = propAccessors.ExecuteGet(name, out value);
 
         // If no accessor, this was a special-case property (maploaded or such)
         if (accessDone == false)
