@@ -320,6 +320,7 @@ namespace IBM.XMS.Impl
 			// just been passed into the property aceesssor method.
 			if (!ok)
 			{
+				InvalidateCache();
 				properties_[name] = value;
 			}
 		    }
@@ -1013,7 +1014,12 @@ namespace IBM.XMS.Impl
 		{
 		    if ( properties_ != null )
 		    {
-				return properties_.GetHashCode();
+				int hash = 0;
+				foreach (DictionaryEntry entry in CopyOfProperties)
+				{
+					hash += entry.Key.GetHashCode() ^ (entry.Value == null ? 0 : entry.Value.GetHashCode());
+				}
+				return hash;
 			}
 
 			return 0;
