@@ -583,10 +583,16 @@ namespace IBM.XMS.Impl {
                         case TypeCode.Single  :
                         case TypeCode.Double  : 
                         case TypeCode.String  : 
-                            // Primitive and string values pass straight to msg_, bypassing the
-                            // local store and the special JMSX and report handling of the typed
-                            // setters.
-                            msg_.SetObjectProperty( name, value );
+                            // Primitive and string values pass to msg_ or the local store,
+                            // bypassing the report handling of the typed setters.
+                            if( name == "JMSXAppID" ) {
+                                msg_.JmsXAppId = value.ToString();
+                            } else if( "JMSXUserID" == name ) {
+                                msg_.ApiUserId = value.ToString();
+                            } else {
+                                SetObjByName( name, value );
+                            }
+                            cachedToString_ = null;
                             throwException = false;
                             break;
                         // Any other object type, including a boxed char, decimal or DateTime,
@@ -594,8 +600,8 @@ namespace IBM.XMS.Impl {
                         case TypeCode.Object  :
                             // Arbitrary-precision numeric types are also accepted
                             if( value is BigInteger || value is BigDecimalHolder ) {
-                                // Only these arbitrary-precision values go through SetObjByName,
-                                // so they alone can land in the local store.
+                                // These arbitrary-precision values also go through SetObjByName,
+                                // so they can land in the local store.
                                 SetObjByName( name, value );
                                 throwException = false;
                             }
