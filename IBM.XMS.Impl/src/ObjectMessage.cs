@@ -40,9 +40,8 @@ namespace IBM.XMS.Impl
     {
       if (tc.EntryEnabled) Tr.Entry(tc, "ObjectMessage(IObjectMessage)");
 
-      Object = msg.Object;
-      
       formatter_ = ((ObjectMessage) msg).formatter_;
+      Object = msg.Object;
 
       if (tc.EntryEnabled) Tr.Exit(tc, "ObjectMessage(IObjectMessage)");
     }
