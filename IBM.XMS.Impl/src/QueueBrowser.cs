@@ -466,11 +466,11 @@ namespace IBM.XMS.Impl
         {
           ISelectionCriteria coreSelector = null;
           try {
-            // When the create fails with SIErrorException, the exception is built but not thrown,
-            // and coreSelector stays null.
+            // When the create fails with SIErrorException, the exception is wrapped and thrown,
+            // so no browser is created.
             coreSelector = selectionCriteriaFactory_.CreateSelectionCriteria(null, selector_, SelectorDomain.JMS);
           } catch (SIErrorException selectionErrorException){
-            XMSErrUtil.NewException(
+            throw XMSErrUtil.NewException(
                typeof(XMSException),
                "EXCEPTION_RECEIVED_CWSIA0144",
                null,
