@@ -513,9 +513,10 @@ namespace IBM.XMS.Impl
 				{
 					Tr.Debug(tc, "Unsubscribe(String): subscriptionName = " + subscriptionName);
 					Tr.Debug(tc, "Unsubscribe(String): durableSubHome = " + durableSubHome);
-					// The check for a missing durableSubscriptionHome runs only when debug tracing
-					// is on. Without tracing, a null home is passed to the core connection.
-					if (durableSubHome == null || durableSubHome.Equals(""))
+				}
+				// For the WPM connection type, as in CreateDurableSubscriber, a missing
+				// durableSubscriptionHome is rejected before the core connection is called.
+				if (conn_.ConnType == ConnectionType.WPM && (durableSubHome == null || durableSubHome.Equals("")))
 					{
 						if (tc.EntryEnabled)
                                                         Tr.Debug(tc, "User Error - No durableSubscriptionHome was specified.");
@@ -526,7 +527,6 @@ namespace IBM.XMS.Impl
 							this,
 							tc, (string)null);
 					}
-				}
 				try
 				{
 					coreConnection_.DeleteDurableSubscription(subscriptionName, durableSubHome);
@@ -1222,8 +1222,14 @@ namespace IBM.XMS.Impl
 							syncConsumers_.Clear();
 						}
 
-						// Stop the session
-						Stop();
+						// Stop the session; a stop failure does not keep the rest from closing.
+						try
+						{
+							Stop();
+						}
+						catch (XMSException)
+						{
+						}
 
 
 						// Transition the session to the closed state.
@@ -1261,12 +1267,18 @@ namespace IBM.XMS.Impl
 							
 							object[] tmpProducers = producers_.ToArray();
 
-							// Unlike the sync consumers above, an exception from a producer, async
-							// consumer or browser Close is not caught. It stops the rest of
-							// Dispose, including RemoveSession.
+							// As with the sync consumers above, an exception from a producer, async
+							// consumer or browser Close is swallowed so the others still close and
+							// RemoveSession still runs.
 							for (int i=0, n=tmpProducers.Length; i<n; i++) 
 							{
-								((IMessageProducer)tmpProducers[i]).Close();
+								try
+								{
+									((IMessageProducer)tmpProducers[i]).Close();
+								}
+								catch(Exception)
+								{
+								}
 							}
 
 							producers_.Clear();						
@@ -1282,7 +1294,13 @@ namespace IBM.XMS.Impl
 
 							for (int i=0, n=tmpConsumers.Length; i<n; i++) 
 							{
-								((IMessageConsumer)tmpConsumers[i]).Close();
+								try
+								{
+									((IMessageConsumer)tmpConsumers[i]).Close();
+								}
+								catch(Exception)
+								{
+								}
 							}
 
 							asyncConsumers_.Clear();						
@@ -1298,7 +1316,13 @@ namespace IBM.XMS.Impl
 
 							for (int i=0, n=tmpBrowsers.Length; i<n; i++) 
 							{
-								((IQueueBrowser)tmpBrowsers[i]).Close();
+								try
+								{
+									((IQueueBrowser)tmpBrowsers[i]).Close();
+								}
+								catch(Exception)
+								{
+								}
 							}
 
 							browsers_.Clear();						
@@ -1425,13 +1449,11 @@ namespace IBM.XMS.Impl
 							// cached for later use.
 							if (tc.EntryEnabled) 
 							{
-								// The exception is cached only inside the trace-enabled block.
-								// With entry tracing off, start failures are swallowed and the
-								// session is still marked Started.
+								// The exception is cached whether or not tracing is on.
 								Tr.Debug(tc, "Exception received at Session.start. Caching for later use.");
 								Tr.Debug(tc, "Will continue trying to start the remaining consumers.");
-								cachedException = xmsException;
 							}
+							cachedException = xmsException;
 						}
 					}
 					for (int i = 0, n = asyncConsumers_.Count; i < n; i++) 
@@ -1446,8 +1468,8 @@ namespace IBM.XMS.Impl
 							{
 								Tr.Debug(tc, "Exception received at Session.start. Caching for later use.");
 								Tr.Debug(tc, "Will continue trying to start the remaining consumers.");
-								cachedException = xmsException;
 							}
+							cachedException = xmsException;
 						}
 					}
 					if(cachedException != null)
@@ -1492,15 +1514,14 @@ namespace IBM.XMS.Impl
 							}
 							catch (XMSException xmsException)
 							{
-								// Only the first failure is kept, and only when entry tracing is
-								// on. Otherwise stop failures are not propagated.
+								// Only the first failure is kept.
 								if (tc.EntryEnabled) 
 								{
 									Tr.Debug(tc, "Exception received at Session.stop. Caching for later use.");
 									Tr.Debug(tc, "Will continue trying to stop the remaining consumers.");
-									if(cachedException == null)
-										cachedException = xmsException;
 								}
+								if(cachedException == null)
+									cachedException = xmsException;
 							}
 						}
 					}
@@ -1519,9 +1540,9 @@ namespace IBM.XMS.Impl
 						{
 							Tr.Debug(tc, "Exception received at Session.stop. Caching for later use.");
 							Tr.Debug(tc, "Will continue trying to stop the remaining consumers.");
-							if(cachedException == null)
-								cachedException = xmsException;
 						}
+						if(cachedException == null)
+							cachedException = xmsException;
 					}
 				}
 
