@@ -242,10 +242,10 @@ namespace IBM.XMS.Impl
                     numberOfBytesToCopy = (this.bytesElement_.Length - this.bytesElementOffset_);
                 }
 
-                //  If we're filling up the value array, then we need to store that
-                //  the element has been partly read; otherwise, we store that it has
-                //  not been (fully) partly read.
-                if (numberOfBytesToCopy == value.Length)
+                //  If any bytes are copied, then we need to store that the element
+                //  has been partly read until a call finds none left; otherwise, we
+                //  store that it has been fully read.
+                if (numberOfBytesToCopy > 0)
                 {
                     this.partlyReadBytes_ = true;
                 }
@@ -354,6 +354,9 @@ namespace IBM.XMS.Impl
             // CheckBodyWriteable test until the body is made writable again.
             this.BodyReadOnly = true;
 			streamMsg_.Reset();
+            this.partlyReadBytes_ = false;
+            this.bytesElement_ = null;
+            this.bytesElementOffset_ = 0;
 
 			if (tc.EntryEnabled) Tr.Exit(tc, "Reset()");
 		} // Reset
@@ -1009,11 +1012,12 @@ namespace IBM.XMS.Impl
             CheckBodyReadable(callingMethodName);
 
             // The rest of a partly read byte[] must be drained with ReadBytes before any other
-            // field can be read.
-            if (this.partlyReadBytes_)
+            // field can be read; once all its bytes are read, the next field can be read.
+            if (this.partlyReadBytes_ && this.bytesElementOffset_ < this.bytesElement_.Length)
             {
                 throw XMSErrUtil.NewException(typeof(MessageFormatException), "INCOMPLETE_BYTE_ARRAY_CWSIA0163", null, null, this, tc, null);
             }
+            this.partlyReadBytes_ = false;
 
             Object next = streamMsg_.ReadObject();
             // The end marker is compared by reference, not by value.
