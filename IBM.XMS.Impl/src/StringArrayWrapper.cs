@@ -57,11 +57,10 @@ namespace IBM.XMS.Impl
                     }
                     catch (Exception e)
                     {
-                        // The wrapping exception is built but never thrown, so a destination that
-                        // fails is left out of the path and the remaining entries move up one
-                        // position.
+                        // The failure is wrapped in an XMSException and thrown to the caller.
                         XMSException newE = new XMSException(e.Message);
                         newE.LinkedException = e;
+                        throw newE;
                     }
                 }
 
@@ -76,6 +75,7 @@ namespace IBM.XMS.Impl
                     {
                         XMSException newE = new XMSException(e.Message);
                         newE.LinkedException = e;
+                        throw newE;
                     }
                 }
             }
@@ -151,9 +151,14 @@ namespace IBM.XMS.Impl
 		/// </summary>
 		public override int GetHashCode()
 		{
-			// Equal instances may hash differently, because equality compares the elements while
-			// the hash is based on identity.
-			return base.GetHashCode();
+			// The hash is computed from the elements, matching the element-wise equality.
+			if (this.fullMsgPath_ == null) return 0;
+			int hash = 17;
+			foreach (Object item in this.fullMsgPath_)
+			{
+				hash = unchecked(hash * 31 + (item != null ? item.GetHashCode() : 0));
+			}
+			return hash;
 		}
 
         public IList CorePath
