@@ -101,7 +101,7 @@ namespace IBM.XMS.Client.WMQ
                 // This canonical name is in mixed case, unlike most canonical names here. Lookups
                 // must use exactly this casing, because the table compares keys by case.
                 propertyValidators.Add("brokerVersion", new WMQBrokerVersionPropertyValidator(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL));
-                propertyValidators.Add("BROKERVERPUBQ", new WMQBrokerVersionPropertyValidator(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN));
+                propertyValidators.Add("BROKERVER", new WMQBrokerVersionPropertyValidator(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN));
                 propertyValidators.Add("BVER", new WMQBrokerVersionPropertyValidator(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN));
                 propertyValidators.Add("XMSC_WMQ_QMGR_CCSID", new WMQQMgrCCSIDPropertyValidator(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL));
                 propertyValidators.Add("CCSID", new WMQQMgrCCSIDPropertyValidator(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN));
