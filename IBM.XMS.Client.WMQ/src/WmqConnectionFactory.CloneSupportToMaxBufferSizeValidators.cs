@@ -604,6 +604,11 @@ namespace IBM.XMS.Client.WMQ
                         WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL,
                         "XMSC_WMQ_HOST_NAME");
             }
+            public override bool CrossPropertyValidate(object parent)
+            {
+                return crossPropertyValidate(parent);
+            }
+
             /// <summary>
             /// This returns false only when the host is not "localhost" and the connection mode is
             /// 0. Any other mode accepts any host name. The match is case-sensitive, so "LOCALHOST"
@@ -734,6 +739,11 @@ namespace IBM.XMS.Client.WMQ
                     }
                     return false;
                 }
+            }
+
+            public override bool CrossPropertyValidate(object parent)
+            {
+                return crossPropertyValidate(parent);
             }
 
             /// <summary>
