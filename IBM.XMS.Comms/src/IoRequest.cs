@@ -392,17 +392,17 @@ namespace IBM.XMS.Comms
 					{
 						// Requests that were never started will never decrement numPosted_.
 						// Example: with 4 requests of which 1 started, the count is 3 once the
-						// started one completes. The compare-exchange only succeeds if it still
-						// equals the unstarted count, so this path and AssocIoComplete do not both
-						// report completion.
+						// started one completes. The unstarted count is removed atomically, so only
+						// the path that brings the count to zero, this one or AssocIoComplete,
+						// reports completion.
 						int unstartedCount = this.numAssocReqs_ - startedCount;
 	
-						if (Interlocked.CompareExchange(ref this.numPosted_, 0, unstartedCount) == unstartedCount)
+						if (this.exception_ == null)
 						{
-							if (this.exception_ == null)
-							{
-								this.exception_ = e;
-							}
+							this.exception_ = e;
+						}
+						if (Interlocked.Add(ref this.numPosted_, -unstartedCount) == 0)
+						{
 							this.DispatchRequestCompleteCallback();
 						}
 					}
