@@ -95,9 +95,8 @@ namespace IBM.XMS.Formats.JMF.Impl {
             if (contents == null) {
                length = ComputeDMFLengthFromCache();
             }
-            // EncodeDMF here writes an 8-byte header; JSVaryingListImpl's own EncodeDMF (the
-            // repeated tuples of a DMF schema) writes 4 bytes more than its computed length.
-            return length + ((this is JSVaryingListImpl) ? 4 : 8);
+            // EncodeDMF here writes an 8-byte header.
+            return length + 8;
          }
       } // DMFEncodedLength
 

@@ -232,6 +232,21 @@ namespace IBM.XMS.Formats.JMF.Impl
             return resultLength + 8;
         }
 
+        /// <summary>
+        /// EncodeDMF below writes the length and then length bytes.
+        /// </summary>
+        public override int DMFEncodedLength
+        {
+            get
+            {
+                if (contents == null)
+                {
+                    length = ComputeDMFLengthFromCache();
+                }
+                return length + 4;
+            }
+        }
+
         public override int EncodeDMF(byte[] frame, int offset)
         {
             // We always encode the length in front
