@@ -265,27 +265,14 @@ namespace IBM.XMS.Formats.JMF.Impl
             int length = ArrayUtil.ReadInt(frame, offset);
             JSListCoder.SanityCheck(length, frame, offset);
 
-            int model = SCHEMA_MODEL;
-            if (model == SCHEMA_MODEL)
-            {
-                length -= 10;
+            length -= 10;
 
-                long schemaID = ArrayUtil.ReadLong(frame, offset + 6);
-                JSchema schema = (JSchema)JMFRegistryFactory.Instance.Retrieve(schemaID);
-                if (schema == null)
-                    throw new JMFSchemaViolationException("No schema: " + schemaID);
+            long schemaID = ArrayUtil.ReadLong(frame, offset + 6);
+            JSchema schema = (JSchema)JMFRegistryFactory.Instance.Retrieve(schemaID);
+            if (schema == null)
+                throw new JMFSchemaViolationException("No schema: " + schemaID);
 
-                return new JSMessageImpl(schema, frame, offset + 14, length, false);
-            }
-            else
-            {
-                JMFEncapsulationManager emanager =
-                  (JMFEncapsulationManager)JMFRegistryFactory.Instance.Retrieve(model);
-                if (emanager == null)
-                    throw new JMFModelNotImplementedException("No encapsulation manager for model: " + model);
-
-                return emanager.Deencapsulate(frame, offset + 8, length, message);
-            }
+            return new JSMessageImpl(schema, frame, offset + 14, length, false);
         }
 
 
