@@ -179,12 +179,12 @@ namespace IBM.XMS.Comms.Channels
                                     "IBM.XMS.Comms.Channels.SecureSocketChannelFactory" +
                                     ".MakeSecureSocket",
                                     "XMS_COMMS_12", this);
-        CloseSocket(socket);
+        socket.Dispose();
         throw se;
       }
       catch (Exception)
       {
-        CloseSocket(socket);
+        socket.Dispose();
         throw;
       }
 
@@ -192,29 +192,12 @@ namespace IBM.XMS.Comms.Channels
       // checked explicitly.
       if (!socket.Connected)
       {
-        CloseSocket(socket);
+        socket.Dispose();
         throw new Exception("Server not found.");
       }
       return socket;
     }
 
-    /// <summary>
-    /// Release a socket that will not be handed to a channel.
-    /// </summary>
-    private static void CloseSocket(ISocket socket)
-    {
-      IDisposable disposable = socket as IDisposable;
-      if (disposable != null)
-      {
-        try
-        {
-          disposable.Dispose();
-        }
-        catch (Exception)
-        {
-        }
-      }
-    }
     #endregion
   }
 }
