@@ -898,12 +898,7 @@ namespace IBM.XMS.Client.WMQ
         {
             // Traces the value, with the password value replaced by asterisks.
             if (tc.DebugEnabled)
-            {
-                if ("XMSC_PASSWORD".Equals(name))
-                    Tr.Debug(tc, "setObjectProperty(String,Object) via WmqPropertyContext", name, "********");
-                else
-                    Tr.Debug(tc, "setObjectProperty(String,Object) via WmqPropertyContext", name, value);
-            }
+                Tr.Debug(tc, "setObjectProperty(String,Object) via WmqPropertyContext", name, "XMSC_PASSWORD".Equals(name) ? "********" : value);
 
             // Every typed setter ends here. There is no null check on the delegate and no
             // validation, and values are passed on boxed.
