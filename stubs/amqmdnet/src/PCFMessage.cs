@@ -12,7 +12,6 @@ namespace IBM.WMQ.PCF
 {
     public class PCFMessage
     {
-        internal const int QueueNamesParameter = CMQCFC.MQCACF_Q_NAMES;
         private const int Request = 1;
         private const int Response = 2;
 

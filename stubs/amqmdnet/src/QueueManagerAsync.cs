@@ -187,7 +187,7 @@ namespace IBM.WMQ
                     if (!NameMatches(filter, d.Name)) continue;
                     names.Add(d.Name);
                 }
-                reply.AddParameter(PCFMessage.QueueNamesParameter, names.ToArray());
+                reply.AddParameter(CMQCFC.MQCACF_Q_NAMES, names.ToArray());
             }
             MQMessageDescriptor replyMd = new MQMessageDescriptor();
             replyMd.MsgType = 2;
