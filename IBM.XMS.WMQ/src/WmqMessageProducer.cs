@@ -888,25 +888,19 @@ namespace IBM.XMS.WMQ {
             try
             {
                 // Send can switch modes, so any handle opened in either mode is closed here.
-                if (setForPTP_ || mqQueue_ != null)
+                if (mqQueue_ != null)
                 {
-                    if (mqQueue_ != null)
-                    {
-			            if (mqQueue_.IsOpen)
-                            mqQueue_.Close();
+                    if (mqQueue_.IsOpen)
+                        mqQueue_.Close();
 
-                        mqQueue_ = null;
-                    }
+                    mqQueue_ = null;
                 }
-                if (setForPubSub_ || mqPubQ_ != null) {
+                if (mqPubQ_ != null)
+                {
+                    if (mqPubQ_.IsOpen)
+                        mqPubQ_.Close();
 
-                    if (mqPubQ_ != null)
-                    {
-                        if (mqPubQ_.IsOpen)
-                            mqPubQ_.Close();
-
-                        mqPubQ_ = null;
-                    }
+                    mqPubQ_ = null;
                 }
 
                 // A broker queue manager connection made for this producer is ended with it.
