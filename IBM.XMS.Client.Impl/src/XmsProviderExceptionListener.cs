@@ -386,10 +386,7 @@ namespace IBM.XMS.Client.Impl
                             }
                             break;
                         }
-                    }
 
-                    lock (lock_)
-                    {
                         /*
 						 * Pick the first item out of the queue
 						 */
