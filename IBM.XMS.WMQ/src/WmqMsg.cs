@@ -1204,8 +1204,6 @@ namespace IBM.XMS.WMQ
 				Tr.Entry(tc, "WriteTo");
 			String eyecatcher = null; 
 			String format = null; 
-			String messageId = null; 
-			String correlationId = null; 
 			String replyToQueueName = null; 
 			String replyToQueueManagerName = null; 
 			String userId = null; 
@@ -1225,8 +1223,6 @@ namespace IBM.XMS.WMQ
 				}
 				eyecatcher = ccsidEncoding.GetString(eyecatcherMQMD);
 				format = mqMessage.Format;
-				messageId = ccsidEncoding.GetString(mqMessage.MessageId);
-				correlationId = ccsidEncoding.GetString(mqMessage.CorrelationId);
 				replyToQueueName = mqMessage.ReplyToQueueName;
 				replyToQueueManagerName = mqMessage.ReplyToQueueManagerName;
 				userId = mqMessage.UserId;
@@ -1258,14 +1254,8 @@ namespace IBM.XMS.WMQ
 	    	    	dataBuffer.Write(mqMessage.Format);
 				dataBuffer.Write(mqMessage.Priority);
 				dataBuffer.Write(mqMessage.Persistence);
-		    	if (messageId != null) 
-					dataBuffer.Write(mqMessage.MessageId);
-	    	    else 
-	    	    	dataBuffer.Write(mqMessage.MessageId);
-	    	    if (correlationId != null) 
-					dataBuffer.Write(mqMessage.CorrelationId);
-	    	    else 
-	    	    	dataBuffer.Write(mqMessage.CorrelationId);
+				dataBuffer.Write(mqMessage.MessageId);
+				dataBuffer.Write(mqMessage.CorrelationId);
 		    	dataBuffer.Write(mqMessage.BackoutCount);
 	    	    if (replyToQueueName != null) 
 					dataBuffer.Write(conversionEncoding.GetBytes(replyToQueueName));
