@@ -48,7 +48,7 @@ namespace IBM.XMS.WMQ
 		/// Read-only view of deleteFlag; with no setter shown it reports false unless the field is
 		/// set elsewhere in this class.
 		/// </summary>
-		internal/*for testing*/ bool DeleteFlag1
+		internal/*for testing*/ bool DeleteFlag
         {
 			get
             {
