@@ -2467,8 +2467,7 @@ using IBM.XMS.Client.WMQ;
             Tr.Debug(tc, "SetupBackoutDLQ() : Queue " + inquireQueue + "is an ALIAS queue.");
           }
 
-          int[] ail = new int[] { MQConstants.MQCA_BASE_Q_NAME };
-          int[] ai = ail;
+          int[] ai = new int[] { MQConstants.MQCA_BASE_Q_NAME };
 
           /* Note charattr length for queue name is 48 */
           byte[] aqname = new byte[48];
@@ -2489,16 +2488,14 @@ using IBM.XMS.Client.WMQ;
           inqQueue = baseQueue;
         } // Queue is alias check
 
-        int[] iql = new int[] { MQConstants.MQCA_BACKOUT_REQ_Q_NAME };
-        int[] a = iql;
+        int[] a = new int[] { MQConstants.MQCA_BACKOUT_REQ_Q_NAME };
         byte[] aqnameb = new byte[48];
 
         inqQueue.Inquire(a, new int[0], aqnameb);
         string borq = Encoding.UTF8.GetString(aqnameb, 0, 48).Trim();
 
         /* Inquire backout threshold and queue type */
-        int[] iqq = new int[] { MQConstants.MQIA_BACKOUT_THRESHOLD, MQConstants.MQIA_Q_TYPE };
-        int[] selectors = iqq;
+        int[] selectors = new int[] { MQConstants.MQIA_BACKOUT_THRESHOLD, MQConstants.MQIA_Q_TYPE };
         int[] intAttr = new int[2];
 
         inqQueue.Inquire(selectors, intAttr, null);
@@ -3146,8 +3143,7 @@ using IBM.XMS.Client.WMQ;
           // inquire the DLQ of the queue manager
           try
           {
-            int[] il = new int[] { MQConstants.MQCA_DEAD_LETTER_Q_NAME };
-            int[] ai = il;
+            int[] ai = new int[] { MQConstants.MQCA_DEAD_LETTER_Q_NAME };
             byte[] dlq = new byte[48];
 
             session_.QueueManager.Inquire(ai, new int[1], dlq);
