@@ -73,7 +73,7 @@ namespace IBM.XMS.WMQ
                     // Keys of valueToCanMappings must be boxed ints and values must be Hashtables,
                     // or these casts throw InvalidCastException.
                     int currentDomain = ((int)(valueCanMapIterator.Current));
-                    System.Collections.Hashtable toCanonicalMapping = ((System.Collections.Hashtable)(valueToCanMappings[((int)currentDomain)]));
+                    System.Collections.Hashtable toCanonicalMapping = ((System.Collections.Hashtable)(valueToCanMappings[currentDomain]));
                     IEnumerator canValueIterator = toCanonicalMapping.Keys.GetEnumerator();
                     Hashtable fromCanonicalMapping = new System.Collections.Hashtable();
                     while (canValueIterator.MoveNext())
@@ -85,7 +85,7 @@ namespace IBM.XMS.WMQ
                         // lookup for that canonical value is not predictable.
                         fromCanonicalMapping[newValue] = orgValue;
                     }
-                    valueFromCanMappings[((int)currentDomain)] = fromCanonicalMapping;
+                    valueFromCanMappings[currentDomain] = fromCanonicalMapping;
                 }
 
             }
@@ -100,7 +100,7 @@ namespace IBM.XMS.WMQ
             {
                 // The key returned is the name registered for this instance's domain, not keyIn;
                 // if no name is registered for the domain the key is null.
-                string newPropKeyName = ((string)(domainNames[((int)mapperDomain)]));
+                string newPropKeyName = ((string)(domainNames[mapperDomain]));
                 Object newPropValue;
 
 
@@ -112,7 +112,7 @@ namespace IBM.XMS.WMQ
                 {
                     // With no table for this domain the value passes through unchanged, but with a
                     // table a value that has no entry comes back as null, not as the input.
-                    System.Collections.Hashtable fromCanMap = ((System.Collections.Hashtable)(valueFromCanMappings[((int)mapperDomain)]));
+                    System.Collections.Hashtable fromCanMap = ((System.Collections.Hashtable)(valueFromCanMappings[mapperDomain]));
                     if (fromCanMap == null)
                     {
                         newPropValue = valueIn;
@@ -142,7 +142,7 @@ namespace IBM.XMS.WMQ
 
                     // A missing domain gives null from the Hashtable indexer, and a string cast of
                     // null does not throw, so the catch does not affect that case.
-                    string retval = ((string)(domainNames[((int)domain)]));
+                    string retval = ((string)(domainNames[domain]));
                     return retval;
 
                 }
@@ -165,7 +165,7 @@ namespace IBM.XMS.WMQ
             {
                 // The result key is always the canonical domain's registered name, whatever keyIn
                 // was.
-                string newPropKeyName = ((string)(domainNames[((int)WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL)]));
+                string newPropKeyName = ((string)(domainNames[WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL]));
                 Object newPropValue;
 
                 if (mapperDomain == WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL)
@@ -176,7 +176,7 @@ namespace IBM.XMS.WMQ
                 {
                     // Same rules as FromCanonical: no table means the value is passed through, a
                     // table with no entry for the value yields null, and a null value throws.
-                    System.Collections.Hashtable toCanMap = ((System.Collections.Hashtable)(valueToCanMappings[((int)mapperDomain)]));
+                    System.Collections.Hashtable toCanMap = ((System.Collections.Hashtable)(valueToCanMappings[mapperDomain]));
                     if (toCanMap == null)
                     {
                         newPropValue = valueIn;
