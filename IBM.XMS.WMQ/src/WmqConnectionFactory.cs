@@ -467,11 +467,11 @@ namespace IBM.XMS.WMQ
                         || InternetProtocol.GetIPAddress(hostName).ToString() == InternetProtocol.GetIPAddress(localHostName).ToString())
                     {
                         Tr.Debug(tc, "CreateConnection(String, String): Connecting to a 'local' queue manager");
-                        Tr.Debug(tc, "CreateConnection(String, String): Local queue manager: Version = " + (long)XmsManagedCommonServices.MQVersion);
-                        Tr.Debug(tc, "CreateConnection(String, String): Local queue manager: Release = " + (long)XmsManagedCommonServices.MQRelease);
+                        Tr.Debug(tc, "CreateConnection(String, String): Local queue manager: Version = " + XmsManagedCommonServices.MQVersion);
+                        Tr.Debug(tc, "CreateConnection(String, String): Local queue manager: Release = " + XmsManagedCommonServices.MQRelease);
                         // At version 5 or below the trace reports the CSD level; above that it
                         // reports VRMF.
-                        if ((long)XmsManagedCommonServices.MQVersion <= 5)
+                        if (XmsManagedCommonServices.MQVersion <= 5)
                             Tr.Debug(tc, "CreateConnection(String, String): Local queue manager: CSD applied = " + XmsManagedCommonServices.MQCSDApplied);
                         else
                             Tr.Debug(tc, "CreateConnection(String, String): Local queue manager: VRMF = " + XmsManagedCommonServices.MQVRMF);
@@ -694,7 +694,7 @@ namespace IBM.XMS.WMQ
                 WMQStandardValidators.WMQPropertyValidator validator = (WMQStandardValidators.WMQPropertyValidator)propertyValidators[keyIn];
                 if (validator != null)
                 {
-                    String canonicalKey = (String)((WMQStandardValidators.WMQPropertyValidator)validator).GetDomainName(WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL);
+                    String canonicalKey = ((WMQStandardValidators.WMQPropertyValidator)validator).GetDomainName(WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL);
 
                     if (tc.EntryEnabled)
                         Tr.Exit(tc, "WMQConnectionFactory.getCanonicalKey(String)", new object[] { canonicalKey, 1 });
@@ -806,7 +806,7 @@ namespace IBM.XMS.WMQ
                 while(propertyNames.MoveNext())
                 {
                     Object propertyName = propertyNames.Current;
-                    Object validator = (Object)propertyValidators[propertyName];
+                    Object validator = propertyValidators[propertyName];
                     if (validator != null)
                     {
                         bool result = true;
@@ -1644,7 +1644,7 @@ namespace IBM.XMS.WMQ
                     catch (Exception ex)
                     {
                         if( tc.DebugEnabled )
-                            Tr.Exception( tc, (Exception)ex );
+                            Tr.Exception( tc, ex );
                         if (tc.DumpEnabled)
                             Tr.Dump(tc, "FAILED validation of firewall property.", null);
                         Hashtable exceptionInserts = new Hashtable();
