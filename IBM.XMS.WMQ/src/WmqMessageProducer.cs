@@ -1027,7 +1027,7 @@ namespace IBM.XMS.WMQ {
                 }
                 else if (o is String)
                 {
-                    mqCcsid = (int) System.Int32.Parse((String) o);
+                    mqCcsid = System.Int32.Parse((String) o);
                 }
                 else if (o is System.Text.Encoding)
                 {
@@ -1093,11 +1093,11 @@ namespace IBM.XMS.WMQ {
                 }
                 else if (o is String)
                 {
-                    mqEncoding = (int) Int32.Parse((String) o);
+                    mqEncoding = Int32.Parse((String) o);
                 }
                 else
                 {
-                    mqEncoding = (int) Int32.Parse(o.ToString());
+                    mqEncoding = Int32.Parse(o.ToString());
                 }
 
                 if (mqEncoding == 0)

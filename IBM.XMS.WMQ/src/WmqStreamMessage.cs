@@ -447,7 +447,7 @@ namespace IBM.XMS.WMQ
     public void WriteDouble(double value)
     {
       if (tc.EntryEnabled) Tr.Entry(tc, "WriteDouble(double)");
-      stream.Add((Double)value);
+      stream.Add(value);
       if (tc.EntryEnabled) Tr.Exit(tc, "WriteDouble(double)");
     }
 
@@ -455,7 +455,7 @@ namespace IBM.XMS.WMQ
     {
       if (tc.EntryEnabled) Tr.Entry(tc, "WriteFloat(Single)");
 
-      stream.Add((Single)value);
+      stream.Add(value);
 
       if (tc.EntryEnabled) Tr.Exit(tc, "WriteFloat(Single)");
     }
@@ -464,7 +464,7 @@ namespace IBM.XMS.WMQ
     {
       if (tc.EntryEnabled) Tr.Entry(tc, "WriteInt(int)");
 
-      stream.Add((Int32)value);
+      stream.Add(value);
 
       if (tc.EntryEnabled) Tr.Exit(tc, "WriteInt(int)");
     }
@@ -473,7 +473,7 @@ namespace IBM.XMS.WMQ
     {
       if (tc.EntryEnabled) Tr.Entry(tc, "WriteLong(Int64)");
 
-      stream.Add((Int64)value);
+      stream.Add(value);
 
       if (tc.EntryEnabled) Tr.Exit(tc, "WriteLong(Int64)");
     }
