@@ -445,7 +445,7 @@ namespace IBM.XMS.WMQ
       {
         if(tc.EntryEnabled) Tr.Entry(tc, "Name.set()");
         if(tc.DebugEnabled) Tr.Debug(tc, "Name.set() value = " + value);
-          destinationName = (String)value;
+          destinationName = value;
         if (tc.EntryEnabled) Tr.Exit(tc, "Name.set()");
       }
     }

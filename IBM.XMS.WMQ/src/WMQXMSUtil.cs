@@ -183,7 +183,7 @@ namespace IBM.XMS.WMQ
 		/// </summary>
 		internal static String PadString(String str, int len)
     {
-        if(len > (int)0)
+        if(len > 0)
         {
             if(str == null)
                 str = "";

@@ -146,7 +146,7 @@ namespace IBM.XMS.WMQ
                 }
                     else
                     {
-                        Exception ucte = (Exception)
+                        Exception ucte =
                         XMSErrUtil.NewException(typeof(InvalidDestinationException),
                             "BROWSER_INVALID_DESTINATION_CWSMQ0162",
                             null, null, null, tc);

@@ -383,7 +383,7 @@ namespace IBM.XMS.WMQ
             // message is selected.
             if ( selectorTree == null )
             {
-                test = (bool)true;
+                test = true;
                 result = true;
             }
             else
@@ -400,7 +400,7 @@ namespace IBM.XMS.WMQ
                     }
                     else if ( test == null )
                     {
-                        result = (bool)false;
+                        result = false;
                     }
                     else if ( test is bool )
                     {
