@@ -565,16 +565,16 @@ namespace IBM.XMS.WMQ
 	        }
 	        catch( MQException ex )
 	        {
-	        	Exception eightyEightEx = XMSErrUtil.NewException(typeof( XMSException ),
+	        	Exception newEx = XMSErrUtil.NewException(typeof( XMSException ),
 	        	                                                  "EXCEPTION_RECEIVED_CWSMQ0006",
 	        	                                                  new Object [] { ex, "WmqMsg.CreateXMSMessage"},
 	        	                                                  ex, this, tc, null);
 	        	if( tc.DebugEnabled )
 	        	{
 	        		Tr.Debug(tc, "CreateXMSMessage() via MQException, create and Throwing Exception");
-	        		Tr.Exception(tc, eightyEightEx);
+	        		Tr.Exception(tc, newEx);
 	        	}        	
-	        	throw eightyEightEx;
+	        	throw newEx;
 	        }
 	        catch( XMSException ex )
 	        {
