@@ -1325,14 +1325,14 @@ namespace IBM.XMS.WMQ
     	// and the user properties take no part in equality.
     	GetDestinationProperties();
     	compareTo.GetDestinationProperties();
-        bool boo =	(expiry == compareTo.expiry)
+        bool result =	(expiry == compareTo.expiry)
                 && (priority == compareTo.priority)
                 && (persistence	== compareTo.persistence)
 		        && (ccsid == compareTo.ccsid)
                 && (targetClient == compareTo.targetClient)
                 && (encoding == compareTo.encoding);
-      if(tc.DebugEnabled) Tr.Debug(tc, "Equals() : returning = " + boo);
-        return boo;
+      if(tc.DebugEnabled) Tr.Debug(tc, "Equals() : returning = " + result);
+        return result;
     }
 
     /// <summary>
