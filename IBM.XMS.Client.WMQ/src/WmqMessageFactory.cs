@@ -49,7 +49,7 @@ namespace IBM.XMS.Client.WMQ
      */
     public ProviderBytesMessage CreateBytesMessage(ProviderSession session)
     {
-      if(tc.EntryEnabled) Tr.Entry((TraceComponent)tc, "CreateBytesMessage(ProviderSession)");
+      if(tc.EntryEnabled) Tr.Entry(tc, "CreateBytesMessage(ProviderSession)");
 
         // The type check must come before the name comparison. The native WmqSession lives in
         // IBM.XMS.Client.WMQ, so a session from the older assembly fails this check and is caught
@@ -59,7 +59,7 @@ namespace IBM.XMS.Client.WMQ
          ProviderBytesMessage retVal = new WmqBytesMessage();
          // The number in the exit trace records the branch taken: 1 is native, 2 is the older
          // provider, 3 is the fallback. The other create methods use the same numbering.
-         if(tc.EntryEnabled) Tr.Exit((TraceComponent)tc, "CreateBytesMessage(ProviderSession)", new Object[] {1});
+         if(tc.EntryEnabled) Tr.Exit(tc, "CreateBytesMessage(ProviderSession)", new Object[] {1});
          return retVal;
        }
        else if ("IBM.XMS.WMQ.WmqSession" == session.GetType().FullName)  // weird case tightly integrated with v6
@@ -68,20 +68,20 @@ namespace IBM.XMS.Client.WMQ
          // runs the older type's public parameterless constructor. The cast needs that type to
          // implement the provider interface, otherwise it throws InvalidCastException.
          ProviderBytesMessage retVal = (ProviderBytesMessage)(v6Component.CreateInstance("IBM.XMS.WMQ.WmqBytesMessage", true, BindingFlags.CreateInstance, null, new Object[] {}, CultureInfo.CurrentCulture, null));
-         if(tc.EntryEnabled) Tr.Exit((TraceComponent)tc, "CreateBytesMessage(ProviderSession)", new Object[] {2});
+         if(tc.EntryEnabled) Tr.Exit(tc, "CreateBytesMessage(ProviderSession)", new Object[] {2});
          return retVal;
        }
        else  // default to wmq
        {
          ProviderBytesMessage retVal = new WmqBytesMessage();
-         if(tc.EntryEnabled) Tr.Exit((TraceComponent)tc, "CreateBytesMessage(ProviderSession)", new Object[] {3});
+         if(tc.EntryEnabled) Tr.Exit(tc, "CreateBytesMessage(ProviderSession)", new Object[] {3});
          return retVal;
        }
     }
 
     public virtual ProviderMapMessage CreateMapMessage(ProviderSession session)
     {
-      if(tc.EntryEnabled) Tr.Entry((TraceComponent)tc, "CreateMapMessage(ProviderSession)");
+      if(tc.EntryEnabled) Tr.Entry(tc, "CreateMapMessage(ProviderSession)");
 
         if (session is WmqSession) // its a wmq session
        {
@@ -90,7 +90,7 @@ namespace IBM.XMS.Client.WMQ
          // older-provider and fallback branches leave the message's own default.
          bool mapNameStyle = ((WmqSession)session).GetBooleanProperty("XMSC_WMQ_MAP_NAME_STYLE");
          ((WmqMapMessage)retVal).SetMapNameStyle(mapNameStyle);
-         if(tc.EntryEnabled) Tr.Exit((TraceComponent)tc, "CreateMapMessage(ProviderSession)", new Object[] {1});
+         if(tc.EntryEnabled) Tr.Exit(tc, "CreateMapMessage(ProviderSession)", new Object[] {1});
          return retVal;
        }
        else if ("IBM.XMS.WMQ.WmqSession" == session.GetType().FullName)
@@ -98,109 +98,109 @@ namespace IBM.XMS.Client.WMQ
          // The older provider's map message is created without any map name style from the
          // session.
          ProviderMapMessage retVal = (ProviderMapMessage)(v6Component.CreateInstance("IBM.XMS.WMQ.WmqMapMessage", true, BindingFlags.CreateInstance, null, new Object[] {}, CultureInfo.CurrentCulture, null));
-         if(tc.EntryEnabled) Tr.Exit((TraceComponent)tc, "CreateMapMessage(ProviderSession)", new Object[] {2});
+         if(tc.EntryEnabled) Tr.Exit(tc, "CreateMapMessage(ProviderSession)", new Object[] {2});
          return retVal;
        }
        else  // default to wmq
        {
          ProviderMapMessage retVal = new WmqMapMessage();
-         if(tc.EntryEnabled) Tr.Exit((TraceComponent)tc, "CreateMapMessage(ProviderSession)", new Object[] {3});
+         if(tc.EntryEnabled) Tr.Exit(tc, "CreateMapMessage(ProviderSession)", new Object[] {3});
          return retVal;
        }
     }
 
     public virtual ProviderMessage CreateMessage(ProviderSession session)
     {
-      if(tc.EntryEnabled) Tr.Entry((TraceComponent)tc, "CreateMessage(ProviderSession)");
+      if(tc.EntryEnabled) Tr.Entry(tc, "CreateMessage(ProviderSession)");
 
        if (session is WmqSession) // its a wmq session
        {
          ProviderMessage retVal = new WmqNullMessage();
-         if(tc.EntryEnabled) Tr.Exit((TraceComponent)tc, "CreateMessage(ProviderSession)", new Object[] {1});
+         if(tc.EntryEnabled) Tr.Exit(tc, "CreateMessage(ProviderSession)", new Object[] {1});
          return retVal;
        }
        else if ("IBM.XMS.WMQ.WmqSession" == session.GetType().FullName)
        {
          ProviderMessage retVal = (ProviderMessage)(v6Component.CreateInstance("IBM.XMS.WMQ.WmqMessage", true, BindingFlags.CreateInstance, null, new Object[] {}, CultureInfo.CurrentCulture, null));
-         if(tc.EntryEnabled) Tr.Exit((TraceComponent)tc, "CreateMessage(ProviderSession)", new Object[] {2});
+         if(tc.EntryEnabled) Tr.Exit(tc, "CreateMessage(ProviderSession)", new Object[] {2});
          return retVal;
        }
        else  // default to wmq
        {
          ProviderMessage retVal = new WmqNullMessage();
-         if(tc.EntryEnabled) Tr.Exit((TraceComponent)tc, "CreateMessage(ProviderSession)", new Object[] {3});
+         if(tc.EntryEnabled) Tr.Exit(tc, "CreateMessage(ProviderSession)", new Object[] {3});
          return retVal;
        }
     }
 
     public virtual ProviderObjectMessage CreateObjectMessage(ProviderSession session)
     {
-      if(tc.EntryEnabled) Tr.Entry((TraceComponent)tc, "CreateObjectMessage(ProviderSession)");
+      if(tc.EntryEnabled) Tr.Entry(tc, "CreateObjectMessage(ProviderSession)");
 
         if (session is WmqSession) // its a wmq session
        {
          ProviderObjectMessage retVal = new WmqObjectMessage();
-         if(tc.EntryEnabled) Tr.Exit((TraceComponent)tc, "CreateObjectMessage(ProviderSession)", new Object[] {1});
+         if(tc.EntryEnabled) Tr.Exit(tc, "CreateObjectMessage(ProviderSession)", new Object[] {1});
          return retVal;
        }
        else if ("IBM.XMS.WMQ.WmqSession" == session.GetType().FullName)
        {
          ProviderObjectMessage retVal = (ProviderObjectMessage)(v6Component.CreateInstance("IBM.XMS.WMQ.WmqObjectMessage", true, BindingFlags.CreateInstance, null, new Object[] {}, CultureInfo.CurrentCulture, null));
-         if(tc.EntryEnabled) Tr.Exit((TraceComponent)tc, "CreateObjectMessage(ProviderSession)", new Object[] {2});
+         if(tc.EntryEnabled) Tr.Exit(tc, "CreateObjectMessage(ProviderSession)", new Object[] {2});
          return retVal;
        }
        else  // default to wmq
        {
          ProviderObjectMessage retVal = new WmqObjectMessage();
-         if(tc.EntryEnabled) Tr.Exit((TraceComponent)tc, "CreateObjectMessage(ProviderSession)", new Object[] {3});
+         if(tc.EntryEnabled) Tr.Exit(tc, "CreateObjectMessage(ProviderSession)", new Object[] {3});
          return retVal;
        }
     }
 
     public virtual ProviderStreamMessage CreateStreamMessage(ProviderSession session)
     {
-      if(tc.EntryEnabled) Tr.Entry((TraceComponent)tc, "CreateStreamMessage(ProviderSession)");
+      if(tc.EntryEnabled) Tr.Entry(tc, "CreateStreamMessage(ProviderSession)");
 
         if (session is WmqSession) // its a wmq session
        {
          ProviderStreamMessage retVal = new WmqStreamMessage();
-         if(tc.EntryEnabled) Tr.Exit((TraceComponent)tc, "CreateStreamMessage(ProviderSession)", new Object[] {1});
+         if(tc.EntryEnabled) Tr.Exit(tc, "CreateStreamMessage(ProviderSession)", new Object[] {1});
          return retVal;
        }
        else if ("IBM.XMS.WMQ.WmqSession" == session.GetType().FullName)
        {
          ProviderStreamMessage retVal = (ProviderStreamMessage)(v6Component.CreateInstance("IBM.XMS.WMQ.WmqStreamMessage", true, BindingFlags.CreateInstance, null, new Object[] {}, CultureInfo.CurrentCulture, null));
-         if(tc.EntryEnabled) Tr.Exit((TraceComponent)tc, "CreateStreamMessage(ProviderSession)", new Object[] {2});
+         if(tc.EntryEnabled) Tr.Exit(tc, "CreateStreamMessage(ProviderSession)", new Object[] {2});
          return retVal;
        }
        else  // default to wmq
        {
          ProviderStreamMessage retVal = new WmqStreamMessage();
-         if(tc.EntryEnabled) Tr.Exit((TraceComponent)tc, "CreateStreamMessage(ProviderSession)", new Object[] {3});
+         if(tc.EntryEnabled) Tr.Exit(tc, "CreateStreamMessage(ProviderSession)", new Object[] {3});
          return retVal;
        }
     }
 
     public virtual ProviderTextMessage CreateTextMessage(ProviderSession session)
     {
-      if(tc.EntryEnabled) Tr.Entry((TraceComponent)tc, "CreateTextMessage(ProviderSession)");
+      if(tc.EntryEnabled) Tr.Entry(tc, "CreateTextMessage(ProviderSession)");
 
         if (session is WmqSession) // its a wmq session
        {
          ProviderTextMessage retVal = new WmqTextMessage();
-         if(tc.EntryEnabled) Tr.Exit((TraceComponent)tc, "CreateTextMessage(ProviderSession)", new Object[] {1});
+         if(tc.EntryEnabled) Tr.Exit(tc, "CreateTextMessage(ProviderSession)", new Object[] {1});
          return retVal;
        }
        else if ("IBM.XMS.WMQ.WmqSession" == session.GetType().FullName)
        {
          ProviderTextMessage retVal = (ProviderTextMessage)(v6Component.CreateInstance("IBM.XMS.WMQ.WmqTextMessage", true, BindingFlags.CreateInstance, null, new Object[] {}, CultureInfo.CurrentCulture, null));
-         if(tc.EntryEnabled) Tr.Exit((TraceComponent)tc, "CreateTextMessage(ProviderSession)", new Object[] {2});
+         if(tc.EntryEnabled) Tr.Exit(tc, "CreateTextMessage(ProviderSession)", new Object[] {2});
          return retVal;
        }
        else  // default to wmq
        {
          ProviderTextMessage retVal = new WmqTextMessage();
-         if(tc.EntryEnabled) Tr.Exit((TraceComponent)tc, "CreateTextMessage(ProviderSession)", new Object[] {3});
+         if(tc.EntryEnabled) Tr.Exit(tc, "CreateTextMessage(ProviderSession)", new Object[] {3});
          return retVal;
        }
      }
