@@ -117,7 +117,7 @@ namespace IBM.XMS.Client.WMQ
                 // The cast assumes that the delegate also implements XmsReadablePropertyContext.
                 // If it does not, an InvalidCastException is thrown here, and every getter below
                 // relies on the same cast.
-                IEnumerator object1 = ((XmsReadablePropertyContext)xmsPropertyContext).PropertyNames;
+                IEnumerator object1 = xmsPropertyContext.PropertyNames;
 
                 if (tc.DebugEnabled)
                     Tr.Debug(tc, "PropertyNames.Get() via WmqPropertyContext", object1);
@@ -478,7 +478,7 @@ namespace IBM.XMS.Client.WMQ
         public virtual bool GetBooleanProperty(string name)
         {
             CheckNotNullDelegate();
-            bool returnValue = ((XmsReadablePropertyContext)xmsPropertyContext).GetBooleanProperty(name);
+            bool returnValue = xmsPropertyContext.GetBooleanProperty(name);
 
             if (tc.DebugEnabled)
                 Tr.Debug(tc, "GetBooleanProperty(String) via WmqPropertyContext", returnValue);
@@ -495,7 +495,7 @@ namespace IBM.XMS.Client.WMQ
         public virtual byte GetByteProperty(string name)
         {
             CheckNotNullDelegate();
-            byte returnValue = ((XmsReadablePropertyContext)xmsPropertyContext).GetByteProperty(name);
+            byte returnValue = xmsPropertyContext.GetByteProperty(name);
 
             if (tc.DebugEnabled)
                 Tr.Debug(tc, "GetByteProperty(String) via WmqPropertyContext", returnValue);
@@ -512,7 +512,7 @@ namespace IBM.XMS.Client.WMQ
 		public virtual byte[] GetBytesProperty(string name)
 		{
             CheckNotNullDelegate();
-            byte[] returnValue = ((XmsReadablePropertyContext)xmsPropertyContext).GetBytesProperty(name);
+            byte[] returnValue = xmsPropertyContext.GetBytesProperty(name);
 
             if (tc.DebugEnabled)
                 Tr.Debug(tc, "GetBytesProperty(String) via WmqPropertyContext", returnValue);
@@ -530,7 +530,7 @@ namespace IBM.XMS.Client.WMQ
         public virtual short GetSignedByteProperty(string name)
         {
             CheckNotNullDelegate();
-            short returnValue = ((XmsReadablePropertyContext)xmsPropertyContext).GetSignedByteProperty(name);
+            short returnValue = xmsPropertyContext.GetSignedByteProperty(name);
 
             if (tc.DebugEnabled)
                 Tr.Debug(tc, "GetSignedByteProperty(String) via WMQPropertyContext", returnValue);
@@ -547,7 +547,7 @@ namespace IBM.XMS.Client.WMQ
         public virtual char GetCharProperty(string name)
         {
             CheckNotNullDelegate();
-            char returnValue = ((XmsReadablePropertyContext)xmsPropertyContext).GetCharProperty(name);
+            char returnValue = xmsPropertyContext.GetCharProperty(name);
 
             if (tc.DebugEnabled)
                 Tr.Debug(tc, "GetCharProperty(String) via WmqPropertyContext", returnValue);
@@ -564,7 +564,7 @@ namespace IBM.XMS.Client.WMQ
         public virtual double GetDoubleProperty(string name)
         {
             CheckNotNullDelegate();
-            double returnValue = ((XmsReadablePropertyContext)xmsPropertyContext).GetDoubleProperty(name);
+            double returnValue = xmsPropertyContext.GetDoubleProperty(name);
 
             if (tc.DebugEnabled)
                 Tr.Debug(tc, "GetDoubleProperty(String) via WmqPropertyContext", returnValue);
@@ -581,7 +581,7 @@ namespace IBM.XMS.Client.WMQ
         public virtual float GetFloatProperty(string name)
         {
             CheckNotNullDelegate();
-            float returnValue = ((XmsReadablePropertyContext)xmsPropertyContext).GetFloatProperty(name);
+            float returnValue = xmsPropertyContext.GetFloatProperty(name);
 
             if (tc.DebugEnabled)
                 Tr.Debug(tc, "GetFloatProperty(String)  via WmqPropertyContext", returnValue);
@@ -598,7 +598,7 @@ namespace IBM.XMS.Client.WMQ
         public virtual int GetIntProperty(string name)
         {
             CheckNotNullDelegate();
-            int returnValue = ((XmsReadablePropertyContext)xmsPropertyContext).GetIntProperty(name);
+            int returnValue = xmsPropertyContext.GetIntProperty(name);
 
             if (tc.DebugEnabled)
                 Tr.Debug(tc, "GetIntProperty(String) via WmqPropertyContext", returnValue);
@@ -615,7 +615,7 @@ namespace IBM.XMS.Client.WMQ
         public virtual long GetLongProperty(string name)
         {
             CheckNotNullDelegate();
-            long returnValue = ((XmsReadablePropertyContext)xmsPropertyContext).GetLongProperty(name);
+            long returnValue = xmsPropertyContext.GetLongProperty(name);
 
             if (tc.DebugEnabled)
                 Tr.Debug(tc, "GetLongProperty(String) via WmqPropertyContext", returnValue);
@@ -632,7 +632,7 @@ namespace IBM.XMS.Client.WMQ
         public virtual object GetObjectProperty(string name)
         {
             CheckNotNullDelegate();
-            System.Object returnValue = ((XmsReadablePropertyContext)xmsPropertyContext).GetObjectProperty(name);
+            System.Object returnValue = xmsPropertyContext.GetObjectProperty(name);
 
             if (tc.DebugEnabled)
             {
@@ -656,7 +656,7 @@ namespace IBM.XMS.Client.WMQ
         public virtual short GetShortProperty(string name)
         {
             CheckNotNullDelegate();
-            short returnValue = ((XmsReadablePropertyContext)xmsPropertyContext).GetShortProperty(name);
+            short returnValue = xmsPropertyContext.GetShortProperty(name);
 
             if (tc.DebugEnabled)
                 Tr.Debug(tc, "GetShortProperty(String) via WmqPropertyContext", returnValue);
@@ -673,7 +673,7 @@ namespace IBM.XMS.Client.WMQ
         public virtual string GetStringProperty(string name)
         {
             CheckNotNullDelegate();
-            String returnValue = ((XmsReadablePropertyContext)xmsPropertyContext).GetStringProperty(name);
+            String returnValue = xmsPropertyContext.GetStringProperty(name);
 
             if (tc.DebugEnabled)
             {
@@ -693,7 +693,7 @@ namespace IBM.XMS.Client.WMQ
         public virtual bool PropertyExists(string name)
         {
             CheckNotNullDelegate();
-            bool returnValue = ((XmsReadablePropertyContext)xmsPropertyContext).PropertyExists(name);
+            bool returnValue = xmsPropertyContext.PropertyExists(name);
 
             if (tc.DebugEnabled)
                 Tr.Debug(tc, "PropertyExists(String) via WmqPropertyContext", returnValue);

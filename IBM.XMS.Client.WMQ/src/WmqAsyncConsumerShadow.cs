@@ -407,7 +407,7 @@ namespace IBM.XMS.Client.WMQ
                 {
                     try
                     {
-                        msgConnectionId = ((XmsReadablePropertyContext)msg).GetStringProperty("JMS_IBM_ConnectionID");
+                        msgConnectionId = msg.GetStringProperty("JMS_IBM_ConnectionID");
                     }
                     catch(XMSException ex)
                     {

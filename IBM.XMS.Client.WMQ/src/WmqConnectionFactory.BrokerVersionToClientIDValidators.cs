@@ -193,8 +193,8 @@ namespace IBM.XMS.Client.WMQ
 				ValidatorTraceEntry("CrossPropertyValidate(Object)", new Object[] { parent });
 				// Returns false when the CCSID is anything other than 819 and the connection mode
 				// is bindings, so in bindings mode only 819 passes.
-				if ((((XmsReadablePropertyContext)(XmsPropertyContext)parent).GetIntProperty(XMSC.WMQ_QMGR_CCSID) != 819)
- && (((XmsReadablePropertyContext)(XmsPropertyContext)parent).GetIntProperty(XMSC.WMQ_CONNECTION_MODE) == XMSC.WMQ_CM_BINDINGS))
+				if ((((XmsPropertyContext)parent).GetIntProperty(XMSC.WMQ_QMGR_CCSID) != 819)
+ && (((XmsPropertyContext)parent).GetIntProperty(XMSC.WMQ_CONNECTION_MODE) == XMSC.WMQ_CM_BINDINGS))
 				{
 					ValidatorTraceExit("CrossPropertyValidate(Object)", false, 1);
 					return false;
@@ -235,12 +235,12 @@ namespace IBM.XMS.Client.WMQ
 			public override bool CrossPropertyValidate(object parent)
 			{
 				ValidatorTraceEntry("crossPropertyValidate(Object)", new Object[] { parent });
-				if ((((XmsReadablePropertyContext)(XmsPropertyContext)parent).GetObjectProperty(XMSC.WMQ_CCDTURL) != null))
+				if ((((XmsPropertyContext)parent).GetObjectProperty(XMSC.WMQ_CCDTURL) != null))
 				{
 					// A channel table location is accepted only in client mode with the channel
 					// left at SYSTEM.DEF.SVRCONN; any other channel or mode returns false.
-					if (((((XmsReadablePropertyContext)(XmsPropertyContext)parent).GetIntProperty(XMSC.WMQ_CONNECTION_MODE) == XMSC.WMQ_CM_CLIENT)
- && (((XmsReadablePropertyContext)(XmsPropertyContext)parent).GetStringProperty(XMSC.WMQ_CHANNEL) == "SYSTEM.DEF.SVRCONN")))
+					if (((((XmsPropertyContext)parent).GetIntProperty(XMSC.WMQ_CONNECTION_MODE) == XMSC.WMQ_CM_CLIENT)
+ && (((XmsPropertyContext)parent).GetStringProperty(XMSC.WMQ_CHANNEL) == "SYSTEM.DEF.SVRCONN")))
 					{
 						ValidatorTraceExit("crossPropertyValidate(Object)", true, 1);
 						return true;
@@ -273,10 +273,10 @@ namespace IBM.XMS.Client.WMQ
 				// Any channel other than SYSTEM.DEF.SVRCONN is accepted only in client mode with
 				// no channel table location set, so a named channel and a channel table location
 				// exclude each other.
-				if (!(((XmsReadablePropertyContext)(XmsPropertyContext)parent).GetStringProperty(XMSC.WMQ_CHANNEL).Equals("SYSTEM.DEF.SVRCONN")))
+				if (!(((XmsPropertyContext)parent).GetStringProperty(XMSC.WMQ_CHANNEL).Equals("SYSTEM.DEF.SVRCONN")))
 				{
-					if (((((XmsReadablePropertyContext)(XmsPropertyContext)parent).GetIntProperty(XMSC.WMQ_CONNECTION_MODE) == XMSC.WMQ_CM_CLIENT)
- && (((XmsReadablePropertyContext)(XmsPropertyContext)parent).GetStringProperty(XMSC.WMQ_CCDTURL) == null)))
+					if (((((XmsPropertyContext)parent).GetIntProperty(XMSC.WMQ_CONNECTION_MODE) == XMSC.WMQ_CM_CLIENT)
+ && (((XmsPropertyContext)parent).GetStringProperty(XMSC.WMQ_CCDTURL) == null)))
 					{
 						ValidatorTraceExit("CrossPropertyValidate(Object)", true, 1);
 						return true;
@@ -358,8 +358,8 @@ namespace IBM.XMS.Client.WMQ
 				ValidatorTraceEntry("CrossPropertyValidate(Object)", new Object[] { parent });
 				// Returns false when the interval differs from 3600000 while the cleanup level is
 				// 0, so a non-default interval needs a nonzero level.
-				if ((((XmsReadablePropertyContext)(XmsPropertyContext)parent).GetIntProperty(XMSC.WMQ_CLEANUP_INTERVAL) != 3600000)
- && (((XmsReadablePropertyContext)(XmsPropertyContext)parent).GetIntProperty(XMSC.WMQ_CLEANUP_LEVEL) == 0))
+				if ((((XmsPropertyContext)parent).GetIntProperty(XMSC.WMQ_CLEANUP_INTERVAL) != 3600000)
+ && (((XmsPropertyContext)parent).GetIntProperty(XMSC.WMQ_CLEANUP_LEVEL) == 0))
 				{
 					ValidatorTraceExit("CrossPropertyValidate(Object)", false, 1);
 					return false;
@@ -476,8 +476,8 @@ namespace IBM.XMS.Client.WMQ
 				ValidatorTraceEntry("CrossPropertyValidate(Object)", new Object[] { parent });
 				// A client identifier is accepted only in client mode; with it set, any other mode
 				// returns false, and with it null every mode passes.
-				if ((((XmsReadablePropertyContext)(XmsPropertyContext)parent).GetObjectProperty(XMSC.CLIENT_ID) != null)
- && (((XmsReadablePropertyContext)(XmsPropertyContext)parent).GetIntProperty(XMSC.WMQ_CONNECTION_MODE) != XMSC.WMQ_CM_CLIENT))
+				if ((((XmsPropertyContext)parent).GetObjectProperty(XMSC.CLIENT_ID) != null)
+ && (((XmsPropertyContext)parent).GetIntProperty(XMSC.WMQ_CONNECTION_MODE) != XMSC.WMQ_CM_CLIENT))
 				{
 					ValidatorTraceExit("CrossPropertyValidate(Object)", false, 1);
 					return false;

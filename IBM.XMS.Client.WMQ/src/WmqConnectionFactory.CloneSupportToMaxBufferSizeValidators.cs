@@ -623,9 +623,9 @@ namespace IBM.XMS.Client.WMQ
 
                 // localhost is the only valid hostname with bindings. Validates both properties at the same time
                 // with hostname being the key since you can't fix both in the same time
-                if (!((XmsReadablePropertyContext)((XmsPropertyContext)parent)).GetStringProperty("XMSC_WMQ_HOST_NAME")
+                if (!((XmsPropertyContext)parent).GetStringProperty("XMSC_WMQ_HOST_NAME")
                                .Equals("localhost")
-                    && ((XmsReadablePropertyContext)((XmsPropertyContext)parent)).GetIntProperty("XMSC_WMQ_CONNECTION_MODE")
+                    && ((XmsPropertyContext)parent).GetIntProperty("XMSC_WMQ_CONNECTION_MODE")
                                == 0)
                 {
 
@@ -758,9 +758,9 @@ namespace IBM.XMS.Client.WMQ
                 }
 
                 // a local address cannot be used with bindings
-                if (!((XmsReadablePropertyContext)((XmsPropertyContext)parent)).GetStringProperty("XMSC_WMQ_LOCAL_ADDRESS")
+                if (!((XmsPropertyContext)parent).GetStringProperty("XMSC_WMQ_LOCAL_ADDRESS")
                                .Equals("")
-                          && ((XmsReadablePropertyContext)((XmsPropertyContext)parent)).GetIntProperty("XMSC_WMQ_CONNECTION_MODE")
+                          && ((XmsPropertyContext)parent).GetIntProperty("XMSC_WMQ_CONNECTION_MODE")
                                == 0)
                 {
 

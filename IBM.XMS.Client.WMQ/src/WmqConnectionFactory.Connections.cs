@@ -127,11 +127,11 @@ namespace IBM.XMS.Client.WMQ
             try
             {
                 String providerVersion;
-                providerVersion = ((XmsReadablePropertyContext)connectionProps).GetStringProperty("XMSC_WMQ_PROVIDER_VERSION");
+                providerVersion = connectionProps.GetStringProperty("XMSC_WMQ_PROVIDER_VERSION");
 
-                int connModeProp = ((XmsReadablePropertyContext)connectionProps).GetIntProperty("XMSC_WMQ_CONNECTION_MODE");
-                int brokerVersion = ((XmsReadablePropertyContext)connectionProps).GetIntProperty("brokerVersion");
-                String brokerQMgr = ((XmsReadablePropertyContext)connectionProps).GetStringProperty("XMSC_WMQ_BROKER_QMGR");
+                int connModeProp = connectionProps.GetIntProperty("XMSC_WMQ_CONNECTION_MODE");
+                int brokerVersion = connectionProps.GetIntProperty("brokerVersion");
+                String brokerQMgr = connectionProps.GetStringProperty("XMSC_WMQ_BROKER_QMGR");
 
                 if (providerVersion == null)
                     providerVersion = "unspecified";
@@ -809,8 +809,8 @@ namespace IBM.XMS.Client.WMQ
             try
             {
 
-                int connMode = ((XmsReadablePropertyContext)connectionProps).GetIntProperty("XMSC_WMQ_CONNECTION_MODE");
-                String host = ((XmsReadablePropertyContext)connectionProps).GetStringProperty("XMSC_WMQ_HOST_NAME");
+                int connMode = connectionProps.GetIntProperty("XMSC_WMQ_CONNECTION_MODE");
+                String host = connectionProps.GetStringProperty("XMSC_WMQ_HOST_NAME");
 
 
                 LoadMqiCommonServices(connMode);
@@ -825,7 +825,7 @@ namespace IBM.XMS.Client.WMQ
 
                 int nmqiPC = -1;
 
-                int moConnMode = ((XmsReadablePropertyContext)connectionProps).GetIntProperty("XMSC_WMQ_CONNECTION_MODE");
+                int moConnMode = connectionProps.GetIntProperty("XMSC_WMQ_CONNECTION_MODE");
                 if (moConnMode == CONN_MODE_BINDINGS)
                 {
                     nmqiPC = MQI_BINDINGS;
@@ -866,8 +866,8 @@ namespace IBM.XMS.Client.WMQ
                     throw ex;
                 }
 
-                String userName = ((XmsReadablePropertyContext)connectionProps).GetStringProperty("XMSC_USERID");
-                String password = ((XmsReadablePropertyContext)connectionProps).GetStringProperty("XMSC_PASSWORD");
+                String userName = connectionProps.GetStringProperty("XMSC_USERID");
+                String password = connectionProps.GetStringProperty("XMSC_PASSWORD");
 
                 if (tc.DebugEnabled)
                 {
@@ -937,8 +937,8 @@ namespace IBM.XMS.Client.WMQ
             if (tc.EntryEnabled)
                 Tr.Entry(tc, "WMQConnectionFactory.createV6ProviderConnection(XMSPropertyContext)");
 
-            String userName = ((XmsReadablePropertyContext)connectionProps).GetStringProperty("XMSC_USERID");
-            String password = ((XmsReadablePropertyContext)connectionProps).GetStringProperty("XMSC_PASSWORD");
+            String userName = connectionProps.GetStringProperty("XMSC_USERID");
+            String password = connectionProps.GetStringProperty("XMSC_PASSWORD");
 
             try
             {
@@ -950,8 +950,8 @@ namespace IBM.XMS.Client.WMQ
                             (password == null ? "<null>" : "****"));
                 }
 
-                int connMode = ((XmsReadablePropertyContext)connectionProps).GetIntProperty("XMSC_WMQ_CONNECTION_MODE");
-                String host = ((XmsReadablePropertyContext)connectionProps).GetStringProperty("XMSC_WMQ_HOST_NAME");
+                int connMode = connectionProps.GetIntProperty("XMSC_WMQ_CONNECTION_MODE");
+                String host = connectionProps.GetStringProperty("XMSC_WMQ_HOST_NAME");
 
                 LoadMqiCommonServices(connMode);
 

@@ -327,7 +327,7 @@ namespace IBM.XMS.Client.WMQ
                Tr.Info(tc, "Creating a new MQGMO");
             mqgmo = env.NewMQGMO();
             int gmoOptions = 0;
-            bool syncPointAllGets = ((XmsReadablePropertyContext)xmsProps).GetBooleanProperty("XMSC_WMQ_SYNCPOINT_ALL_GETS");
+            bool syncPointAllGets = xmsProps.GetBooleanProperty("XMSC_WMQ_SYNCPOINT_ALL_GETS");
             // first set for syncPoint recovery
             if (transacted || syncPointAllGets || ackMode == AcknowledgeMode.ClientAcknowledge)
             {
@@ -609,7 +609,7 @@ namespace IBM.XMS.Client.WMQ
                // queue manager.
                if (qmName == null || qmName == "*")
                {
-                  qmName = ((XmsReadablePropertyContext)xmsProps).GetStringProperty("XMSC_WMQ_RESOLVED_QUEUE_MANAGER");
+                  qmName = xmsProps.GetStringProperty("XMSC_WMQ_RESOLVED_QUEUE_MANAGER");
                }
 
                // Check for an existing MQ queue with the matching options and try and reuse that
@@ -936,7 +936,7 @@ namespace IBM.XMS.Client.WMQ
 	 if (valueWMQWildCardFormat == 0)
 	 {
 	      // try to get this value from the ConnFactory
-	      valueWMQWildCardFormat = ((XmsReadablePropertyContext)xmsProps).GetIntProperty("wildcardFormat");
+	      valueWMQWildCardFormat = xmsProps.GetIntProperty("wildcardFormat");
 	 }
 
 	 if (valueWMQWildCardFormat == 0)

@@ -773,7 +773,7 @@ namespace IBM.XMS.Client.WMQ
                     bool isTargetClient = true;   // default is true
                     ProviderConnection conn = session.GetConnection();
                     if (conn != null) //Connection consumer will be dealing with messages from other sources as well, IF RFH2 is not present.
-                        isTargetClient = ((XmsReadablePropertyContext)conn).GetBooleanProperty("XMSC_WMQ_TARGET_CLIENT_MATCHING");
+                        isTargetClient = conn.GetBooleanProperty("XMSC_WMQ_TARGET_CLIENT_MATCHING");
 
                     if (!hasRFH2)
                     {

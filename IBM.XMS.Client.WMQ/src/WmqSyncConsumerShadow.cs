@@ -174,7 +174,7 @@ namespace IBM.XMS.Client.WMQ
 							string remoteConnectionId = null;
 							if (providerMsg != null)
 							{
-								remoteConnectionId=((XmsReadablePropertyContext)providerMsg).GetStringProperty("JMS_IBM_ConnectionID");
+								remoteConnectionId=providerMsg.GetStringProperty("JMS_IBM_ConnectionID");
 							}
 							// A null message gives a null remoteConnectionId, which never equals
 							// our ID, so the loop ends instead of spinning.
