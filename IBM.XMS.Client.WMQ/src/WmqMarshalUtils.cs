@@ -534,23 +534,23 @@ namespace IBM.XMS.Client.WMQ
                     // These five XML-special characters are replaced by entities. Every other
                     // character, including a lone low surrogate, is appended unchanged unless it
                     // is a high surrogate.
-                    if (((char)'<') == c) {
+                    if ('<' == c) {
                         output.Append(ESC_SEQUENCE_LT);
                         continue;
                     }
-                    if (((char)'>') == c) {
+                    if ('>' == c) {
                         output.Append(ESC_SEQUENCE_GT);
                         continue;
                     }
-                    if (((char)'&') == c) {
+                    if ('&' == c) {
                         output.Append(ESC_SEQUENCE_AMP);
                         continue;
                     }
-                    if (((char)'\"') == c) {
+                    if ('\"' == c) {
                         output.Append(ESC_SEQUENCE_QUOT);
                         continue;
                     }
-                    if (((char)'\'') == c) {
+                    if ('\'' == c) {
                         output.Append(ESC_SEQUENCE_APOS);
                         continue;
                     }
@@ -615,10 +615,10 @@ namespace IBM.XMS.Client.WMQ
             byte[] bytes = new byte[4];
 
             // Fill the byte[].  It is big-endian (high order bytes at lower indexes)
-            bytes[0] = (byte)((((int)number) >> 24));
-            bytes[1] = (byte)((((int)number) >> 16));
-            bytes[2] = (byte)((((int)number) >> 8));
-            bytes[3] = (byte)((((int)number)));
+            bytes[0] = (byte)((number >> 24));
+            bytes[1] = (byte)((number >> 16));
+            bytes[2] = (byte)((number >> 8));
+            bytes[3] = (byte)((number));
 
             System.Text.StringBuilder full = new System.Text.StringBuilder();
             System.Text.StringBuilder partial = new System.Text.StringBuilder();
@@ -660,7 +660,7 @@ namespace IBM.XMS.Client.WMQ
                 // causes an index exception.
                 for (int i = 0; i < MQC_FMT_SIZEOF; i++)
                 {
-                    value = (ulong)(value << 8);
+                    value = value << 8;
                     ulong val = (ulong)format[i];
                     value = value + val;
                 }

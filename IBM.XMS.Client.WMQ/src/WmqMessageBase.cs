@@ -1131,7 +1131,7 @@ namespace IBM.XMS.Client.WMQ
           // Rebuilds one code point from a UTF-16 surrogate pair: (high - 0xD800) shifted left 10,
           // plus (low - 0xDC00), plus 0x10000. For example, 0xD83D 0xDE00 gives (0x3D << 10) +
           // 0x200 + 0x10000 = 0x1F600, written as "&#x1f600;".
-          c2 = ((((ch - 0xd800) << 10) + (c2 - 0xdc00)) + ((int)0x10000));
+          c2 = ((((ch - 0xd800) << 10) + (c2 - 0xdc00)) + 0x10000);
           sb.Append("&#x"); //append ampersand, 'hash', and 'x'
           sb.Append(Convert.ToString(c2, 16));
           sb.Append(";"); // semicolon goes here
@@ -2304,7 +2304,7 @@ namespace IBM.XMS.Client.WMQ
           }
           // Same surrogate-pair formula as in BackReference. For example, 0xD800 0xDC00 gives
           // 0x10000. The hex text comes from Utils.IntToHex here, not Convert.ToString.
-          remainder = ((((ch - 0xd800) << 10) + (remainder - 0xdc00)) + ((int)0x10000));
+          remainder = ((((ch - 0xd800) << 10) + (remainder - 0xdc00)) + 0x10000);
 
           output.Append("&#x"); //append ampersand, 'hash', and 'x'
           output.Append(Utils.IntToHex(remainder));
@@ -2847,7 +2847,7 @@ namespace IBM.XMS.Client.WMQ
       // ----------
 
       // Retrieve JMSDestination
-      String dst = (String)JMSDestinationAsString;
+      String dst = JMSDestinationAsString;
 
       // A destination is required to build the jms folder. A null destination throws instead of
       // writing a folder with no Dst.
@@ -2872,7 +2872,7 @@ namespace IBM.XMS.Client.WMQ
       // ----------
 
       // Retrieve JMSReplyTo
-      String rto = (String)JMSReplyToAsString;
+      String rto = JMSReplyToAsString;
       if (rto != null)
       {
         FormatElement(PROP_REPLYTO_NAME, rto, buf);
@@ -2885,7 +2885,7 @@ namespace IBM.XMS.Client.WMQ
       // If the user has disabled the JMS timestamp, we write it with
       // the value set by the user (which may be 0)
 
-      long tms = (long)JMSTimestamp;
+      long tms = JMSTimestamp;
 
       // A zero timestamp is normally left out. It is written when XMSC_DISABLE_MSG_TS is set, so a
       // timestamp the user set to 0 on purpose is kept.
@@ -2901,7 +2901,7 @@ namespace IBM.XMS.Client.WMQ
       // ----------
 
       // Retrieve JMSExpiration
-      long exp = (long)JMSExpiration;
+      long exp = JMSExpiration;
       if (exp != 0)
       {
         buf.Append(PROP_EXPIRATION_START);
@@ -2914,7 +2914,7 @@ namespace IBM.XMS.Client.WMQ
       // ----------
 
       // Retrieve JMSCorrelationID
-      String cid = (String)JMSCorrelationID;
+      String cid = JMSCorrelationID;
       // Correlation ids that start with ID_STRING are not written to the jms folder.
       if (cid != null && !cid.StartsWith(ID_STRING))
       {
@@ -2927,7 +2927,7 @@ namespace IBM.XMS.Client.WMQ
       // ----------
 
       // Retrieve JMSPriority
-      int pri = (int)JMSPriority;
+      int pri = JMSPriority;
       // Priority 4 is not written, so a reader that finds no Pri keeps its own value for that
       // case.
       if (pri != 4)
