@@ -1183,10 +1183,10 @@ namespace IBM.XMS.Client.WMQ
       // a definition built from the defaults.
       if (ccdtUrl == null && cm != WmqConstants.WMQ_CM_BINDINGS && !nonDefaults)
       {
-        ccdtUrl = (string)nmqiEnvironment.Cfg.GetStringValue(MQClientCfg.ENV_MQSERVER);
+        ccdtUrl = nmqiEnvironment.Cfg.GetStringValue(MQClientCfg.ENV_MQSERVER);
         if (ccdtUrl == null)
         {
-          ccdtUrl = (string)nmqiEnvironment.Cfg.GetStringValue(MQClientCfg.ENV_MQCHLLIB);
+          ccdtUrl = nmqiEnvironment.Cfg.GetStringValue(MQClientCfg.ENV_MQCHLLIB);
           if (ccdtUrl == null)
           {
             nonDefaults = true;
@@ -1755,7 +1755,7 @@ namespace IBM.XMS.Client.WMQ
 
       try
       {
-        prop = (string)
+        prop =
           GetStringProperty(WmqConstants.XMSC_WMQ_SECURITY_EXIT);
 
         // if non null and not "" use it
@@ -1766,7 +1766,7 @@ namespace IBM.XMS.Client.WMQ
           clientConn.SecurityExit = prop.Trim();
 
           // check for initialisation string
-          prop = (string)
+          prop =
             GetStringProperty(WmqConstants.XMSC_WMQ_SECURITY_EXIT_INIT);
           if (prop != null && prop.Trim().Length > 0)
           {
@@ -1776,7 +1776,7 @@ namespace IBM.XMS.Client.WMQ
 
         // receive exit
         prop = null;
-        prop = (string)
+        prop =
           GetStringProperty(WmqConstants.XMSC_WMQ_RECEIVE_EXIT);
 
         // if non null and not "" use it
@@ -1787,7 +1787,7 @@ namespace IBM.XMS.Client.WMQ
           clientConn.ReceiveExit = prop.Trim();
 
           // check for initialisation string
-          prop = (string)
+          prop =
             GetStringProperty(WmqConstants.XMSC_WMQ_RECEIVE_EXIT_INIT);
           if (prop != null && prop.Trim().Length > 0)
           {
@@ -1800,7 +1800,7 @@ namespace IBM.XMS.Client.WMQ
 
         // send exit
         prop = null;
-        prop = (string)
+        prop =
           GetStringProperty(WmqConstants.XMSC_WMQ_SEND_EXIT);
 
         // if non null and not "" use it
@@ -1811,7 +1811,7 @@ namespace IBM.XMS.Client.WMQ
           clientConn.SendExit = prop.Trim();
 
           // check for initialisation string
-          prop = (string)
+          prop =
               GetStringProperty(WmqConstants.XMSC_WMQ_SEND_EXIT_INIT);
           if (prop != null && prop.Trim().Length > 0)
           {

@@ -85,7 +85,7 @@ namespace IBM.XMS.Client.WMQ
                 }
                 catch (IBM.WMQ.Nmqi.NmqiException e)
                 {
-                    XMSException returnException = (XMSException)(object)XMSErrUtils.NewException(typeof(XMSException),
+                    XMSException returnException = (XMSException)XMSErrUtils.NewException(typeof(XMSException),
                                               "XMSCMQ0002",
                                               new Object[] {
                                               "NmqiEnvironment.GetInstance(WmqPropertyHandler)" },
@@ -95,7 +95,7 @@ namespace IBM.XMS.Client.WMQ
                     returnException.LinkedException = wmqExceptionTemp;
 
                     if (tc.DebugEnabled)
-                        Tr.Exception(tc, (XMSException)returnException);
+                        Tr.Exception(tc, returnException);
 
                     throw returnException;
                 }
@@ -164,7 +164,7 @@ namespace IBM.XMS.Client.WMQ
                     else
                     { 
                         XMSException ovEx =  
-                                (XMSException)(object) XMSErrUtils.NewException(typeof(XMSException),
+                                (XMSException) XMSErrUtils.NewException(typeof(XMSException),
                                                   "INVALID_VALUE_CWSMQ0003",
                                                   new Object[] { "XMSC_WMQ_PROVIDER_VERSION", overrideProviderVersion }, null, null);
 
@@ -588,7 +588,7 @@ namespace IBM.XMS.Client.WMQ
                     /*
                      * set the client channel table from properties.
                      */
-                    clientChannelTableProp = (String)
+                    clientChannelTableProp =
                         nmqiEnvironment.Cfg.GetStringValue(MQClientCfg.ENV_MQSERVER);
                     if (tc.DebugEnabled)
                     {
@@ -596,7 +596,7 @@ namespace IBM.XMS.Client.WMQ
                     }
                     if (clientChannelTableProp == null)
                     {
-                        clientChannelTableProp = (String)
+                        clientChannelTableProp =
                             nmqiEnvironment.Cfg.GetStringValue(MQClientCfg.ENV_MQCHLLIB);
 
                         if (tc.DebugEnabled)

@@ -102,7 +102,7 @@ namespace IBM.XMS.Client.WMQ
                 }
                 // The enumerator runs over the live key collection. Adding or removing entries
                 // while it is in use makes the next MoveNext throw.
-                return (IEnumerator) mapBody.Keys.GetEnumerator();
+                return mapBody.Keys.GetEnumerator();
             }
         }
 

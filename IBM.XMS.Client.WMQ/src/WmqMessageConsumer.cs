@@ -152,7 +152,7 @@ namespace IBM.XMS.Client.WMQ
             if (poison == null)
             {
                 string subscriptionQueue = currentShadow.GetSubscriptionQueue();
-                poison = new WmqPoison((WmqConsumerOwner)session, destination, Hobj, subscriptionQueue);
+                poison = new WmqPoison(session, destination, Hobj, subscriptionQueue);
             }
 
             if (tc.EntryEnabled) Tr.Exit(tc, "InitialisePoison()");
@@ -174,7 +174,7 @@ namespace IBM.XMS.Client.WMQ
 
             InitialisePoison();
             bool result = poison.ShouldMessageBeRequeued(attempts, message);
-            ((XmsPropertyContext)message).SetIntProperty("JMSXDeliveryCount", attempts + 1);
+            message.SetIntProperty("JMSXDeliveryCount", attempts + 1);
 
             if (tc.EntryEnabled) Tr.Exit(tc, "ShouldMessageBeRequeued(int, ProviderMessage)");
             return result;

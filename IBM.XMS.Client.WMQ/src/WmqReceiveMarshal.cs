@@ -615,7 +615,7 @@ namespace IBM.XMS.Client.WMQ
 
                 if (dataEnd != -1 && dataEnd < dataStart)
                 {
-                    Exception e = XMSErrUtils.NewException(typeof(System.ArgumentException), "INVALID_VALUE_CWSMQ0007", new Object[] { (System.Int32)dataStart, (System.Int32)dataEnd }, null, this, tc, null);
+                    Exception e = XMSErrUtils.NewException(typeof(System.ArgumentException), "INVALID_VALUE_CWSMQ0007", new Object[] { dataStart, dataEnd }, null, this, tc, null);
                     if (tc.DebugEnabled) Tr.Exception(tc, e);
                     throw e;
                 }

@@ -420,7 +420,7 @@ namespace IBM.XMS.Client.WMQ
 						if (WmqReason.IsImpossibleReason(compCode[0], reason[0]))
 						{
 							Hashtable debugDataTable = new Hashtable();
-							debugDataTable.Add("Running", (bool) running);
+							debugDataTable.Add("Running", running);
 							debugDataTable.Add("Reason", reason[0]);
 							debugDataTable.Add("Compcode", compCode[0]);
 							debugDataTable.Add("hconn", this.hconn);
