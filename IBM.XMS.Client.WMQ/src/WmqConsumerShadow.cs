@@ -331,15 +331,15 @@ namespace IBM.XMS.Client.WMQ
             // first set for syncPoint recovery
             if (transacted || syncPointAllGets || ackMode == AcknowledgeMode.ClientAcknowledge)
             {
-               gmoOptions |= 2;
+               gmoOptions |= MQC.MQGMO_SYNCPOINT;
             }
             else if (subscriptionName != null || destination.IsQueue)          // syncpoint and syncpoint_if_persistent are exclusive
             {
-               gmoOptions |= 4096;
+               gmoOptions |= MQC.MQGMO_SYNCPOINT_IF_PERSISTENT;
             }
             else
             {
-               gmoOptions |= 4;
+               gmoOptions |= MQC.MQGMO_NO_SYNCPOINT;
             }
 
             // Now logic for fiq
@@ -351,14 +351,14 @@ namespace IBM.XMS.Client.WMQ
                {
                   if (tc.DebugEnabled)
                      Tr.Info(tc, "Get fail-if-quiesce = yes");
-                  gmoOptions |= 8192;
+                  gmoOptions |= MQC.MQGMO_FAIL_IF_QUIESCING;
 
                }
                else
                {
                   if (tc.DebugEnabled)
                      Tr.Info(tc, "Get fail-if-quiesce = no");
-                  gmoOptions &= ~8192;
+                  gmoOptions &= ~MQC.MQGMO_FAIL_IF_QUIESCING;
                }
             }
             catch (XMSException e)
@@ -373,11 +373,11 @@ namespace IBM.XMS.Client.WMQ
             }
 
             // finalize the gmo options
-            gmoOptions |= 1;
+            gmoOptions |= MQC.MQGMO_WAIT;
 
             // Bit 33554432 is added only when the connection reports command level 700 or higher.
             if ((hconn != null) && (hconn.CmdLevel >= 700))
-               gmoOptions |= 33554432;
+               gmoOptions |= MQC.MQGMO_PROPERTIES_FORCE_MQRFH2;
 
             gmoOptions |= 16384;
 
@@ -776,7 +776,7 @@ namespace IBM.XMS.Client.WMQ
          // The CCSID is set to UTF-8 (1208). That is the value GetMsg reads as the target for
          // client-side conversion.
          mqmd.Ccsid             = 1208;  
-         mqmd.Encoding          = 546;  
+         mqmd.Encoding          = MQC.MQENC_NATIVE;  
 
          MQC.MQMI_NONE.CopyTo(mqmd.MsgId, 0);          // Reset the MsgId
          MQC.MQMI_NONE.CopyTo(mqmd.CorrelId, 0);       // Reset the CorrelId
@@ -871,7 +871,7 @@ namespace IBM.XMS.Client.WMQ
 	 int od_options = 33;
 
 	 if (IsFiq())
-		 od_options |= 8192;
+		 od_options |= MQC.MQOO_FAIL_IF_QUIESCING;
 
 	 // readAheadAllowed
 	 try
@@ -1240,7 +1240,7 @@ namespace IBM.XMS.Client.WMQ
 	      matchid = this.correlationID;
 	      // set mqgmo match property
 	      if (gmo != null)
-		  gmoOptions |= 2;
+		  gmoOptions |= MQC.MQMO_MATCH_CORREL_ID;
           }
 	  
 	  if (wkselect.StartsWith(JMSMESSAGEID))
@@ -1252,7 +1252,7 @@ namespace IBM.XMS.Client.WMQ
 	      matchid = this.messageID;
 	      // set mqgmo match property
 	      if (gmo != null)
-		  gmoOptions |= 1;
+		  gmoOptions |= MQC.MQMO_MATCH_MSG_ID;
 	  }
 
 
