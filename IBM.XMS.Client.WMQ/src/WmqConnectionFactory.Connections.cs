@@ -682,11 +682,11 @@ namespace IBM.XMS.Client.WMQ
                     if (compCode == IBM.WMQ.MQC.MQCC_OK || compCode == IBM.WMQ.MQC.MQCC_WARNING)
                     {
                         //If opened, open the queue manager and inquire its pubsub mode
-                        IBM.WMQ.MQObjectDescriptor hobj = env.NewMQOD();
-                        hobj.ObjectType = IBM.WMQ.MQC.MQOT_Q_MGR;
+                        IBM.WMQ.MQObjectDescriptor qmgrObjDesc = env.NewMQOD();
+                        qmgrObjDesc.ObjectType = IBM.WMQ.MQC.MQOT_Q_MGR;
                         int openOptions2 = IBM.WMQ.MQC.MQOO_INQUIRE;
                         IBM.WMQ.Nmqi.Phobj phobj3 = env.NewPhobj();
-                        mqi.MQOPEN(nmqiHconn, ref hobj, openOptions2, phobj3, out compCode, out reason);
+                        mqi.MQOPEN(nmqiHconn, ref qmgrObjDesc, openOptions2, phobj3, out compCode, out reason);
 
                         if (compCode == IBM.WMQ.MQC.MQCC_OK || compCode == IBM.WMQ.MQC.MQCC_WARNING)
                         {
