@@ -82,7 +82,7 @@ namespace IBM.XMS.Admin.Objects
             this.SetStringProperty("XMSC_PASSWORD", null);
             // failIfQuiesce is written again further down with the same value; removing one of the
             // two does not change the default.
-            this.SetIntProperty("failIfQuiesce", 1);
+            this.SetIntProperty("failIfQuiesce", XMSC.WMQ_FIQ_YES);
             this.SetBooleanProperty("XMSC_WMQ_SYNCPOINT_ALL_GETS", false);
             this.SetIntProperty("targetClient", 0);
             this.SetStringProperty("XMSC_WMQ_LOCAL_ADDRESS", "");
@@ -101,7 +101,7 @@ namespace IBM.XMS.Admin.Objects
 
             this.SetIntProperty("XMSC_WMQ_CLEANUP_LEVEL", 1);
             this.SetIntProperty("XMSC_WMQ_CONNECT_OPTIONS", 0);
-            this.SetIntProperty("failIfQuiesce", 1);
+            this.SetIntProperty("failIfQuiesce", XMSC.WMQ_FIQ_YES);
             this.SetBooleanProperty("XMSC_WMQ_MAP_NAME_STYLE", true);
             this.SetIntProperty("XMSC_WMQ_MAX_BUFFER_SIZE", 1000);
             this.SetIntProperty("XMSC_WMQ_MESSAGE_RETENTION", 1);
@@ -125,7 +125,7 @@ namespace IBM.XMS.Admin.Objects
             // The client code page (1208) is separate from the queue manager code page (819) set
             // just above.
             this.SetIntProperty("CCSID", 1208);
-            this.SetIntProperty("encoding", 546);
+            this.SetIntProperty("encoding", XMSC.WMQ_ENCODING_NATIVE);
 
             this.SetStringProperty("XMSC_WMQ_SEND_EXIT", null);
             this.SetStringProperty("XMSC_WMQ_SEND_EXIT_INIT", null);

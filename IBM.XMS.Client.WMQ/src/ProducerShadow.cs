@@ -144,7 +144,7 @@ abstract internal class ProducerShadow
    		    }
 
             int failIfQuiesce = destination.GetIntProperty("failIfQuiesce");
-            if (failIfQuiesce == 1)
+            if (failIfQuiesce == XMSC.WMQ_FIQ_YES)
             {
                 if (tc.DebugEnabled) Tr.Debug(tc, "ComputePMO()", "Put fail-if-quiesce = yes");
                 options |= MQC.MQPMO_FAIL_IF_QUIESCING;

@@ -710,7 +710,7 @@ namespace IBM.XMS.Client.WMQ
 
       int failIfQuiesce = GetIntProperty("failIfQuiesce");
       // Only the value 1 sets fail-if-quiescing. Any other value clears it.
-      if (failIfQuiesce == 1)
+      if (failIfQuiesce == XMSC.WMQ_FIQ_YES)
       {
         openOptions |= MQC.MQOO_FAIL_IF_QUIESCING;
       }

@@ -347,7 +347,7 @@ namespace IBM.XMS.Client.WMQ
             {
                int failIfQuiesceValue = destination.GetIntProperty("failIfQuiesce");
 
-               if (failIfQuiesceValue == 1)
+               if (failIfQuiesceValue == XMSC.WMQ_FIQ_YES)
                {
                   if (tc.DebugEnabled)
                      Tr.Info(tc, "Get fail-if-quiesce = yes");
@@ -834,7 +834,7 @@ namespace IBM.XMS.Client.WMQ
          try
          {
 	    int failIfQuiesceValue = destination.GetIntProperty("failIfQuiesce");
-	    if (failIfQuiesceValue == 1)
+	    if (failIfQuiesceValue == XMSC.WMQ_FIQ_YES)
 	    {
 		return true;
 	    }

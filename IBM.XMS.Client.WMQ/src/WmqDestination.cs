@@ -507,8 +507,8 @@ namespace IBM.XMS.Client.WMQ
             cachedTimeToLive = new CacheProperty("timeToLive", "expiry", -2, false);
             cachedCCSID = new CacheProperty("CCSID", 1208, false);
             cachedDestDescription = new CacheProperty("destDescription", null, false);
-            cachedEncoding = new CacheProperty("encoding", 546, false);
-            cachedFailIfQuiesce = new CacheProperty("failIfQuiesce", 1, false);
+            cachedEncoding = new CacheProperty("encoding", XMSC.WMQ_ENCODING_NATIVE, false);
+            cachedFailIfQuiesce = new CacheProperty("failIfQuiesce", XMSC.WMQ_FIQ_YES, false);
             cachedMessageContext = new CacheProperty("mdMessageContext", 0, false);
             cachedMdWriteEnabled = new CacheProperty("mdWriteEnabled", false, false);
             cachedMdReadEnabled = new CacheProperty("mdReadEnabled", false, false);

@@ -49,7 +49,7 @@ namespace IBM.XMS.Client.WMQ
 			int failIfQuiesce = destination.GetIntProperty("failIfQuiesce");
 
 			// Only the value 1 turns on fail-if-quiescing; any other value leaves it off.
-			if (failIfQuiesce == 1)
+			if (failIfQuiesce == XMSC.WMQ_FIQ_YES)
 			{
 				// fail if quiescing
 				options |= 8192;
