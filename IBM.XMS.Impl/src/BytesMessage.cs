@@ -548,7 +548,7 @@ namespace IBM.XMS.Impl
 			writer_ = new DataWriter(writeBytes_);
 			populatedByClient_ = true;
 			
-			IJsJmsMessage msg = (IJsJmsMessage) MsgReference;
+			IJsJmsMessage msg = MsgReference;
  			if (msg != null)
 			{
 				// The encoding properties are cleared so that the next export does not pick up

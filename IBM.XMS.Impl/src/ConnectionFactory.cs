@@ -313,7 +313,7 @@ namespace IBM.XMS.Impl
         }
 
         // Get the ConnectionFactory from the factory
-        ISICoreConnectionFactory coreFactory = ConnectionFactoryFactory.GetFactory((int)GetIntProperty(XMSC.XMSC_CONNECTION_TYPE));
+        ISICoreConnectionFactory coreFactory = ConnectionFactoryFactory.GetFactory(GetIntProperty(XMSC.XMSC_CONNECTION_TYPE));
 
         // ----------------------------------------------------------------------------------
         // Create the ISICoreConnectionFactoryProperties object from the connProps hashMap

@@ -877,7 +877,7 @@ namespace IBM.XMS.Impl
             while (dbpKeys.MoveNext())
             {
                 String key = (String)dbpKeys.Current;
-                Object value = (Object)destBuiltPropMap[key];
+                Object value = destBuiltPropMap[key];
 
                 encodedURI.Append(key);
                 encodedURI.Append("=");

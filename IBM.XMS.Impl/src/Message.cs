@@ -1805,7 +1805,7 @@ namespace IBM.XMS.Impl {
                     Tr.Debug( tc, "CheckPropName(): Invalid field name: " + name + " as parameter to " + callingMethodName );
 
                 throw XMSErrUtil.NewException( 
-                    name == null ? (Type)typeof( ArgumentNullException ) : (Type)typeof( ArgumentException ),
+                    name == null ? typeof( ArgumentNullException ) : typeof( ArgumentException ),
                     "INVALID_PROPNAME_CWSIA0112",
                     new Object[] { name == null ? "null" : "\"\"" },                        
                     null,

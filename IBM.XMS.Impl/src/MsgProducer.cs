@@ -682,8 +682,8 @@ namespace IBM.XMS.Impl
 					ProducerProperties currProps
 						= new ProducerProperties(destRef, this,
 										   session_.PassThruProps, exformat);
-					currProps.InDeliveryMode = (DeliveryMode)deliveryMode;
-					currProps.InPriority = (int)priority;
+					currProps.InDeliveryMode = deliveryMode;
+					currProps.InPriority = priority;
 					currProps.InTTL = timeToLive;
           
 					SendMessage(currProps, message, destRef);

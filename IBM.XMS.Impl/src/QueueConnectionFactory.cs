@@ -56,7 +56,7 @@ namespace IBM.XMS.Impl
         if (tc.EntryEnabled)
           Tr.Entry(tc, "ctor()");
         // Null credentials are passed on to the base connection logic to handle.
-        IQueueConnection qc = (IQueueConnection)CreateQueueConnection(null, null);
+        IQueueConnection qc = CreateQueueConnection(null, null);
         if (tc.DebugEnabled)
           Tr.Debug(tc, "ctor(): return QueueConnection : " + qc);
 

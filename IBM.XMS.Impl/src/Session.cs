@@ -226,7 +226,7 @@ namespace IBM.XMS.Impl
 
 			if (name.Equals("XMSC_ACKNOWLEDGE_MODE"))
 			{
-				String objectProperty = (String) base.GetStringProperty(name);
+				String objectProperty = base.GetStringProperty(name);
 				if (objectProperty != null)
 				{
 					// Stored acknowledge-mode values "1" to "4" map to enum names. Any other text
@@ -251,7 +251,7 @@ namespace IBM.XMS.Impl
 				}
 				return null;
 			} // if it's the ACKNOWLEDGE_MODE prop ...
-			return (String) base.GetStringProperty(name);
+			return base.GetStringProperty(name);
 		} // GetStringProperty()
 
 		

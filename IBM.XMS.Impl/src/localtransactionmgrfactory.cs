@@ -12,7 +12,7 @@ namespace IBM.XMS.Impl
           public override ITransactionMgr CreateTransactionMgr(ISICoreConnection connection)
           {
                // Every call returns a new manager, so connections never share a transaction.
-               return new LocalTransactionMgr((ISICoreConnection)connection);
+               return new LocalTransactionMgr(connection);
           }
      }
 }
