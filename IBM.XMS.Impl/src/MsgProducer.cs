@@ -358,9 +358,9 @@ namespace IBM.XMS.Impl
 			else if (name.Equals("deliveryMode"))
 			{
 				if (this.DeliveryMode == DeliveryMode.PERSISTENT)
-					return (int)2;
+					return XMSC.DELIVERY_PERSISTENT;
 				else if (this.DeliveryMode == DeliveryMode.NON_PERSISTENT)
-					return (int)1;
+					return XMSC.DELIVERY_NOT_PERSISTENT;
 			}
                         // For an unidentified producer producerProperties_ is null, so any name
                         // that is neither an accessor nor deliveryMode cannot be looked up.
@@ -383,9 +383,9 @@ namespace IBM.XMS.Impl
 					str = "" + value;
 				else
 					str = (String)value;
-				if (str.Equals(""+(int)2))
+				if (str.Equals(""+XMSC.DELIVERY_PERSISTENT))
 					this.DeliveryMode = DeliveryMode.PERSISTENT;
-				else if (str.Equals(""+(int)1))
+				else if (str.Equals(""+XMSC.DELIVERY_NOT_PERSISTENT))
 					this.DeliveryMode = DeliveryMode.NON_PERSISTENT;
 				else if (str.Equals(""+(int)-1) || str.Equals(""+(int)-2))
 				  throw XMSErrUtil.NewException(typeof(XMSException), "INVALID_VALUE_CWSIA0068",
