@@ -771,23 +771,23 @@ namespace IBM.XMS.Impl
 
 				Destination destination = (Destination)newDest;
 
-				if((DM & 0x0F) == 0x0)
+				if((DM & 0x0F) == DM_NOT_SET)
 				{
 					destination.DeliveryMode = -2;
 				}
-				else if((DM & 0x0F) == 0x1)
+				else if((DM & 0x0F) == DM_PERSISTENT)
 				{
-					destination.DeliveryMode = 2;
+					destination.DeliveryMode = XMSC.DELIVERY_PERSISTENT;
 				}
-				else if((DM & 0x0F) == 0x2)
+				else if((DM & 0x0F) == DM_NON_PERSISTENT)
 				{
-					destination.DeliveryMode = 1;
+					destination.DeliveryMode = XMSC.DELIVERY_NOT_PERSISTENT;
 				}
 
 				Byte PRIORITY = msgForm[1];
 				if(tc.DebugEnabled) Tr.Debug(tc, "DecodeBasicInfo(): Priority byte: " + (PRIORITY & 0xF0));
 
-				if((PRIORITY & 0xF0) != 0xF0)
+				if((PRIORITY & 0xF0) != PRIORITY_NOT_SET)
 				{
 					int onebyteInt = (PRIORITY & 0xF0) >> 4;
 
@@ -798,7 +798,7 @@ namespace IBM.XMS.Impl
 				}
 
 				int length = 2; //this is the length of the basic information
-				if((PRIORITY & 0x0F) == 0x1) //if TTL has been set
+				if((PRIORITY & 0x0F) == TTL_SET) //if TTL has been set
 				{
 					if(tc.DebugEnabled) Tr.Debug(tc, "DecodeBasicInfo(): TTL has been stored in the byte[]");
 					long ttlVal = 0;
@@ -1074,7 +1074,7 @@ namespace IBM.XMS.Impl
 
 				IDestination newDest = null;
 
-				if((msgForm[0] & 0xF0) == 0x0)
+				if((msgForm[0] & 0xF0) == QUEUE_TYPE)
 				{
 					if(tc.DebugEnabled) Tr.Debug(tc, "GetDestinationFromMsgRepresentation(): Queue type destination found.");
 					newDest = new Queue(connectionType_);
