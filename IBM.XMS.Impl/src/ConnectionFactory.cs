@@ -426,7 +426,7 @@ namespace IBM.XMS.Impl
         // --------------------------------------
         if (connectionType_ == ConnectionType.WPM)     // IF A WPM connection
         {
-          retConn.SetIntProperty(XMSC.XMSC_CONNECTION_TYPE, 3);
+          retConn.SetIntProperty(XMSC.XMSC_CONNECTION_TYPE, XMSC.CT_WPM);
           retConn.SetStringProperty(XMSC.XMSC_WPM_CONNECTION_PROXIMITY, spiConnProps.BootstrapParameters.ConnectionProximity);
           retConn.SetStringProperty(XMSC.XMSC_WPM_TARGET_SIGNIFICANCE, spiConnProps.BootstrapParameters.TargetSignificance);
           retConn.SetIntProperty(XMSC.XMSC_WPM_NON_PERSISTENT_MAP, spiConnProps.NonPersistentMap);
@@ -439,7 +439,7 @@ namespace IBM.XMS.Impl
           // needs read-only access to -- before these properties were
           // not exposed and not available to the user
           // ------------------------------------------------------------------------
-          retConn.SetIntProperty(XMSC.XMSC_CONNECTION_TYPE, 2);
+          retConn.SetIntProperty(XMSC.XMSC_CONNECTION_TYPE, XMSC.CT_RTT);
           retConn.SetStringProperty(XMSC.XMSC_RTT_CONNECTION_PROTOCOL, spiConnProps.Transport.ToString());
           retConn.SetIntProperty(XMSC.XMSC_RTT_BROKER_PING_INTERVAL, spiConnProps.ClientPingInterval);
           // In the RTT case "multicast" is passed as an int in connMap, then overwritten here as
