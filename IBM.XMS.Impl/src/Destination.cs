@@ -808,7 +808,7 @@ namespace IBM.XMS.Impl
 			IEnumerator dbpKeys = destBuiltPropMap.Keys.GetEnumerator();
 
 			String destinationName = "";
-			String topicDiscriminator = "";
+			String topicSpace = "";
 
 			if( this is Queue )
 			{
@@ -841,21 +841,21 @@ namespace IBM.XMS.Impl
 
 				Object tmp2 = destProps["DEST_NAME"];
 				destProps.Remove("DEST_NAME");
-				topicDiscriminator = (String)tmp2;
+				topicSpace = (String)tmp2;
 
 				if (destinationName == null) destinationName = "";
-				if (topicDiscriminator == null) topicDiscriminator = "";
+				if (topicSpace == null) topicSpace = "";
 
 				// And we ought to escape the strings
 				destinationName = URIDestinationCreator.EscapeDestName( destinationName);
-				topicDiscriminator = URIDestinationCreator.EscapeValueString( topicDiscriminator);
+				topicSpace = URIDestinationCreator.EscapeValueString( topicSpace);
 
 				encodedURI.Append(destinationName);
 
-				if (!"Default.Topic.Space".Equals(topicDiscriminator))
+				if (!"Default.Topic.Space".Equals(topicSpace))
 				{
 					encodedURI.Append("?topicSpace=");
-					encodedURI.Append(topicDiscriminator);
+					encodedURI.Append(topicSpace);
 
 					if(destBuiltPropMap.Count > 0)
 					{
