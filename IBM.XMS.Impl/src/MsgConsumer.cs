@@ -1240,13 +1240,13 @@ namespace IBM.XMS.Impl
 
                 try
                 {
-                    int remainge = lockedMessages.RemainingMessageCount;
+                    int remainingCount = lockedMessages.RemainingMessageCount;
 
                     // The callback is registered with a batch size of 1, so each call must carry
                     // exactly one locked message. Any other count raises an IllegalStateException.
                     // That exception is handled by the XMSException catch below, which unlocks the
                     // batch and reports it to the connection.
-                    if (remainge != 1)
+                    if (remainingCount != 1)
                     {
                         if (tc.DebugEnabled)
                         {
@@ -1257,7 +1257,7 @@ namespace IBM.XMS.Impl
                         }
                         throw XMSErrUtil.NewException(typeof(IllegalStateException),
                                                 "INTERNAL_ERROR_CWSIA0499",
-                                                new object[] { remainge,
+                                                new object[] { remainingCount,
                                                                "lockedMessages.RemainingMessageCount"},
                                                 null,
                                                 this,
