@@ -130,17 +130,17 @@ namespace IBM.XMS.Impl
       // gives Unknown. This also sets connectionType_ as well as returning it.
       switch (connectionType)
       {
-        case 3:
+        case XMSC.CT_WPM:
           {
             connectionType_ = ConnectionType.Wpm;
             break;
           }
-        case 2:
+        case XMSC.CT_RTT:
           {
             connectionType_ = ConnectionType.Rtt;
             break;
           }
-        case 1:
+        case XMSC.CT_WMQ:
           {
             connectionType_ = ConnectionType.Mq;
             break;

@@ -18,7 +18,7 @@ namespace IBM.XMS.Impl
         ISICoreConnectionFactory factory = null;
         switch (connectionType)
         {
-            case 3:
+            case XMSC.CT_WPM:
                 // The type is loaded by name from a separately installed assembly, so this case
                 // needs that assembly present at run time.
                 Type type = XMSClasses.GetType("IBM.XMS.SIB", "IBM.XMS.SIB.Trm.TrmSICoreConnectionFactory");
@@ -28,12 +28,12 @@ namespace IBM.XMS.Impl
                 // result must implement ISICoreConnectionFactory or the cast throws.
                 factory = (ISICoreConnectionFactory)method.Invoke(null, new object[] { });
                 break;
-            case 1:
+            case XMSC.CT_WMQ:
                 // Type 1 is refused on this platform, the same as an unknown type; the message
                 // carries only the number.
                 throw new PlatformNotSupportedException("" + connectionType);
             
-            case 2:
+            case XMSC.CT_RTT:
                 Type wmqiType = XMSClasses.GetType("IBM.XMS.WMQI", "IBM.XMS.WMQI.WmqiConnectionFactory");
                 PropertyInfo wmqiPropInfo = wmqiType.GetProperty("Instance");
                 MethodInfo wmqiMethod = wmqiPropInfo.GetGetMethod();
