@@ -342,7 +342,7 @@ namespace IBM.XMS.WMQI
 
                 for (int i = 0; i < tmins.Count; i++)
                 {
-                    info.tmin.Set((long)tmins[i, 0], (long)tmins[i, 1]);
+                    info.tmin.Set((long)tmins[i, WmqiTableOffsets.TminsPubEnd], (long)tmins[i, WmqiTableOffsets.TminsTmin]);
                 }
 
                 if (info.subMode == SubscriptionMode.Durable)
@@ -356,7 +356,7 @@ namespace IBM.XMS.WMQI
                     IWmqiTable t = msg.StartTimeTable;
 
                     for (int i = 0; i < t.Count; i++)
-                        info.delivered.Set((long)t[i, 0], (long)t[i, 1]);
+                        info.delivered.Set((long)t[i, WmqiTableOffsets.StartTimePubEnd], (long)t[i, WmqiTableOffsets.StartTimeStamp]);
                 }
                 //start stop renewed ends
 
@@ -409,8 +409,8 @@ namespace IBM.XMS.WMQI
                         // The requested reliable flag is only narrowed using the first topic's
                         // column 4. Every topic's column 4 is then overwritten with that combined
                         // value.
-                        if (i == 0) updatedSub.multicastReliable = (((bool)mtt[i, 4]) && updatedSub.multicastReliable);
-                        mtt[i, 4] = updatedSub.multicastReliable;
+                        if (i == 0) updatedSub.multicastReliable = (((bool)mtt[i, WmqiTableOffsets.MulticastTableReliable]) && updatedSub.multicastReliable);
+                        mtt[i, WmqiTableOffsets.MulticastTableReliable] = updatedSub.multicastReliable;
                     }
 
                     //register the subscription with the multicast support, this starts

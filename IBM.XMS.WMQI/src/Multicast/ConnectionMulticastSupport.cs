@@ -899,14 +899,14 @@ namespace IBM.XMS.WMQI.Multicast
         internal RTTMulticastTopic(Array atopic)
         {
 
-            Topic = (string)atopic.GetValue(0);
-            PartitionLabel = (string)atopic.GetValue(1);
-            GroupAddress = (string)atopic.GetValue(2);
-            Enabled = (bool)atopic.GetValue(3);
-            Reliable = (bool)atopic.GetValue(4);
-            qop = (byte)atopic.GetValue(5);
-            key = (byte[])atopic.GetValue(6);
-            timeStamp = (long)atopic.GetValue(7);
+            Topic = (string)atopic.GetValue(WmqiTableOffsets.MulticastTableTopic);
+            PartitionLabel = (string)atopic.GetValue(WmqiTableOffsets.MulticastTablePartitionLabel);
+            GroupAddress = (string)atopic.GetValue(WmqiTableOffsets.MulticastTableGroupAddress);
+            Enabled = (bool)atopic.GetValue(WmqiTableOffsets.MulticastTableEnabled);
+            Reliable = (bool)atopic.GetValue(WmqiTableOffsets.MulticastTableReliable);
+            qop = (byte)atopic.GetValue(WmqiTableOffsets.MulticastTableQop);
+            key = (byte[])atopic.GetValue(WmqiTableOffsets.MulticastTableKey);
+            timeStamp = (long)atopic.GetValue(WmqiTableOffsets.MulticastTableTimeStamp);
             rekey = false;
 
 
