@@ -334,8 +334,8 @@ namespace IBM.XMS.WMQI
                 // Reactivating a durable or other non-best-effort subscription is refused here.
                 if (reactivate)              // F172610
                 {  /* 273941 */
-                    String msg1 = nls.FormatResString("REACTIVATE_SUBSCRIPTION_CWSWI0020", new object[] { });
-                    throw new System.NotSupportedException(msg1);
+                    String nlsMessage = nls.FormatResString("REACTIVATE_SUBSCRIPTION_CWSWI0020", new object[] { });
+                    throw new System.NotSupportedException(nlsMessage);
                 }
 
                 IWmqiTable tmins = msg.TminsTable;
