@@ -649,7 +649,6 @@ namespace IBM.XMS.WMQI.Multicast
 
             // if IPv6 this shortens topics to be the same as
             // received in IPv4.So matching works in common code.
-            string topic6 = null;
             // The IPv6 prefix is stripped so the topic string matches the IPv4-style keys used in
             // multicastTopics and topicToSusbcriptions. The Length > 6 test keeps Substring(0, 6)
             // in range.
@@ -660,8 +659,7 @@ namespace IBM.XMS.WMQI.Multicast
                 {
                     try
                     {
-                        topic6 = topic.Substring(6);
-                        topic = topic6;
+                        topic = topic.Substring(6);
                     }
                     catch (Exception ex)
                     {
