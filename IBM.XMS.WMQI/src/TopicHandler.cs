@@ -289,16 +289,14 @@ public static object[][] ParsePattern(string pattern,
             result.Add(obj);
     }
 
-    object[][] row2 = new object[result.Count][];
+    object[][] rows = new object[result.Count][];
     for( int i = 0; i < result.Count; ++i )
     {
-        object[] o1 = (object[])result[i];
-
-        row2[i] = o1;
+        rows[i] = (object[])result[i];
     }
 
 
-    return row2;
+    return rows;
 }
 /// <summary>
 /// Fills row with the literal text and MATCHONE entries of topic[startpos, endpos), clearing it
