@@ -51,8 +51,7 @@ namespace IBM.XMS.WMQI
 		}
 		virtual public StampPair GetStampPair(long p)
 		{
-			StampPair s = (StampPair) vc[p];
-			return s;
+			return (StampPair) vc[p];
 		}
 		/// <summary>
 		/// Ensure a stamp is held for this key
