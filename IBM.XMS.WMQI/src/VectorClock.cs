@@ -79,9 +79,9 @@ namespace IBM.XMS.WMQI
 				vc.Add(p, s);
 				return 0;  // No previous sequence number
 			}
-			long p1 = s.stamp;
+			long oldStamp = s.stamp;
 			s.stamp = t;
-			return p1;
+			return oldStamp;
 		}
 
 		/// <summary>
