@@ -196,8 +196,7 @@ namespace IBM.XMS.WMQI
 
 		public virtual void ChangeCatchup(long pubend, bool state)
 		{
-			Boolean state2 = state;
-			catchupDone[pubend] = state2;
+			catchupDone[pubend] = state;
 		}
 
 		public virtual bool GetCatchup(long pubend)
