@@ -54,8 +54,7 @@ namespace IBM.XMS.Formats.MFP
             // property is missing, p is null and the next line throws.
             var p = type.GetProperty("Instance");
             var m = p.GetGetMethod();
-            AbstractSchemaManager obj = (AbstractSchemaManager)m.Invoke(null, new object[] { });
-            return obj;
+            return (AbstractSchemaManager)m.Invoke(null, new object[] { });
         }
     }
 }

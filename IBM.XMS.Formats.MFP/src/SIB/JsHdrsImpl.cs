@@ -423,8 +423,7 @@ namespace IBM.XMS.Formats.MFP.SIB
         {
             get
             {
-                MessageType x = (MessageType)jmo_.GetField(6);
-                return x;
+                return (MessageType)jmo_.GetField(6);
             }
             set
             {
@@ -466,8 +465,7 @@ namespace IBM.XMS.Formats.MFP.SIB
         {
             get
             {
-                byte x = (byte)Hdr2.GetField(32);
-                return x;
+                return (byte)Hdr2.GetField(32);
             }
             set
             {

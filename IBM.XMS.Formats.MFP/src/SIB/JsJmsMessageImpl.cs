@@ -125,8 +125,7 @@ namespace IBM.XMS.Formats.MFP.SIB
       {
         // Subtype holds the body type as a byte; the setter below narrows the enum value to a
         // byte, so body type values must fit in 0 to 255.
-        JmsBodyType retVal = (JmsBodyType)Subtype;
-        return retVal;
+        return (JmsBodyType)Subtype;
       }
 
       set

@@ -570,8 +570,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
             get
             {
                 // The set is a copy of the keys, so changing it does not affect the message.
-                HashSet temp = new HashSet(JmsPropertyMap.Keys);
-                return temp;
+                return new HashSet(JmsPropertyMap.Keys);
             }
         }
 
