@@ -213,9 +213,8 @@ namespace IBM.XMS.Formats.MFP.SIB
 
             // Debug..
             if (tc.DebugEnabled) {
-                string tempString = "Params: schema = {0}, rawHeader = {1}, hdrOffset = {2}, hdrLength = {3}";
-                string string1 = String.Format(tempString, headerSchema, rawHeader, hdrOffset, hdrLength);
-                Tr.Debug(tc, "Initialize() : " + string1);
+                string format = "Params: schema = {0}, rawHeader = {1}, hdrOffset = {2}, hdrLength = {3}";
+                Tr.Debug(tc, "Initialize() : " + String.Format(format, headerSchema, rawHeader, hdrOffset, hdrLength));
                 Tr.Debug(tc, "Decoding message from byte buffer(s)");
                 // Tr.Bytes is called here even when rawHeader is null, as it is in the
                 // constructors that build new empty messages.
