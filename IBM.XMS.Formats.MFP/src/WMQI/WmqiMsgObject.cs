@@ -1123,10 +1123,9 @@ namespace IBM.XMS.Formats.MFP.WMQI
     /// </summary>
     public void InsertRow(int index, params object[] values)
     {
-        var v = (System.Array)((object)values);
-        if (v.Length == numColumns)
+        if (values.Length == numColumns)
         {
-            base.Insert(index, v);
+            base.Insert(index, values);
         }
         else
         {
@@ -1136,10 +1135,9 @@ namespace IBM.XMS.Formats.MFP.WMQI
 
     public int AddRow(params object[] values)
     {
-        var v = (System.Array)((object)values);
-        if (v.Length == numColumns)
+        if (values.Length == numColumns)
         {
-            return base.AddValueToList(v);
+            return base.AddValueToList(values);
         }
         else
         {
