@@ -1587,11 +1587,11 @@ namespace IBM.XMS.Formats.MFP.SIB
             // changing the returned list does not change the header until it is set back.
             get
             {
-                IList x = (IList)Hdr2.GetField(0);
-                IList y = (IList)Hdr2.GetField(1);
-                byte[] local = (byte[])Hdr2.GetField(3);
-                IList b = (IList)Hdr2.GetField(2);
-                return new RoutingPathList(x, local, y, b);
+                IList names = (IList)Hdr2.GetField(0);
+                IList mes = (IList)Hdr2.GetField(1);
+                byte[] localOnlys = (byte[])Hdr2.GetField(3);
+                IList buses = (IList)Hdr2.GetField(2);
+                return new RoutingPathList(names, localOnlys, mes, buses);
             }
             set
             {
@@ -1608,11 +1608,11 @@ namespace IBM.XMS.Formats.MFP.SIB
         {
             get
             {
-                IList x = (IList)Hdr2.GetField(4);
-                IList y = (IList)Hdr2.GetField(5);
-                byte[] local = (byte[])Hdr2.GetField(7);
-                IList b = (IList)Hdr2.GetField(6);
-                return new RoutingPathList(x, local, y, b);
+                IList names = (IList)Hdr2.GetField(4);
+                IList mes = (IList)Hdr2.GetField(5);
+                byte[] localOnlys = (byte[])Hdr2.GetField(7);
+                IList buses = (IList)Hdr2.GetField(6);
+                return new RoutingPathList(names, localOnlys, mes, buses);
             }
             set
             {
