@@ -1683,11 +1683,11 @@ namespace IBM.XMS.Formats.MFP.SIB
         {
             get
             {
-                long a = Hdr2.GetLongField(10);
+                long timeToLive = Hdr2.GetLongField(10);
 
-                if (a > 0)
+                if (timeToLive > 0)
                 {
-                    return (a - this.MessageWaitTime);
+                    return (timeToLive - this.MessageWaitTime);
                 }
                 else
                 {
@@ -1716,8 +1716,7 @@ namespace IBM.XMS.Formats.MFP.SIB
                 {
                     // MessageWaitTime is read here, so a value set locally but not yet marshalled
                     // is added. If no local value exists, the value is loaded from field 12.
-                    long a = this.MessageWaitTime + value;
-                    TimeToLive = a;
+                    TimeToLive = this.MessageWaitTime + value;
                 }
                 // The changed marker is raised on every path, including the negative and zero
                 // cases. It is cleared only by ClearRemainingTimeToLiveChanged, and it is separate
