@@ -153,7 +153,7 @@ namespace IBM.XMS.Formats.MFP.SIB
             ReverseRoutingPath = null;
             Discriminator = null;
             // Priority is initialised to -1 rather than 0.
-            Hdr2.SetIntField(8, -1);
+            Hdr2.SetIntField(MfpConstants.MESG2_Priority, -1);
             Reliability = default(Reliability);
             TimeToLive = 0;
             Timestamp = 0;
@@ -1638,11 +1638,11 @@ namespace IBM.XMS.Formats.MFP.SIB
         {
             get
             {
-                return (int)Hdr2.GetField(8);
+                return (int)Hdr2.GetField(MfpConstants.MESG2_Priority);
             }
             set
             {
-                Hdr2.SetIntField(8, value);
+                Hdr2.SetIntField(MfpConstants.MESG2_Priority, value);
             }
         }
 
@@ -1651,11 +1651,11 @@ namespace IBM.XMS.Formats.MFP.SIB
         {
             get
             {
-                return ((Reliability)Hdr2.GetField(9));
+                return ((Reliability)Hdr2.GetField(MfpConstants.MESG2_Reliability));
             }
             set
             {
-                Hdr2.SetIntField(9, (int)value);
+                Hdr2.SetIntField(MfpConstants.MESG2_Reliability, (int)value);
             }
         }
 
@@ -1664,11 +1664,11 @@ namespace IBM.XMS.Formats.MFP.SIB
         {
             get
             {
-                return (long)Hdr2.GetField(10);
+                return (long)Hdr2.GetField(MfpConstants.MESG2_Lifetime);
             }
             set
             {
-                Hdr2.SetLongField(10, value);
+                Hdr2.SetLongField(MfpConstants.MESG2_Lifetime, value);
             }
         }
 
@@ -1683,7 +1683,7 @@ namespace IBM.XMS.Formats.MFP.SIB
         {
             get
             {
-                long timeToLive = Hdr2.GetLongField(10);
+                long timeToLive = Hdr2.GetLongField(MfpConstants.MESG2_Lifetime);
 
                 if (timeToLive > 0)
                 {
@@ -1703,14 +1703,14 @@ namespace IBM.XMS.Formats.MFP.SIB
                 // 3800 store 5000.
                 if (value < 0)
                 {
-                    Hdr2.SetLongField(10, 0);
+                    Hdr2.SetLongField(MfpConstants.MESG2_Lifetime, 0);
                 }
                 else if (value == 0)
                 {
                     //Set timeToLive to 1 ms to ensure immediate expiry of the message when it
                     // next gets checked by the MFP expirer runnable
 
-                    Hdr2.SetLongField(10, 1);
+                    Hdr2.SetLongField(MfpConstants.MESG2_Lifetime, 1);
                 }
                 else
                 {

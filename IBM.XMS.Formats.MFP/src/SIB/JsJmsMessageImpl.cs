@@ -225,7 +225,7 @@ namespace IBM.XMS.Formats.MFP.SIB
       set
       {
         // Writes the header long field directly, with no range check.
-        Hdr2.SetLongField(10, value);
+        Hdr2.SetLongField(MfpConstants.MESG2_Lifetime, value);
       }
     } // UncheckedTimeToLive
 
@@ -309,13 +309,13 @@ namespace IBM.XMS.Formats.MFP.SIB
       {
         // The stored header value is cast straight to PersistenceType, so it must always hold a
         // PersistenceType.
-        return (PersistenceType)Hdr2.GetField(50);
+        return (PersistenceType)Hdr2.GetField(MfpConstants.MESG2_APIMessageHeader1_JmsDeliveryMode);
       }
 
       set
       {
         if (tc.DebugEnabled) Tr.Debug(tc, "JmsDeliverMode.set: JmsDeliverMode to " + value);
-        Hdr2.SetField(50, value);
+        Hdr2.SetField(MfpConstants.MESG2_APIMessageHeader1_JmsDeliveryMode, value);
       }
     } // JmsDeliveryMode
 
@@ -324,7 +324,7 @@ namespace IBM.XMS.Formats.MFP.SIB
       get
       {
         // Null means expiration was never stored. A stored value of 0 still counts as set.
-        return (Hdr2.GetField(51) != null);
+        return (Hdr2.GetField(MfpConstants.MESG2_APIMessageHeader2_JmsExpiration) != null);
       }
     } // IsJmsExpirationSet
 
@@ -337,7 +337,7 @@ namespace IBM.XMS.Formats.MFP.SIB
 
       set // d251954
       {
-        Hdr2.SetField(51, value);
+        Hdr2.SetField(MfpConstants.MESG2_APIMessageHeader2_JmsExpiration, value);
       }
     } // JmsExpiration
 
@@ -350,7 +350,7 @@ namespace IBM.XMS.Formats.MFP.SIB
 
       set
       {
-        Hdr2.SetField(52, value); // d256125
+        Hdr2.SetField(MfpConstants.MESG2_APIMessageHeader2_JmsDestination, value); // d256125
       }
     } // JmsDestination
 
@@ -360,12 +360,12 @@ namespace IBM.XMS.Formats.MFP.SIB
       {
         // Unlike JmsDestination, this reads the header directly rather than going through the base
         // implementation.
-        return (byte[])Hdr2.GetField(53); // d253808, d256125
+        return (byte[])Hdr2.GetField(MfpConstants.MESG2_APIMessageHeader2_JmsReplyTo); // d253808, d256125
       }
 
       set
       {
-        Hdr2.SetField(53, value);
+        Hdr2.SetField(MfpConstants.MESG2_APIMessageHeader2_JmsReplyTo, value);
       }
     } // JmsReplyTo
 
@@ -479,13 +479,13 @@ namespace IBM.XMS.Formats.MFP.SIB
       get
       {
         // d256310
-        return (string)Hdr2.GetField(54);
+        return (string)Hdr2.GetField(MfpConstants.MESG2_APIMessageHeader2_JmsType);
       } // get
 
       set // d252101
       {
         // d256310
-        Hdr2.SetField(54, value);
+        Hdr2.SetField(MfpConstants.MESG2_APIMessageHeader2_JmsType, value);
       } // set
     } // JmsType
 
@@ -511,7 +511,7 @@ namespace IBM.XMS.Formats.MFP.SIB
 
     public void SetJmsXAppId(string value)
     {
-      Hdr2.SetField(18, value); // d256125
+      Hdr2.SetField(MfpConstants.MESG2_APIMessageHeader3_JmsXAppID, value); // d256125
     } // SetJmsXAppId
 
     /// <summary>
