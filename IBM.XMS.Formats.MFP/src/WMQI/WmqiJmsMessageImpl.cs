@@ -114,14 +114,14 @@ namespace IBM.XMS.Formats.MFP.WMQI
 
             //Used by JMS properties object
             jmsPropertyValueAccessor = new AnySimpleType(8);
-            jmsPropertyValueAccessor.AddMapping(typeof(bool), (int)AnySimpleType.BooleanType, (int)WAIMT.WBoolean);
-            jmsPropertyValueAccessor.AddMapping(typeof(byte), (int)AnySimpleType.ByteType, (int)WAIMT.WByte);
-            jmsPropertyValueAccessor.AddMapping(typeof(double), (int)AnySimpleType.DoubleType, (int)WAIMT.WDouble);
-            jmsPropertyValueAccessor.AddMapping(typeof(float), (int)AnySimpleType.FloatType, (int)WAIMT.WFloat);
-            jmsPropertyValueAccessor.AddMapping(typeof(int), (int)AnySimpleType.IntType, (int)WAIMT.WInt);
-            jmsPropertyValueAccessor.AddMapping(typeof(long), (int)AnySimpleType.LongType, (int)WAIMT.WLong);
-            jmsPropertyValueAccessor.AddMapping(typeof(short), (int)AnySimpleType.ShortType, (int)WAIMT.WShort);
-            jmsPropertyValueAccessor.AddMapping(typeof(string), (int)AnySimpleType.StringType, (int)WAIMT.WString);
+            jmsPropertyValueAccessor.AddMapping(typeof(bool), AnySimpleType.BooleanType, WAIMT.WBoolean);
+            jmsPropertyValueAccessor.AddMapping(typeof(byte), AnySimpleType.ByteType, WAIMT.WByte);
+            jmsPropertyValueAccessor.AddMapping(typeof(double), AnySimpleType.DoubleType, WAIMT.WDouble);
+            jmsPropertyValueAccessor.AddMapping(typeof(float), AnySimpleType.FloatType, WAIMT.WFloat);
+            jmsPropertyValueAccessor.AddMapping(typeof(int), AnySimpleType.IntType, WAIMT.WInt);
+            jmsPropertyValueAccessor.AddMapping(typeof(long), AnySimpleType.LongType, WAIMT.WLong);
+            jmsPropertyValueAccessor.AddMapping(typeof(short), AnySimpleType.ShortType, WAIMT.WShort);
+            jmsPropertyValueAccessor.AddMapping(typeof(string), AnySimpleType.StringType, WAIMT.WString);
 
         }
 
@@ -276,15 +276,15 @@ namespace IBM.XMS.Formats.MFP.WMQI
 
                 switch (type)
                 {
-                    case (int)WIRE.MsgBody.MsgBodyBytes_: return JmsBodyType.Bytes;
+                    case WIRE.MsgBody.MsgBodyBytes_: return JmsBodyType.Bytes;
 
-                    case (int)WIRE.MsgBody.MsgBodyMap_: return JmsBodyType.Map;
+                    case WIRE.MsgBody.MsgBodyMap_: return JmsBodyType.Map;
 
-                    case (int)WIRE.MsgBody.MsgBodyObject_: return JmsBodyType.Object;
+                    case WIRE.MsgBody.MsgBodyObject_: return JmsBodyType.Object;
 
-                    case (int)WIRE.MsgBody.MsgBodyStream_: return JmsBodyType.Stream;
+                    case WIRE.MsgBody.MsgBodyStream_: return JmsBodyType.Stream;
 
-                    case (int)WIRE.MsgBody.MsgBodyText_: return JmsBodyType.Text;
+                    case WIRE.MsgBody.MsgBodyText_: return JmsBodyType.Text;
 
                     // Any wire choice not listed here, including an omitted body, reads back as
                     // the Null body type.
@@ -299,22 +299,22 @@ namespace IBM.XMS.Formats.MFP.WMQI
 
                 switch (value)
                 {
-                    case JmsBodyType.Bytes: typeId = (int)WIRE.MsgBody.MsgBodyBytes_;
+                    case JmsBodyType.Bytes: typeId = WIRE.MsgBody.MsgBodyBytes_;
                         break;
 
-                    case JmsBodyType.Map: typeId = (int)WIRE.MsgBody.MsgBodyMap_;
+                    case JmsBodyType.Map: typeId = WIRE.MsgBody.MsgBodyMap_;
                         break;
 
-                    case JmsBodyType.Object: typeId = (int)WIRE.MsgBody.MsgBodyObject_;
+                    case JmsBodyType.Object: typeId = WIRE.MsgBody.MsgBodyObject_;
                         break;
 
-                    case JmsBodyType.Stream: typeId = (int)WIRE.MsgBody.MsgBodyStream_;
+                    case JmsBodyType.Stream: typeId = WIRE.MsgBody.MsgBodyStream_;
                         break;
 
-                    case JmsBodyType.Text: typeId = (int)WIRE.MsgBody.MsgBodyText_;
+                    case JmsBodyType.Text: typeId = WIRE.MsgBody.MsgBodyText_;
                         break;
 
-                    default: typeId = (int)WIRE.MsgBody.MsgBodyNull_;
+                    default: typeId = WIRE.MsgBody.MsgBodyNull_;
                         break;
                 }
 
@@ -330,10 +330,10 @@ namespace IBM.XMS.Formats.MFP.WMQI
         {
             // When the reply-to discriminator is omitted, reply-to is explicitly cleared. When the
             // message discriminator is omitted, JMSType is filled from DerivedJmsType.
-            if (jmo_.GetChoiceField(WIRE.MsgStruc.ReplyToDiscriminatorEncoding) == (int)WIRE.MqStrEnc.MqStrOmit_)
+            if (jmo_.GetChoiceField(WIRE.MsgStruc.ReplyToDiscriminatorEncoding) == WIRE.MqStrEnc.MqStrOmit_)
                 JmsReplyTo = null;
 
-            if (jmo_.GetChoiceField(WIRE.MsgStruc.MsgDiscriminatorEncoding) == (int)WIRE.MqStrEnc.MqStrOmit_)
+            if (jmo_.GetChoiceField(WIRE.MsgStruc.MsgDiscriminatorEncoding) == WIRE.MqStrEnc.MqStrOmit_)
                 JmsType = DerivedJmsType;
         }
 
@@ -364,7 +364,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
                 else
                 {
                     jmo_.SetChoiceField(WIRE.MsgStruc.ReplyToDiscriminatorEncoding,
-                                        (int)WIRE.MqStrEnc.MqStrOmit_);
+                                        WIRE.MqStrEnc.MqStrOmit_);
                 }
             }
         }
@@ -381,10 +381,10 @@ namespace IBM.XMS.Formats.MFP.WMQI
                 // The message is reported as persistent only when both the persistence choice and
                 // the legacy persistence choice are present; otherwise it defaults to
                 // non-persistent.
-                if (jmo_.GetChoiceField(WIRE.MsgStruc.Persistence) != (int)WIRE.MqStrEnc.MqStrOmit_ &&
-                    jmo_.GetChoiceField(WIRE.MsgStruc.LegacyPersistence) != (int)WIRE.MqStrEnc.MqStrOmit_)
+                if (jmo_.GetChoiceField(WIRE.MsgStruc.Persistence) != WIRE.MqStrEnc.MqStrOmit_ &&
+                    jmo_.GetChoiceField(WIRE.MsgStruc.LegacyPersistence) != WIRE.MqStrEnc.MqStrOmit_)
                 {
-                    if (jmo_.GetBooleanField((int)WIRE.PropertyDescriptor.PropertyDescriptorPersistent))
+                    if (jmo_.GetBooleanField(WIRE.PropertyDescriptor.PropertyDescriptorPersistent))
                     {
                         jmsDeliveryMode = PersistenceType.Persistent;
                     }
@@ -401,11 +401,11 @@ namespace IBM.XMS.Formats.MFP.WMQI
                 // getter's check.
                 bool persistence = (value == PersistenceType.Persistent);
                 jmo_.SetBooleanField(
-                  (int)WIRE.PropertyDescriptor.PropertyDescriptorPersistent,
+                  WIRE.PropertyDescriptor.PropertyDescriptorPersistent,
                   persistence
                 );
                 jmo_.SetBooleanField(
-                  (int)WIRE.PropertyDescriptor.PropertyDescriptorLegacyInputPersistent,
+                  WIRE.PropertyDescriptor.PropertyDescriptorLegacyInputPersistent,
                   persistence
                 );
 
@@ -458,7 +458,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
             {
                 // The value is returned only while the encoding choice is the string variant. Once
                 // the reply-to is omitted, this returns null even if stale text remains.
-                if (jmo_.GetChoiceField(WIRE.MsgStruc.ReplyToDiscriminatorEncoding) == (int)WIRE.MqStrEnc.MqStrString_)
+                if (jmo_.GetChoiceField(WIRE.MsgStruc.ReplyToDiscriminatorEncoding) == WIRE.MqStrEnc.MqStrString_)
                 {
                     string repTo = (string)jmo_.GetField(WIRE.MsgStruc.ReplyToDiscriminator);
 
@@ -482,7 +482,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
                 else
                 {
                     jmo_.SetChoiceField(WIRE.MsgStruc.ReplyToDiscriminatorEncoding,
-                      (int)WIRE.MqStrEnc.MqStrOmit_);
+                      WIRE.MqStrEnc.MqStrOmit_);
                 }
 
             }
@@ -497,7 +497,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
                 long timestamp = 0L;
                 // Returns 0 when the JMS timestamp is not encoded as present.
                 if (jmo_.GetChoiceField(WIRE.MsgStruc.JMSTimeStampEncoding) ==
-                    (int)WIRE.MqStrEnc.MqStrString_)
+                    WIRE.MqStrEnc.MqStrString_)
                 {
                     timestamp = jmo_.GetLongField(WIRE.MsgStruc.JMSTimestamp);
                 }
@@ -526,7 +526,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
 
         public virtual void ClearBody()
         {
-            jmo_.SetChoiceField(WIRE.MsgStruc.MsgBody, (int)WIRE.MqStrEnc.MqStrOmit_);
+            jmo_.SetChoiceField(WIRE.MsgStruc.MsgBody, WIRE.MqStrEnc.MqStrOmit_);
         }
 
 
@@ -616,7 +616,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
                 if (m_jmsPropertyMap == null)
                 {
                     if (jmo_.GetChoiceField(WIRE.MsgStruc.JmsPropertiesEncoding) ==
-                          (int)WIRE.MqStrEnc.MqStrString_)
+                          WIRE.MqStrEnc.MqStrString_)
                     {
                         // Transfer MFP element tree from the JMS properties field
                         System.Collections.IList mlList;
@@ -624,7 +624,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
                                  GetField(WIRE.MsgStruc.JmsProperties);
 
                         m_jmsPropertyMap = jmo_.CreateMsgMapFromTable(mlList, jmsPropertyValueAccessor,
-                          (int)(WIRE.TypedPropertyEntry.Type), (int)(WIRE.TypedPropertyEntry.Value));
+                          WIRE.TypedPropertyEntry.Type, WIRE.TypedPropertyEntry.Value);
 
                         map = m_jmsPropertyMap;
 
@@ -1268,7 +1268,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
             get
             {
                 int enc = jmo_.GetChoiceField(WIRE.MsgStruc.MsgDiscriminatorEncoding);
-                if (enc == (int)WIRE.MqStrEnc.MqStrString_)
+                if (enc == WIRE.MqStrEnc.MqStrString_)
                 {
                     // Returns null unless the discriminator encoding is the string variant.
                     return (String)jmo_.GetField(WIRE.MsgStruc.MessageDiscriminator);
@@ -1326,7 +1326,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
                 
                 String correlId = null;
                 if (jmo_.GetChoiceField(WIRE.MsgStruc.JMSCorrelationIDEncoding) ==
-                    (int)WIRE.MqStrEnc.MqStrString_)
+                    WIRE.MqStrEnc.MqStrString_)
                 {
                     correlId = (String)jmo_.GetField(WIRE.MsgStruc.JMSCorrelationID);
                 }
@@ -1414,7 +1414,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
                     else
                     {
                         jmo_.SetField(WIRE.MsgStruc.JMSCorrelationIDEncoding,
-                          (int)WIRE.MqStrEnc.MqStrOmit_);
+                          WIRE.MqStrEnc.MqStrOmit_);
                     }
                 }
                 finally
@@ -1546,7 +1546,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
                 if (m_jmsPropertyMap.IsChanged)
                 {
                     jmo_.SetSimpleTypeMapField(m_jmsPropertyMap, jmsPropertyValueAccessor,
-                              (int)(WIRE.MsgStruc.JmsProperties), 0);
+                              WIRE.MsgStruc.JmsProperties, 0);
                 }
             }
 
