@@ -61,8 +61,7 @@ namespace IBM.XMS.Formats.MFP
             // Any body type without a case, Null included, gets the bare "JMS:" format. That
             // format maps back to Null in GetBodyType.
             string format = JMS_FORMAT;
-            JmsBodyType t = bodyType;
-            switch (t)
+            switch (bodyType)
             {
                 case JmsBodyType.Bytes:
                     format = JMS_FORMAT_BYTES;
