@@ -194,7 +194,7 @@ namespace IBM.XMS.SIB.Comms.Client
 			// Flip switches the buffer to read mode so Send transmits only what was written.
 			buf.Flip();
 
-			Send(new IByteBuffer[] {buf}, (JFAPSegmentType) (byte) JFAPSegmentType.IdentificationRequest, MessagePriority.Medium, true);
+			Send(new IByteBuffer[] {buf}, JFAPSegmentType.IdentificationRequest, MessagePriority.Medium, true);
 			// The strings go back to the pool only after Send returns; if Send throws, they are
 			// not returned.
 			convState.ReleaseCommsString(userName);
@@ -241,7 +241,7 @@ namespace IBM.XMS.SIB.Comms.Client
 			ReplyData replyData;
 
 			wrappedBuffer = WrapInByteBuffer(TRMData);
-			replyData = RequestReplyExchange(wrappedBuffer, (JFAPSegmentType) (byte) JFAPSegmentType.TopologyInformation, MessagePriority.Medium, true);
+			replyData = RequestReplyExchange(wrappedBuffer, JFAPSegmentType.TopologyInformation, MessagePriority.Medium, true);
 			responseBuffer = replyData.data;
 			byte[] response;
 
@@ -278,7 +278,7 @@ namespace IBM.XMS.SIB.Comms.Client
 
             IByteBuffer wrappedBuffer = WrapInByteBuffer(MFPData);
             IByteBuffer responseBuffer;
-            ReplyData replyData = RequestReplyExchange(wrappedBuffer, (JFAPSegmentType)(byte)JFAPSegmentType.MessageFormatInformation, MessagePriority.Medium, true);
+            ReplyData replyData = RequestReplyExchange(wrappedBuffer, JFAPSegmentType.MessageFormatInformation, MessagePriority.Medium, true);
             responseBuffer = replyData.data;
 
             byte[] response;
@@ -311,7 +311,7 @@ namespace IBM.XMS.SIB.Comms.Client
 			IByteBuffer wrappedBuffer = WrapInByteBuffer(schemaData);
 			try
 			{
-				Send(wrappedBuffer, (JFAPSegmentType) (byte) JFAPSegmentType.SchemaClassification, MessagePriority.Highest, true);
+				Send(wrappedBuffer, JFAPSegmentType.SchemaClassification, MessagePriority.Highest, true);
 			}
 			finally
 			{
@@ -413,7 +413,7 @@ namespace IBM.XMS.SIB.Comms.Client
 			IByteBuffer schemaBuffer = WrapInByteBuffer(schemaData);
 			try
 			{
-				ReplyData replyData = RequestReplyExchange(schemaBuffer, (JFAPSegmentType) (byte) JFAPSegmentType.RequestSchemaFormat, MessagePriority.Highest, true);
+				ReplyData replyData = RequestReplyExchange(schemaBuffer, JFAPSegmentType.RequestSchemaFormat, MessagePriority.Highest, true);
 				try
 				{
 					CheckCommandCompletionStatus(replyData, JFAPSegmentType.RequestSchemaReply);
