@@ -358,7 +358,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
       try
       {
         // grab a read lock
-        closeLock_.AcquireReaderLock((int)Timeout.Infinite);
+        closeLock_.AcquireReaderLock(Timeout.Infinite);
 
         try
         {
@@ -610,7 +610,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
       try
       {
         // grab a read lock
-        closeLock_.AcquireReaderLock((int)Timeout.Infinite);
+        closeLock_.AcquireReaderLock(Timeout.Infinite);
 
         try
         {
@@ -1099,7 +1099,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
         try
         {
           // grab a read lock
-          closeLock_.AcquireReaderLock((int)Timeout.Infinite);
+          closeLock_.AcquireReaderLock(Timeout.Infinite);
 
           try
           {
@@ -1233,7 +1233,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
         try
         {
           // grab a read lock
-          closeLock_.AcquireReaderLock((int)Timeout.Infinite);
+          closeLock_.AcquireReaderLock(Timeout.Infinite);
           try
           {
             // Check for connession failure
@@ -1447,7 +1447,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
       try
       {
         // grab a read lock
-        closeLock_.AcquireReaderLock((int)Timeout.Infinite);
+        closeLock_.AcquireReaderLock(Timeout.Infinite);
 
         try
         {
@@ -1680,7 +1680,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
         try
         {
           // grab a read lock
-          closeLock_.AcquireReaderLock((int)Timeout.Infinite);
+          closeLock_.AcquireReaderLock(Timeout.Infinite);
 
           try
           {
@@ -1763,7 +1763,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
     {
       // Grab the lock used to prevent MP and ME closing the connection
       // at the same time
-      closeLock_.AcquireWriterLock((int)Timeout.Infinite);
+      closeLock_.AcquireWriterLock(Timeout.Infinite);
 
       try
       {
@@ -1881,7 +1881,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
       try
       {
         // grab a read lock
-        closeLock_.AcquireReaderLock((int)Timeout.Infinite);
+        closeLock_.AcquireReaderLock(Timeout.Infinite);
 
         try
         {
@@ -2099,7 +2099,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
         try
         {
           // grab a read lock
-          closeLock_.AcquireReaderLock((int)Timeout.Infinite);
+          closeLock_.AcquireReaderLock(Timeout.Infinite);
 
           try
           {
@@ -2462,7 +2462,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
     lock (methodLock_)
     {
       // grab a read lock
-      closeLock_.AcquireReaderLock((int)Timeout.Infinite);
+      closeLock_.AcquireReaderLock(Timeout.Infinite);
 
       try
       {
@@ -2603,7 +2603,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
       try
       {
         // grab a read lock
-        closeLock_.AcquireReaderLock((int)Timeout.Infinite);
+        closeLock_.AcquireReaderLock(Timeout.Infinite);
 
         try
         {
@@ -2872,7 +2872,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
 
     lock (methodLock_)
     {
-      closeLock_.AcquireReaderLock((int)Timeout.Infinite);
+      closeLock_.AcquireReaderLock(Timeout.Infinite);
 
       try
       {
