@@ -394,8 +394,8 @@ internal abstract class JFAPCommunicator
             // position. This way GetException can read the same bytes from the start afterwards.
             int position = replyData.data.Position;
             replyData.data.ReadShort();
-            short bite = replyData.data.ReadShort();
-            completionCode = (CompletionCode)bite;
+            short completionCodeValue = replyData.data.ReadShort();
+            completionCode = (CompletionCode)completionCodeValue;
             replyData.data.Position = position;
 
         }
@@ -943,17 +943,17 @@ internal abstract class JFAPCommunicator
                         // Skip the length short as it is a known length
                         block.ReadShort();
                     
-                        short currentite = block.ReadShort();
+                        short fapLevel = block.ReadShort();
                         if (tc.DebugEnabled)
-                            Tr.Debug(tc, "Negotiated FAP Level " + currentite);
+                            Tr.Debug(tc, "Negotiated FAP Level " + fapLevel);
                         // Update the FAP Level to this version ..
-                        if (currentite > 2)
+                        if (fapLevel > 2)
                         {
                             throw new SIConnectionLostException(nls.FormatResString("UNABLE_TO_NEGOTIATE_CONNECTION_SICO1023", connInfo));                        
                         }
                         else
                         {
-                            properties.FAPLevel = currentite;
+                            properties.FAPLevel = fapLevel;
                         }
                     
                         break;
@@ -1023,13 +1023,13 @@ internal abstract class JFAPCommunicator
                     case HandshakeProperties.ProductId:
                     {
                         // Skip the length short as it is a known length
-                        short serverProductIdDunno = block.ReadShort();
+                        short rawServerProductId = block.ReadShort();
                     
                         // Read the server product id
-                        serverProductIdDunno = block.ReadShort();
+                        rawServerProductId = block.ReadShort();
                         // Goes through ushort so that server ids above 32767 do not become
                         // negative enum values.
-                        ProductId serverProductId = (ProductId)(ushort)serverProductIdDunno;
+                        ProductId serverProductId = (ProductId)(ushort)rawServerProductId;
 
                         if(tc.DebugEnabled)
                         {
