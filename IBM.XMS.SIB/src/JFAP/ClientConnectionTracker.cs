@@ -51,14 +51,14 @@ namespace IBM.XMS.SIB.JFAP
 			IConnection connection = ConnectionFactory.NewConnection(outboundChannel);
 			IConversationMetaData convMetaData = new ConversationMetaDataImpl(target.chain, false, oob, secure);
 
-			JFAPClientConnection conn1 = new JFAPClientConnection(connection, Sender_InterlockedFactory.Instance, convMetaData);
+			JFAPClientConnection jfapConnection = new JFAPClientConnection(connection, Sender_InterlockedFactory.Instance, convMetaData);
 			// The reverse map lets CloseConversationHandler find the table key starting from the
 			// connection that raised the event.
 			lock (connToTargetTable) 
 			{
-				connToTargetTable.Add(conn1, target);
+				connToTargetTable.Add(jfapConnection, target);
 			}
-			return conn1;
+			return jfapConnection;
 		}
 
 		public IConversation Connect(IPEndPoint remoteHost, IConversationReceiveListener convRecvListener,
