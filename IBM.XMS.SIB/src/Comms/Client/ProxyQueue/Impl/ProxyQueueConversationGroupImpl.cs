@@ -365,7 +365,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
 
             try
             {
-                ArrayList flcd = null;
+                ArrayList proxiesToClose = null;
 
                 lock (this)
                 {
@@ -376,15 +376,15 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
                         // Close the main session - make a list of propxies that need closing first because the act of closing the main session will cause
                         // all child sessions to be removed from idToProxyQMap_
 
-                        flcd = new ArrayList(idToProxyQMap_.Values);
+                        proxiesToClose = new ArrayList(idToProxyQMap_.Values);
                     }
                 }
 
-                if (flcd != null)
+                if (proxiesToClose != null)
                 {
                     // Sessions are closed outside the lock so that callbacks into Bury or
                     // NotifyClose, which take the lock, do not run while the list is being built.
-                    foreach (IProxyQueue proxy in flcd)
+                    foreach (IProxyQueue proxy in proxiesToClose)
                     {
                         // Consumer sessions are closed through the overload that takes true; every
                         // other session uses the plain Close.
