@@ -1610,7 +1610,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
     MessagePriority ppriority = JFAPCommunicator.MapSIBusMsgPriorityToJFapMessagePriority(msg_pri);
     if (tc.DebugEnabled)
     {
-      Tr.Debug(tc, "Sending with JFAP priority of " + ppriority + "= " + ((MessagePriority)ppriority).ToString("d"));
+      Tr.Debug(tc, "Sending with JFAP priority of " + ppriority + "= " + ppriority.ToString("d"));
     }
 
     IByteBuffer[] payloadBuffers = (IByteBuffer[])payloadByteBuffers.ToArray(typeof(IByteBuffer));
