@@ -44,7 +44,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
             : base(group, id, conversation)
         {
             if (tc.EntryEnabled)
-                Tr.Entry(tc, "<init>", new Object[] { group, (string)"" + id, conversation });
+                Tr.Entry(tc, "<init>", new Object[] { group, "" + id, conversation });
 
             // The base constructor runs first, so the type is set here and overrides whatever the
             // base assigned before the queue is obtained.

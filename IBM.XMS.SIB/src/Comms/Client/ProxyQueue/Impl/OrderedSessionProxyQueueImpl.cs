@@ -42,7 +42,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
             // Unlike the non read-ahead queue, the type is not set here, so it keeps whatever the
             // base constructor assigned.
             if (tc.EntryEnabled)
-                Tr.Entry(tc, "<init>", new Object[] { group, (string)"" + id, conversation, orderingContext });
+                Tr.Entry(tc, "<init>", new Object[] { group, "" + id, conversation, orderingContext });
 
             // Aquire a new queue, that has delivery events switched off
             queue_ = ObtainQueue(ProxyQueueType.Ordered, orderingContext, 0);
