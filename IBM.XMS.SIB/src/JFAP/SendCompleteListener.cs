@@ -240,7 +240,7 @@ namespace IBM.XMS.SIB.JFAP
       this.state_ = state;
       // The exception is stored before the event is set, so a caller waiting on the event can
       // check Exception right away.
-      this.exception_ = (SIConnectionLostException)exception;
+      this.exception_ = exception;
 
       // set event
       this.completionEvent_.Set();

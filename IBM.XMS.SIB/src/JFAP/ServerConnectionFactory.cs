@@ -122,8 +122,8 @@ namespace IBM.XMS.SIB.JFAP
                 conn = ConnectionFactory.NewConnection(channel);
                 ConnectionEntry ce = new ConnectionEntry();
                 ce.jfapConn = new JFAPServerConnection(conn, Sender_InterlockedFactory.Instance, metaData);
-                ce.jfapConn.NewConversationEvent += (NewConversationEventHandler) newConvHandler;
-                ce.jfapConn.CloseConversationEvent += (CloseConversationEventHandler) closeConvHandler;
+                ce.jfapConn.NewConversationEvent += newConvHandler;
+                ce.jfapConn.CloseConversationEvent += closeConvHandler;
 
                 ce.jfapConn.StartReceive();
                 return ce;
