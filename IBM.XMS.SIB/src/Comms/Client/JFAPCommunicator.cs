@@ -831,9 +831,9 @@ internal abstract class JFAPCommunicator
         // Add the FAPLevel
         block.WriteShort((short)HandshakeProperties.FAPLevel);
         block.WriteShort((short)2);
-        block.WriteShort((short)2);
+        block.WriteShort(VersionDefs.CURRENT_FAP_VERSION);
 
-        properties.FAPLevel = 2;
+        properties.FAPLevel = VersionDefs.CURRENT_FAP_VERSION;
 
         // Add the claimed maxMessageSize ...
         block.WriteShort((short)HandshakeProperties.MaxMessageSize);
@@ -870,9 +870,9 @@ internal abstract class JFAPCommunicator
         block.WriteShort((short)2);
         // Offers the full capability mask. After the reply, bits 8, 16 and 32 (mask 56) are
         // cleared again if the FAP level drops to 1.
-        block.WriteShort((short)63);
+        block.WriteShort(CapabilityDefs.CAPABILITIES_FAP_VERSION_2);
 
-        properties.Capabilities = 63;
+        properties.Capabilities = CapabilityDefs.CAPABILITIES_FAP_VERSION_2;
 
         block.WriteShort((short)HandshakeProperties.ProductId);
         block.WriteShort((short)2);
@@ -947,7 +947,7 @@ internal abstract class JFAPCommunicator
                         if (tc.DebugEnabled)
                             Tr.Debug(tc, "Negotiated FAP Level " + fapLevel);
                         // Update the FAP Level to this version ..
-                        if (fapLevel > 2)
+                        if (fapLevel > VersionDefs.CURRENT_FAP_VERSION)
                         {
                             throw new SIConnectionLostException(nls.FormatResString("UNABLE_TO_NEGOTIATE_CONNECTION_SICO1023", connInfo));                        
                         }
@@ -1064,8 +1064,8 @@ internal abstract class JFAPCommunicator
         }
         
         // For a FAP level 1 connection, clear the capabilities that need FAP level 2 or later.
-        if(properties.FAPLevel == 1)
-           properties.Capabilities = (short)(properties.Capabilities & ~56);
+        if(properties.FAPLevel == VersionDefs.FAP_VERSION_1)
+           properties.Capabilities = (short)(properties.Capabilities & CapabilityDefs.CAPABILITIES_FAP_VERSION_2_MASK);
         
         if (tc.DebugEnabled)
         {
