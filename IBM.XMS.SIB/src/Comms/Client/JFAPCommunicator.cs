@@ -858,7 +858,7 @@ internal abstract class JFAPCommunicator
         block.WriteShort((short)HandshakeProperties.HeartbeatInterval);
         block.WriteShort((short)2);
         // The configured value may differ from HEARTBEAT_INTERVAL and is sent as is.
-        block.WriteShort(((short) (heartbeat)));
+        block.WriteShort(heartbeat);
 
         if(tc.DebugEnabled)
             Tr.Debug(tc, "InitiateCommsHandshaking(): Heartbeat interval = " + heartbeat);
