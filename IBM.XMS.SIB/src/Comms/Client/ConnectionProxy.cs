@@ -103,7 +103,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
 
   // bytes to send in Add[Self]ConsumerMessage() and Create[Self]ConsumerSessionRequest
   // - if this value is -ve it has been taken from the environment
-  private static readonly int HIGH_QUEUE_BYTES = ConfigFileDefs.GetHighQueueBytes(102400);
+  private static readonly int HIGH_QUEUE_BYTES = ConfigFileDefs.GetHighQueueBytes(ReadAheadDefs.HIGH_QUEUE_BYTES);
   // whether to exchange transacted sends
   private static readonly bool exchangeTransactedSends = ConfigFileDefs.GetExchangeTransactedSends(false);
 

@@ -21,7 +21,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Queue
 
 		private static int HIGH_QUEUE_BYTES =
 			CATConfig.GetHighQueueBytes(
-				 102400);
+				 IBM.XMS.SIB.JFAP.ReadAheadDefs.HIGH_QUEUE_BYTES);
 
 		private static double LOW_QUEUE_FACTOR =
 			CATConfig.GetLowQueueBytesFactor(
