@@ -7,6 +7,6 @@ namespace IBM.XMS.Match
 	{
 		void PrepareCache(int size);
 		System.Object GetExprValue(int id);
-		void SaveExprValue(int id, System.Object value_Renamed);
+		void SaveExprValue(int id, System.Object val);
 	}
 }
