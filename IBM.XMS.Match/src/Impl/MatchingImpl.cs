@@ -92,11 +92,11 @@ namespace IBM.XMS.Match.Impl
       }
       else if (pat == Pattern.matchMany)
       {
-        return CreateOperator(SelectorConstants.NOT, (ISelector) CreateOperator(SelectorConstants.ISNULL, ar));
+        return CreateOperator(SelectorConstants.NOT, CreateOperator(SelectorConstants.ISNULL, ar));
       }
       else if (pat is String)
       {
-        return CreateOperator(SelectorConstants.EQ, ar, (ISelector) CreateLiteral(pat));
+        return CreateOperator(SelectorConstants.EQ, ar, CreateLiteral(pat));
       }
       else
       {
@@ -117,11 +117,11 @@ namespace IBM.XMS.Match.Impl
       Object pat = TopicPattern.ParsePattern(pattern);
       if (pat == Pattern.matchMany)
       {
-        return CreateOperator(SelectorConstants.NOT, (ISelector) CreateOperator(SelectorConstants.ISNULL, ar));
+        return CreateOperator(SelectorConstants.NOT, CreateOperator(SelectorConstants.ISNULL, ar));
       }
       else if (pat is String)
       {
-        return CreateOperator(SelectorConstants.EQ, ar, (ISelector) CreateLiteral(pat));
+        return CreateOperator(SelectorConstants.EQ, ar, CreateLiteral(pat));
       }
       else
       {
