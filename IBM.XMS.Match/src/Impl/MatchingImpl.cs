@@ -17,68 +17,57 @@ namespace IBM.XMS.Match.Impl
     override
     public IMatchSpace CreateMatchSpace(Identifier rootId, bool enableCacheing)
     {
-      IMatchSpace result = new MatchSpaceImpl(rootId, enableCacheing);
-      return result;
+      return new MatchSpaceImpl(rootId, enableCacheing);
     }
     override
     public IEvalCache CreateEvalCache()
     {
-      IEvalCache result = new EvalCacheImpl();
-      return result;
+      return new EvalCacheImpl();
     }
     override
     public MatchParser PrimeMatchParser(MatchParser parser, String selector, bool strict)
     {
-      MatchParser result = MatchParserImpl.Prime(parser, selector, strict);
-      return result;
+      return MatchParserImpl.Prime(parser, selector, strict);
     }
     override
     public IPositionAssigner CreatePositionAssigner()
     {
-      IPositionAssigner result = new PositionAssignerImpl();
-      return result;
+      return new PositionAssignerImpl();
     }
     override
     public IResolver CreateMinimalResolver()
     {
-      IResolver result = new MinimalResolver();
-      return result;
+      return new MinimalResolver();
     }
     override
     public IConjunction CreateConjunction()
     {
-      IConjunction result = new ConjunctionImpl();
-      return result;
+      return new ConjunctionImpl();
     }
     override
     public IConjunction CreateConjunction(ISelector sel)
     {
-      IConjunction result = new ConjunctionImpl(sel);
-      return result;
+      return new ConjunctionImpl(sel);
     }
     override
     public IConjunction CreateConjunction(ISimpleTest test)
     {
-      IConjunction result = new ConjunctionImpl(test);
-      return result;
+      return new ConjunctionImpl(test);
     }
     override
     public ILiteral CreateLiteral(Object obj)
     {
-      ILiteral result = new LiteralImpl(obj);
-      return result;
+      return new LiteralImpl(obj);
     }
     override
     public IOperator CreateOperator(int op, ISelector operand)
     {
-      IOperator result = new OperatorImpl(op, operand);
-      return result;
+      return new OperatorImpl(op, operand);
     }
     override
     public IOperator CreateOperator(int op, ISelector op1, ISelector op2)
     {
-      IOperator result = new OperatorImpl(op, op1, op2);
-      return result;
+      return new OperatorImpl(op, op1, op2);
     }
     override
     public IOperator CreateLikeOperator(ISelector ar, string pattern, bool escaped, char escape)
@@ -106,8 +95,7 @@ namespace IBM.XMS.Match.Impl
     override
     public Identifier CreateIdentifier(String name)
     {
-        Identifier result = new IdentifierImpl(name);
-        return result;
+        return new IdentifierImpl(name);
     }
     override
     public IOperator CreateTopicLikeOperator(ISelector ar, String pattern)
