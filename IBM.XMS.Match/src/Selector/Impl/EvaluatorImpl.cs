@@ -304,10 +304,10 @@ namespace IBM.XMS.Match.Selector.Impl
 			String s = (string)val;
 			// Matching ignores case, so "TRUE" and "False" convert while "yes" gives null.
 			if (s.ToUpper().Equals("true".ToUpper()))
-				return (object)true;
+				return true;
 
 			if (s.ToUpper().Equals("false".ToUpper()))
-				return (object)false;
+				return false;
 
 			return null;
 		}
@@ -499,10 +499,10 @@ namespace IBM.XMS.Match.Selector.Impl
 			if (bVal == null)
 				return null;
 
-			if (((object)bVal).Equals((object)true))
+			if (bVal.Equals(true))
 				return false;
 
-			if (((object)bVal).Equals((object)false))
+			if (bVal.Equals(false))
 				return true;
 
 			return null;
