@@ -152,7 +152,7 @@ namespace IBM.XMS.Match.Selector.Impl
         /// </summary>
         public virtual void Encode(System.IO.BinaryWriter buf)
         {
-            buf.Write((byte)WIRE_FORMAT_VERSION);
+            buf.Write(WIRE_FORMAT_VERSION);
             EncodeSelf(buf);
         }
 

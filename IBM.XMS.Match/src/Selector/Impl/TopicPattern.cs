@@ -222,7 +222,7 @@ namespace IBM.XMS.Match.Selector.Impl
 			Flush(result, where, buffer);
 			
 			// all results now go in the buffer.
-			return new TopicPattern((System.Collections.IEnumerator) (buffer as System.Collections.ArrayList).GetEnumerator());
+			return new TopicPattern((buffer as System.Collections.ArrayList).GetEnumerator());
 		}
 	}
 }
