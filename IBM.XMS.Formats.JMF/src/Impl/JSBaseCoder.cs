@@ -144,7 +144,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 		public override System.Object Decode(byte[] frame, int offset, int indirect, JMFMessage message)
 		{
 			// One raw byte is read with no sign extension, giving a value from 0 to 255.
-			return (byte) frame[offset];
+			return frame[offset];
 		}
 		
 		public override System.Object Copy(System.Object val, int indirect)

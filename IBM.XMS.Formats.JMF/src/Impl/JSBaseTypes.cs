@@ -552,7 +552,7 @@ namespace IBM.XMS.Formats.JMF.Impl
                 IList alist = (IList) val;
                 for (System.Collections.IEnumerator iter = alist.GetEnumerator(); iter.MoveNext(); )
                 {
-                    System.Object item = (System.Object) iter.Current;
+                    System.Object item = iter.Current;
                     length += AnySimpleTypeCoder.GetEncodedLength(item, indirect, message);
                 }
 
@@ -580,7 +580,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 
                 for (System.Collections.IEnumerator iter = list.GetEnumerator(); iter.MoveNext(); )
                 {
-                    System.Object item = (System.Object) iter.Current;
+                    System.Object item = iter.Current;
                     itemOffset = AnySimpleTypeCoder.Encode(frame, itemOffset, item, indirect, message);
                 }
 
@@ -957,7 +957,7 @@ namespace IBM.XMS.Formats.JMF.Impl
             return old;
         }
         /// <summary>  Main body of mapping table from typecodes to coders and to types/typesizes. </summary>
-        internal static JSBaseTypes[] baseTypes = new JSBaseTypes[]{null, new JSBaseTypes(typeof(bool), - 1, 1, (JSCoder)JSCoder_Fields.BOOLEAN), new JSBaseTypes(typeof(byte), - 1, 1, (JSCoder)JSCoder_Fields.BYTE), new JSBaseTypes(typeof(short), - 1, 2, (JSCoder)JSCoder_Fields.SHORT), new JSBaseTypes(typeof(char), - 1, 2, (JSCoder)JSCoder_Fields.CHAR), new JSBaseTypes(typeof(int), - 1, 4, (JSCoder)JSCoder_Fields.INT), new JSBaseTypes(typeof(long), - 1, 8, (JSCoder)JSCoder_Fields.LONG), new JSBaseTypes(typeof(float), - 1, 4, (JSCoder)JSCoder_Fields.FLOAT), new JSBaseTypes(typeof(double), - 1, 8, (JSCoder)JSCoder_Fields.DOUBLE), new JSBaseTypes(typeof(System.String), - 1, - 1, StringCoder), new JSBaseTypes(typeof(BigDecimalHolder), - 1, - 1, DecimalCoder), new JSBaseTypes(typeof(System.DateTime), - 1, 8, DateCoder), new JSBaseTypes(typeof(byte[]), - 1, - 1, ByteArrayCoder), new JSBaseTypes(typeof(System.Object), - 1, - 1, AnySimpleTypeCoder), new JSBaseTypes(typeof(BigInteger), - 1, - 1, BigIntegerCoder), new JSBaseTypes(typeof(JMFAddress), - 1, - 1, IDREFCoder), new JSBaseTypes(typeof(IList), - 1, - 1, SimpleListCoder), new JSBaseTypes(typeof(byte[]), 8, 9, Byte8Coder), new JSBaseTypes(typeof(byte[]), 12, 13, Byte12Coder), new JSBaseTypes(typeof(System.Xml.XmlQualifiedName), - 1, - 1, (JSCoder)QNameCoder), new JSBaseTypes(typeof(System.Object), - 1, - 1, ByteArrayCoder)};
+        internal static JSBaseTypes[] baseTypes = new JSBaseTypes[]{null, new JSBaseTypes(typeof(bool), - 1, 1, JSCoder_Fields.BOOLEAN), new JSBaseTypes(typeof(byte), - 1, 1, JSCoder_Fields.BYTE), new JSBaseTypes(typeof(short), - 1, 2, JSCoder_Fields.SHORT), new JSBaseTypes(typeof(char), - 1, 2, JSCoder_Fields.CHAR), new JSBaseTypes(typeof(int), - 1, 4, JSCoder_Fields.INT), new JSBaseTypes(typeof(long), - 1, 8, JSCoder_Fields.LONG), new JSBaseTypes(typeof(float), - 1, 4, JSCoder_Fields.FLOAT), new JSBaseTypes(typeof(double), - 1, 8, JSCoder_Fields.DOUBLE), new JSBaseTypes(typeof(System.String), - 1, - 1, StringCoder), new JSBaseTypes(typeof(BigDecimalHolder), - 1, - 1, DecimalCoder), new JSBaseTypes(typeof(System.DateTime), - 1, 8, DateCoder), new JSBaseTypes(typeof(byte[]), - 1, - 1, ByteArrayCoder), new JSBaseTypes(typeof(System.Object), - 1, - 1, AnySimpleTypeCoder), new JSBaseTypes(typeof(BigInteger), - 1, - 1, BigIntegerCoder), new JSBaseTypes(typeof(JMFAddress), - 1, - 1, IDREFCoder), new JSBaseTypes(typeof(IList), - 1, - 1, SimpleListCoder), new JSBaseTypes(typeof(byte[]), 8, 9, Byte8Coder), new JSBaseTypes(typeof(byte[]), 12, 13, Byte12Coder), new JSBaseTypes(typeof(System.Xml.XmlQualifiedName), - 1, - 1, QNameCoder), new JSBaseTypes(typeof(System.Object), - 1, - 1, ByteArrayCoder)};
         
         /// <summary>
         /// Several schema names share one code; for example, all date and time forms map to
