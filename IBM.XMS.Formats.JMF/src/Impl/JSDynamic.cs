@@ -246,7 +246,7 @@ namespace IBM.XMS.Formats.JMF.Impl
                 // manager gets the data from offset+8 and the stored length less the 4-byte
                 // model word.
                 JMFEncapsulationManager emanager =
-                  (JMFEncapsulationManager)JMFRegistryFactory.Instance.Retrieve(model);
+                  JMFRegistryFactory.Instance.Retrieve(model);
                 if (emanager == null)
                     throw new JMFModelNotImplementedException("No encapsulation manager for model: " + model);
 

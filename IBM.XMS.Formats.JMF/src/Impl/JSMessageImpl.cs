@@ -549,7 +549,7 @@ namespace IBM.XMS.Formats.JMF.Impl
         return;
       }
 
-      JSMessageImpl msg = (JSMessageImpl)(obj as JSMessageImpl);
+      JSMessageImpl msg = obj as JSMessageImpl;
       if (msg != null)
       {
         // We do not need to compensate for reporting a dynamic subtree

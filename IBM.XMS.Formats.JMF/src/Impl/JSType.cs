@@ -489,7 +489,7 @@ namespace IBM.XMS.Formats.JMF.Impl
                 object val;
                 if (!IsDMF)
                 {
-                    val = (int)priority;
+                    val = priority;
                 }
                 else
                 {

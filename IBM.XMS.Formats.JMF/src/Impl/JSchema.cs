@@ -705,7 +705,7 @@ namespace IBM.XMS.Formats.JMF.Impl
                 int c = var.CaseCount;
                 for (int i = 0; i < c; i++)
                 {
-                    Number((JSType) var.GetCase(i), context, false, arrayCount, tmpFields, tmpVariants);
+                    Number(var.GetCase(i), context, false, arrayCount, tmpFields, tmpVariants);
                 }
             }
         }
@@ -970,7 +970,7 @@ namespace IBM.XMS.Formats.JMF.Impl
                              i < numOfCases;
                              i++)
                         {
-                              JSType type1 =   (JSType) variant.GetCase(i);
+                              JSType type1 =   variant.GetCase(i);
                               lengthOfSerialForm = lengthOfSerialForm + type1.EncodedDMFTypeLength();
                         }
                   }
@@ -997,7 +997,7 @@ namespace IBM.XMS.Formats.JMF.Impl
                            i < numOfCases;
                            i++)
                         {
-                              JSType type1 =   (JSType) variant.GetCase(i);
+                              JSType type1 =   variant.GetCase(i);
                               type1.EncodeDMFType(serialForm, context);
                         }
                   }
