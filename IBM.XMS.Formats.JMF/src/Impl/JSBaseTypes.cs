@@ -444,8 +444,7 @@ namespace IBM.XMS.Formats.JMF.Impl
                 byte[] byteArray = new byte[len];
                 System.Array.Copy(frame, offset + 4, byteArray, 0, len);
 
-                BigInteger i = new BigInteger(byteArray);
-                return i;
+                return new BigInteger(byteArray);
             }
             public override System.Object Copy(System.Object val, int indirect)
             {

@@ -148,8 +148,7 @@ namespace IBM.XMS.Formats.JMF.Impl
         /// </summary>
         protected override int GetAbsoluteOffsetInternal(int index)
         {
-            int i = offset + ArrayUtil.ReadInt(contents, offset + index * 4);
-            return i;
+            return offset + ArrayUtil.ReadInt(contents, offset + index * 4);
         }
 
         /// <summary>
