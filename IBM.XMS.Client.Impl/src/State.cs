@@ -161,8 +161,7 @@ namespace IBM.XMS.Client.Impl
                     // unequal; GetHashCode is not overridden to match.
                     if (otherState is State)
                         return Equals((State)otherState);
-                    bool condition = otherState is int && state_ == (int)otherState;
-                    return condition;
+                    return otherState is int && state_ == (int)otherState;
                 }
 
             }
@@ -183,8 +182,7 @@ namespace IBM.XMS.Client.Impl
                 {
                     // Only this object's lock is held, so the other object's state is read without
                     // its lock.
-                    bool condition = state_ == otherState.state_;
-                    return condition;
+                    return state_ == otherState.state_;
                 }
 
             }
