@@ -81,11 +81,11 @@ namespace IBM.XMS.Comms.SSL
     private static CipherSpecInfo[] cipherSpecsMap = new CipherSpecInfo[]
       { 
         //BEGIN These are the traditional MQ ones
-        new CipherSpecInfo("SSL_RSA_WITH_NULL_MD5", WinCrypt.CALG_RSA_KEYX, 0x6000, WinCrypt.CALG_MD5, -1),
+        new CipherSpecInfo("SSL_RSA_WITH_NULL_MD5", WinCrypt.CALG_RSA_KEYX, WinCrypt.CALG_NULL, WinCrypt.CALG_MD5, -1),
         new CipherSpecInfo("SSL_RSA_EXPORT_WITH_RC2_CBC_40_MD5", WinCrypt.CALG_RSA_KEYX, WinCrypt.CALG_RC2, WinCrypt.CALG_MD5, 40),
         new CipherSpecInfo("SSL_RSA_EXPORT_WITH_RC4_40_MD5", WinCrypt.CALG_RSA_KEYX, WinCrypt.CALG_RC4, WinCrypt.CALG_MD5, 40),
         new CipherSpecInfo("SSL_RSA_WITH_RC4_128_MD5", WinCrypt.CALG_RSA_KEYX, WinCrypt.CALG_RC4, WinCrypt.CALG_MD5, 128),
-        new CipherSpecInfo("SSL_RSA_WITH_NULL_SHA", WinCrypt.CALG_RSA_KEYX, 0x6000, WinCrypt.CALG_SHA, -1),
+        new CipherSpecInfo("SSL_RSA_WITH_NULL_SHA", WinCrypt.CALG_RSA_KEYX, WinCrypt.CALG_NULL, WinCrypt.CALG_SHA, -1),
         new CipherSpecInfo("SSL_RSA_EXPORT1024_WITH_RC4_56_SHA", WinCrypt.CALG_RSA_KEYX, WinCrypt.CALG_RC4, WinCrypt.CALG_SHA, 56),
         new CipherSpecInfo("SSL_RSA_WITH_RC4_128_SHA", WinCrypt.CALG_RSA_KEYX, WinCrypt.CALG_RC4, WinCrypt.CALG_SHA, 128),
         new CipherSpecInfo("SSL_RSA_WITH_DES_CBC_SHA", WinCrypt.CALG_RSA_KEYX, WinCrypt.CALG_DES, WinCrypt.CALG_SHA, 56),
