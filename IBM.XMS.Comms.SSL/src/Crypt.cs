@@ -219,7 +219,7 @@ namespace IBM.XMS.Comms.SSL
                                           0, 
                                           ref unmanagedAiAlgIDs);
       
-      schannelCred.cSupportedAlgs = (int) aiAlgIDs.Length;
+      schannelCred.cSupportedAlgs = aiAlgIDs.Length;
       schannelCred.palgSupportedAlgs = unmanagedAiAlgIDs;
       schannelCred.dwMinimumCipherStrength = cipherSpecsMap[index].bits;
       schannelCred.dwMaximumCipherStrength = cipherSpecsMap[index].bits;
@@ -691,7 +691,7 @@ namespace IBM.XMS.Comms.SSL
             else
             {
               error = Marshal.GetLastWin32Error();
-              SocketException e = new SocketException((int) error);
+              SocketException e = new SocketException(error);
               Tr.ErrorMessage(tc, e.Message);
             }
           }

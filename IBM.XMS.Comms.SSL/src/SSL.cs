@@ -195,7 +195,7 @@ namespace IBM.XMS.Comms.SSL
           {
             // The plaintext lies inside the caller's array, so it is located by the pointer
             // difference and not copied.
-            processedOffset = (int)(((IntPtr)messageBuffers[j].pvBuffer).ToInt64() - messageptr.ToInt64());
+            processedOffset = (int)(messageBuffers[j].pvBuffer.ToInt64() - messageptr.ToInt64());
             processedSize = (int)messageBuffers[j].cbBuffer;
           }
           if (messageBuffers[j].bufferType == SSPIConstants.SECBUFFER_EXTRA)
