@@ -147,7 +147,7 @@ namespace IBM.XMS.Client.Impl
       {
         throw XMSErrUtils.NewException(typeof(MessageNotWriteableException),
                                        "READ_ONLY_MESSAGE_BODY_CWSMQ0144",
-                                       new object[] { (string)callingMethodName},
+                                       new object[] { callingMethodName},
                                        null,
                                        this,
                                        tc,
@@ -170,7 +170,7 @@ namespace IBM.XMS.Client.Impl
       {
         throw XMSErrUtils.NewException(typeof(MessageNotReadableException),
                                        "WRITE_ONLY_MESSAGE_BODY_CWSMQ0107",
-                                       new object[] { (string)callingMethodName },
+                                       new object[] { callingMethodName },
                                        null,
                                        this,
                                        tc,
@@ -186,7 +186,7 @@ namespace IBM.XMS.Client.Impl
       {
         throw XMSErrUtils.NewException(typeof(XMSException),
                                        "XMSCC0045",
-                                       new object[] { (string)callingMethodName },
+                                       new object[] { callingMethodName },
                                        null,
                                        this,
                                        tc,
@@ -686,7 +686,7 @@ namespace IBM.XMS.Client.Impl
       {
         if (tc.EntryEnabled) Tr.Entry(tc, "JMSCorrelationID.set()");
 
-        providerMessage_.JMSCorrelationID = (string)value;
+        providerMessage_.JMSCorrelationID = value;
 
         InvalidateToStringCache();
 
@@ -734,13 +734,13 @@ namespace IBM.XMS.Client.Impl
           // message's connection type, or InvalidDestinationException is thrown. Any other
           // IDestination is rebuilt from its Name alone, so its other settings are not carried
           // over. The cache is cleared first, so it is cleared even when the set throws.
-          if (((IDestination)value) == null)
+          if (value == null)
           {
             providerMessage_.JMSReplyToAsString = (string)null;
           }
-          else if (((IDestination)value) is XmsDestinationImpl)
+          else if (value is XmsDestinationImpl)
           {
-            XmsDestinationImpl lp_destination = (XmsDestinationImpl)((IDestination)value);
+            XmsDestinationImpl lp_destination = (XmsDestinationImpl)value;
             if (!lp_destination.ConnectionTypeName.Equals(connectionTypeName_))
             {
               Exception ex = XMSErrUtils.NewException(typeof(InvalidDestinationException),
@@ -757,7 +757,7 @@ namespace IBM.XMS.Client.Impl
             }
             providerMessage_.JMSReplyToAsString = lp_destination.GetProviderDestination().ToURI();
           }
-          else if (((IDestination)value) != null)
+          else if (value != null)
           {
             string lp_dest = null;
             lp_dest = value.Name;
@@ -769,7 +769,7 @@ namespace IBM.XMS.Client.Impl
           {
             Exception ex = XMSErrUtils.NewException(typeof(InvalidDestinationException),
                                                     "XMSCC0003",
-                                                    new object[] { (IDestination)value },
+                                                    new object[] { value },
                                                     null,
                                                     null,
                                                     tc,
@@ -826,13 +826,13 @@ namespace IBM.XMS.Client.Impl
           // This uses the same conversion rules as the JMSReplyTo setter: null clears, a
           // mismatched connection type throws, and a foreign IDestination is rebuilt from its
           // Name.
-          if (((IDestination)value) == null)
+          if (value == null)
           {
             providerMessage_.JMSDestinationAsString = (string)null;
           }
-          else if (((IDestination)value) is XmsDestinationImpl)
+          else if (value is XmsDestinationImpl)
           {
-            XmsDestinationImpl lp_destination = (XmsDestinationImpl)((IDestination)value);
+            XmsDestinationImpl lp_destination = (XmsDestinationImpl)value;
             if (!lp_destination.ConnectionTypeName.Equals(connectionTypeName_))
             {
               Exception ex = XMSErrUtils.NewException(typeof(InvalidDestinationException),
@@ -849,7 +849,7 @@ namespace IBM.XMS.Client.Impl
             }
             providerMessage_.JMSDestinationAsString = lp_destination.GetProviderDestination().ToURI();
           }
-          else if (((IDestination)value) != null)
+          else if (value != null)
           {
             string lp_dest = null;
             lp_dest = value.Name;
@@ -862,7 +862,7 @@ namespace IBM.XMS.Client.Impl
             Exception ex = XMSErrUtils.NewException(
                                                     typeof(InvalidDestinationException),
                                                     "XMSCC0003",
-                                                    new object[] { (IDestination)value },
+                                                    new object[] { value },
                                                     null,
                                                     null,
                                                     tc,
@@ -933,7 +933,7 @@ namespace IBM.XMS.Client.Impl
       {
         if (tc.EntryEnabled) Tr.Entry(tc, "JMSRedelivered.set()");
 
-        providerMessage_.JMSRedelivered = (bool)value;
+        providerMessage_.JMSRedelivered = value;
 
         InvalidateToStringCache();
 
@@ -1246,7 +1246,7 @@ namespace IBM.XMS.Client.Impl
                                        null);
         }
 
-        value = ((XmsMessageImpl)this).ParseByte(o, name);
+        value = ParseByte(o, name);
       }
       finally
       {
@@ -1284,7 +1284,7 @@ namespace IBM.XMS.Client.Impl
                                        null);
         }
 
-        value = ((XmsMessageImpl)this).ParseInt16(o, name);
+        value = ParseInt16(o, name);
       }
       finally
       {
@@ -1644,7 +1644,7 @@ namespace IBM.XMS.Client.Impl
       {
         // The conversion uses int.ToString with the current culture. For an int this gives plain
         // digits, with a leading '-' for negative values.
-        SetStringProperty(name, ((int)val).ToString());
+        SetStringProperty(name, val.ToString());
 
         if (tc.EntryEnabled) Tr.Exit(tc, "SetIntProperty(name,In32)");
         return;
