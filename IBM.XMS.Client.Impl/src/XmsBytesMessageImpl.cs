@@ -377,7 +377,7 @@ namespace IBM.XMS.Client.Impl
                             if (value is float)
                             {
                                 tempBuf = new byte[4];
-                                float tempF = (float)Convert.ToSingle(value);
+                                float tempF = Convert.ToSingle(value);
 
                                 switch (FloatEncodingMask)
                                 {
@@ -403,7 +403,7 @@ namespace IBM.XMS.Client.Impl
                             else if (value is double)
                             {
                                 tempBuf = new byte[8];
-                                double tempF = (double)Convert.ToDouble(value);
+                                double tempF = Convert.ToDouble(value);
 								
                                 switch (FloatEncodingMask)
                                 {
@@ -1122,7 +1122,7 @@ namespace IBM.XMS.Client.Impl
 
                 using (StreamMark mark = markMgr_.StreamMark)
                 {
-                    int length = (int)this.ReadUnsignedShort();
+                    int length = this.ReadUnsignedShort();
                     integerEncoding_ = previousInteger;
 
                     byte[] inputBytes = new byte[length];
