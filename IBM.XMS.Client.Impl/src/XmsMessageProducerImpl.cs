@@ -837,7 +837,7 @@ namespace IBM.XMS.Client.Impl
 				//     (2) producer's identified destination
 				XmsDestinationImpl privDestImpl
 					 = destination_ == null ? dest : destination_;
-				ProviderDestination privDest = (ProviderDestination)((XmsDestinationImpl)privDestImpl).providerDestination_;
+				ProviderDestination privDest = privDestImpl.providerDestination_;
 
 				providerProducer_.Send(privDest, mqMessage_);
 

@@ -32,7 +32,7 @@ namespace IBM.XMS.Client.Impl
     protected internal XmsTemporaryQueueImpl(
       IConnection connection,
       ProviderSession providerSession): 
-           base(XmsTemporaryQueueImpl.GetProviderLib((string)((IPropertyContext)connection).GetStringProperty("XMSC_WMQ_PROVIDER_VERSION")), (string)null)
+           base(XmsTemporaryQueueImpl.GetProviderLib(((IPropertyContext)connection).GetStringProperty("XMSC_WMQ_PROVIDER_VERSION")), (string)null)
     {
       ProviderDestination providerDestination;
       if (tc.EntryEnabled)

@@ -29,7 +29,7 @@ namespace IBM.XMS.Client.Impl
     protected internal XmsTemporaryTopicImpl(
       IConnection connection,
       ProviderSession providerSession) :
-      base(XmsTemporaryTopicImpl.GetProviderLib((string)((IPropertyContext)connection).GetStringProperty("XMSC_WMQ_PROVIDER_VERSION")), null)
+      base(XmsTemporaryTopicImpl.GetProviderLib(((IPropertyContext)connection).GetStringProperty("XMSC_WMQ_PROVIDER_VERSION")), null)
     {
       if (tc.EntryEnabled)
       {

@@ -66,7 +66,7 @@ namespace IBM.XMS.Client.Impl
       }
 
       // Keeps the typed provider message so Text reads and writes it directly.
-      providerTextMessage_ = (ProviderTextMessage)newMsg;
+      providerTextMessage_ = newMsg;
 
       messageType_ = MESSAGETYPE_TEXT;
 
