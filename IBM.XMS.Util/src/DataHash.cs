@@ -121,8 +121,8 @@ namespace IBM.XMS.Util
                         while (i < 14) // pad till [14] which can have 0 added
                             w[i++] = 0;
                         // add the length & break from while
-                        w[14] = (int)(SupportClass.URShift(length, 29));
-                        w[15] = (int)(length << 3);
+                        w[14] = SupportClass.URShift(length, 29);
+                        w[15] = length << 3;
                         done = true;
                     }
                     // if not we do another pass adding zeros to w[15]
