@@ -39,14 +39,14 @@ namespace IBM.XMS.Client.Impl
         // default value on any property
         private int unsetDeliveryMode = Int32.MinValue;
         /// <summary>
-        /// Int32.MinValue, the same value as unsetDeliveryMode, written as a literal.
+        /// Int32.MinValue, the same value as unsetDeliveryMode.
         /// </summary>
-        private int unsetPriority = -2147483648;
+        private int unsetPriority = Int32.MinValue;
         /// <summary>
         /// Int32.MinValue widened to long, not Int64.MinValue; an override of exactly this value
         /// would be read as unset.
         /// </summary>
-        private long unsetTTL = -2147483648L;
+        private long unsetTTL = Int32.MinValue;
 
         //Construct a producer properties object.
         internal ProducerProperties(XmsMessageProducerImpl myInstance)
