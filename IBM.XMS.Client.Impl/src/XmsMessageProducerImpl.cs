@@ -1050,7 +1050,7 @@ namespace IBM.XMS.Client.Impl
 			state_.CheckNotClosed("XMSCC0026");
 
 			// Check with session if its okay to call this mqPc api
-			if (session_.State == 3)
+			if (session_.State == XMSC.SESSION_CLOSED)
 			{
 				Exception ex = XMSErrUtils.NewException(typeof(IllegalStateException),
 				                                        "SESSION_CLOSED_CWSMQ0060",
