@@ -167,13 +167,13 @@ namespace IBM.XMS.Client.Impl
 
             // Only delivery modes 1 and 2 count as overrides; any other value keeps the value
             // passed to Update.
-            if (DMvalue == 1 ||
-                 DMvalue == 2)
+            if (DMvalue == XMSC.DELIVERY_NOT_PERSISTENT ||
+                 DMvalue == XMSC.DELIVERY_PERSISTENT)
             {
-                if (2 == DMvalue)
-                    inDeliveryModeOverride_ = 2;
-                else if (1 == DMvalue)
-                    inDeliveryModeOverride_ = 1;
+                if (XMSC.DELIVERY_PERSISTENT == DMvalue)
+                    inDeliveryModeOverride_ = XMSC.DELIVERY_PERSISTENT;
+                else if (XMSC.DELIVERY_NOT_PERSISTENT == DMvalue)
+                    inDeliveryModeOverride_ = XMSC.DELIVERY_NOT_PERSISTENT;
             }
 
             // Now priority

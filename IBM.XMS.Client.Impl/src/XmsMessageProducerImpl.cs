@@ -95,10 +95,10 @@ namespace IBM.XMS.Client.Impl
 
 				try
 				{
-					if (deliveryMode == 1)
+					if (deliveryMode == XMSC.DELIVERY_NOT_PERSISTENT)
 						rc = DeliveryMode.NonPersistent;
 					else
-						if (deliveryMode == 2)
+						if (deliveryMode == XMSC.DELIVERY_PERSISTENT)
 						rc = DeliveryMode.Persistent;
 				}
 				finally
@@ -475,9 +475,9 @@ namespace IBM.XMS.Client.Impl
 				DeliveryMode deliveryMode = DeliveryMode.NonPersistent;
 
 				int deliveryModePropValue = GetIntProperty("deliveryMode");
-				if (deliveryModePropValue == 1)
+				if (deliveryModePropValue == XMSC.DELIVERY_NOT_PERSISTENT)
 					deliveryMode = DeliveryMode.NonPersistent;
-				else if (deliveryModePropValue == 2)
+				else if (deliveryModePropValue == XMSC.DELIVERY_PERSISTENT)
 					deliveryMode = DeliveryMode.Persistent;
 
 				int priority = GetIntProperty("priority");
@@ -512,9 +512,9 @@ namespace IBM.XMS.Client.Impl
 				DeliveryMode deliveryMode = DeliveryMode.NonPersistent;
 
 				int deliveryModePropValue = GetIntProperty("deliveryMode");
-				if (deliveryModePropValue == 1)
+				if (deliveryModePropValue == XMSC.DELIVERY_NOT_PERSISTENT)
 					deliveryMode = DeliveryMode.NonPersistent;
-				else if (deliveryModePropValue == 2)
+				else if (deliveryModePropValue == XMSC.DELIVERY_PERSISTENT)
 					deliveryMode = DeliveryMode.Persistent;
 
 				int priority = GetIntProperty("priority");
@@ -592,8 +592,8 @@ namespace IBM.XMS.Client.Impl
 					// For deliveryMode only 1 or 2 counts as valid here, even though
 					// ValidateDeliveryMode also passes -1 and -2; the stored form uses 1 for
 					// non-persistent and 2 for persistent.
-					isValid = ((int)value == 2 ||
-					            (int)value == 1);
+					isValid = ((int)value == XMSC.DELIVERY_PERSISTENT ||
+					            (int)value == XMSC.DELIVERY_NOT_PERSISTENT);
 					ValidateDeliveryMode((DeliveryMode)value);
 				}
 				else if (name.Equals("timeToLive"))
