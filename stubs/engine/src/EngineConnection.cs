@@ -1,9 +1,9 @@
 // Stand-in for the messaging engine (a server that can't be had): the engine's end of one
-// conversation, which is one client connection (013 ConnectionProxy). It answers every flow the
+// conversation, which is one client connection (IBM.XMS.SIB ConnectionProxy). It answers every flow the
 // client's proxies send on it (JFAP handshake, schema exchange, TRM bootstrap or attach with the
 // ConnectionInfo push before the reply, sessions, producers, consumers, sends, receives, async
 // batches, browsing, local transactions, temporary destinations, durable subscriptions, close).
-// Payload layouts are those the client's proxies write and read (013 Comms/Client/*.cs).
+// Payload layouts are those the client's proxies write and read (IBM.XMS.SIB Comms/Client/*.cs).
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -452,7 +452,7 @@ namespace IBM.XMS.SIB.Engine
             Send(JFAPSegmentType.Handshake, reqNo, priority, reply);
         }
 
-        /// <summary>The schema exchange: 003's schema manager keeps the client's schema ids and lists the engine's.</summary>
+        /// <summary>The schema exchange: IBM.XMS.Formats.MFP's schema manager keeps the client's schema ids and lists the engine's.</summary>
         private void SchemaHandshake(IByteBuffer data, ushort reqNo, IoPriority priority)
         {
             byte[] reply = CompHandshake.CompHandshakeData(link_, link_.MajorVersion, Remaining(data));

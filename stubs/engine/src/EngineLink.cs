@@ -1,6 +1,6 @@
 // Stand-in for the messaging engine (a server that can't be had): the engine's end of one
 // physical link (one accepted socket, shared by every conversation a client process opens to
-// this engine). 003's schema manager keeps the schemas each link knows under UniqueLinkObject.
+// this engine). IBM.XMS.Formats.MFP's schema manager keeps the schemas each link knows under UniqueLinkObject.
 using System;
 using System.Collections.Generic;
 using IBM.XMS.Core;

@@ -1,7 +1,7 @@
 // Stand-in for the messaging engine (a server that can't be had): a messaging engine of one bus
-// that clients of connection type WPM reach over TCP on 127.0.0.1. It listens with 013's
+// that clients of connection type WPM reach over TCP on 127.0.0.1. It listens with IBM.XMS.SIB's
 // server-side JFAP classes (ServerConnectionFactory, JFAPServerConnection), reads and writes the
-// TRM and SIB JMS messages with 003's formats, and holds its queues, topic spaces, subscriptions
+// TRM and SIB JMS messages with IBM.XMS.Formats.MFP's formats, and holds its queues, topic spaces, subscriptions
 // and messages in memory.
 using System;
 using System.Collections.Generic;
@@ -27,7 +27,7 @@ namespace IBM.XMS.SIB.Engine
                                                                 "XmsSibEngine",
                                                                 "IBM.XMS.NLS.CWSICMessages");
 
-        /// <summary>The topic space the client's topics name when none is given (020 Topic.cs).</summary>
+        /// <summary>The topic space the client's topics name when none is given (IBM.XMS.Impl Topic.cs).</summary>
         public const string DEFAULT_TOPIC_SPACE = "Default.Topic.Space";
 
         private readonly string busName_;

@@ -1,5 +1,5 @@
 // Stand-in for the messaging engine (a server that can't be had): message selectors of consumers,
-// subscriptions and browsers, parsed and evaluated with 017's matching engine against the JMS
+// subscriptions and browsers, parsed and evaluated with IBM.XMS.Match's matching engine against the JMS
 // header fields and properties of a message.
 using System;
 using IBM.XMS.Formats.MFP;

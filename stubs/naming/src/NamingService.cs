@@ -1,4 +1,4 @@
-// Stand-in for the SOAP naming service (a JNDI lookup web service) that 007's WSInitialContext asks
+// Stand-in for the SOAP naming service (a JNDI lookup web service) that IBM.XMS.Admin's WSInitialContext asks
 // through WebReference/JndiLookup. It answers the document/literal "lookup" request on 127.0.0.1
 // from a bindings file in the key=value form the file context reads: NAME/ClassName, and
 // NAME/RefAddr/N/Type with NAME/RefAddr/N/Content for N = 0, 1, ... Each RefAddr goes back as one
