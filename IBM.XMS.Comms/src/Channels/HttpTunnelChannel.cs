@@ -49,7 +49,7 @@ namespace IBM.XMS.Comms.Channels
 										channel.RetryInterval = tunnel.RetryInterval;
 										// The retry interval is copied before each chunk because
 										// any response may have changed it.
-										iSent = channel.Send(buffer, totalSent+offset, (int) mySend);
+										iSent = channel.Send(buffer, totalSent+offset, mySend);
 										if (tc.DebugEnabled)
 												Tr.Debug(tc, "Http tunnel channel: send returned "+iSent);
 										if (mySend == iSent)
