@@ -66,7 +66,7 @@ namespace IBM.XMS.Comms
 
 		private static IPool CreateObjectPool( string name, object context )
 		{
-			return new UnboundedObjectPool(INITIAL_POOL_CAPACITY, name, (Type)null);
+			return new UnboundedObjectPool(INITIAL_POOL_CAPACITY, name, null);
 		}
 
 		/// <summary>
@@ -82,7 +82,7 @@ namespace IBM.XMS.Comms
 			{
 				Tr.Debug(IoRequest.tc, "@(#) 1.9.1.1 clients/dotnetclient/src/code/Comms/Api/IoRequest.cs, netClient, nn200, nn200-L140304 09/08/14 15:17:41");
 			}
-			IoRequest.poolManager_ = new PoolManager((Int32)NUM_POOLS, new CreatePoolHandler(CreateObjectPool), null, typeof(IoRequest), null, "IoRequestPoolMgr");
+			IoRequest.poolManager_ = new PoolManager(NUM_POOLS, new CreatePoolHandler(CreateObjectPool), null, typeof(IoRequest), null, "IoRequestPoolMgr");
 		}
 
 		public static IoRequest Allocate(IoRequest.Operation op, IChannel channel, IByteBuffer buffer, bool transferAll, IoRequest.RequestCompleteCallback requestCompleteCallback, IoCompletionCallback userCallback, object userState)
