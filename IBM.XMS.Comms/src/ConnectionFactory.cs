@@ -11,8 +11,7 @@ namespace IBM.XMS.Comms
 			if (channel == null)
 				throw new ArgumentNullException("channel == null");
 
-			IConnection result = new Connection(channel);
-			return result;
+			return new Connection(channel);
 		}
 	}
 }
