@@ -385,18 +385,18 @@ namespace IBM.XMS.Comms.Channels
 								bool first = true;
 								while (myEnumerator.MoveNext())
 								{
-										bool ok = false;
+										bool excluded = false;
 										// An exclusion list of a few keys is scanned linearly for
-										// each property; ok means the key is excluded.
+										// each property.
 										for (int i = 0;i < excludeProps.Length;i++)
 										{
 												if (excludeProps[i].Equals((String) myEnumerator.Key))
 												{
-														ok = true;
+														excluded = true;
 														break;
 												}
 										}
-										if (!ok)
+										if (!excluded)
 										{
 												if (tc.DebugEnabled) Tr.Debug(tc,"pout: "+myEnumerator.Key+myEnumerator.Value);
 												if (!first)
