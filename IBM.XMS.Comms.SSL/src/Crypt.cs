@@ -569,7 +569,7 @@ namespace IBM.XMS.Comms.SSL
         ref policyPara,
         ref policyStatus);
 
-      if (policyStatus.dwError != (int) 0)
+      if (policyStatus.dwError != 0)
       {
         retVal = false;
       }
