@@ -120,7 +120,7 @@ namespace IBM.XMS.SIB.Trm
             // A null or blank endpoint gives the all-defaults endpoint.
             if (ep == null || ep.Trim() == "")
             {
-                SetFields((String)null, (String)null, (String)null);
+                SetFields(null, null, null);
                 return;
             }
 
@@ -196,11 +196,11 @@ namespace IBM.XMS.SIB.Trm
             SetFields(epHost, epPort, epChain);
         }
 
-        internal TrmEndPoint(String host, String port) : this(host, port, (String)null)
+        internal TrmEndPoint(String host, String port) : this(host, port, null)
         {
         }
 
-        internal TrmEndPoint(String host, int port) : this(host, port, (String)null)
+        internal TrmEndPoint(String host, int port) : this(host, port, null)
         {
         }
 
