@@ -236,7 +236,7 @@ namespace IBM.XMS.SIB.Comms.Client
           FFDCFilter.ProcessException(e, "IBM.XMS.SIB.Comms.Client.ConsumerSessionProxy.ReceiveNoWaitInternal", "XMS_SIBCOMMS_13", this);
           // A decode failure from the proxy queue is rethrown as a resource exception, keeping the
           // original exception as its inner cause.
-          SIResourceException jsE =	(SIResourceException) new SIResourceException(nls.FormatResString("UNABLE_TO_CREATE_JSMESSAGE_SICO1002"), e);
+          SIResourceException jsE =	new SIResourceException(nls.FormatResString("UNABLE_TO_CREATE_JSMESSAGE_SICO1002"), e);
           if (tc.DebugEnabled)
           {
             Tr.Debug(tc, "ReceiveNoWait - " + jsE.Message);
@@ -334,7 +334,7 @@ namespace IBM.XMS.SIB.Comms.Client
         catch (MessageDecodeFailedException e)
         {
           FFDCFilter.ProcessException(e, "IBM.XMS.SIB.Comms.Client.ConsumerSessionProxy.ReceiveWithWaitInternal", "XMS_SIBCOMMS_23", this);
-          SIResourceException jsE = (SIResourceException) new SIResourceException(
+          SIResourceException jsE = new SIResourceException(
               nls.FormatResString("UNABLE_TO_CREATE_JSMESSAGE_SICO1002"), e);
           if (tc.DebugEnabled)
           {
@@ -1294,7 +1294,7 @@ namespace IBM.XMS.SIB.Comms.Client
       // You can only lock the message if you know it is going to be discarded or unlocked later
       try
       {
-        msgHandle = ((ISIBusMessage)msg).MessageHandle;
+        msgHandle = msg.MessageHandle;
 
         if (tc.DebugEnabled) { Tr.Debug(tc, "Adding message handle: " + msgHandle); }
 
@@ -1363,7 +1363,7 @@ namespace IBM.XMS.SIB.Comms.Client
     /// <param name="handles"></param>
     public void UnlockMulticastMessages(SIMessageHandle[] handles)
     {
-      if (tc.EntryEnabled) { Tr.Entry(tc, "UnlockMulticastMessages", (object[])handles); }
+      if (tc.EntryEnabled) { Tr.Entry(tc, "UnlockMulticastMessages", handles); }
 
       // The cast assumes the multicast session's proxy queue is a multicast read-ahead queue, and
       // throws if it is not.
