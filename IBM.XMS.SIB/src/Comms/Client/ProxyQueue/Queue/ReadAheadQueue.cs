@@ -263,7 +263,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Queue
 
 						Boolean isExpired = false;
 						// -1 means the message never expires.
-						long TTL = ((ISIBusMessage)message).RemainingTimeToLive;
+						long TTL = message.RemainingTimeToLive;
 						//Check to see if its expired
 						if (TTL != -1)
 						{
@@ -281,7 +281,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Queue
 							if ((now) > (arrived + TTL))
 							{
 								if (tc.DebugEnabled)
-									Tr.Debug(tc, "Message has expired: " + ((ISIBusMessage)message).MessageHandle);
+									Tr.Debug(tc, "Message has expired: " + message.MessageHandle);
 								isExpired = true;
 							}
 						}
@@ -330,7 +330,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Queue
 								try
 								{
 									convHelper_.UnlockSet(
-										new SIMessageHandle[]{((ISIBusMessage)message).MessageHandle});
+										new SIMessageHandle[]{message.MessageHandle});
 								}
 								catch(SIException e) 
 								{
@@ -477,7 +477,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Queue
 
 		private Boolean IsRecoverable(IJsMessage mess)
 		{
-			Reliability reliability=((ISIBusMessage)mess).Reliability;
+			Reliability reliability=mess.Reliability;
 
 			// A message is recoverable only when its reliability ranks above the configured
 			// unrecoverable level.
