@@ -3095,7 +3095,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
     byte[] destMeUuidBytes = null;
     if (destinationAddress != null)
     {
-      destNameString.String = ((ISIDestinationAddress)address).DestinationName;
+      destNameString.String = address.DestinationName;
       if (address.ME != null)
       {
         destMeUuidBytes = address.ME.ToByteArray();
