@@ -1115,7 +1115,7 @@ namespace IBM.XMS.SIB.JFAP
 				}
 				else if (tc.DebugEnabled)
 				{
-					string traceBuffer = string.Format("SendIoCompletionCallback(): No listener for completed send segment {0}", (object)request.JFAPSegmentType);
+					string traceBuffer = string.Format("SendIoCompletionCallback(): No listener for completed send segment {0}", request.JFAPSegmentType);
 					Tr.Debug(tc, traceBuffer);
 				}
 			}
