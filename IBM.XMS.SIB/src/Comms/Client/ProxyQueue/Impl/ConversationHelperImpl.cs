@@ -165,12 +165,12 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
 
 			foreach (SIMessageHandle msgHandle in msgHandles)
 			{
-				// Every handle must be a JsMessageHandle whose source UUID is a SIBUuidLength,
+				// Every handle must be a JsMessageHandle,
 				// otherwise the cast throws. If it does, the partly written buffer is abandoned
 				// and nothing is sent.
 				JsMessageHandle jsMsgHandle = (JsMessageHandle)msgHandle;
 				buff.WriteLong(jsMsgHandle.SystemMessageValue);
-				buff.Write((((SIBUuidLength)jsMsgHandle.SystemMessageSourceUuid).ToByteArray()));
+				buff.Write(jsMsgHandle.SystemMessageSourceUuid.ToByteArray());
 			}
 
 			buff.Flip();
@@ -551,7 +551,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
 			{
 				JsMessageHandle jsMsgHandle = (JsMessageHandle)msgHandle;
 				buff.WriteLong(jsMsgHandle.SystemMessageValue);
-				buff.Write((((SIBUuidLength)jsMsgHandle.SystemMessageSourceUuid).ToByteArray()));
+				buff.Write(jsMsgHandle.SystemMessageSourceUuid.ToByteArray());
 			}
 
 			buff.Flip();
