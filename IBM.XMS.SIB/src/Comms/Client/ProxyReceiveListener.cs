@@ -343,11 +343,11 @@ namespace IBM.XMS.SIB.Comms.Client
         // This conversation seems wrong. Throw an exception.
         if( proxyQueueGroup == null )
         {
-          System.Exception ex2 = new System.Exception(
+          System.Exception noGroupEx = new System.Exception(
                       nls.FormatResString( "NO_PROXY_CONV_GROUP_CWSCO1011", new Object[0] ));
           if (tc.DebugEnabled) Tr.Debug( tc,
                              "ProcessMessage() : No proxy conversation group." );
-          throw ex2;
+          throw noGroupEx;
         }
 
         // The client session id is the key that picks the consumer's proxy queue within this
@@ -357,11 +357,11 @@ namespace IBM.XMS.SIB.Comms.Client
         // We found no matching proxy queue. Throw an exception.
         if( proxyQueue == null )
         {
-          System.Exception ex5 = new System.Exception(
+          System.Exception noQueueEx = new System.Exception(
                             nls.FormatResString( "UNABLE_TO_FIND_PROXY_QUEUE_CWSCO1012", new Object[0] )
                             );
-          if( tc.DebugEnabled ) Tr.Debug( tc, "ProcessMessage() : " + ex5.Message );
-          throw ex5;
+          if( tc.DebugEnabled ) Tr.Debug( tc, "ProcessMessage() : " + noQueueEx.Message );
+          throw noQueueEx;
         }
 
         // Just put the data into the proxy queue. Put takes care of most things here, the
