@@ -2946,12 +2946,12 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
 
       // This check is needed for older clients which are not aware that the
       // codebases are now at the same version.
-      long ra = (props.MajorVersion > 6) ? 6 : props.MajorVersion;
+      long majorVersion = (props.MajorVersion > 6) ? 6 : props.MajorVersion;
       if (tc.EntryEnabled)
       {
         Tr.Exit(tc, "ApiMajorVersion::get ");
       }
-      return ra;
+      return majorVersion;
     }
   }
 
@@ -2968,31 +2968,31 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
         CATHandshakeProperties props = (CATHandshakeProperties)ll.HandshakeProperties;
 
         // Extract the minor version part, zero if it runs over extent and shows 'old' version
-        long ra = 0;
+        long minorVersion = 0;
         // Below 6 the minor version is passed through; above 6 it is zero, matching the major
         // version being capped at 6.
         if (props.MajorVersion < 6)
         {
-          ra = props.MinorVersion;
+          minorVersion = props.MinorVersion;
         }
         else if (props.MajorVersion > 6)
         {
-          ra = 0;
+          minorVersion = 0;
         }
         else if (props.MinorVersion < 0)
         {
-          ra = props.MinorVersion;
+          minorVersion = props.MinorVersion;
         }
         else
         {
           // We are at version 6.0
-          ra = 0;
+          minorVersion = 0;
         }
         if (tc.EntryEnabled)
         {
           Tr.Exit(tc, "ApiMinorVersion::get ");
         }
-        return ra;
+        return minorVersion;
     }
   }
 
