@@ -30,8 +30,7 @@ internal class JFAPClientCommunicator : JFAPCommunicator
     {
         // This replaces any state already attached. The base class caches its state on first use,
         // so running this after that leaves the old object in use there.
-        ClientConversationState convState = new ClientConversationState();
-        Conversation.Attachment = convState;
+        Conversation.Attachment = new ClientConversationState();
 
         // Create a new link level state object.
         ClientLinkLevelState llState = (ClientLinkLevelState)
