@@ -651,7 +651,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
           else
           {
             // Zero stands for no ordering context on the wire.
-            buffer.WriteShort((short)0);
+            buffer.WriteShort(CommsConstants.NO_ORDER_CONTEXT);
           }
 
           // Write the destination type
@@ -1582,7 +1582,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
       }
       else
       {
-        byteBuffer.WriteShort((short)0);
+        byteBuffer.WriteShort(CommsConstants.NO_ORDER_CONTEXT);
       }
       if (transaction != null)
       {

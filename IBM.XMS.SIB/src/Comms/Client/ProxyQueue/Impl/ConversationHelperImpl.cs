@@ -374,7 +374,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
 			if (orderContext != null)
 				buff.WriteShort(((OrderingContextProxy)orderContext).Id);
 			else
-				buff.WriteShort((short)0); // Default value.
+				buff.WriteShort(CommsConstants.NO_ORDER_CONTEXT); // Default value.
 			buff.WriteShort(proxyQueueId_); 
 			buff.WriteInt(maxActiveMessages);
 			buff.WriteLong(messageLockExpiry);
