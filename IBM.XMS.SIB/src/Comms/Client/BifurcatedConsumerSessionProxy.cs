@@ -115,7 +115,7 @@ namespace IBM.XMS.SIB.Comms.Client
 				// Write out the transaction id
 				if (tran == null) {
 					// Zero on the wire stands for no transaction.
-					buffer.WriteInt(0);
+					buffer.WriteInt(CommsConstants.NO_TRANSACTION);
 				}
 				else {
 					// Only LocalTransactionProxy transactions are accepted; any other
@@ -303,7 +303,7 @@ namespace IBM.XMS.SIB.Comms.Client
 
 				// Write out the transaction id
 				if (tran == null) {
-					buffer.WriteInt(0);
+					buffer.WriteInt(CommsConstants.NO_TRANSACTION);
 				}
 				else {
 					buffer.WriteInt(((LocalTransactionProxy)tran).TransactionId);

@@ -1591,7 +1591,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
       }
       else
       {
-        byteBuffer.WriteInt(0);
+        byteBuffer.WriteInt(CommsConstants.NO_TRANSACTION);
       }
       byteBuffer.WriteShort((short)destinationType);
       altUserString.Encode(byteBuffer);
@@ -1999,7 +1999,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
     }
     else
     {
-      byteBuffer.WriteInt(0);
+      byteBuffer.WriteInt(CommsConstants.NO_TRANSACTION);
     }
     byteBuffer.WriteShort((short)reliability);
     // Timeout is widened to 64 bits on the wire; zero means do not wait.
@@ -2316,7 +2316,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
       }
       else
       {
-        byteBuffer.WriteInt(0);
+        byteBuffer.WriteInt(CommsConstants.NO_TRANSACTION);
       }
       byteBuffer.Write(destinationAddressBytes);
       destinationAddressBytes.Release();

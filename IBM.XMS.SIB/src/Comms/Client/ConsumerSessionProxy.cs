@@ -395,7 +395,7 @@ namespace IBM.XMS.SIB.Comms.Client
       else
       {
         //Write a zero to indicate no transaction, to the client
-        msg_data.WriteInt(0);
+        msg_data.WriteInt(CommsConstants.NO_TRANSACTION);
       }
       // The int timeout is widened to a long on the wire. The caller's value is passed through
       // unchanged, so 0 and -1 both reach the server as they stand.
@@ -901,7 +901,7 @@ namespace IBM.XMS.SIB.Comms.Client
         msg_data.WriteShort(ProxyId);
 
         if (transaction == null || !(transaction is LocalTransactionProxy))
-          msg_data.WriteInt(0);
+          msg_data.WriteInt(CommsConstants.NO_TRANSACTION);
         else
           msg_data.WriteInt(((LocalTransactionProxy)transaction).TransactionId);
 

@@ -193,7 +193,7 @@ namespace IBM.XMS.SIB.Comms.Client
                 if (transaction != null)
                     buf.WriteInt(((LocalTransactionProxy)transaction).TransactionId);
                 else
-                    buf.WriteInt(0);
+                    buf.WriteInt(CommsConstants.NO_TRANSACTION);
 
                 buf.WriteLong(length);
                 // The header becomes the first buffer, and the encoded chunks follow it in order.
