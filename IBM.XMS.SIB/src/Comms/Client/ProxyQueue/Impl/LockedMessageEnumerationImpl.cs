@@ -338,7 +338,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl
             {
                 // Zero stands for no transaction, with Medium priority, when deleting outside a
                 // transaction.
-                int transactionId = 0;
+                int transactionId = CommsConstants.NO_TRANSACTION;
                 MessagePriority lowestPriority = MessagePriority.Medium;
                 if (transaction != null)
                 {

@@ -137,7 +137,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl {
 				if (message != null && IsRecoverable(message)) { 
 					// Notify the server
 
-					int transactionId = 0;
+					int transactionId = CommsConstants.NO_TRANSACTION;
 					MessagePriority lowestMessagePriority =	MessagePriority.Medium;
 										
 					if (transaction != null) {
@@ -205,7 +205,7 @@ namespace IBM.XMS.SIB.Comms.Client.ProxyQueue.Impl {
 
 					// Notify the server
 
-					int transactionId = 0;
+					int transactionId = CommsConstants.NO_TRANSACTION;
 					MessagePriority lowestMessagePriority =	MessagePriority.Medium;
 										
 					if (transaction != null) {
