@@ -45,8 +45,8 @@ namespace IBM.XMS.WCF
       }
 
       // The defaults are client connection mode 0 and 16 concurrent calls; Clone copies both.
-      clientConnectionMode_ = 0;
-      maxConcurrentCalls_ = 16;
+      clientConnectionMode_ = XmsDefaults.ClientConnectionMode;
+      maxConcurrentCalls_ = XmsDefaults.MaxConcurrentCalls;
             
       if (trace_.EntryEnabled)
       {

@@ -63,7 +63,7 @@ namespace IBM.XMS.WCF
     }
 
     // See comments on the properties below in the Properties Overrides section.
-    [ConfigurationProperty("maxBufferPoolSize", DefaultValue = (long)0x10000)]
+    [ConfigurationProperty("maxBufferPoolSize", DefaultValue = XmsDefaults.MaxBufferPoolSize)]
     [LongValidator(MinValue = 0)]
     public long MaxBufferPoolSize
     {
@@ -78,7 +78,7 @@ namespace IBM.XMS.WCF
     /// The XML name is "maxMessageSize", but the property is MaxReceivedMessageSize. The default
     /// 5242880 is 5 × 1024 × 1024, or 5 MB. The minimum of 1 rejects a zero or negative limit.
     /// </summary>
-    [ConfigurationProperty("maxMessageSize", DefaultValue = (int)5242880)]
+    [ConfigurationProperty("maxMessageSize", DefaultValue = XmsDefaults.MaxReceivedMessageSize)]
     [IntegerValidator(MinValue = 1)]
     public int MaxReceivedMessageSize
     {
@@ -89,7 +89,7 @@ namespace IBM.XMS.WCF
     /// <summary>
     /// Only 0 and 1 pass the validator attribute, and 0 is the default.
     /// </summary>
-    [ConfigurationProperty("clientConnectionMode", DefaultValue = (int)0)]
+    [ConfigurationProperty("clientConnectionMode", DefaultValue = XmsDefaults.ClientConnectionMode)]
     [IntegerValidator(MinValue = 0, MaxValue = 1)]
     public int ClientConnectionMode
     {
@@ -100,7 +100,7 @@ namespace IBM.XMS.WCF
     /// <summary>
     /// The default is 16 concurrent calls. Zero passes the validator attribute.
     /// </summary>
-    [ConfigurationProperty("maxConcurrentCalls", DefaultValue = (int)16)]
+    [ConfigurationProperty("maxConcurrentCalls", DefaultValue = XmsDefaults.MaxConcurrentCalls)]
     [IntegerValidator(MinValue = 0)]
     public int MaxConcurrentCalls
     {
@@ -195,28 +195,28 @@ namespace IBM.XMS.WCF
         properties.Add(
           new ConfigurationProperty("maxBufferPoolSize",
           typeof(long),
-          (long)0x10000,
+          XmsDefaults.MaxBufferPoolSize,
           null,
           new LongValidator(0, Int64.MaxValue),
           ConfigurationPropertyOptions.None));
         properties.Add(
           new ConfigurationProperty("maxMessageSize",
           typeof(int),
-          (int)5242880,
+          XmsDefaults.MaxReceivedMessageSize,
           null,
           new IntegerValidator(1, Int32.MaxValue),
           ConfigurationPropertyOptions.None));
         properties.Add(
           new ConfigurationProperty("clientConnectionMode",
           typeof(int),
-          (int)0,
+          XmsDefaults.ClientConnectionMode,
           null,
           null,
           ConfigurationPropertyOptions.None));
         properties.Add(
           new ConfigurationProperty("maxConcurrentCalls",
           typeof(int),
-          (int)16,
+          XmsDefaults.MaxConcurrentCalls,
           null,
           null,
           ConfigurationPropertyOptions.None));
