@@ -93,8 +93,8 @@ namespace IBM.XMS.WCF
       {
         // Only the values 0 and 1 are accepted; any other value is rejected without changing the
         // current setting.
-        if ( (value != 0) &&
-             (value != 1) )             
+        if ( (value != XmsWCFBindingProperty.AS_URI) &&
+             (value != XmsWCFBindingProperty.CLIENT_UNMANAGED) )             
         {
           Exception e = ExceptionHelper.Create(typeof(ArgumentException),
                                                "INVALID_PROP_WCFCH0501",
