@@ -165,9 +165,8 @@ namespace IBM.XMS.WCF
             // Completed synchronously, so the callback may run on the calling thread before
             // OnBeginOpen returns.
             result.SetCompletedAsSuccess(null, false);
-            IAsyncResult iAsyncResult = (IAsyncResult)result;
-            if (trace_.EntryEnabled) trace_.Exit("OnBeginOpen(TimeSpan,AsyncCallback,object)", iAsyncResult);
-            return iAsyncResult;
+            if (trace_.EntryEnabled) trace_.Exit("OnBeginOpen(TimeSpan,AsyncCallback,object)", result);
+            return result;
         }
 
 
