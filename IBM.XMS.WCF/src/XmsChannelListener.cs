@@ -127,9 +127,9 @@ namespace IBM.XMS.WCF
             xmsConnFact_ = jmsUri_.ConnectionFactory;
             xmsDest_ = jmsUri_.Destination;
 
-            ((IPropertyContext)xmsDest_).SetStringProperty("deliveryMode", jmsUri_.Persistence);
-            ((IPropertyContext)xmsDest_).SetStringProperty("timeToLive", jmsUri_.TimeToLive);
-            ((IPropertyContext)xmsDest_).SetStringProperty("priority", jmsUri_.Priority);
+            xmsDest_.SetStringProperty("deliveryMode", jmsUri_.Persistence);
+            xmsDest_.SetStringProperty("timeToLive", jmsUri_.TimeToLive);
+            xmsDest_.SetStringProperty("priority", jmsUri_.Priority);
 
             // At most one concurrent call, so completions from this helper are delivered one at a
             // time.
@@ -366,7 +366,7 @@ namespace IBM.XMS.WCF
                         ISession connectionCheckSession = xmsConnectionResource_.Connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
                         // A throwaway consumer is opened on the destination so that a missing
                         // queue or topic makes Open fail now, not when the first receive happens.
-                        IMessageConsumer checkQueue = (IMessageConsumer)connectionCheckSession.CreateConsumer(xmsDest_);
+                        IMessageConsumer checkQueue = connectionCheckSession.CreateConsumer(xmsDest_);
                         checkQueue.Close();
                         connectionCheckSession.Close();
                         ar.SetCompletedAsSuccess(null, false);

@@ -395,10 +395,10 @@ internal class XmsRequestChannel : ChannelBase, IRequestChannel
                       lock(xmsSessionLock_)
                       {
                         requestDest     =
-                        (IDestination) xmsSession_.CreateTemporaryQueue();
+                        xmsSession_.CreateTemporaryQueue();
 
                         requestConsumer =
-                        (IMessageConsumer) xmsSession_.CreateConsumer(requestDest);
+                        xmsSession_.CreateConsumer(requestDest);
                       }
                     }
 
