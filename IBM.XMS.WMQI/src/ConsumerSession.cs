@@ -464,7 +464,7 @@ namespace IBM.XMS.WMQI
 
             // With nolocal set, messages published through this same connection are dropped. True
             // is returned so that the caller treats them as handled.
-            if (nolocal && this.connection.IsLocalMid(((IJsMessage)msg.wmqiMessage).ApiMessageIdAsBytes))
+            if (nolocal && this.connection.IsLocalMid(msg.wmqiMessage.ApiMessageIdAsBytes))
             {
                 return true;
             }

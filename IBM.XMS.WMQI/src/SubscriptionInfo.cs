@@ -106,7 +106,7 @@ namespace IBM.XMS.WMQI
             else
 			{
 					pubid = msg.PubendId;
-                    ts = ((IJsMessage)msg).Timestamp;
+                    ts = msg.Timestamp;
 			}
 			// Strictly greater, so a message stamped exactly at tmin counts as already covered.
 			return ts > tmin[pubid];
@@ -128,7 +128,7 @@ namespace IBM.XMS.WMQI
             else
 			{
 				pubid = msg.PubendId;
-                ts = ((IJsMessage)msg).Timestamp;
+                ts = msg.Timestamp;
 			}
 			// tmin only moves forward; an older stamp leaves it unchanged.
 			if (ts > tmin[pubid])
@@ -155,7 +155,7 @@ namespace IBM.XMS.WMQI
             else
 			{
 				pubid = msg.PubendId;
-                ts = ((IJsMessage)msg).Timestamp;
+                ts = msg.Timestamp;
 			}
 			if (ts > delivered[pubid])
 			{

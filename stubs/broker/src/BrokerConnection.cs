@@ -247,7 +247,7 @@ namespace RttBroker
                         IWmqiNormalMessage publication =
                             (IWmqiNormalMessage)broker.Factory.CreateInboundWmqiMessage(segment, 0, segment.Length);
                         publication.Tid = result;
-                        if (publication.Persistent) tmins[publication.PubendId] = ((IJsMessage)publication).Timestamp;
+                        if (publication.Persistent) tmins[publication.PubendId] = publication.Timestamp;
                         kept.Add(publication);
                     }
                     foreach (DictionaryEntry tmin in tmins)
