@@ -348,7 +348,7 @@ namespace IBM.XMS.WMQI
                 if (info.subMode == SubscriptionMode.Durable)
                 {
                     /* Fix bug# IY23061 */
-                    info.reconnId = (String)msg.ReconnId;
+                    info.reconnId = msg.ReconnId;
                 }
                 //start stop renewed
                 if (info.subMode == SubscriptionMode.Durable)

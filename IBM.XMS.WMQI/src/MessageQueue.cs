@@ -137,7 +137,7 @@ namespace IBM.XMS.WMQI
                     // Done all we can here try to tell the application that we can't handle this message
                     foreach(ISICoreConnectionListener listener in msg.connection.ConnectionListeners)
                     {
-                        listener.AsynchronousException((IConsumerSession) msg.consumer, new SILimitExceededException());
+                        listener.AsynchronousException(msg.consumer, new SILimitExceededException());
                     }
 
                     // If nothing was disposable the count is still at the limit; the queue is then

@@ -261,7 +261,7 @@ namespace IBM.XMS.WMQI
             /// Returns the same discriminator for any identifier, whatever ignoreType says.
             /// </summary>
             public Object GetIdentifierValue(Identifier id, Boolean ignoreType) {
-                return (Object) this.discriminator;
+                return this.discriminator;
             }
         }
     }

@@ -54,7 +54,7 @@ namespace IBM.XMS.WMQI
                 IPAddress ip = InternetProtocol.GetIPAddress(siConnProps.HostName);
                 IPEndPoint endpoint = new IPEndPoint(ip, siConnProps.Port);
                 ConnectionProperties connectionProperties =
-                    new ConnectionProperties((System.Net.EndPoint)endpoint, (TransportChain)siConnProps.Transport, siConnProps.LocalAddress);
+                    new ConnectionProperties(endpoint, (TransportChain)siConnProps.Transport, siConnProps.LocalAddress);
 
                 ClientConnectionImpl clientConnection =
                     new ClientConnectionImpl(
