@@ -69,18 +69,18 @@ namespace IBM.XMS.Comms.Channels
 										}
 								}
 						}
-						catch (System.ObjectDisposedException ex2)
+						catch (System.ObjectDisposedException ex)
 						{
 								if (tc.EventEnabled)
-										Tr.Exception(tc, ex2);
+										Tr.Exception(tc, ex);
 								Dispose();
-								throw ex2;
+								throw ex;
 						}
-						catch (Exception ex3)
+						catch (Exception ex)
 						{
 								if (tc.EventEnabled)
-										Tr.Exception(tc, ex3);
-								throw ex3;
+										Tr.Exception(tc, ex);
+								throw ex;
 						}
 						finally
 						{
@@ -119,11 +119,11 @@ namespace IBM.XMS.Comms.Channels
 								Restart();
 								throw ex;
 						}
-						catch (Exception ex1)
+						catch (Exception ex)
 						{
 								if (tc.EventEnabled)
-										Tr.Exception(tc, ex1);
-								throw ex1;
+										Tr.Exception(tc, ex);
+								throw ex;
 						}
 						// A session closed by the server restarts this channel after the data has
 						// been read, as Send does.
