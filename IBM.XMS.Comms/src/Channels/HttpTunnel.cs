@@ -191,7 +191,7 @@ namespace IBM.XMS.Comms.Channels
 												retValue = Convert.ToInt32(sessionProperties[PROP_SERVER_SEQUENCE]);
 										}
 								}
-								catch (System.InvalidCastException ex3) {}
+								catch (System.InvalidCastException) {}
 								return retValue;
 						}
 						set
@@ -258,7 +258,7 @@ namespace IBM.XMS.Comms.Channels
 														retValue = CSQ_START_NUMBER;
 										}
 								}
-								catch (System.InvalidCastException ex3) {}
+								catch (System.InvalidCastException) {}
 								return retValue;
 						}
 						set
@@ -434,9 +434,9 @@ namespace IBM.XMS.Comms.Channels
 										Tr.Debug(tc,"CreateSessionCookie: "+singleCookie);
 								cookieList.Add(singleCookie);
 						}
-						catch (System.ArgumentException ex1)
+						catch (System.ArgumentException ex)
 						{
-								FFDCFilter.ProcessException(ex1, "IBM.XMS.Comms.Channels.HttpTunnel.CreateSessionCookie", "XMS_COMMS_3", this);
+								FFDCFilter.ProcessException(ex, "IBM.XMS.Comms.Channels.HttpTunnel.CreateSessionCookie", "XMS_COMMS_3", this);
 						}
 						if (tc.EntryEnabled)
 								Tr.Exit(tc,"CreateSessionCookie");
@@ -526,9 +526,9 @@ namespace IBM.XMS.Comms.Channels
 																		}
 																		retValue = ParseProperties(outerCookieValue, COOKIE_PROP_DELIM, COOKIE_PROP_ASSIGN);
 																}
-																catch (System.InvalidCastException ex4)
+																catch (System.InvalidCastException ex)
 																{
-																		FFDCFilter.ProcessException(ex4, "IBM.XMS.Comms.Channels.HttpTunnel.ParseCookies", "XMS_COMMS_4", this);
+																		FFDCFilter.ProcessException(ex, "IBM.XMS.Comms.Channels.HttpTunnel.ParseCookies", "XMS_COMMS_4", this);
 																}
 																// Only the first tunnel cookie in each header is
 																// used. retValue holds the last such cookie across
@@ -622,9 +622,9 @@ namespace IBM.XMS.Comms.Channels
 																}
 														}
 												}
-												catch (Exception ex7)
+												catch (Exception ex)
 												{
-														FFDCFilter.ProcessException(ex7, "IBM.XMS.Comms.Channels.HttpTunnel.ParseProperties", "XMS_COMMS_5", this, new object[]{s, delim, assign});
+														FFDCFilter.ProcessException(ex, "IBM.XMS.Comms.Channels.HttpTunnel.ParseProperties", "XMS_COMMS_5", this, new object[]{s, delim, assign});
 												}
 										}
 								}
