@@ -295,7 +295,7 @@ namespace IBM.XMS.WMQI
          */
         internal virtual RTTMessage DequeueWait(Int64 timeToWait)
         {
-            RTTMessage obj;
+            RTTMessage msg;
             if (tc.EntryEnabled)
                 Tr.Entry(tc, "DequeueWait", new Object[] {timeToWait});
             lock(this)
@@ -304,10 +304,10 @@ namespace IBM.XMS.WMQI
                 //also note that there are no blocking ops here.
                 if ((!stopped) && (priorityQueue.Count > 0 || normalQueue.Count > 0))
                 {
-                    obj=DequeueImmediate();
+                    msg=DequeueImmediate();
                     if (tc.EntryEnabled)
-                        Tr.Exit(tc, "DequeueWait", new Object[] { obj });
-                    return obj;
+                        Tr.Exit(tc, "DequeueWait", new Object[] { msg });
+                    return msg;
                 }
                 
                 //let's have an idea of our entrytime
@@ -331,10 +331,10 @@ namespace IBM.XMS.WMQI
 
                     if ((!stopped) && (priorityQueue.Count > 0 || normalQueue.Count > 0))
                     {
-                        obj=DequeueImmediate();
+                        msg=DequeueImmediate();
                         if (tc.EntryEnabled)
-                            Tr.Exit(tc, "DequeueWait", new Object[] { obj });
-                        return obj;
+                            Tr.Exit(tc, "DequeueWait", new Object[] { msg });
+                        return msg;
                     }
                     
                     nowts = DateTime.Now.Ticks/10000;
