@@ -1065,7 +1065,7 @@ namespace IBM.XMS.WCF
             else
             {
                 Exception ex;
-                Object obj = asyncIOHelper_.EndAsync(result, out ex, out timeout);
+                Object received = asyncIOHelper_.EndAsync(result, out ex, out timeout);
                 // Passing null as the timeout means only the exception is checked here. A timeout
                 // is instead reported through the return value, so the Try and Wait forms return
                 // false rather than throw.
@@ -1078,15 +1078,15 @@ namespace IBM.XMS.WCF
                 }
                 else
                 {
-                    if (obj != null && !(obj is RequestContext))
+                    if (received != null && !(received is RequestContext))
                     {
                         FFDCHelper.WriteFFST("XmsReplyChannel.EndReceiveRequestInternal", "WCF006002",
-                                this, obj);
+                                this, received);
                     }
 
                     // A result object that is not a RequestContext is recorded through FFDC before
                     // the cast, and the cast then throws for it.
-                    context = (RequestContext)obj;
+                    context = (RequestContext)received;
                     retVal = true;
                 }
             }
