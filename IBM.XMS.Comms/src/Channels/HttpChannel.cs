@@ -113,7 +113,7 @@ namespace IBM.XMS.Comms.Channels
 					// status, the loop simply ends without throwing.
 					continueWithTransmission = 
 						( response == null || status != HttpStatusCode.OK ) &&
-						( retries < 5 ) &&
+						( retries < MAXRETRIES ) &&
 						ContinueWithTransmission;
 
 					if (tc.DebugEnabled) Tr.Debug(tc, "Send: status is " + status + "!!");
@@ -125,7 +125,7 @@ namespace IBM.XMS.Comms.Channels
 					// An exception on the last allowed attempt is passed to the caller after the
 					// channel is disposed. Earlier exceptions only trigger a reconnect and a
 					// retry.
-					if (retries >= 5)
+					if (retries >= MAXRETRIES)
 					{
 						FFDCFilter.ProcessException(ex,
 							"IBM.XMS.Comms.Channels.HttpChannel.Send",
@@ -252,14 +252,14 @@ namespace IBM.XMS.Comms.Channels
 					// keeps polling until data arrives.
 					continueWithTransmission =
 						(retry || (totalRead == 0 && count != 0 ) ) && 
-						( retries < 5 ) &&
+						( retries < MAXRETRIES ) &&
 						ContinueWithTransmission;
 				}
 				catch(Exception ex)
 				{
 					if (tc.EventEnabled) Tr.Exception(tc, ex);
 					
-					if (retries >= 5)
+					if (retries >= MAXRETRIES)
 					{
 						FFDCFilter.ProcessException(ex,
 							"IBM.XMS.Comms.Channels.HttpChannel.Receive",
