@@ -40,7 +40,7 @@ namespace IBM.XMS.WCF
 
     // The maximum number of concurrent thread pool threads that can be used
     // to perform asynchronous send operations. By default, this value is 16.
-    internal int maxConcurrentCalls_ = 16;
+    internal int maxConcurrentCalls_ = XmsDefaults.MaxConcurrentCalls;
 
     // An event to wake up the worker thread
     private AutoResetEvent newWorkItemEvent_ = new AutoResetEvent(false);
