@@ -5,6 +5,7 @@ using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Configuration;
 using IBM.XMS;
+using IBM.WMQ;
 using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Security;
 
@@ -200,19 +201,19 @@ namespace IBM.XMS.WCF
             // Ensure we are using UTF-8 (1208) as our data translation
             msg.SetIntProperty("JMS_IBM_Character_Set", 1208);
             // For backout, causing the message to go to the DLQ ready for investigation by a MQ Admnistrator
-            msg.SetIntProperty("JMS_IBM_Report_Discard_Msg", 0x08000000);
+            msg.SetIntProperty("JMS_IBM_Report_Discard_Msg", MQC.MQRO_DISCARD_MSG);
 
             // MsgType 8 marks a datagram, which expects no reply, and 1 marks a request. Replies
             // are written with 2 in WriteSoapJMSReplyMessageContents.
             if (oneWay)
             {
                 // If this is supposed to be a OneWay, set the datagram message type.
-                msg.SetIntProperty("JMS_IBM_MsgType",8);
+                msg.SetIntProperty("JMS_IBM_MsgType",MQC.MQMT_DATAGRAM);
             }
             else
             {
                 // If this is supposed to be a request/reply, set the request message type.
-                msg.SetIntProperty("JMS_IBM_MsgType",1);
+                msg.SetIntProperty("JMS_IBM_MsgType",MQC.MQMT_REQUEST);
             }
             // Report options are only worth asking for when there is somewhere to send the
             // reports, so they are set only together with a ReplyTo destination.
@@ -220,8 +221,8 @@ namespace IBM.XMS.WCF
             {
                 // If there is a destination to reply to, set the JMS ReplyTo destination and report options
                 msg.JMSReplyTo = jmsRepyTo;
-                msg.SetIntProperty("JMS_IBM_Report_Exception", 0x07000000);
-                msg.SetIntProperty("JMS_IBM_Report_Expiration", 0x00E00000);
+                msg.SetIntProperty("JMS_IBM_Report_Exception", MQC.MQRO_EXCEPTION_WITH_FULL_DATA);
+                msg.SetIntProperty("JMS_IBM_Report_Expiration", MQC.MQRO_EXPIRATION_WITH_FULL_DATA);
             }
             // The same bytes become the MQMD MsgId and, in "ID:"-prefixed hex, the JMS
             // CorrelationID, so a reply correlated on either form matches this request.
@@ -455,7 +456,7 @@ namespace IBM.XMS.WCF
                 // Report message. So really, any MQToJMS message type 4 (Report Message) received should cause a 
                 // transport exception to be thrown stating the report was returned (the user cannot control the report)
                 // as opposed to setting up a MessageConsumer and looking it out for within their own business logic.
-                if (4.ToString().Equals(msg.GetStringProperty("JMS_IBM_MsgType")))
+                if (XMSC.MQMT_REPORT.ToString().Equals(msg.GetStringProperty("JMS_IBM_MsgType")))
                 {
                     Exception exception = ExceptionHelper.Create(typeof(System.ServiceModel.CommunicationException), "REPORT_MSG_RETURNED_WCFCH0317",new Object[] { endpointURI }, trace_, null);
                     if (trace_.EntryEnabled) trace_.throwBlock("ValidateXMSReplyMessage(IMessage,String)", exception);
