@@ -2,6 +2,7 @@ using System;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using IBM.XMS;
+using IBM.WMQ;
 
 namespace IBM.XMS.WCF
 {
@@ -188,7 +189,7 @@ namespace IBM.XMS.WCF
       // The report options arrive as decimal strings, so the literal is compared as text. When the
       // requester asked for its correlation ID to be passed through, the reply echoes that ID;
       // otherwise the request's message ID becomes the reply's correlation ID.
-      if (64.ToString().Equals(xmsMsg.GetStringProperty("JMS_IBM_Report_Pass_Correl_ID")))
+      if (MQC.MQRO_PASS_CORREL_ID.ToString().Equals(xmsMsg.GetStringProperty("JMS_IBM_Report_Pass_Correl_ID")))
       {
         xmsCorrelId_ = xmsMsg.JMSCorrelationID;
       }
@@ -200,7 +201,7 @@ namespace IBM.XMS.WCF
       // When the requester asked for its message ID to be passed through, the reply reuses it as
       // raw bytes. Setting the message ID on a send needs write access to the message descriptor,
       // which is why the destination is switched to allow it here.
-      if (128.ToString().Equals(xmsMsg.GetStringProperty("JMS_IBM_Report_Pass_Msg_ID")))
+      if (MQC.MQRO_PASS_MSG_ID.ToString().Equals(xmsMsg.GetStringProperty("JMS_IBM_Report_Pass_Msg_ID")))
       {
         xmsMsgId_ = RequestIdGenerator.Hex2Bin(xmsMsg.JMSMessageID);
         xmsDest_.SetBooleanProperty("mdWriteEnabled", true);
