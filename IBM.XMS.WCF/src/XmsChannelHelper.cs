@@ -358,10 +358,10 @@ namespace IBM.XMS.WCF
                 // incoming header.
                 if (wcfMessage != null && encoder.MessageVersion.Addressing == AddressingVersion.None)
                 {
-                    String st = msg.GetStringProperty("soapAction");
-                    if (st != null && st.Length > 0)
+                    String soapAction = msg.GetStringProperty("soapAction");
+                    if (soapAction != null && soapAction.Length > 0)
                     {
-                        wcfMessage.Headers.Action = st;
+                        wcfMessage.Headers.Action = soapAction;
                     }
                     String endpoint = msg.GetStringProperty("endpointURL");
                     if (endpoint != null && endpoint.Length > 0)
