@@ -446,7 +446,7 @@ internal class XmsRequestChannel : ChannelBase, IRequestChannel
                       {
                         // Wait for the reply. Reply is expected to be a XMS box class
 
-                        long currClockTime1 = DateTime.Now.Ticks;
+                        long currClockTime = DateTime.Now.Ticks;
 
                         if (dynTimeout == TimeSpan.Zero)
                         {
@@ -488,7 +488,7 @@ internal class XmsRequestChannel : ChannelBase, IRequestChannel
                             // we have received what we wanted or not!
                             if (dynTimeout == TimeSpan.Zero) break;
                             else if (dynTimeout == TimeSpan.MaxValue) { /* keep the infinite nature */ }
-                            else dynTimeout = new TimeSpan(Math.Max(0, dynTimeout.Ticks - (DateTime.Now.Ticks - currClockTime1 + 1)));
+                            else dynTimeout = new TimeSpan(Math.Max(0, dynTimeout.Ticks - (DateTime.Now.Ticks - currClockTime + 1)));
                         } else {
                             // Nothing found - return.
                             break;
