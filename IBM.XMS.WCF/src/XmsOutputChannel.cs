@@ -225,14 +225,14 @@ namespace IBM.XMS.WCF
                 trace_.Entry("OnEndClose(IAsyncResult)", result);
 
             Exception exResult = null;
-            string xmsName = null;
+            string timeout = null;
 
             // The helper's close result is checked before the connection is closed. If that check
             // throws, the connection stays open.
-            asyncIOHelper_.EndClose(result, out exResult, out xmsName);
+            asyncIOHelper_.EndClose(result, out exResult, out timeout);
 
             XmsChannelHelper.CheckExceptionAndTimeout(
-                OperationType.CLOSE, exResult, xmsName,
+                OperationType.CLOSE, exResult, timeout,
                 via_.OriginalString);
 
             try
@@ -319,14 +319,14 @@ namespace IBM.XMS.WCF
                              result);
 
             Exception exResult = null;
-            string xmsName = null;
+            string timeout = null;
 
             // Errors and timeouts from the open job are raised here. Until this returns, the
             // producer may not exist yet.
-            asyncIOHelper_.EndAsync(result, out exResult, out xmsName);
+            asyncIOHelper_.EndAsync(result, out exResult, out timeout);
 
             XmsChannelHelper.CheckExceptionAndTimeout(
-                OperationType.OPEN, exResult, xmsName,
+                OperationType.OPEN, exResult, timeout,
                 via_.OriginalString);
 
 
@@ -509,10 +509,10 @@ namespace IBM.XMS.WCF
                              result);
 
             Exception exResult = null;
-            string xmsName = null;
+            string timeout = null;
             object param = null;
             // This returns the send job's outcome and the message that was handed to BeginSend.
-            asyncIOHelper_.EndAsync(result, out exResult, out xmsName, out param);
+            asyncIOHelper_.EndAsync(result, out exResult, out timeout, out param);
 
             if (!(param is Message))
             {
@@ -524,7 +524,7 @@ namespace IBM.XMS.WCF
             try
             {
                 XmsChannelHelper.CheckExceptionAndTimeout(
-                    OperationType.SEND, exResult, xmsName,
+                    OperationType.SEND, exResult, timeout,
                     via_.OriginalString);
             }
             catch
