@@ -306,11 +306,11 @@ internal class XmsRequestChannel : ChannelBase, IRequestChannel
         if (trace_.EntryEnabled) trace_.Entry("OnEndOpen(IAsyncResult)", new Object[] {result});
 
         Exception            e;
-        String               operation;
+        String               timeout;
 
-        asyncIOHelper_.EndAsync(result, out e, out operation);
+        asyncIOHelper_.EndAsync(result, out e, out timeout);
 
-        XmsChannelHelper.CheckExceptionAndTimeout(OperationType.OPEN, e, operation, via_.OriginalString);
+        XmsChannelHelper.CheckExceptionAndTimeout(OperationType.OPEN, e, timeout, via_.OriginalString);
 
         if (trace_.EntryEnabled) trace_.Exit("OnEndOpen(IAsyncResult)");
     }
@@ -590,9 +590,9 @@ internal class XmsRequestChannel : ChannelBase, IRequestChannel
 
         Exception    e;
         Object       param;
-        String       operation;
+        String       timeout;
 
-        Object ret = asyncIOHelper_.EndAsync(result, out e, out operation, out param);
+        Object ret = asyncIOHelper_.EndAsync(result, out e, out timeout, out param);
 
         if (param is Message == false)
         {
@@ -602,7 +602,7 @@ internal class XmsRequestChannel : ChannelBase, IRequestChannel
         try
         {
 
-        XmsChannelHelper.CheckExceptionAndTimeout(OperationType.RECEIVE, e, operation, via_.OriginalString);
+        XmsChannelHelper.CheckExceptionAndTimeout(OperationType.RECEIVE, e, timeout, via_.OriginalString);
         }
         catch
         {
