@@ -675,10 +675,10 @@ namespace IBM.XMS.WCF
       }
 
       Exception e;
-      String op;
+      String timeout;
       Object arg;
 
-      asyncIOHelper_.EndAsync(result, out e, out op, out arg);
+      asyncIOHelper_.EndAsync(result, out e, out timeout, out arg);
 
       if ( (arg != null) && (!(arg is Message)) )
       {
@@ -692,7 +692,7 @@ namespace IBM.XMS.WCF
       {
         XmsChannelHelper.CheckExceptionAndTimeout(OperationType.SEND,
                                                   e,
-                                                  op,
+                                                  timeout,
                                                   xmsDest_.ToString());
       }
       catch
