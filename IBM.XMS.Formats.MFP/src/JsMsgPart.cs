@@ -69,16 +69,16 @@ namespace IBM.XMS.Formats.MFP
         /// </summary>
         internal void SetFieldEx(int accessor, object value)
         {
-            ((JMFMessageData)jmfPart_).SetValue(accessor, value);
+            jmfPart_.SetValue(accessor, value);
         }
 
         internal Object GetFieldEx(int accessor)
         {
             Object value = null;
             // Unlike GetField, this does not catch JMFException, so failures reach the caller.
-            if (((JMFMessageData)jmfPart_).IsPresent(accessor))
+            if (jmfPart_.IsPresent(accessor))
             {
-                value = ((JMFMessageData)jmfPart_).GetValue(accessor);
+                value = jmfPart_.GetValue(accessor);
             }
 
             return value;
@@ -92,7 +92,7 @@ namespace IBM.XMS.Formats.MFP
         {
             try
             {
-                ((JMFMessageData)jmfPart_).SetValue(accessor, value);
+                jmfPart_.SetValue(accessor, value);
             }
             catch (JMFException e)
             {
@@ -118,9 +118,9 @@ namespace IBM.XMS.Formats.MFP
 
             try
             {
-                if (((JMFMessageData)jmfPart_).IsPresent(accessor))
+                if (jmfPart_.IsPresent(accessor))
                 {
-                    return ((JMFMessageData)jmfPart_).GetValue(accessor);
+                    return jmfPart_.GetValue(accessor);
                 }
             }
             catch (JMFException e)
@@ -144,7 +144,7 @@ namespace IBM.XMS.Formats.MFP
         {
             try
             {
-                ((JMFMessageData)jmfPart_).SetInt(accessor, value);
+                jmfPart_.SetInt(accessor, value);
             }
             catch (JMFException e)
             {
@@ -165,9 +165,9 @@ namespace IBM.XMS.Formats.MFP
 
             try
             {
-                if (((JMFMessageData)jmfPart_).IsPresent(accessor))
+                if (jmfPart_.IsPresent(accessor))
                 {
-                    value = ((JMFMessageData)jmfPart_).GetInt(accessor);
+                    value = jmfPart_.GetInt(accessor);
                 }
             }
             catch (JMFException e)
@@ -186,7 +186,7 @@ namespace IBM.XMS.Formats.MFP
         {
             try
             {
-                ((JMFMessageData)jmfPart_).SetLong(accessor, value);
+                jmfPart_.SetLong(accessor, value);
             }
             catch (JMFException e)
             {
@@ -209,9 +209,9 @@ namespace IBM.XMS.Formats.MFP
 
             try
             {
-                if (((JMFMessageData)jmfPart_).IsPresent(accessor))
+                if (jmfPart_.IsPresent(accessor))
                 {
-                    value = ((JMFMessageData)jmfPart_).GetLong(accessor);
+                    value = jmfPart_.GetLong(accessor);
                 }
             }
             catch (JMFException e)
@@ -231,7 +231,7 @@ namespace IBM.XMS.Formats.MFP
         {
             try
             {
-                ((JMFMessageData)jmfPart_).SetBoolean(accessor, value);
+                jmfPart_.SetBoolean(accessor, value);
             }
             catch (JMFException e)
             {
@@ -252,9 +252,9 @@ namespace IBM.XMS.Formats.MFP
 
             try
             {
-                if (((JMFMessageData)jmfPart_).IsPresent(accessor))
+                if (jmfPart_.IsPresent(accessor))
                 {
-                    value = ((JMFMessageData)jmfPart_).GetBoolean(accessor);
+                    value = jmfPart_.GetBoolean(accessor);
                 }
             }
             catch (JMFException e)
@@ -280,7 +280,7 @@ namespace IBM.XMS.Formats.MFP
             // selects the data branch of a body schema.
             try
             {
-                ((JMFMessageData)jmfPart_).SetInt(accessor, variant);
+                jmfPart_.SetInt(accessor, variant);
             }
             catch (JMFException e)
             {
@@ -301,9 +301,9 @@ namespace IBM.XMS.Formats.MFP
 
             try
             {
-                if (((JMFMessageData)jmfPart_).IsPresent(accessor))
+                if (jmfPart_.IsPresent(accessor))
                 {
-                    value = ((JMFMessageData)jmfPart_).GetInt(accessor);
+                    value = jmfPart_.GetInt(accessor);
                 }
             }
             catch (JMFException e)
@@ -324,7 +324,7 @@ namespace IBM.XMS.Formats.MFP
             // part that was there.
             try
             {
-                ((JMFMessageData)jmfPart_).SetValue(accessor, jmfPart_.NewNativePart(schema));
+                jmfPart_.SetValue(accessor, jmfPart_.NewNativePart(schema));
             }
             catch (JMFException e)
             {
@@ -345,11 +345,11 @@ namespace IBM.XMS.Formats.MFP
             JsMsgPart part = null;
             try
             {
-                if (((JMFMessageData)jmfPart_).IsPresent(accessor))
+                if (jmfPart_.IsPresent(accessor))
                 {
                     // The returned wrapper holds the nested native part, so writes through it go
                     // to that part.
-                    part = new JsMsgPart(((JMFMessageData)jmfPart_).GetNativePart(accessor, schema));
+                    part = new JsMsgPart(jmfPart_.GetNativePart(accessor, schema));
                 }
             }
             catch (JMFException e)

@@ -777,9 +777,9 @@ namespace IBM.XMS.Formats.MFP.WMQI
       for (int i=0; i<mapLength; i++)
       {
         JMFMessage mapEntry = (JMFMessage)map[i];
-        object name = ((JMFMessageData)mapEntry).GetValue(nameAccessor);
-        int variant = (int)((JMFMessageData)mapEntry).GetValue(valueAccessor);
-        object value = ((JMFMessageData)mapEntry).GetValue(simpleTypeAccessor.ChoiceToAccessor(variant));
+        object name = mapEntry.GetValue(nameAccessor);
+        int variant = (int)mapEntry.GetValue(valueAccessor);
+        object value = mapEntry.GetValue(simpleTypeAccessor.ChoiceToAccessor(variant));
 
         k.Add(name);
         v.Add(value);
@@ -798,8 +798,8 @@ namespace IBM.XMS.Formats.MFP.WMQI
       for (int i=0; i<mapLength; i++)
       {
         JMFMessage mapEntry = (JMFMessage)map[i];
-        Object name = ((JMFMessageData)mapEntry).GetValue(nameAccessor);
-        Object value = ((JMFMessageData)mapEntry).GetValue(valueAccessor);
+        Object name = mapEntry.GetValue(nameAccessor);
+        Object value = mapEntry.GetValue(valueAccessor);
         k.Add(name);
         v.Add(value);
       }
@@ -831,16 +831,16 @@ namespace IBM.XMS.Formats.MFP.WMQI
       {
         JMFMessage entry = (JMFMessage)msgList[index++];
         object value = map[key];
-        ((JMFMessageData)entry).SetValue(nameAccessor, key);
+        entry.SetValue(nameAccessor, key);
         // A WmqiNullObject carries only a type, so the matching accessor is chosen from that type
         // and the value is stored as null.
         if (value is WmqiNullObject)
         {
-          ((JMFMessageData)entry).SetValue(simpleTypeAccessor.GetAccessor(((WmqiNullObject)value).ClassType), null);
+          entry.SetValue(simpleTypeAccessor.GetAccessor(((WmqiNullObject)value).ClassType), null);
         }
         else
         {
-          ((JMFMessageData)entry).SetValue(simpleTypeAccessor.GetAccessor(value), value);
+          entry.SetValue(simpleTypeAccessor.GetAccessor(value), value);
         }
       }
 
@@ -870,8 +870,8 @@ namespace IBM.XMS.Formats.MFP.WMQI
         {
           object value = map[key];
           JMFMessage entry = (JMFMessage)msgList[index++];
-          ((JMFMessageData)entry).SetValue(nameAccessor, key);
-          ((JMFMessageData)entry).SetValue(valueAccessor, value);
+          entry.SetValue(nameAccessor, key);
+          entry.SetValue(valueAccessor, value);
         }
       }
 
@@ -885,8 +885,8 @@ namespace IBM.XMS.Formats.MFP.WMQI
       for (int i=0; i<listLength; i++)
       {
         JMFMessage listEntry = (JMFMessage)list[i];
-        int variant = (int)((JMFMessageData)listEntry).GetValue(valueAccessor);
-        object value = ((JMFMessageData)listEntry).GetValue(simpleTypeAccessor.ChoiceToAccessor(variant));
+        int variant = (int)listEntry.GetValue(valueAccessor);
+        object value = listEntry.GetValue(simpleTypeAccessor.ChoiceToAccessor(variant));
         ret.Add(value);
       }
 
@@ -915,7 +915,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
       {
         JMFMessage entry = (JMFMessage)list[i];
         object value = msgList[i];
-        ((JMFMessageData)entry).SetValue(simpleTypeAccessor.GetAccessor(value), value);
+        entry.SetValue(simpleTypeAccessor.GetAccessor(value), value);
       }
     }
 
@@ -934,7 +934,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
         object[] row = new object[len];
         for (int j=0; j<len; j++)
         {
-          row[j] = ((JMFMessageData)msgPart).GetValue(subaccessors[j]);
+          row[j] = msgPart.GetValue(subaccessors[j]);
         }
         rows.Add(row);
       }
@@ -971,7 +971,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
           for (int j=0; j<subaccessors.Length; j++)
           {
             object value = msgTable[i, j];
-            ((JMFMessageData)row).SetValue(subaccessors[j], value);
+            row.SetValue(subaccessors[j], value);
           }
         }
       }
