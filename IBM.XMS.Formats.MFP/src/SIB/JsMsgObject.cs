@@ -793,11 +793,11 @@ namespace IBM.XMS.Formats.MFP.SIB
 
                 // Copy the parts of this one
                 jmo.headerPart_ = new JsMsgPart(
-                    (JMFNativePart)((JMFMessage)headerPart_.jmfPart_).Copy());
+                    ((JMFMessage)headerPart_.jmfPart_).Copy());
                 // The copy has a payload only when the source has one.
                 if (payloadPart_ != null) {
                     jmo.payloadPart_ = new JsMsgPart(
-                        (JMFNativePart)((JMFMessage)payloadPart_.jmfPart_).Copy());
+                        ((JMFMessage)payloadPart_.jmfPart_).Copy());
                 }
             }
             catch (MessageDecodeFailedException e) {

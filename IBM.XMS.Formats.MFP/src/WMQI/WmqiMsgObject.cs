@@ -279,7 +279,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
           Tr.Debug(tc, "Creating new empty header message: Schema=" + DebugSchema(headerSchema));
         }
         // If nothing specified default to JMF!
-        headerPart_ = new JsMsgPart((JMFNativePart)JMFRegistryFactory.Instance.NewMessage(headerSchema));
+        headerPart_ = new JsMsgPart(JMFRegistryFactory.Instance.NewMessage(headerSchema));
 
       }
 
@@ -625,7 +625,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
         // this is a deep copy of headerpart (including any fixed length user
         // data objects)
 
-        rcvr.headerPart_ = new JsMsgPart((JMFNativePart)((JMFMessage)headerPart_.jmfPart_).Copy());
+        rcvr.headerPart_ = new JsMsgPart(((JMFMessage)headerPart_.jmfPart_).Copy());
 
 
       }
