@@ -618,8 +618,8 @@ namespace IBM.XMS.Formats.MFP.WMQI
 
         // With a null schema and null buffer, Initialize sets nothing, so headerPart_ is assigned
         // right after.
-        rcvr = new WmqiMsgObject((JMFSchema)null, 
-                                 (byte[])null, 
+        rcvr = new WmqiMsgObject(null, 
+                                 null, 
                                  0, 0);
 
         // this is a deep copy of headerpart (including any fixed length user
