@@ -21,7 +21,7 @@ namespace IBM.XMS.Formats.MFP
         /// per call.
         /// </summary>
         static readonly int SYSTEM_LENGTH =
-            SYSTEM_PREFIX.Length + SYSTEM_SEPARATOR.Length + ((SIBUuidLength)new SIBUuid8()).StringLength;
+            SYSTEM_PREFIX.Length + SYSTEM_SEPARATOR.Length + new SIBUuid8().StringLength;
 
         public override ISIDestinationAddress CreateSIDestinationAddress(String destinationName, bool localOnly)
         {

@@ -1129,7 +1129,7 @@ namespace IBM.XMS.Formats.MFP.SIB
                 if (value != null)
                 {
                     Api.SetField(MfpConstants.API_CONNECTION_UUID,
-                                             ((IBM.XMS.Util.SIBUuidLength)value).ToByteArray());
+                                             value.ToByteArray());
                 }
                 else Api.SetField(MfpConstants.API_CONNECTION_UUID,
                                              null);

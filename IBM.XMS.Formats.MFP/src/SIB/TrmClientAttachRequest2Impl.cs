@@ -134,9 +134,9 @@ namespace IBM.XMS.Formats.MFP.SIB
 
             set
             {
-                // Converts through SIBUuidLength to get the byte form; setting null is not guarded
+                // Stores the byte form of the UUID; setting null is not guarded
                 // here.
-                jmo_.SetField(28, ((SIBUuidLength)value).ToByteArray());
+                jmo_.SetField(28, value.ToByteArray());
             }
         }
 
