@@ -70,7 +70,7 @@ namespace IBM.XMS.Formats.MFP.WMQI {
 				// column layout.
 				if (value == null) value = new WmqiMsgTable(null, 3);
 
-				jmo_.SetTableField((IWmqiTable)value,
+				jmo_.SetTableField(value,
 					// feature table
 					43,
 					// columns

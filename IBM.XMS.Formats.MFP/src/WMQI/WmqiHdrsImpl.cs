@@ -49,7 +49,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
 
       // Choices are set before the field writes below, because several getters read their fields
       // only under particular choices. Later writes then land in the chosen variants.
-      Jmo = new WmqiMsgObject((JMFSchema)WmqiEnvelopAccess.schema);
+      Jmo = new WmqiMsgObject(WmqiEnvelopAccess.schema);
       jmo_.SetChoiceField(145, 0);
       jmo_.SetChoiceField(146, 1);
       jmo_.SetChoiceField(147, 1);
@@ -229,7 +229,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
       {
         byte[] data = null;
         data = (byte[])jmo_.GetField(0);
-        return ((byte[])data);
+        return data;
       }
       set
       {

@@ -134,7 +134,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
             // First demarshall JMO header, payloadtype and (for control messages) the ctrlType
             // Parameter length is used to determine how much of rawMessage is transmit data rather than
             // the rest of the array
-            WmqiMsgObject newMsg = new WmqiMsgObject((JMFSchema)WmqiEnvelopAccess.schema,
+            WmqiMsgObject newMsg = new WmqiMsgObject(WmqiEnvelopAccess.schema,
                                                      rawMessage,
                                                      offset,
                                                      length);

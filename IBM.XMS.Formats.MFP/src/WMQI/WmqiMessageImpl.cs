@@ -144,7 +144,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
 			{
 				if (tc.EntryEnabled) Tr.Entry(tc, "Sent.get_ ");
 				// duplicate the data part and jmo to decouple the copy from the original
-				WmqiMsgObject newJmo = (WmqiMsgObject) this.jmo_.Copy();
+				WmqiMsgObject newJmo = this.jmo_.Copy();
 
 				// then create a new message related to the copied jmo, so it
 				// behaves in the same way as the original (e.g. wrt serialization)
@@ -165,7 +165,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
 			{
 				if (tc.EntryEnabled) Tr.Entry(tc, "Received.get ");
 				// duplicate the data part and jmo to decouple the copy from the original
-				WmqiMsgObject newJmo = (WmqiMsgObject) this.jmo_.Copy();
+				WmqiMsgObject newJmo = this.jmo_.Copy();
 
 				// then create a new message related to the copied jmo, so it
 				// behaves in the same way as the original (e.g. wrt serialization)

@@ -105,7 +105,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
                     // Read once and cached, so later edits to the returned table change this
                     // cached object, and they only reach the JMO through UpdateDataFields.
                     topicsTable =
-                        (WmqiMsgTable)jmo_.GetTableField(TopicsTableField, new int[] { 0, 1, 2, 3, 4, 5, 6, 7 });
+                        jmo_.GetTableField(TopicsTableField, new int[] { 0, 1, 2, 3, 4, 5, 6, 7 });
                 }
 
                 return topicsTable;

@@ -102,7 +102,7 @@ namespace IBM.XMS.Formats.MFP.WMQI {
 				// Null becomes an empty two-column table, so the table field is never null.
 				if (value == null) value = new WmqiMsgTable(null, 2);
 
-				jmo_.SetTableField((IWmqiTable)value,
+				jmo_.SetTableField(value,
 					// tmins table 
 					56,
 					// columns
@@ -131,7 +131,7 @@ namespace IBM.XMS.Formats.MFP.WMQI {
 			set {
 				if (value == null) value = new WmqiMsgTable(null, 2);
 
-				jmo_.SetTableField((IWmqiTable)value,
+				jmo_.SetTableField(value,
 					// start time table
 					57,
 					// columns
@@ -163,7 +163,7 @@ namespace IBM.XMS.Formats.MFP.WMQI {
 				// Null becomes an empty eight-column table.
 				if (value == null) value = new WmqiMsgTable(null, 8);
 
-				jmo_.SetTableField((IWmqiTable)value,
+				jmo_.SetTableField(value,
 					// topics table
 					59,
 					// columns
