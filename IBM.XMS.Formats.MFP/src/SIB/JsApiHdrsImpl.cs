@@ -270,10 +270,10 @@ namespace IBM.XMS.Formats.MFP.SIB
                     {
 
                         Hdr2.SetField(MfpConstants.MESG2_Priority,
-                                            (int)value);
+                                            value);
 
                     }
-                    else throw new ArgumentException(((int)value).ToString());
+                    else throw new ArgumentException(value.ToString());
                 }
                 finally
                 {

@@ -147,7 +147,7 @@ namespace IBM.XMS.Formats.MFP.SIB
                 // Building the map here also creates it lazily from the API key and value lists,
                 // so any later change is written back by UpdateDataFields.
                 ArrayList userPropertyNames =
-                    new ArrayList((ICollection)JmsUserPropertyMap.Keys);
+                    new ArrayList(JmsUserPropertyMap.Keys);
 
                 userPropertyNames.AddRange(OtherUserPropertyMap.Keys);
 
