@@ -227,9 +227,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
     {
       get
       {
-        byte[] data = null;
-        data = (byte[])jmo_.GetField(0);
-        return data;
+        return (byte[])jmo_.GetField(0);
       }
       set
       {
