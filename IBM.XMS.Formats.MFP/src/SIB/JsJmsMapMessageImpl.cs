@@ -56,14 +56,10 @@ namespace IBM.XMS.Formats.MFP.SIB
     {
       get
       {
-        int retVal = 0;
-
         IDictionary map = BodyMap;
         // This is a fixed estimate of 60 per entry that ignores actual value sizes. For example, 5
         // entries give 300.
-        retVal = map.Count * 60; // a guess !!!
-
-        return retVal;
+        return map.Count * 60; // a guess !!!
       } // get
     } // GuessPayloadLength
 

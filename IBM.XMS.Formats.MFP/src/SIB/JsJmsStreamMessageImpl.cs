@@ -58,13 +58,9 @@ namespace IBM.XMS.Formats.MFP.SIB
     {
       get
       {
-        int retVal = 0;
-
         IList list = BodyList;
         // This is a fixed estimate of 40 per item. For example, 3 items give 120.
-        retVal = list.Count * 40; // a guess !!!
-
-        return retVal;
+        return list.Count * 40; // a guess !!!
       } // get
     } // GuessPayloadLength
 

@@ -24,12 +24,9 @@ namespace IBM.XMS.Formats.MFP.WMQI
         {
             get
             {
-                int length = 0;
                 IDictionary body = BodyMap;
 
-                length = body.Count * 60;
-
-                return length;
+                return body.Count * 60;
             }
         }
 

@@ -98,12 +98,9 @@ namespace IBM.XMS.Formats.MFP.WMQI
         {
             get
             {
-                int length = 0;
                 IList body = BodyList;
 
-                length = body.Count * 40;
-
-                return length;
+                return body.Count * 40;
             }
         }
 
