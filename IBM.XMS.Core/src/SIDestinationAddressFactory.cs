@@ -31,8 +31,8 @@ namespace IBM.XMS.Core
       {
         // Loaded by assembly and type name at run time, so renaming the impl type breaks this only
         // when it runs.
-        Type transTapMAPClass = XMSClasses.GetType("IBM.XMS.Formats.MFP", "IBM.XMS.Formats.MFP.JsDestinationAddressFactoryImpl");
-        instance_ = (SIDestinationAddressFactory)Activator.CreateInstance(transTapMAPClass);
+        Type factoryClass = XMSClasses.GetType("IBM.XMS.Formats.MFP", "IBM.XMS.Formats.MFP.JsDestinationAddressFactoryImpl");
+        instance_ = (SIDestinationAddressFactory)Activator.CreateInstance(factoryClass);
       }
       catch (Exception e)
       {

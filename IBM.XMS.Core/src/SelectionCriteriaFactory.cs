@@ -57,8 +57,8 @@ namespace IBM.XMS.Core
       {
         // Type.GetType with no assembly qualifier only searches the calling assembly and mscorlib;
         // if it returns null, CreateInstance throws and the catch records it.
-        Type transTapMAPClass = Type.GetType(MESSAGE_SELECTOR_FACTORY_CLASS);
-        instance_ = (SelectionCriteriaFactory)Activator.CreateInstance(transTapMAPClass);
+        Type factoryClass = Type.GetType(MESSAGE_SELECTOR_FACTORY_CLASS);
+        instance_ = (SelectionCriteriaFactory)Activator.CreateInstance(factoryClass);
       }
       catch (Exception e)
       {
