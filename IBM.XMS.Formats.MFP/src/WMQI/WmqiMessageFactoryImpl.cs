@@ -147,23 +147,23 @@ namespace IBM.XMS.Formats.MFP.WMQI
                 JmsBodyType messageType = JmsBodyType.Null;
 
                 // An unknown flavor leaves the type as Null, which gives a plain JMS message.
-                int flavor = newMsg.GetChoiceField(157);
+                int flavor = newMsg.GetChoiceField(WIRE.MsgStruc.MsgBodyEncoding);
 
                 switch (flavor)
                 {
-                    case 3:
+                    case WIRE.MsgBody.MsgBodyBytes_:
                         messageType = JmsBodyType.Bytes;
                         break;
-                    case 6:
+                    case WIRE.MsgBody.MsgBodyMap_:
                         messageType = JmsBodyType.Map;
                         break;
-                    case 2:
+                    case WIRE.MsgBody.MsgBodyObject_:
                         messageType = JmsBodyType.Object;
                         break;
-                    case 5:
+                    case WIRE.MsgBody.MsgBodyStream_:
                         messageType = JmsBodyType.Stream;
                         break;
-                    case 4:
+                    case WIRE.MsgBody.MsgBodyText_:
                         messageType = JmsBodyType.Text;
                         break;
                     default:

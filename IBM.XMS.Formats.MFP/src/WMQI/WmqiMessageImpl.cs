@@ -196,23 +196,23 @@ namespace IBM.XMS.Formats.MFP.WMQI
 				{
 					JmsBodyType jmsBodyType = JmsBodyType.Null;
 					// Values not in the switch leave the body type as Null.
-					int jmcBodyChosen = jmo_.GetChoiceField(157);
+					int jmcBodyChosen = jmo_.GetChoiceField(WIRE.MsgStruc.MsgBodyEncoding);
 
 					switch (jmcBodyChosen)
 					{
-						case 3:
+						case WIRE.MsgBody.MsgBodyBytes_:
 							jmsBodyType = JmsBodyType.Bytes;
 							break;
-						case 6:
+						case WIRE.MsgBody.MsgBodyMap_:
 							jmsBodyType = JmsBodyType.Map;
 							break;
-						case 2:
+						case WIRE.MsgBody.MsgBodyObject_:
 							jmsBodyType = JmsBodyType.Object;
 							break;
-						case 5:
+						case WIRE.MsgBody.MsgBodyStream_:
 							jmsBodyType = JmsBodyType.Stream;
 							break;
-						case 4:
+						case WIRE.MsgBody.MsgBodyText_:
 							jmsBodyType = JmsBodyType.Text;
 							break;
 					}
