@@ -45,7 +45,7 @@ namespace IBM.XMS.Formats.MFP.SIB
       Subtype = 0;
       // Any flag other than 1 pre-fills the derived header fields so a newly built message reads
       // like a received one. Persistent delivery and a zero expiration become the starting values.
-      if (flag != 1)
+      if (flag != MfpConstants.CONSTRUCTOR_NO_JMS_FIELDS)
       {
         // Update 'derived' JMS header fields so that they
         // contain values equivalent to 'received' JMS message.

@@ -148,7 +148,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
 
             // A flag of 1 sets only the format and body type below, and leaves the header fields
             // and the properties list unset.
-            if (flag != 1)
+            if (flag != MfpConstants.CONSTRUCTOR_NO_JMS_FIELDS)
             {
                 //Set up JMSQuiff fields
                 JmsDeliveryMode = PersistenceType.NonPersistent;
