@@ -23,7 +23,7 @@ namespace IBM.XMS.Formats.MFP.SIB
 
       try
       {
-        return new JsJmsMessageImpl(0);
+        return new JsJmsMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
       }
       catch (MessageDecodeFailedException mfX)
       {
@@ -45,7 +45,7 @@ namespace IBM.XMS.Formats.MFP.SIB
 
       try
       {
-        return new JsJmsBytesMessageImpl(0);
+        return new JsJmsBytesMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
       }
       catch (MessageDecodeFailedException mfX)
       {
@@ -65,7 +65,7 @@ namespace IBM.XMS.Formats.MFP.SIB
 
       try
       {
-        return new JsJmsMapMessageImpl(0);
+        return new JsJmsMapMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
       }
       catch (MessageDecodeFailedException mfX)
       {
@@ -85,7 +85,7 @@ namespace IBM.XMS.Formats.MFP.SIB
 
       try
       {
-        return new JsJmsObjectMessageImpl(0);
+        return new JsJmsObjectMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
       }
       catch (MessageDecodeFailedException mfX)
       {
@@ -105,7 +105,7 @@ namespace IBM.XMS.Formats.MFP.SIB
 
       try
       {
-        return new JsJmsStreamMessageImpl(0);
+        return new JsJmsStreamMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
       }
       catch (MessageDecodeFailedException mfX)
       {
@@ -125,7 +125,7 @@ namespace IBM.XMS.Formats.MFP.SIB
 
       try
       {
-        return new JsJmsTextMessageImpl(0);
+        return new JsJmsTextMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
       }
         catch (MessageDecodeFailedException mfX)
       {

@@ -29,7 +29,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
             // see one exception type.
             try
             {
-                return new WmqiJmsMessageImpl(0);
+                return new WmqiJmsMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
             }
             catch (MessageDecodeFailedException e)
             {
@@ -50,7 +50,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
         {
             try
             {
-                return new WmqiJmsBytesMessageImpl(0);
+                return new WmqiJmsBytesMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
             }
             catch (MessageDecodeFailedException e)
             {
@@ -71,7 +71,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
         {
             try
             {
-                return new WmqiJmsMapMessageImpl(0);
+                return new WmqiJmsMapMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
             }
             catch (MessageDecodeFailedException e)
             {
@@ -94,7 +94,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
         {
             try
             {
-                return new WmqiJmsObjectMessageImpl(0);
+                return new WmqiJmsObjectMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
             }
             catch (MessageDecodeFailedException e)
             {
@@ -115,7 +115,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
         {
             try
             {
-                return new WmqiJmsStreamMessageImpl(0);
+                return new WmqiJmsStreamMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
             }
             catch (MessageDecodeFailedException e)
             {
@@ -136,7 +136,7 @@ namespace IBM.XMS.Formats.MFP.WMQI
         {
             try
             {
-                return new WmqiJmsTextMessageImpl(0);
+                return new WmqiJmsTextMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
             }
             catch (MessageDecodeFailedException e)
             {
