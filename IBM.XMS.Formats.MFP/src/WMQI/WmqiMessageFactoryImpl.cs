@@ -236,322 +236,322 @@ namespace IBM.XMS.Formats.MFP.WMQI
             CreateAckExpectedMessage()
         {
             // Each create method passes 0 to the flag constructor used for new outbound messages.
-            return new WmqiAckExpectedMessageImpl(0);
+            return new WmqiAckExpectedMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiAckMessage
             CreateAckMessage()
 
         {
-            return new WmqiAckMessageImpl(0);
+            return new WmqiAckMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiConnFailMessage
             CreateConnFailMessage()
 
         {
-            return new WmqiConnFailMessageImpl(0);
+            return new WmqiConnFailMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiConnGrantMessage
             CreateConnGrantMessage()
 
         {
-            return new WmqiConnGrantMessageImpl(0);
+            return new WmqiConnGrantMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiEndOfCatchupMessage
             CreateEndOfCatchupMessage()
 
         {
-            return new WmqiEndOfCatchupMessageImpl(0);
+            return new WmqiEndOfCatchupMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiErrorMessage
             CreateErrorMessage()
 
         {
-            return new WmqiErrorMessageImpl(0);
+            return new WmqiErrorMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiFeatureExchangeMessage
             CreateFeatureExchangeMessage()
 
         {
-            return new WmqiFeatureExchangeMessageImpl(0);
+            return new WmqiFeatureExchangeMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiFreeWindowAdvertisementMessage
             CreateFreeWindowAdvertisementMessage()
 
         {
-            return new WmqiFreeWindowAdvertisementMessageImpl(0);
+            return new WmqiFreeWindowAdvertisementMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiGapMessage
             CreateGapMessage()
 
         {
-            return new WmqiGapMessageImpl(0);
+            return new WmqiGapMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiMulticastControlReply
             CreateMulticastControlReply()
 
         {
-            return new WmqiMulticastControlReplyImpl(0);
+            return new WmqiMulticastControlReplyImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiMulticastControlRequest
             CreateMulticastControlRequest()
 
         {
-            return new WmqiMulticastControlRequestImpl(0);
+            return new WmqiMulticastControlRequestImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiMulticastTopicsUpdateMessage
             CreateMulticastTopicsUpdateMessage()
 
         {
-            return new WmqiMulticastTopicsUpdateMessageImpl(0);
+            return new WmqiMulticastTopicsUpdateMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiMulticastTopicsUpdateRequest
             CreateMulticastTopicsUpdateRequest()
 
         {
-            return new WmqiMulticastTopicsUpdateRequestImpl(0);
+            return new WmqiMulticastTopicsUpdateRequestImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiNackMessage
             CreateNackMessage()
 
         {
-            return new WmqiNackMessageImpl(0);
+            return new WmqiNackMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiNotUnderstoodMessage
             CreateNotUnderstoodMessage()
 
         {
-            return new WmqiNotUnderstoodMessageImpl(0);
+            return new WmqiNotUnderstoodMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiPingRequest
             CreatePingRequest()
 
         {
-            return new WmqiPingRequestImpl(0);
+            return new WmqiPingRequestImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiPingReply
             CreatePingReply()
 
         {
-            return new WmqiPingReplyImpl(0);
+            return new WmqiPingReplyImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiPreValueMessage
             CreatePreValueMessage()
 
         {
-            return new WmqiPreValueMessageImpl(0);
+            return new WmqiPreValueMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiQopUpdateMessage
             CreateQopUpdateMessage()
 
         {
-            return new WmqiQopUpdateMessageImpl(0);
+            return new WmqiQopUpdateMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiReleaseExpectedMessage
             CreateReleaseExpectedMessage()
 
         {
-            return new WmqiReleaseExpectedMessageImpl(0);
+            return new WmqiReleaseExpectedMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiReleaseReply
             CreateReleaseReply()
 
         {
-            return new WmqiReleaseReplyImpl(0);
+            return new WmqiReleaseReplyImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiControlReleaseReply
             CreateControlReleaseReply()
 
         {
-            return new WmqiControlReleaseReplyImpl(0);
+            return new WmqiControlReleaseReplyImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiControlReleaseRequest
             CreateControlReleaseRequest()
 
         {
-            return new WmqiControlReleaseRequestImpl(0);
+            return new WmqiControlReleaseRequestImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiControlSilenceMessage
             CreateControlSilenceMessage()
 
         {
-            return new WmqiControlSilenceMessageImpl(0);
+            return new WmqiControlSilenceMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiSilenceMessage
             CreateSilenceMessage()
 
         {
-            return new WmqiSilenceMessageImpl(0);
+            return new WmqiSilenceMessageImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiSubscribeReply
             CreateSubscribeReply()
 
         {
-            return new WmqiSubscribeReplyImpl(0);
+            return new WmqiSubscribeReplyImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiSubscribeRequest
             CreateSubscribeRequest()
 
         {
-            return new WmqiSubscribeRequestImpl(0);
+            return new WmqiSubscribeRequestImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiTopicQuery
             CreateTopicQuery()
 
         {
-            return new WmqiTopicQueryImpl(0);
+            return new WmqiTopicQueryImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiTopicQueryReply
             CreateTopicQueryReply()
 
         {
-            return new WmqiTopicQueryReplyImpl(0);
+            return new WmqiTopicQueryReplyImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiUnsubscribeReply
             CreateUnsubscribeReply()
 
         {
-            return new WmqiUnsubscribeReplyImpl(0);
+            return new WmqiUnsubscribeReplyImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiUnsubscribeRequest
             CreateUnsubscribeRequest()
 
         {
-            return new WmqiUnsubscribeRequestImpl(0);
+            return new WmqiUnsubscribeRequestImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiSetClientIdRequest
             CreateSetClientIdRequest()
 
         {
-            return new WmqiSetClientIdRequestImpl(0);
+            return new WmqiSetClientIdRequestImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiSetClientIdReply
             CreateSetClientIdReply()
 
         {
-            return new WmqiSetClientIdReplyImpl(0);
+            return new WmqiSetClientIdReplyImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiSetPublisherIdRequest
             CreateSetPublisherIdRequest()
 
         {
-            return new WmqiSetPublisherIdRequestImpl(0);
+            return new WmqiSetPublisherIdRequestImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiSetPublisherIdReply
             CreateSetPublisherIdReply()
 
         {
-            return new WmqiSetPublisherIdReplyImpl(0);
+            return new WmqiSetPublisherIdReplyImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiDeactivateRequest
             CreateDeactivateRequest()
 
         {
-            return new WmqiDeactivateRequestImpl(0);
+            return new WmqiDeactivateRequestImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiDeactivateReply
             CreateDeactivateReply()
 
         {
-            return new WmqiDeactivateReplyImpl(0);
+            return new WmqiDeactivateReplyImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiReactivateRequest
             CreateReactivateRequest()
 
         {
-            return new WmqiReactivateRequestImpl(0);
+            return new WmqiReactivateRequestImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiReactivateReply
             CreateReactivateReply()
 
         {
-            return new WmqiReactivateReplyImpl(0);
+            return new WmqiReactivateReplyImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiStartDeliveryRequest
             CreateStartDeliveryRequest()
 
         {
-            return new WmqiStartDeliveryRequestImpl(0);
+            return new WmqiStartDeliveryRequestImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiStartDeliveryReply
             CreateStartDeliveryReply()
 
         {
-            return new WmqiStartDeliveryReplyImpl(0);
+            return new WmqiStartDeliveryReplyImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiStopDeliveryRequest
             CreateStopDeliveryRequest()
 
         {
-            return new WmqiStopDeliveryRequestImpl(0);
+            return new WmqiStopDeliveryRequestImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiStopDeliveryReply
             CreateStopDeliveryReply()
 
         {
-            return new WmqiStopDeliveryReplyImpl(0);
+            return new WmqiStopDeliveryReplyImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiDisconnectRequest
             CreateDisconnectRequest()
 
         {
-            return new WmqiDisconnectRequestImpl(0);
+            return new WmqiDisconnectRequestImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiDisconnectReply
             CreateDisconnectReply()
 
         {
-            return new WmqiDisconnectReplyImpl(0);
+            return new WmqiDisconnectReplyImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
 
         public override IWmqiControlNotUnderstood
             CreateControlNotUnderstood()
 
         {
-            return new WmqiControlNotUnderstoodImpl(0);
+            return new WmqiControlNotUnderstoodImpl(MfpConstants.CONSTRUCTOR_NO_OP);
         }
     }
 }
