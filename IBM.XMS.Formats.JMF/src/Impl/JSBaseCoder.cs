@@ -137,7 +137,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 				throw new ArgumentNullException("value");
 			// IConvertible.ToByte throws OverflowException for values outside 0 to 255. A value
 			// type that does not implement IConvertible fails on the cast instead.
-			frame[offset++] = ((System.IConvertible) value).ToByte((System.IFormatProvider) null);
+			frame[offset++] = ((System.IConvertible) value).ToByte(null);
 			return offset;
 		}
 		
@@ -181,7 +181,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 				throw new ArgumentNullException("value");
 			// The conversion goes through IConvertible, so a value outside the short range throws
 			// OverflowException rather than being truncated.
-			ArrayUtil.WriteShort(frame, offset, ((System.IConvertible) value).ToInt16((System.IFormatProvider) null));
+			ArrayUtil.WriteShort(frame, offset, ((System.IConvertible) value).ToInt16(null));
 			return (offset + 2);
 		}
 		
@@ -266,7 +266,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 				throw new System.NullReferenceException();
 			// IConvertible lets a boxed value of any convertible type be written. A value outside
 			// the int range throws OverflowException.
-			ArrayUtil.WriteInt(frame, offset, ((System.IConvertible) val).ToInt32((System.IFormatProvider) null));
+			ArrayUtil.WriteInt(frame, offset, ((System.IConvertible) val).ToInt32(null));
 			return (offset + 4);
 		}
 		
@@ -308,7 +308,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 				throw new System.NullReferenceException();
 			// The value is converted through IConvertible; one that does not fit in 64 bits throws
 			// OverflowException.
-			ArrayUtil.WriteLong(frame, offset, ((System.IConvertible) val).ToInt64((System.IFormatProvider) null));
+			ArrayUtil.WriteLong(frame, offset, ((System.IConvertible) val).ToInt64(null));
 			return (offset + 8);
 		}
 		
@@ -351,7 +351,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 			// The float's bits are moved into an int through BitConverter, so NaN payloads and
 			// negative zero are written exactly. The byte order of the frame is set by
 			// ArrayUtil.WriteInt, not by the host.
-			ArrayUtil.WriteInt(frame, offset, BitConverter.ToInt32(BitConverter.GetBytes(((System.IConvertible) val).ToSingle((System.IFormatProvider) null)), 0));
+			ArrayUtil.WriteInt(frame, offset, BitConverter.ToInt32(BitConverter.GetBytes(((System.IConvertible) val).ToSingle(null)), 0));
 			return (offset + 4);
 		}
 		
@@ -395,7 +395,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 				throw new ArgumentNullException();
 			// The double's bits go through a long so that ArrayUtil.WriteLong sets the frame's
 			// byte order. Both BitConverter calls use host order, so they cancel each other out.
-			ArrayUtil.WriteLong(frame, offset, BitConverter.ToInt64(BitConverter.GetBytes(((System.IConvertible) val).ToDouble((System.IFormatProvider) null)), 0));
+			ArrayUtil.WriteLong(frame, offset, BitConverter.ToInt64(BitConverter.GetBytes(((System.IConvertible) val).ToDouble(null)), 0));
 			return (offset + 8);
 		}
 		
