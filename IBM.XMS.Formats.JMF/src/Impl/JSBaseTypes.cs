@@ -351,7 +351,7 @@ namespace IBM.XMS.Formats.JMF.Impl
                 if (val == null)
                     throw new System.ArgumentNullException("val");
 
-                ArrayUtil.WriteLong(frame, offset, (long)(((DateTime)val).Ticks - 621355968000000000L)/10000);
+                ArrayUtil.WriteLong(frame, offset, (((DateTime)val).Ticks - 621355968000000000L)/10000);
                 return offset + 8;
             }
             /// <summary>
