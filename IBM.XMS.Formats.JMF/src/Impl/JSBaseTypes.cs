@@ -351,7 +351,7 @@ namespace IBM.XMS.Formats.JMF.Impl
                 if (val == null)
                     throw new System.ArgumentNullException("val");
 
-                ArrayUtil.WriteLong(frame, offset, (((DateTime)val).Ticks - 621355968000000000L)/10000);
+                ArrayUtil.WriteLong(frame, offset, (((DateTime)val).Ticks - 621355968000000000L)/TimeSpan.TicksPerMillisecond);
                 return offset + 8;
             }
             /// <summary>
@@ -359,7 +359,7 @@ namespace IBM.XMS.Formats.JMF.Impl
             /// </summary>
             public override System.Object Decode(byte[] frame, int offset, int indirect, JMFMessage message)
             {
-                return new DateTime(ArrayUtil.ReadLong(frame, offset) * 10000L +  621355968000000000L);
+                return new DateTime(ArrayUtil.ReadLong(frame, offset) * TimeSpan.TicksPerMillisecond +  621355968000000000L);
             }
             public override System.Object Copy(System.Object val, int indirect)
             {
