@@ -95,7 +95,7 @@ namespace IBM.XMS.Formats.JMF.Impl
       JSVaryingListImpl _vryListImpl
           = (JSVaryingListImpl)((JSMessageData) part_).GetInternal(boxed_[accessor][0]);
       boxedCache_[accessor] = _boxList
-          = JSBoxedListImpl.Create((JSVaryingList)_vryListImpl, boxed_[accessor][1]);
+          = JSBoxedListImpl.Create(_vryListImpl, boxed_[accessor][1]);
       return _boxList.subList;
     }
 

@@ -65,7 +65,7 @@ namespace IBM.XMS.Formats.JMF.Impl
         }
         else
         {
-            return new JSBoxedListImpl((JMFList) subList, subAccessor, val);
+            return new JSBoxedListImpl(subList, subAccessor, val);
         }
     }
 
@@ -76,11 +76,11 @@ namespace IBM.XMS.Formats.JMF.Impl
     {
         if (subList.Indirection > 0)
         {
-            return new JSIndirectBoxedListImpl((JMFList) subList, subAccessor);
+            return new JSIndirectBoxedListImpl(subList, subAccessor);
         }
         else
         {
-            return new JSBoxedListImpl((JMFList) subList, subAccessor);
+            return new JSBoxedListImpl(subList, subAccessor);
         }
     }
 

@@ -23,7 +23,7 @@ namespace IBM.XMS.Formats.JMF.Impl
         internal JSIndirectBoxedListImpl(
             JSVaryingList subList, int subAccessor,
             object val)
-            : this((JMFList)subList, subAccessor)
+            : this(subList, subAccessor)
         {
             // The value must have exactly one entry per element of subList; for example, 3 entries
             // against a 4-element subList is rejected.
@@ -94,7 +94,7 @@ namespace IBM.XMS.Formats.JMF.Impl
             // Replaces the cached box with a new one over the existing element, so a boxed list
             // returned earlier for this accessor is no longer the cached one.
             boxedCache[accessor] = JSBoxedListImpl.Create(
-                                       (JSVaryingList)((JSVaryingListImpl)subList.GetValue(accessor)),
+                                       (JSVaryingListImpl)subList.GetValue(accessor),
                                        subAccessor,
                                        val);
         }
