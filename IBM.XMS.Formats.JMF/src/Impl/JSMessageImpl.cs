@@ -1069,7 +1069,7 @@ namespace IBM.XMS.Formats.JMF.Impl
         v,
         val,
         v.Indirection,
-        (JSMessageData)this);
+        this);
       SetValue(accessor, list);
       return list;
     }
@@ -1083,7 +1083,7 @@ namespace IBM.XMS.Formats.JMF.Impl
         tuple,
         val,
         tuple.Indirection,
-        (JSMessageData)this);
+        this);
 
       // Setting a tuple box bypasses the overridden SetValue, so the message is unassembled here
       // by hand.

@@ -55,7 +55,7 @@ namespace IBM.XMS.Formats.JMF.Impl
         /// nesting from shape.
         /// </summary>
         public JSVaryingListImpl(JSVariant variant, Object shape, int indirect, JSMessageData parent)
-            : base((JSField)variant, indirect, null)
+            : base(variant, indirect, null)
         {
             // Parent is set before any element is built, so nested lists created below can refer
             // back to this list.
@@ -101,7 +101,7 @@ namespace IBM.XMS.Formats.JMF.Impl
         /// come from the tuple.
         /// </summary>
         public JSVaryingListImpl(JSTuple tuple, Object shape, int indirect, JSMessageData parent)
-            : base((JSField)tuple, indirect, null)
+            : base(tuple, indirect, null)
         {
             Parent = parent;
 
