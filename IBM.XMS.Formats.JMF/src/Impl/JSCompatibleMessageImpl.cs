@@ -174,7 +174,7 @@ namespace IBM.XMS.Formats.JMF.Impl
 			if (map == null)
 				return ((JMFMessage) encoding).Copy();
 			JSCompatibleMessageImpl copy = new JSCompatibleMessageImpl(this);
-			copy.encoding = (JMFNativePart) ((JMFMessage) encoding).Copy();
+			copy.encoding = ((JMFMessage) encoding).Copy();
 			return copy;
 		}
 

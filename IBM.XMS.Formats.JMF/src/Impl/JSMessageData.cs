@@ -517,7 +517,7 @@ namespace IBM.XMS.Formats.JMF.Impl {
       public virtual JMFNativePart GetNativePart(int accessor,JMFSchema schema) {
          CheckIndex(accessor);
 
-         JMFPart val = (JMFPart)GetDynamic(accessor);
+         JMFPart val = GetDynamic(accessor);
 
          JMFNativePart np;
          if (val is JMFEncapsulation) {
@@ -549,7 +549,7 @@ namespace IBM.XMS.Formats.JMF.Impl {
 
          CheckIndex(accessor);
 
-         JMFPart val = (JMFPart)GetDynamic(accessor);
+         JMFPart val = GetDynamic(accessor);
 
          // Ok need to check schema
          if (schema != null) { // & schema not already okay
