@@ -65,7 +65,7 @@ namespace IBM.XMS.Match.Impl
       /// Generation counter for exactMatcher, boxed so that readers can see it without the lock; an
       /// odd value means an update is in progress.
       /// </summary>
-      internal volatile Object exactGeneration = (Object) 0L;
+      internal volatile Object exactGeneration = 0L;
       internal ContentMatcher[] otherMatchers;
       /// <summary>
       /// The main tree generation at which otherMatchers were captured; a mismatch means they are
@@ -89,7 +89,7 @@ namespace IBM.XMS.Match.Impl
     /// Odd while the main tree is being changed and even otherwise; each Put or Remove adds two, so
     /// readers detect any change by comparing values.
     /// </summary>
-    private volatile Object matchTreeGeneration = (Object) 0L;
+    private volatile Object matchTreeGeneration = 0L;
     private Objects.Hashtable matchCache;
     private ContentMatcher matchTree;
     internal Identifier rootId;
@@ -836,7 +836,7 @@ namespace IBM.XMS.Match.Impl
         // After Clear the main tree is null, so a later AddTarget that reaches the main tree
         // throws NullReferenceException; a main tree RemoveTarget throws MatchingException.
         matchTree = null;
-        matchTreeGeneration = (Object) 0L;
+        matchTreeGeneration = 0L;
         subExpr.Clear();
         matchCache = new Objects.Hashtable(MATCH_CACHE_INITIAL_CAPACITY);
 
