@@ -166,8 +166,8 @@ namespace IBM.XMS.Formats.JMF.Test
       msg0B.SetValue(HEAD_I1, msg0i1);
       Assert.IsTrue(msg0B.GetValue(HEAD_I1) == msg0i1);
       Assert.IsTrue(msg0E.GetValue(HEAD_I1) == msg0i0);
-      JMFNativePart msg0D2 = (JMFNativePart)msg0B.GetNativePart(HEAD_D1, body_);
-      JMFNativePart msg0E2 = (JMFNativePart)msg0E.GetNativePart(HEAD_D1, body_);
+      JMFNativePart msg0D2 = msg0B.GetNativePart(HEAD_D1, body_);
+      JMFNativePart msg0E2 = msg0E.GetNativePart(HEAD_D1, body_);
       // Copy must make a new native part for the dynamic field. Sharing one part would let the
       // change at line 166 leak into msg0E.
       Assert.IsTrue(msg0D2 != msg0E2);
@@ -203,8 +203,8 @@ namespace IBM.XMS.Formats.JMF.Test
       msg0B.SetValue(HEAD_I1, msg0i1);
       Assert.IsTrue(msg0B.GetValue(HEAD_I1) == msg0i1);
       Assert.IsTrue(msg0E.GetValue(HEAD_I1).Equals(msg0i0));
-      JMFNativePart msg0D2 = (JMFNativePart)msg0B.GetNativePart(HEAD_D1, body_);
-      JMFNativePart msg0E2 = (JMFNativePart)msg0E.GetNativePart(HEAD_D1, body_);
+      JMFNativePart msg0D2 = msg0B.GetNativePart(HEAD_D1, body_);
+      JMFNativePart msg0E2 = msg0E.GetNativePart(HEAD_D1, body_);
       Assert.IsTrue(msg0D2 != msg0E2);
       Assert.IsTrue(msg0D2.GetValue(BODY_I1) == msg0i0);
       Assert.IsTrue(msg0D2.GetValue(BODY_S1) == msg0s0);
@@ -521,8 +521,8 @@ namespace IBM.XMS.Formats.JMF.Test
       // Encoding the copy must not tie its nested part to the original's part, so msg0O2 has to
       // keep msg0i0 and msg0s0.
       msg0P.ToByteArray(new byte[length], 0,length);
-      JMFNativePart msg0O2 = (JMFNativePart)msg0N.GetNativePart(HEAD_D1, body_);
-      JMFNativePart msg0P2 = (JMFNativePart)msg0P.GetNativePart(HEAD_D1, body_);
+      JMFNativePart msg0O2 = msg0N.GetNativePart(HEAD_D1, body_);
+      JMFNativePart msg0P2 = msg0P.GetNativePart(HEAD_D1, body_);
       msg0P2.SetValue(BODY_I1, msg0i1);
       msg0P2.SetValue(BODY_S1, msg0s1);
       Assert.IsTrue(msg0O2.GetValue(BODY_I1) == msg0i0);
@@ -554,7 +554,7 @@ namespace IBM.XMS.Formats.JMF.Test
       JMFMessage msg0V = registry_.NewMessage(head_);
       // A user-supplied encapsulation in the dynamic field must be copied through its own Copy
       // method, which gives a separate Encapsulation.
-      JMFEncapsulation msg0W = (JMFEncapsulation)new Encapsulation(msg0c0);
+      JMFEncapsulation msg0W = new Encapsulation(msg0c0);
       msg0V.SetValue(HEAD_I1, msg0i0);
       msg0V.SetValue(HEAD_D1, msg0W);
       Encapsulation msg0U = (Encapsulation)msg0V.GetValue(HEAD_D1);
