@@ -849,8 +849,7 @@ namespace IBM.XMS.Formats.JMF.Impl
                     }
                 }
 
-                System.Int32 encodedLength = StringCoder.GetEncodedLength(namespaceURI, indirect, msg) + StringCoder.GetEncodedLength(localName, indirect, msg) + StringCoder.GetEncodedLength(prefix, indirect, msg);
-                return encodedLength;
+                return StringCoder.GetEncodedLength(namespaceURI, indirect, msg) + StringCoder.GetEncodedLength(localName, indirect, msg) + StringCoder.GetEncodedLength(prefix, indirect, msg);
             }
             public override System.Object Validate(System.Object val, int indirect)
             {
