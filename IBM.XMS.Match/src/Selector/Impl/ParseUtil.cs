@@ -145,8 +145,7 @@ namespace IBM.XMS.Match.Selector.Impl
 		internal static ISelector ConvertRange(ISelector expr, ISelector bound1, ISelector bound2)
 		{
 			// expr is cloned once per bound so the two comparisons do not share a node.
-			ISelector test = new OperatorImpl(SelectorConstants.AND, new OperatorImpl(SelectorConstants.GE, ( ISelector ) expr.Clone(), bound1), new OperatorImpl(SelectorConstants.LE, ( ISelector ) expr.Clone(), bound2));
-			return test;
+			return new OperatorImpl(SelectorConstants.AND, new OperatorImpl(SelectorConstants.GE, ( ISelector ) expr.Clone(), bound1), new OperatorImpl(SelectorConstants.LE, ( ISelector ) expr.Clone(), bound2));
 		}
 
 		/// <summary>
