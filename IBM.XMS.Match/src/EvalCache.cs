@@ -51,14 +51,14 @@ namespace IBM.XMS.Match {
 		/// <summary>
 		/// An EvalCache that stores nothing.
 		/// </summary>
-		public static readonly IEvalCache DUMMY = new AnonymousClassEvalCache();
+		public static readonly IEvalCache DUMMY = new DummyEvalCache();
 	}
 
 	/// <summary>
 	/// Stores nothing and always answers null, so every fetch acts as a cache miss and the caller
 	/// must evaluate the expression again.
 	/// </summary>
-	internal class AnonymousClassEvalCache : IEvalCache
+	internal class DummyEvalCache : IEvalCache
 	{
 		public virtual void PrepareCache(int size)
 		{

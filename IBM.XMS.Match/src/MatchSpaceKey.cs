@@ -31,10 +31,10 @@ namespace IBM.XMS.Match {
 		/// <summary>
 		/// A MatchSpaceKey that supplies no identifier values.
 		/// </summary>
-		public static readonly IMatchSpaceKey DUMMY = new AnonymousClassMatchSpaceKey();
+		public static readonly IMatchSpaceKey DUMMY = new DummyMatchSpaceKey();
 	}
 
-	internal class AnonymousClassMatchSpaceKey : IMatchSpaceKey
+	internal class DummyMatchSpaceKey : IMatchSpaceKey
 	{
 		/// <summary>
 		/// Returning null sends a SimpleMatcher into its null branch for every identifier.
