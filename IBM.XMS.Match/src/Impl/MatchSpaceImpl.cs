@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Security;
 
-using Objects = System.Collections;
+using System.Collections;
 
 using IBM.XMS;
 using IBM.XMS.Match;
@@ -90,7 +90,7 @@ namespace IBM.XMS.Match.Impl
     /// readers detect any change by comparing values.
     /// </summary>
     private volatile Object matchTreeGeneration = 0L;
-    private Objects.Hashtable matchCache;
+    private Hashtable matchCache;
     private ContentMatcher matchTree;
     internal Identifier rootId;
     internal InternTable subExpr = new InternTable();
@@ -141,7 +141,7 @@ namespace IBM.XMS.Match.Impl
       if (enableCache)
       {
         this.rootId = rootId;
-        this.matchCache = new Objects.Hashtable(MATCH_CACHE_INITIAL_CAPACITY);
+        this.matchCache = new Hashtable(MATCH_CACHE_INITIAL_CAPACITY);
         ((EqualityMatcher) matchTree).Cacheing = true;
       }
       if (tc.EntryEnabled)
@@ -838,7 +838,7 @@ namespace IBM.XMS.Match.Impl
         matchTree = null;
         matchTreeGeneration = 0L;
         subExpr.Clear();
-        matchCache = new Objects.Hashtable(MATCH_CACHE_INITIAL_CAPACITY);
+        matchCache = new Hashtable(MATCH_CACHE_INITIAL_CAPACITY);
 
         if (tc.EntryEnabled)
           Tr.Exit(tc, "Clear");
