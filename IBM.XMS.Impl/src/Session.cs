@@ -159,7 +159,7 @@ namespace IBM.XMS.Impl
 						new object[] {e, "constructor" }, 
 						e,
 						this,
-						tc, (string)null);
+						tc, null);
 				}
 
 				try
@@ -173,7 +173,7 @@ namespace IBM.XMS.Impl
 						new object[] {e, "constructor" }, 
 						e,
 						this,
-						tc, (string)null);
+						tc, null);
 				}
 
 
@@ -322,7 +322,7 @@ namespace IBM.XMS.Impl
                         new object[] {"Destination", "null"},
                         null,
 						this,
-						tc, (string)null);
+						tc, null);
 				}
 
 				Destination.CheckNativeInstance(destination);
@@ -434,7 +434,7 @@ namespace IBM.XMS.Impl
 
 					if (!transacted_)
 					{
-                        throw XMSErrUtil.NewException(typeof(IllegalStateException),"INVALID_OP_FOR_NONTRANS_SESSION_CWSIA0042",new object[] { "Rollback" }, null, this,tc,(string)null);
+                        throw XMSErrUtil.NewException(typeof(IllegalStateException),"INVALID_OP_FOR_NONTRANS_SESSION_CWSIA0042",new object[] { "Rollback" }, null, this,tc,null);
 					}
 
 					RollbackTransaction();
@@ -461,7 +461,7 @@ namespace IBM.XMS.Impl
 					// Throw transaction exception for non-transacted session
 					if (!transacted_)
 					{
-                                                throw XMSErrUtil.NewException(typeof(IllegalStateException),"INVALID_OP_FOR_NONTRANS_SESSION_CWSIA0042",new object[] { "Commit" }, null, this,tc,(string)null);
+                                                throw XMSErrUtil.NewException(typeof(IllegalStateException),"INVALID_OP_FOR_NONTRANS_SESSION_CWSIA0042",new object[] { "Commit" }, null, this,tc,null);
 					}
 
 					CommitTransaction();
@@ -493,7 +493,7 @@ namespace IBM.XMS.Impl
                         new object[] { "name", subName },
                         null,
 						this,
-						tc, (string)null);
+						tc, null);
 				}
 				String clientId = conn_.ClientID;
 				if ((clientId == null) || ("".Equals(clientId)))
@@ -505,7 +505,7 @@ namespace IBM.XMS.Impl
                         new object[] { "clientId", clientId },
                         null,
 						this,
-						tc, (string)null);
+						tc, null);
 				}
 				String subscriptionName = XMSUtils.GetCoreDurableSubName(clientId, subName);
 				String durableSubHome = (String) passThruProps_["durableSubscriptionHome"];
@@ -525,7 +525,7 @@ namespace IBM.XMS.Impl
                             null,
                             null,
 							this,
-							tc, (string)null);
+							tc, null);
 					}
 				try
 				{
@@ -533,11 +533,11 @@ namespace IBM.XMS.Impl
 				}
 				catch (SIConnectionUnavailableException e)
 				{
-                                        throw XMSErrUtil.NewException(typeof(IllegalStateException),"CONN_CLOSED_CWSIA0041",null,e,this,tc,(string)null);
+                                        throw XMSErrUtil.NewException(typeof(IllegalStateException),"CONN_CLOSED_CWSIA0041",null,e,this,tc,null);
 				}
 				catch (SIDestinationLockedException e)
 				{
-                                        throw XMSErrUtil.NewException(typeof(IllegalStateException),"DSUB_LOCKED_CWSIA0043",null, e,this,tc,(string)null);
+                                        throw XMSErrUtil.NewException(typeof(IllegalStateException),"DSUB_LOCKED_CWSIA0043",null, e,this,tc,null);
 				}
 				catch (SIDurableSubscriptionNotFoundException e)
 				{
@@ -546,12 +546,12 @@ namespace IBM.XMS.Impl
                         new object[] { subName },
                         e,
 						this,
-						tc, (string)null);
+						tc, null);
 
 				}
 				catch (SINotAuthorizedException e)
 				{
-                                        throw XMSErrUtil.NewException(typeof(SecurityException),"NOT_AUTH_CWSIA0044",null,e ,this ,tc,(string)null);
+                                        throw XMSErrUtil.NewException(typeof(SecurityException),"NOT_AUTH_CWSIA0044",null,e ,this ,tc,null);
 				}
 
 				catch (SIException e)
@@ -591,7 +591,7 @@ namespace IBM.XMS.Impl
 							new object[] { "Recover" },
                             null,
 							this,
-							tc, (string)null);
+							tc, null);
 					}
 
 					// Do appropriate behaviour based on the ack mode in use
@@ -708,7 +708,7 @@ namespace IBM.XMS.Impl
                         new object[] { "Queue", "null" },
                         null,
 						this,
-						tc, (string)null);
+						tc, null);
 				}
 
 				Destination.CheckNativeInstance(queue);
@@ -874,7 +874,7 @@ namespace IBM.XMS.Impl
                         new object[] { "Topic", "null" },
                         null,
 						this,
-						tc, (string)null);
+						tc, null);
 				}
 
 				if ((name == null) ||("".Equals(name)))
@@ -886,7 +886,7 @@ namespace IBM.XMS.Impl
                         new object[] { "Name", name },
                         null,
 						this,
-						tc, (string)null);
+						tc, null);
 				}
 
 				Destination.CheckNativeInstance(topic);
@@ -904,7 +904,7 @@ namespace IBM.XMS.Impl
                         new object[] { "clientId", clientId },
                         null,
                         this,
-                        tc, (string)null);
+                        tc, null);
 				}
 
 				// Get the durable subscription home property from Connection
@@ -925,7 +925,7 @@ namespace IBM.XMS.Impl
 							null,
 							null,
 							this,
-							tc, (string)null);
+							tc, null);
 					}
 				}
 
@@ -1075,7 +1075,7 @@ namespace IBM.XMS.Impl
 
 					if (tc.DebugEnabled)
 						Tr.Debug(tc, "MessageListener.set(): Optional: Not implemented.");
-                                        throw XMSErrUtil.NewException(typeof(IllegalStateException),"UNSUPPORTED_OPERATION_CWSIA0045",new object[] { "Session.MessageListener.set" }, null, this,tc,(string)null);
+                                        throw XMSErrUtil.NewException(typeof(IllegalStateException),"UNSUPPORTED_OPERATION_CWSIA0045",new object[] { "Session.MessageListener.set" }, null, this,tc,null);
 				}
 				finally
 				{
@@ -1784,7 +1784,7 @@ namespace IBM.XMS.Impl
 						}
 						catch(IllegalStateException ise)
 						{
-                                                        throw XMSErrUtil.NewException(typeof(IllegalStateException),"EXCEPTION_RECEIVED_CWSIA0053",new object[] { ise, "Transaction.get_(#1)" }, ise,this,tc,(string)null);
+                                                        throw XMSErrUtil.NewException(typeof(IllegalStateException),"EXCEPTION_RECEIVED_CWSIA0053",new object[] { ise, "Transaction.get_(#1)" }, ise,this,tc,null);
 						}
 						catch(Exception e)
 						{
@@ -1829,7 +1829,7 @@ namespace IBM.XMS.Impl
 					}
 					catch(IllegalStateException ise)
 					{
-                                                throw XMSErrUtil.NewException(typeof(IllegalStateException),"EXCEPTION_RECEIVED_CWSIA0053",new object[] { ise, "Session.CommitTransaction (#1)" }, ise, this,tc,(string)null);
+                                                throw XMSErrUtil.NewException(typeof(IllegalStateException),"EXCEPTION_RECEIVED_CWSIA0053",new object[] { ise, "Session.CommitTransaction (#1)" }, ise, this,tc,null);
 					}
 					catch(Exception e)
 					{
@@ -1867,7 +1867,7 @@ namespace IBM.XMS.Impl
 					}
 					catch(IllegalStateException ise)
 					{
-                                                throw XMSErrUtil.NewException(typeof(IllegalStateException),"EXCEPTION_RECEIVED_CWSIA0053",new object[] {ise, "Session.RollbackTransaction (#1)" }, ise,this ,tc,(string)null);
+                                                throw XMSErrUtil.NewException(typeof(IllegalStateException),"EXCEPTION_RECEIVED_CWSIA0053",new object[] {ise, "Session.RollbackTransaction (#1)" }, ise,this ,tc,null);
 					}
 					catch(Exception e)
 					{
@@ -1917,7 +1917,7 @@ namespace IBM.XMS.Impl
 			// Reads state under stateLock_ through State.
 			if (IsClosed) 
 			{
-                throw XMSErrUtil.NewException(typeof(IllegalStateException),"SESSION_CLOSED_CWSIA0049",null,null,this,tc,(string)null);
+                throw XMSErrUtil.NewException(typeof(IllegalStateException),"SESSION_CLOSED_CWSIA0049",null,null,this,tc,null);
 			}
 		}
 
@@ -1935,7 +1935,7 @@ namespace IBM.XMS.Impl
                     new object[] { methodName },
                     null,
 					this,
-					tc, (string)null);
+					tc, null);
 			}
 		}
 
@@ -2045,11 +2045,11 @@ namespace IBM.XMS.Impl
 			}
 			catch (SIInvalidDestinationPrefixException e)
 			{
-                                throw XMSErrUtil.NewException(typeof(XMSException),"INVALID_VALUE_CWSIA0048",new object[] { "TempDestPrefix", prefix }, e,this,tc,(string)null);
+                                throw XMSErrUtil.NewException(typeof(XMSException),"INVALID_VALUE_CWSIA0048",new object[] { "TempDestPrefix", prefix }, e,this,tc,null);
 			}
 			catch (SIDestinationLockedException e)
 			{
-                                throw XMSErrUtil.NewException(typeof(XMSException),"EXCEPTION_RECEIVED_CWSIA0053",new object[] { e, "CreateTemporaryDestination" }, e,this,tc,(string)null);
+                                throw XMSErrUtil.NewException(typeof(XMSException),"EXCEPTION_RECEIVED_CWSIA0053",new object[] { e, "CreateTemporaryDestination" }, e,this,tc,null);
 			}
 			catch (SINotAuthorizedException e)
 			{
@@ -2066,11 +2066,11 @@ namespace IBM.XMS.Impl
 						Tr.Debug(tc, "failed to get resovledUserId: " + e1);
 					//ignore
 				}
-                                throw XMSErrUtil.NewException(typeof(SecurityException),"AUTHORIZATION_FAILED_CWSIA0057",new object[] { resolvedUserId },e ,this ,tc,(string)null);
+                                throw XMSErrUtil.NewException(typeof(SecurityException),"AUTHORIZATION_FAILED_CWSIA0057",new object[] { resolvedUserId },e ,this ,tc,null);
 			}
 			catch (SIConnectionUnavailableException e)
 			{
-                                throw XMSErrUtil.NewException(typeof(IllegalStateException),"EXCEPTION_RECEIVED_CWSIA0053",null,e, this, tc,(string)null);
+                                throw XMSErrUtil.NewException(typeof(IllegalStateException),"EXCEPTION_RECEIVED_CWSIA0053",null,e, this, tc,null);
 			}
 			catch (SIException e)
 			{
@@ -2079,7 +2079,7 @@ namespace IBM.XMS.Impl
 					new object[] {e, "CreateTemporaryDestination (#5)" }, 
                     e, 
 					this, 
-                    tc,(string)null); 
+                    tc,null); 
 			}
 			catch (Exception e)
 			{
@@ -2109,7 +2109,7 @@ namespace IBM.XMS.Impl
 			}
 			catch (SITransactionException e)
 			{
-                                throw XMSErrUtil.NewException(typeof(IllegalStateException),"EXCEPTION_RECEIVED_CWSIA0053",new object[] {e, "DeleteTemporaryDestination (#1)" }, e, this,tc,(string)null);
+                                throw XMSErrUtil.NewException(typeof(IllegalStateException),"EXCEPTION_RECEIVED_CWSIA0053",new object[] {e, "DeleteTemporaryDestination (#1)" }, e, this,tc,null);
 			}
 			catch (SIDestinationNotFoundException e)
 			{
@@ -2118,7 +2118,7 @@ namespace IBM.XMS.Impl
                     new object[] { dest },
                     e,
 					this,
-					tc, (string)null);
+					tc, null);
 			}
 			catch (SIDestinationLockedException e)
 			{
@@ -2127,7 +2127,7 @@ namespace IBM.XMS.Impl
                     null,
                     e,
 					this,
-					tc, (string)null);
+					tc, null);
 			}
 			catch (SINotAuthorizedException e)
 			{
@@ -2144,11 +2144,11 @@ namespace IBM.XMS.Impl
 						Tr.Debug(tc, "failed to get resovledUserId: " + e1);
 					//ignore
 				}
-                                throw XMSErrUtil.NewException(typeof(SecurityException),"AUTHORIZATION_FAILED_CWSIA0057",new object[] { resolvedUserId },e ,this ,tc,(string)null);
+                                throw XMSErrUtil.NewException(typeof(SecurityException),"AUTHORIZATION_FAILED_CWSIA0057",new object[] { resolvedUserId },e ,this ,tc,null);
 			}
 			catch (SIConnectionUnavailableException e)
 			{
-                                throw XMSErrUtil.NewException(typeof(IllegalStateException),"CONNECTION_CLOSED_CWSIA0051",new object[] { e, "DeleteTemporaryDestination" }, e,this, tc,(string)null);
+                                throw XMSErrUtil.NewException(typeof(IllegalStateException),"CONNECTION_CLOSED_CWSIA0051",new object[] { e, "DeleteTemporaryDestination" }, e,this, tc,null);
 			}
 			catch (SIException e)
 			{
