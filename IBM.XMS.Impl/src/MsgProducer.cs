@@ -164,7 +164,7 @@ namespace IBM.XMS.Impl
 				}
 				catch (SIException except)
 				{
-					throw (XMSException)XMSErrUtil.NewException(typeof(XMSException), "EXCEPTION_RECEIVED_CWSIA0067", (Object[])null, except, this, tc, null);
+					throw (XMSException)XMSErrUtil.NewException(typeof(XMSException), "EXCEPTION_RECEIVED_CWSIA0067", null, except, this, tc, null);
 				}
 
 				/* get our order context from our session */
@@ -657,7 +657,7 @@ namespace IBM.XMS.Impl
 					// another destination here is an error, and Send(IMessage) is the overload to
 					// use.
 					if (this.dest_ != null)
-						throw (System.InvalidOperationException) XMSErrUtil.NewException(typeof(System.InvalidOperationException), "DEST_SPECIFIED_ON_SEND_CWSIA0066",  (Object[])null, null, this, tc, null);
+						throw (System.InvalidOperationException) XMSErrUtil.NewException(typeof(System.InvalidOperationException), "DEST_SPECIFIED_ON_SEND_CWSIA0066",  null, null, this, tc, null);
 					IBM.XMS.Impl.Destination.CheckNativeInstance(destination);
 					if (this.dest_ == null)
 						IBM.XMS.Impl.Destination.CheckBlockedStatus((Destination) destination);
@@ -728,7 +728,7 @@ namespace IBM.XMS.Impl
 					session_.CheckSynchronousUsage("Send");
                 
 					if (this.dest_ == null)
-						throw XMSErrUtil.NewException(typeof(System.InvalidOperationException), "NO_DEST_SPECIFIED_ON_SEND_CWSIA0065",  (Object[])null, null, this, tc, null);
+						throw XMSErrUtil.NewException(typeof(System.InvalidOperationException), "NO_DEST_SPECIFIED_ON_SEND_CWSIA0065",  null, null, this, tc, null);
                 
 					if (message == null)
 					{
@@ -771,7 +771,7 @@ namespace IBM.XMS.Impl
 				session_.CheckSynchronousUsage("Send");
 
 				if (this.dest_ == null)
-					throw XMSErrUtil.NewException(typeof(System.InvalidOperationException), "NO_DEST_SPECIFIED_ON_SEND_CWSIA0065",  (Object[])null, null, this, tc, null);
+					throw XMSErrUtil.NewException(typeof(System.InvalidOperationException), "NO_DEST_SPECIFIED_ON_SEND_CWSIA0065",  null, null, this, tc, null);
             
 				if (message == null)
 				{
@@ -1073,7 +1073,7 @@ namespace IBM.XMS.Impl
 					if (closed_) 
 					{
 						throw XMSErrUtil.NewException(typeof(IllegalStateException), "PRODUCER_CLOSED_CWSIA0061",
-                                                      (Object[])null, null, this, tc, null);
+                                                      null, null, this, tc, null);
                     }
                 }
 			}

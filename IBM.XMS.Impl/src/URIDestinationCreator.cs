@@ -207,7 +207,7 @@ namespace IBM.XMS.Impl
 		    else
 				throw XMSErrUtil.NewException(typeof(XMSException),
                                               "INTERNAL_ERROR_CWSIA0386",
-                                              (object[])null,
+                                              null,
                                               null, this);
 
 
@@ -274,7 +274,7 @@ namespace IBM.XMS.Impl
                          if (tc.DebugEnabled) Tr.Debug(tc, "Unknown value for qmProcessing: " + qmProcessing);
                          throw XMSErrUtil.NewException(typeof(XMSException),
                                                        "INTERNAL_ERROR_CWSIA0386",
-                                                       (object[]) null,
+                                                       null,
                                                        null, this);
 					
 				}
@@ -532,7 +532,7 @@ namespace IBM.XMS.Impl
 								{
                                     throw (XMSException)XMSErrUtil.NewException(typeof(XMSException),
                                                                                 "INTERNAL_ERROR_CWSIA0386",
-                                                                                (object[])null,
+                                                                                null,
                                                                                 null, this);									
 								}
 							}
