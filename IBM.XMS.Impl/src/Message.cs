@@ -206,7 +206,7 @@ namespace IBM.XMS.Impl {
                 IEnumerator propNames = msg.PropertyNames;
                 while( propNames.MoveNext() ) {
                     string name = (string)propNames.Current;
-                    object val  = ((IPropertyContext)msg).GetObjectProperty( name );
+                    object val  = msg.GetObjectProperty( name );
                     try {
                         // Properties that fail validation on copy, such as read-only JMS_IBM
                         // names, are skipped silently, so the copy can be partial.
@@ -1951,7 +1951,7 @@ namespace IBM.XMS.Impl {
                         // Configure the TimeToLive from the Destination
                         msg_.UncheckedReplyTimeToLive = value.TimeToLive;
                     } else {
-                        ((ISIBusMessage)msg_).ClearReplyFields();
+                        msg_.ClearReplyFields();
                         msg_.UncheckedReverseRoutingPath = null; // tells JS to unset...                            
                     } // end if replyTo != null else...               
                 } finally { if( tc.EntryEnabled ) Tr.Exit( tc, "ReplyHeader.set()" ); }                

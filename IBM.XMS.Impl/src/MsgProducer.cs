@@ -1203,11 +1203,11 @@ namespace IBM.XMS.Impl
 				// create and set the message id
 				if (!disableMessageId_)
 				{
-					((IJsMessage)jsMsg).ApiMessageIdAsBytes = session_.CreateMessageId(); 
+					jsMsg.ApiMessageIdAsBytes = session_.CreateMessageId(); 
 				}
 				else
 				{
-					((IJsMessage)jsMsg).ApiMessageIdAsBytes = null;
+					jsMsg.ApiMessageIdAsBytes = null;
 				}
 
 				/*
@@ -1270,7 +1270,7 @@ namespace IBM.XMS.Impl
 				jsMsg.UncheckedTimeToLive = timeToLive;
                 
 				if (!disableTimestamp_)
-					((IJsMessage)jsMsg).Timestamp = currentTime;
+					jsMsg.Timestamp = currentTime;
 
 				/*
 				 * Set reliability in the message from the producer properties and

@@ -103,7 +103,7 @@ namespace IBM.XMS.Impl
                 // The topic is handed to the base consumer factory as a plain IDestination, with
                 // the selector and noLocal passed through as given. The result must implement
                 // ITopicSubscriber, or the cast throws.
-                ITopicSubscriber returnObject = (ITopicSubscriber)CreateConsumer((IDestination) topic,
+                ITopicSubscriber returnObject = (ITopicSubscriber)CreateConsumer(topic,
                                                                                 messageSelector,
                                                                                 noLocal);
 
