@@ -529,7 +529,7 @@ namespace IBM.XMS.Impl
         {
             get
             {
-                return (String) properties_[(Object)"DEST_NAME"];
+                return (String) properties_["DEST_NAME"];
             }
 
             set
@@ -576,7 +576,7 @@ namespace IBM.XMS.Impl
         {
             get
             {
-                return (String) properties_[(Object)"DEST_DISCRIM"];
+                return (String) properties_["DEST_DISCRIM"];
             }
 
             set

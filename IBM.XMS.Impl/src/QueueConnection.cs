@@ -46,7 +46,7 @@ namespace IBM.XMS.Impl
         QueueSession session = (QueueSession)CreateSession(transacted, acknowledgeMode);
         if (tc.DebugEnabled)
           Tr.Debug(tc, "CreateQueueSession: returns IQueueSession : " + session);
-        return (IQueueSession)session;
+        return session;
       }
       finally
       {
@@ -74,7 +74,7 @@ namespace IBM.XMS.Impl
         if (tc.DebugEnabled)
           Tr.Debug(tc, "InstantiateSession(): return Session : " + sess);
 
-        return (Session)sess;
+        return sess;
       }
       finally
       {

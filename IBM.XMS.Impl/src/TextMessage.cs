@@ -243,7 +243,7 @@ namespace IBM.XMS.Impl
       }
       else
       {
-        return ((Object)txtMsg_).GetHashCode();
+        return txtMsg_.GetHashCode();
       }
     }
     #endregion
