@@ -79,9 +79,7 @@ namespace IBM.XMS.Impl
           }
 
           MemoryStream ms = new MemoryStream(buf);
-          object ob = formatter_.Deserialize(ms);
-
-          return ob;
+          return formatter_.Deserialize(ms);
         }
         catch (Exception ex)
         {

@@ -80,8 +80,7 @@ namespace IBM.XMS.Impl
                 }
             }
             
-            StringArrayWrapper wrapper = new StringArrayWrapper(fullEnrouteDestPath);
-			return wrapper;
+            return new StringArrayWrapper(fullEnrouteDestPath);
 		}
 
         public IList MsgForwardRoutingPath

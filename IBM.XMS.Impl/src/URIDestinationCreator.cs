@@ -648,8 +648,7 @@ namespace IBM.XMS.Impl
 		    // WMQ keeps a queue manager prefix as "@qmgr". Other connection types reject it.
 		    int qmProcessingType = connType == ConnectionType.WMQ ? URIDestinationCreator.QM_TRANSFORM
 			    : URIDestinationCreator.QM_ERROR;
-		    IDestination dest = ProcessURI(uri, qmProcessingType);
-	    	return dest;
+		    return ProcessURI(uri, qmProcessingType);
 	    }
 
         /// <summary>
@@ -664,8 +663,7 @@ namespace IBM.XMS.Impl
             for (int i=(index-1); i>=0 && str[i] == '\\'; --i)
                 ++numBackSlashes;
            
-            bool result = ((numBackSlashes %2) == 1 );
-            return result;
+            return ((numBackSlashes %2) == 1 );
         }
     }
 }

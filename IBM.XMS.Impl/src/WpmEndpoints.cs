@@ -71,8 +71,7 @@ namespace IBM.XMS.Impl
             string[] parts = (input).Split(new Char[] { ',' });
             // Parsing canonical output again is lossless because ToString brackets IPv6 hosts and
             // always writes port and chain.
-            WpmEndpoint firstEndpoint = new WpmEndpoint(parts[0]);
-            return firstEndpoint;
+            return new WpmEndpoint(parts[0]);
         }
 
         /// <summary>
