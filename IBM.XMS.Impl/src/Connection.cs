@@ -337,7 +337,7 @@ namespace IBM.XMS.Impl
               if (tc.DebugEnabled)
                 Tr.Debug(tc, "ClientID.set(): Ignoring null or empty clientID - does not affect fixed state.");
             }
-            else if (!cliendIdFixed_)
+            else if (!clientIdFixed_)
             {
               lock (stateLock_)
               {
@@ -1162,7 +1162,7 @@ namespace IBM.XMS.Impl
       {
         // This flag never goes back to false; once fixed, the client id stays fixed for the life
         // of the connection.
-        cliendIdFixed_ = true;
+        clientIdFixed_ = true;
       }
     }
 
@@ -1179,7 +1179,7 @@ namespace IBM.XMS.Impl
     #region Private Fields
 
     private IBM.XMS.Core.ISICoreConnection coreConnection_;
-    private bool cliendIdFixed_;
+    private bool clientIdFixed_;
     private readonly object stateLock_ = new Object(); // Used for internal packets to synchronize public interface methods going
                                               // Initially introduced for the clientId synchronization block, can be used as a general
                                               // tool if needed later on
