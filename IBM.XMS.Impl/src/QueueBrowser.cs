@@ -461,7 +461,7 @@ namespace IBM.XMS.Impl
         Tr.Entry(tc, "InstantiateBrowser()");
       try
       {
-        IEnumerator enum1 = null;
+        IEnumerator enumerator = null;
         try
         {
           ISelectionCriteria coreSelector = null;
@@ -495,9 +495,9 @@ namespace IBM.XMS.Impl
           if (cBrowser != null)
           {
             // Create enumerator.
-            enum1 = new EnumImpl(cBrowser);
+            enumerator = new EnumImpl(cBrowser);
             // Registered so Dispose closes this core browser even if the caller never does.
-            enums_.Add(enum1);
+            enums_.Add(enumerator);
           }
           else
           {
@@ -591,9 +591,9 @@ namespace IBM.XMS.Impl
         }
 
         if (tc.DebugEnabled)
-          Tr.Debug(tc, "InstantiateBrowser(): Returning: " + enum1);
+          Tr.Debug(tc, "InstantiateBrowser(): Returning: " + enumerator);
 
-        return enum1;
+        return enumerator;
       }
       finally
       {
