@@ -614,27 +614,27 @@ namespace IBM.XMS.Impl
 		{
 			if (destName != null)
 			{
-				int ix3 = 0;
-				while ((ix3 = destName.IndexOf(CHAR_BACKSLASH, ix3)) != -1)
+				int ix = 0;
+				while ((ix = destName.IndexOf(CHAR_BACKSLASH, ix)) != -1)
 				{
 					char charValue = '\uFFFF';
-					if ((ix3 + 1) < destName.Length)
+					if ((ix + 1) < destName.Length)
 					{
-						charValue = destName[ix3+1];
+						charValue = destName[ix+1];
 					}
 					if (charValue != CHAR_BACKSLASH)
 					{
-						destName = (destName.Substring(0, ix3) + STRING_BACKSLASH + destName.Substring(ix3));
+						destName = (destName.Substring(0, ix) + STRING_BACKSLASH + destName.Substring(ix));
 					}
-					ix3 += 2;
+					ix += 2;
 				}
-				ix3 = 0;
-				while ((ix3 = destName.IndexOf('?', ix3)) != -1)
+				ix = 0;
+				while ((ix = destName.IndexOf('?', ix)) != -1)
 				{
-                    if ( ! CharIsEscaped( destName, ix3)) {
-					    destName = (destName.Substring(0, ix3) + STRING_BACKSLASH + destName.Substring(ix3));
+                    if ( ! CharIsEscaped( destName, ix)) {
+					    destName = (destName.Substring(0, ix) + STRING_BACKSLASH + destName.Substring(ix));
                     }
-					ix3++;
+					ix++;
 				}
 			}
 			return destName;
