@@ -40,12 +40,12 @@ namespace IBM.XMS.Impl
 				connMetaData_ = new ConnectionMetaData (ConnectionType.WMQ);
 				connType_ = ConnectionType.WMQ;
 			}
-			catch (XMSException tre)
+			catch (XMSException xe)
 			{
-				if (tc.DebugEnabled) Tr.Debug(tc, "ERROR: failed to initialise destEncodingUtils: " + tre);
+				if (tc.DebugEnabled) Tr.Debug(tc, "ERROR: failed to initialise destEncodingUtils: " + xe);
                 // Failing here leaves the static instance_ initializer failing, so the type cannot
                 // be used after that.
-                throw new Exception("Failed to initialize MsgDestEncodingUtils", tre);
+                throw new Exception("Failed to initialize MsgDestEncodingUtils", xe);
 			}
 		}
 
