@@ -88,9 +88,9 @@ namespace IBM.XMS.Impl
             // Drops the first entry, so a path [A, B, C] yields [B, C].
             get
             {
-                ArrayList ardp = new ArrayList(this.fullMsgPath_);
-                ardp.RemoveAt(0);
-                return ardp;
+                ArrayList forwardPath = new ArrayList(this.fullMsgPath_);
+                forwardPath.RemoveAt(0);
+                return forwardPath;
 
             }
         }
@@ -125,15 +125,15 @@ namespace IBM.XMS.Impl
 			if (this == that) return true;
 			if (that is StringArrayWrapper)
 			{
-				StringArrayWrapper sTh = (StringArrayWrapper) that;
-                if (sTh.fullMsgPath_ == this.fullMsgPath_)
+				StringArrayWrapper thatWrapper = (StringArrayWrapper) that;
+                if (thatWrapper.fullMsgPath_ == this.fullMsgPath_)
                     return true;
-                if (sTh.fullMsgPath_.Count != this.fullMsgPath_.Count)
+                if (thatWrapper.fullMsgPath_.Count != this.fullMsgPath_.Count)
 					return false;
 
                 for (int i = 0; i < this.fullMsgPath_.Count; i++)
 				{
-                    if (!sTh.fullMsgPath_[i].Equals(this.fullMsgPath_[i]))
+                    if (!thatWrapper.fullMsgPath_[i].Equals(this.fullMsgPath_[i]))
 						return false;
 				}
 			}
