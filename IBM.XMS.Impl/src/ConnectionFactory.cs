@@ -39,9 +39,9 @@ namespace IBM.XMS.Impl
 
         // default values for property
         if (connType == ConnectionType.WPM)
-          properties_[XMSC.XMSC_CONNECTION_TYPE] = 3;
+          properties_[XMSC.XMSC_CONNECTION_TYPE] = XMSC.CT_WPM;
         else if (connType == ConnectionType.RTT)
-          properties_[XMSC.XMSC_CONNECTION_TYPE] = 2;
+          properties_[XMSC.XMSC_CONNECTION_TYPE] = XMSC.CT_RTT;
 
         // Populate the accessor map
         // Common settings
