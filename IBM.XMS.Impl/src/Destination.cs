@@ -302,12 +302,12 @@ namespace IBM.XMS.Impl
 				{
 					if ((DeliveryMode)value == IBM.XMS.DeliveryMode.Persistent)
 					{
-						value = 2;
+						value = XMSC.DELIVERY_PERSISTENT;
 
 					}
 					else if ((DeliveryMode)value == IBM.XMS.DeliveryMode.NonPersistent)
 					{
-						value = 1;
+						value = XMSC.DELIVERY_NOT_PERSISTENT;
 					}
 				}
 			}
@@ -1066,7 +1066,7 @@ namespace IBM.XMS.Impl
 
 			    // Only -2 (unset), 1 (non-persistent) and 2 (persistent) are stored. Any other
 			    // value throws and leaves the old value in place.
-			    if (value == -2 || value == 1 || value == 2)
+			    if (value == -2 || value == XMSC.DELIVERY_NOT_PERSISTENT || value == XMSC.DELIVERY_PERSISTENT)
 			    {
 					UpdateProperty("deliveryMode",value);
 			    }
