@@ -1022,7 +1022,7 @@ namespace IBM.XMS.Impl {
                     int pri  = msg_.Priority;
                     // A raw priority of -1 means unset in the underlying message, and is reported
                     // as 4, the default that SetMessageDefaults writes.
-                    if( pri == -1 ) pri = 4;
+                    if( pri == -1 ) pri = MessageDefaults.DefaultPriority;
                     if( tc.DebugEnabled ) Tr.Debug( tc, "JMSPriority.get(): Priorty = " + pri);
                     return pri;
                 } catch( System.NullReferenceException e ) {
@@ -1528,7 +1528,7 @@ namespace IBM.XMS.Impl {
                     // JMS defaults: persistent, priority 4, no expiry, not redelivered. A failure
                     // is logged and the remaining defaults are skipped.
                     JMSDeliveryMode = DeliveryMode.PERSISTENT;  
-                    JMSPriority = 4;                    
+                    JMSPriority = MessageDefaults.DefaultPriority;                    
                     JMSExpiration = 0L;
                     JMSRedelivered = false;
                 } catch( IBM.XMS.XMSException jmsx ) {

@@ -49,7 +49,7 @@ namespace IBM.XMS.Impl
 		private DeliveryMode defDeliveryMode_ = DeliveryMode.PERSISTENT;
 
 		/* our default priority */
-		private int defPriority_  = 4;
+		private int defPriority_  = MessageDefaults.DefaultPriority;
 
 		/* our default time to live */
 		private long defTimeToLive_;
