@@ -1754,12 +1754,12 @@ namespace IBM.XMS.Impl
 			// Reads and clears the count without locking. A receive counted by another thread
 			// between these two lines would be lost.
 			if (tc.EntryEnabled) Tr.Entry(tc, "GetAndResetCommitCount()");
-			int tmp = uncommittedReceiveCount_;
+			int count = uncommittedReceiveCount_;
 			uncommittedReceiveCount_ = 0;
 			if (tc.DebugEnabled)
-				Tr.Debug(tc, "GetAndResetCommitCount(): Returning " + tmp);
+				Tr.Debug(tc, "GetAndResetCommitCount(): Returning " + count);
 			if (tc.EntryEnabled) Tr.Exit(tc, "GetAndResetCommitCount()");
-			return tmp;
+			return count;
 		}
 
 		/// <summary>
