@@ -704,9 +704,9 @@ namespace IBM.XMS.Impl
 			{
 				if(tc.EntryEnabled) Tr.Entry(tc, "SetDestinationProperty()");
 				
-				DictionaryEntry tmp = PropertyMapper.NativeToXms(longName, longValue, connectionType_, PropertyMapper.ObjectType.DestinationURI);
+				DictionaryEntry xmsEntry = PropertyMapper.NativeToXms(longName, longValue, connectionType_, PropertyMapper.ObjectType.DestinationURI);
 				
-				Object xmsValue = tmp.Value;
+				Object xmsValue = xmsEntry.Value;
 
 				Type destType = newDest.GetType();
 				Type valueType = xmsValue.GetType();
@@ -721,8 +721,8 @@ namespace IBM.XMS.Impl
 				}
 				else
 				{
-					if(tc.DebugEnabled) Tr.Debug(tc, "SetDestinationProperty(): Setting as XMS prop: " + tmp.Key);
-					newDest.SetObjectProperty((String)tmp.Key, tmp.Value);
+					if(tc.DebugEnabled) Tr.Debug(tc, "SetDestinationProperty(): Setting as XMS prop: " + xmsEntry.Key);
+					newDest.SetObjectProperty((String)xmsEntry.Key, xmsEntry.Value);
 				}
 
 			}
