@@ -2060,10 +2060,10 @@ namespace IBM.XMS.Impl
 				{
 					resolvedUserId = coreConnection_.ResolvedUserId;
 				}
-				catch(SIException e1)
+				catch(SIException resolveEx)
 				{
 					if (tc.DebugEnabled)
-						Tr.Debug(tc, "failed to get resovledUserId: " + e1);
+						Tr.Debug(tc, "failed to get resovledUserId: " + resolveEx);
 					//ignore
 				}
                                 throw XMSErrUtil.NewException(typeof(SecurityException),"AUTHORIZATION_FAILED_CWSIA0057",new object[] { resolvedUserId },e ,this ,tc,null);
@@ -2138,10 +2138,10 @@ namespace IBM.XMS.Impl
 				{
 					resolvedUserId = coreConnection_.ResolvedUserId;
 				}
-				catch(SIException e1)
+				catch(SIException resolveEx)
 				{
 					if (tc.DebugEnabled)
-						Tr.Debug(tc, "failed to get resovledUserId: " + e1);
+						Tr.Debug(tc, "failed to get resovledUserId: " + resolveEx);
 					//ignore
 				}
                                 throw XMSErrUtil.NewException(typeof(SecurityException),"AUTHORIZATION_FAILED_CWSIA0057",new object[] { resolvedUserId },e ,this ,tc,null);
