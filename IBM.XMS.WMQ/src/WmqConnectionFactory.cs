@@ -694,7 +694,7 @@ namespace IBM.XMS.WMQ
                 WMQStandardValidators.WMQPropertyValidator validator = (WMQStandardValidators.WMQPropertyValidator)propertyValidators[keyIn];
                 if (validator != null)
                 {
-                    String canonicalKey = ((WMQStandardValidators.WMQPropertyValidator)validator).GetDomainName(WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL);
+                    String canonicalKey = validator.GetDomainName(WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL);
 
                     if (tc.EntryEnabled)
                         Tr.Exit(tc, "WMQConnectionFactory.getCanonicalKey(String)", new object[] { canonicalKey, 1 });
