@@ -115,31 +115,31 @@ namespace IBM.XMS.WMQ
 
 		// Converted to a long value this constant tells the Unmarshaller whether the bytes in the messages are
 		// an ASCII header ("MQH" prefix of the format). These long values are handy for comparison operations.
-		internal const long MQHEADER_ASCII = (long) (0x4D51480000000000L);
+		internal const long MQHEADER_ASCII = 0x4D51480000000000L;
 
 		// Converted to a long value this constant tells the UnMarshaller whether the bytes in the messages are an EBCDIC header.
-		internal const ulong MQHEADER_EBCDIC = (ulong) (0xD4D8C80000000000);
+		internal const ulong MQHEADER_EBCDIC = 0xD4D8C80000000000;
 
 		// Mask selecting the first three characters of the format.
-		internal const ulong MQHEADER_MASK = (ulong) (0xFFFFFF0000000000);
+		internal const ulong MQHEADER_MASK = 0xFFFFFF0000000000;
 		
 		// The format field of an RFH2 that has not had its format changed:
 		internal const ulong  MQRFH2_ASCII = (ulong) (0x4D51485246322020);
 
 		// The format field of an RFH2 that has not had its format changed:
-		internal const ulong  MQRFH2_EBCDIC = (ulong) (0xD4D8C8D9C6F24040);
+		internal const ulong  MQRFH2_EBCDIC = 0xD4D8C8D9C6F24040;
 
 		// The format field of an MQRFH that has not had its format changed:
-		internal const long MQRFH1_ASCII= (long) (0x4D51485246202020);
+		internal const long MQRFH1_ASCII= 0x4D51485246202020;
 
 		// The format field of an MQRFH that has not had its format changed:
-		internal const ulong MQRFH1_EBCDIC = (ulong) (0xD4D8C8D9C6404040);
+		internal const ulong MQRFH1_EBCDIC = 0xD4D8C8D9C6404040;
 
 		// The format field of an MQSTR message, any message with a single buffer containg a simple piece of length delineated string data.
-		internal const long MQSTR_ASCII = (long) (0x4D51535452202020);
+		internal const long MQSTR_ASCII = 0x4D51535452202020;
 
 		// The format field of an MQSTR message, any message with a single buffer containg a simple piece of length delineated string data.
-		internal const ulong MQSTR_EBCDIC = (ulong) (0xD4D8E2E3D9404040);
+		internal const ulong MQSTR_EBCDIC = 0xD4D8E2E3D9404040;
 
 
 
