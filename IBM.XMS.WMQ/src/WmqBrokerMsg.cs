@@ -82,7 +82,7 @@ namespace IBM.XMS.WMQ
 	    public const int MQENC_NATIVE = 273;
 
 		private const uint MQRFH_ASCII_STRUCID_INT = 0x52464820; // "RFH "
-		private const uint MQRFH_EBCDIC_STRUCID_INT = unchecked((uint) 0xd9c6c840); // "RFH " in EBCDIC
+		private const uint MQRFH_EBCDIC_STRUCID_INT = 0xd9c6c840; // "RFH " in EBCDIC
 
 	    private static readonly TraceComponent tc = Tr.Register(
 												typeof(WmqBrokerMsg),
