@@ -408,8 +408,8 @@ namespace IBM.XMS.WMQ
                 {
                     if ( val.Equals( "ok" ) )
                     {
-                        cmp = "" + (int)0;          // int
-                        reas = "" + (int)0;
+                        cmp = "" + MQC.MQCC_OK;          // int
+                        reas = "" + MQC.MQRC_NONE;
 
                         Rfh2_update( MQPS_REASON, reas );
                         // The reason text is stored as the reason followed by a space, so it is
@@ -419,7 +419,7 @@ namespace IBM.XMS.WMQ
                     else
                         if ( val.Equals( "warning" ) )
                     {
-                        cmp = "" + (int)1;          // int
+                        cmp = "" + MQC.MQCC_WARNING;          // int
 
                         /* there should be a reason with this message, so we don't set it
                          * here - it will be set upon parsing the next token. 
@@ -428,7 +428,7 @@ namespace IBM.XMS.WMQ
                     else
                             if ( val.Equals( "error" ) )
                     {
-                        cmp = "" + (int)2;         // int
+                        cmp = "" + MQC.MQCC_FAILED;         // int
 
                         /* there should be a reason with this message, so we don't set it
                          * here - it will be set upon parsing the next token. 
