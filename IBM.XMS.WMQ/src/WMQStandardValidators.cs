@@ -125,8 +125,7 @@ namespace IBM.XMS.WMQ
                 }
 
 
-                WMQPropertyValidatorDataType retval = new WMQPropertyValidatorDataType(newPropKeyName, newPropValue);
-                return retval;
+                return new WMQPropertyValidatorDataType(newPropKeyName, newPropValue);
             }
 
 
@@ -142,8 +141,7 @@ namespace IBM.XMS.WMQ
 
                     // A missing domain gives null from the Hashtable indexer, and a string cast of
                     // null does not throw, so the catch does not affect that case.
-                    string retval = ((string)(domainNames[domain]));
-                    return retval;
+                    return ((string)(domainNames[domain]));
 
                 }
                 catch (System.NullReferenceException)
@@ -188,8 +186,7 @@ namespace IBM.XMS.WMQ
                 }
 
 
-                WMQPropertyValidatorDataType retval = new WMQPropertyValidatorDataType(newPropKeyName, newPropValue);
-                return retval;
+                return new WMQPropertyValidatorDataType(newPropKeyName, newPropValue);
 
             }
 
