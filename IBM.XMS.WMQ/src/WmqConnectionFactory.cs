@@ -1477,8 +1477,7 @@ namespace IBM.XMS.WMQ
                     Array.Copy(oldTag, 0, newTag, 0, 128);
                 }
 
-                WMQPropertyValidatorDataType valObject = new WMQPropertyValidatorDataType(stripped, newTag);
-                return valObject;
+                return new WMQPropertyValidatorDataType(stripped, newTag);
             }
 
         };  
