@@ -824,13 +824,13 @@ namespace IBM.XMS.WMQ
     }
 
     /// Produce a serialized form of a string; this inserts escape characters where needed.
-    private void BackReference(StringBuilder sb, String string1)
+    private void BackReference(StringBuilder sb, String unescaped)
     {
       if (tc.EntryEnabled) Tr.Entry(tc, "BackReference(StringBuilder, String)");
 
-      for (int index = 0; index < string1.Length; index++)
+      for (int index = 0; index < unescaped.Length; index++)
       {
-        char c = string1[index];
+        char c = unescaped[index];
         if ('<' == c)
         {
           sb.Append("&lt;");
@@ -857,7 +857,7 @@ namespace IBM.XMS.WMQ
           // we are at the start of a surrogate pair so we need to find the other one to produce an escaped character:
           // if the end is here, we throw an error
 
-          if ((index + 1) >= string1.Length)
+          if ((index + 1) >= unescaped.Length)
           {
             Hashtable inserts = new Hashtable();
             inserts.Add("XMSC_INSERT_CHARACTER", Convert.ToString((int)c, 16) + " ?");
@@ -866,7 +866,7 @@ namespace IBM.XMS.WMQ
             throw e;
           }
 
-          int c2 = string1[++index];
+          int c2 = unescaped[++index];
           if (!(0xdc00 <= c2 && c2 < 0xe000))
           {
             Hashtable inserts = new Hashtable();
