@@ -163,18 +163,18 @@ namespace IBM.XMS.WMQ
 			// IBM.WMQ.FUNCID.GetFunctionName so this is just a convenience method for 
 			// trying to keep the tracing output in some way similar to native MQ
 			// method names
-			String d = IBM.WMQ.FUNCID.GetFunctionName(component, method);
+			String functionName = IBM.WMQ.FUNCID.GetFunctionName(component, method);
 
 
 			// The function name is colon-separated. The first part is the class and the third is
 			// the method, with placeholders when parts are missing, so "A:b:C" gives class A and
 			// method C. fullName is the object id up to its first '#'.
-			if (d != null)
+			if (functionName != null)
 			{
 				// have in reverse order i.e. class, run, method
-				string[] t = d.Split(new char[]{':'});
-				className = t.Length > 0 ? t[0] : "UnknownClass";
-				methodName = t.Length > 2 ? t[2] : "UnknownMethod";
+				string[] nameParts = functionName.Split(new char[]{':'});
+				className = nameParts.Length > 0 ? nameParts[0] : "UnknownClass";
+				methodName = nameParts.Length > 2 ? nameParts[2] : "UnknownMethod";
 			}
 			else
 			{
@@ -182,9 +182,9 @@ namespace IBM.XMS.WMQ
 				methodName = "UnknownMethod";
 			}
 			// now do the objectid to fullName thing
-			string[] l = objectId.Split(new char[]{'#'});
+			string[] idParts = objectId.Split(new char[]{'#'});
 			// I mean this can't happen but insurance
-			fullName = l.Length > 0 ? l[0] : null;
+			fullName = idParts.Length > 0 ? idParts[0] : null;
 
 		}
 
@@ -197,9 +197,9 @@ namespace IBM.XMS.WMQ
 		private static void ParseMQStyleFunctionName(string objectId, ref string fullName)
 		{	
 			// trim of the function name component
-			string[] l = objectId.Split(new char[]{'#'});
+			string[] idParts = objectId.Split(new char[]{'#'});
 			// I mean this can't happen but insurance
-			fullName = l.Length > 0 ? l[0] : null;
+			fullName = idParts.Length > 0 ? idParts[0] : null;
 		}
 
 
