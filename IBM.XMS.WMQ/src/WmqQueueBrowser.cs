@@ -5,7 +5,6 @@ using IBM.XMS;
 using IBM.XMS.Provider;
 using IBM.XMS.WMQ;
 using IBM.XMS.Util;
-using IBM.XMS.WMQ;
 
 
 
