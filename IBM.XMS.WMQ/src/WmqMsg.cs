@@ -994,7 +994,7 @@ namespace IBM.XMS.WMQ
     		try { 
     			// Only the low 4 bits of the encoding choose the integer byte order; undefined is
     			// written as big-endian.
-    			switch (encoding&0x0f)
+    			switch (encoding&MQC.MQENC_INTEGER_MASK)
      			{
     				case MQC.MQENC_INTEGER_UNDEFINED:
     				case MQC.MQENC_INTEGER_NORMAL:
@@ -1017,7 +1017,7 @@ namespace IBM.XMS.WMQ
     					break;
     				default:
      					if (tc.DebugEnabled)
-        					Tr.Debug(tc, "Invalid encoding: " + (encoding&0x0f));
+        					Tr.Debug(tc, "Invalid encoding: " + (encoding&MQC.MQENC_INTEGER_MASK));
             			if (tc.EntryEnabled)
         					Tr.Exit(tc, "AppendInt (via exception)");
     					throw new System.IO.IOException();
@@ -1122,7 +1122,7 @@ namespace IBM.XMS.WMQ
 			try 
 			
 			{ 
-				switch (encoding&0xf)
+				switch (encoding&MQC.MQENC_INTEGER_MASK)
 				{
             		case MQC.MQENC_INTEGER_UNDEFINED:
             		case MQC.MQENC_INTEGER_NORMAL:
@@ -1133,7 +1133,7 @@ namespace IBM.XMS.WMQ
             			break;
             		default:
             			if (tc.DebugEnabled)
-            				Tr.Debug(tc, "Invalid encoding: {0}", (encoding&0xf));
+            				Tr.Debug(tc, "Invalid encoding: {0}", (encoding&MQC.MQENC_INTEGER_MASK));
             			if (tc.EntryEnabled)
     	    				Tr.Exit(tc, "ReadInt via Exception");
             			throw new System.IO.IOException();
@@ -1965,7 +1965,7 @@ namespace IBM.XMS.WMQ
 				
 				// UCS-2 is chosen when the CCSID modulo 4096 is 1200, big-endian or little-endian
 				// by the integer encoding; any other CCSID uses UTF8.
-				if ((tempEncoding & 0xf) == MQC.MQENC_INTEGER_NORMAL) 
+				if ((tempEncoding & MQC.MQENC_INTEGER_MASK) == MQC.MQENC_INTEGER_NORMAL) 
 				{
 					if (tempCharacterSet % 4096 == 1200)
 						bufferEncoding = System.Text.Encoding.BigEndianUnicode;
