@@ -369,12 +369,12 @@ namespace IBM.XMS.WMQ
     internal static void InsertIntIntoByteArray(int i, byte[] array, int off, int encoding)
     {
         // integer encoding: 0 undefined, 1 normal (big endian), 2 reversed (little endian)
-        switch (encoding & 15)
+        switch (encoding & MQC.MQENC_INTEGER_MASK)
         {
             // An undefined encoding is written big endian, so 0x01020304 gives 01 02 03 04. Value
             // 2 gives 04 03 02 01. Any other low four bits write nothing.
-            case 0:
-            case 1:
+            case MQC.MQENC_INTEGER_UNDEFINED:
+            case MQC.MQENC_INTEGER_NORMAL:
                 {
                     array[off]        = (byte) ((i >> 24) & 255);
                     array[off + 1]    = (byte) ((i >> 16) & 255);
@@ -383,7 +383,7 @@ namespace IBM.XMS.WMQ
                     break;
                 }
 
-            case 2:
+            case MQC.MQENC_INTEGER_REVERSED:
                 {
                     array[off + 3]    = (byte) ((i >> 24) & 255);
                     array[off + 2]    = (byte) ((i >> 16) & 255);
