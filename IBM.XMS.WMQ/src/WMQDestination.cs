@@ -559,7 +559,7 @@ namespace IBM.XMS.WMQ
       get
       {
         if(tc.EntryEnabled) Tr.Entry(tc, "Queue.get()");
-        bool isQueue= this.destType == 1;
+        bool isQueue= this.destType == ProviderConstants.PROVIDER_DESTINATION_TYPE_QUEUE;
         if(tc.EntryEnabled) Tr.Exit(tc, "Queue.get()", isQueue);
         return isQueue;
       }
@@ -573,7 +573,7 @@ namespace IBM.XMS.WMQ
       get
       {
         if(tc.EntryEnabled) Tr.Entry(tc, "Topic.get()");
-        bool isTopic = this.destType == 2;
+        bool isTopic = this.destType == ProviderConstants.PROVIDER_DESTINATION_TYPE_TOPIC;
         if(tc.EntryEnabled) Tr.Exit(tc, "Topic.get()", isTopic);
         return isTopic;
       }
@@ -1347,7 +1347,7 @@ namespace IBM.XMS.WMQ
         StringBuilder buf = new StringBuilder(100);
 		String nvPairs;
 		nvPairs = NVPs;
-        if (destType == 1)
+        if (destType == ProviderConstants.PROVIDER_DESTINATION_TYPE_QUEUE)
         {
           buf = buf.Append(QUEUE_PREFIX);
           if (QueueManagerName != null)
