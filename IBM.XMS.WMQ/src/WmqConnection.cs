@@ -261,7 +261,7 @@ namespace IBM.XMS.WMQ
 			try
 			{
 				// Check what type of destination the user requested.
-				if ( destType == 1 )
+				if ( destType == ProviderConstants.PROVIDER_DESTINATION_TYPE_QUEUE )
 				{
 					// We need to create a temporary dynamic queue
 					MQQueue tempQueue = null;
@@ -327,7 +327,7 @@ namespace IBM.XMS.WMQ
 					// DeleteTemporaryDestination can close it later.
 					this.AddTemporaryQueue(tempDestination, tempQueue);
 				}
-				else if ( destType == 2 )
+				else if ( destType == ProviderConstants.PROVIDER_DESTINATION_TYPE_TOPIC )
 				{
 					// create a new temporary topic
 					StringBuilder topicName = new StringBuilder("temporaryDest/");
