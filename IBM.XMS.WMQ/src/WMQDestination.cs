@@ -1879,8 +1879,8 @@ namespace IBM.XMS.WMQ
         domainNames.Add((Object) WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL, (Object) "failIfQuiesce");
 
         Hashtable jmsFailIfQuiesceValMap = new Hashtable();
-        jmsFailIfQuiesceValMap["YES"] = 1;
-        jmsFailIfQuiesceValMap["NO"] = 0;
+        jmsFailIfQuiesceValMap["YES"] = WMQConstants.WMQ_FIQ_YES;
+        jmsFailIfQuiesceValMap["NO"] = WMQConstants.WMQ_FIQ_NO;
         valueToCanMappings.Add((Object) WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN, (Object) jmsFailIfQuiesceValMap);
         valueToCanMappings.Add((Object) WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN, (Object) jmsFailIfQuiesceValMap);
         ReverseValueMappings();
@@ -1952,8 +1952,8 @@ namespace IBM.XMS.WMQ
               // cannot be parsed return false.
               switch (val)
               {
-                case 0:
-                case 1:
+                case WMQConstants.WMQ_FIQ_NO:
+                case WMQConstants.WMQ_FIQ_YES:
                   if (tc.EntryEnabled) Tr.Exit(tc, "WMQFailIfQuiescePropertyValidator.Validate(Object,Object)", new object[] { true, 3 });
                   return true;
                 
