@@ -1987,11 +1987,11 @@ namespace IBM.XMS.WMQ
         domainNames.Add((Object) WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL, (Object) "deliveryMode");
 
         Hashtable jmsDeliveryModeValMap = new Hashtable();
-        jmsDeliveryModeValMap["APP"] = -2;
-        jmsDeliveryModeValMap["QDEF"] = -1;
-        jmsDeliveryModeValMap["PERS"] = 2;
-        jmsDeliveryModeValMap["NON"] = 1;
-        jmsDeliveryModeValMap["HIGH"] = 3;
+        jmsDeliveryModeValMap["APP"] = WMQConstants.WMQ_PER_APP;
+        jmsDeliveryModeValMap["QDEF"] = WMQConstants.WMQ_PER_QDEF;
+        jmsDeliveryModeValMap["PERS"] = WMQConstants.WMQ_PER_PER;
+        jmsDeliveryModeValMap["NON"] = WMQConstants.WMQ_PER_NON;
+        jmsDeliveryModeValMap["HIGH"] = WMQConstants.WMQ_PER_NPHIGH;
         valueToCanMappings.Add((Object) WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN, (Object) jmsDeliveryModeValMap);
         valueToCanMappings.Add((Object) WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN, (Object) jmsDeliveryModeValMap);
         ReverseValueMappings();
@@ -2064,11 +2064,11 @@ namespace IBM.XMS.WMQ
               switch (val)
               {
                  
-                case -2:
-                case -1:
-                case 1:
-                case 2:
-                case 3:
+                case WMQConstants.WMQ_PER_APP:
+                case WMQConstants.WMQ_PER_QDEF:
+                case WMQConstants.WMQ_PER_NON:
+                case WMQConstants.WMQ_PER_PER:
+                case WMQConstants.WMQ_PER_NPHIGH:
                   // Allowed values.
                   if (tc.EntryEnabled) Tr.Exit(tc, "WMQDeliveryModePropertyValidator.Validate(Object,Object)", new object[] { true, 3 });
                   return true;
