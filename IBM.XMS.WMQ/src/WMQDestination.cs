@@ -2102,8 +2102,8 @@ namespace IBM.XMS.WMQ
         domainNames.Add((Object) WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL, (Object) "priority");
 
         Hashtable jmsPriorityValMap = new Hashtable();
-        jmsPriorityValMap["APP"] = -2;
-        jmsPriorityValMap["QDEF"] = -1;
+        jmsPriorityValMap["APP"] = WMQConstants.WMQ_PRI_APP;
+        jmsPriorityValMap["QDEF"] = WMQConstants.WMQ_PRI_QDEF;
         valueToCanMappings.Add((Object) WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN, (Object) jmsPriorityValMap);
         valueToCanMappings.Add((Object) WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN, (Object) jmsPriorityValMap);
         ReverseValueMappings();
@@ -2172,8 +2172,8 @@ namespace IBM.XMS.WMQ
                 val=(int)value;
               }
               // -2 and -1 are the special priorities, and 0 to 9 is the numeric range; 10 throws.
-              if (val == -2 ||
-                  val == -1 ||
+              if (val == WMQConstants.WMQ_PRI_APP ||
+                  val == WMQConstants.WMQ_PRI_QDEF ||
                   (val >= 0 && val <= 9))
               {
                 // Within the allowed range.
