@@ -2314,8 +2314,8 @@ namespace IBM.XMS.WMQ
         domainNames.Add((Object) WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL, (Object) "timeToLive");
 
         Hashtable jmsExpiryValMap = new Hashtable();
-        jmsExpiryValMap["APP"] = -2;
-        jmsExpiryValMap["UNLIM"] = 0;
+        jmsExpiryValMap["APP"] = WMQConstants.WMQ_EXP_APP;
+        jmsExpiryValMap["UNLIM"] = WMQConstants.WMQ_EXP_UNLIMITED;
         valueToCanMappings.Add((Object) WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN, (Object) jmsExpiryValMap);
         valueToCanMappings.Add((Object) WMQPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN, (Object) jmsExpiryValMap);
         ReverseValueMappings();
@@ -2386,7 +2386,7 @@ namespace IBM.XMS.WMQ
                 val=(int)value;
               }
               // The only negative value allowed is -2, the default; 0 is accepted, and -1 throws.
-              if (val < 0 && val != -2L)
+              if (val < 0 && val != WMQConstants.WMQ_EXP_APP)
               {            
                 Hashtable parms = new Hashtable();
                 parms["XMSC_INSERT_PROPERTY"] = "timeToLive";
