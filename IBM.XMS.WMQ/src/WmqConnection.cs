@@ -274,7 +274,7 @@ namespace IBM.XMS.WMQ
 
 					// Only the value 1 adds fail-if-quiescing. Any other value leaves the open
 					// option as inquire only.
-					if (Fiq == 1)
+					if (Fiq == XMSC.WMQ_FIQ_YES)
 					{
 						openOption |= MQC.MQOO_FAIL_IF_QUIESCING;
 					}
