@@ -476,7 +476,7 @@ namespace IBM.XMS.WMQ {
 						if ((mqQueue_ == null) || (!mqQueue_.IsOpen)) {
 							openOptions_ = MQC.MQOO_OUTPUT;
 							// If Fiq is enabled, set it on for opening the queue.
-							if  (session_.Connection.Fiq == 1)
+							if  (session_.Connection.Fiq == XMSC.WMQ_FIQ_YES)
 							{
 								openOptions_ |=
 								            MQC.MQOO_FAIL_IF_QUIESCING;
@@ -803,7 +803,7 @@ namespace IBM.XMS.WMQ {
                 if ((mqPubQ_ == null) || (!mqPubQ_.IsOpen)) {
 						openOptions_ = MQC.MQOO_OUTPUT;
 						// If Fiq is enabled, set it on for opening the queue.
-						if  (session_.Connection.Fiq == 1)
+						if  (session_.Connection.Fiq == XMSC.WMQ_FIQ_YES)
 						{
 							openOptions_ |=
 						            MQC.MQOO_FAIL_IF_QUIESCING;
@@ -1135,7 +1135,7 @@ namespace IBM.XMS.WMQ {
             pmoOpts.Version = MQC.MQPMO_VERSION_1;
 
             // Has Fiq=true been set on the Connection.
-            if (session_.Connection.Fiq == 1) {
+            if (session_.Connection.Fiq == XMSC.WMQ_FIQ_YES) {
                 pmoOpts.Options |= MQC.MQPMO_FAIL_IF_QUIESCING;
                 if (tc.DebugEnabled) {
                     Tr.Debug(tc, "CreateMQPutMessageOptions : " +
