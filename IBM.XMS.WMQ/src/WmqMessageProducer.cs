@@ -654,7 +654,7 @@ namespace IBM.XMS.WMQ {
             // message whose psc folder carries the topic and connection ID; value 0 builds an RFH1
             // message with a textual publish command; any other value is rejected before anything
             // is put.
-            if (topicBrokerVersion == 1) {
+            if (topicBrokerVersion == WMQConstants.WMQ_BROKER_V2) {
 
                 if (tc.DebugEnabled) {
                     Tr.Debug(tc, "SendPubSub() : " +
@@ -675,7 +675,7 @@ namespace IBM.XMS.WMQ {
                       xmsMessage_, true, false, null, bodyCCSID);
                 mqMessageToPut_.Format = MQC.MQFMT_RF_HEADER_2;
             }
-            else if (topicBrokerVersion == 0) {
+            else if (topicBrokerVersion == WMQConstants.WMQ_BROKER_V1) {
 
                 if (tc.DebugEnabled) {
                     Tr.Debug(tc, "SendPubSub() : " +
