@@ -2233,7 +2233,7 @@ namespace IBM.XMS.WMQ
                 {
                     if (brokerMsg.Get("MQPSCommand") == "RegSub")
                     {
-                        if (session_.Connection.BrokerVersion == 0 || session_.Connection.BrokerVersion == 1)
+                        if (session_.Connection.BrokerVersion == WMQConstants.WMQ_BROKER_V1 || session_.Connection.BrokerVersion == WMQConstants.WMQ_BROKER_V2)
                         {
                             if (!durable)
                                 brokerMsg.SetOption("MQPSRegOpts", "NonPers");
