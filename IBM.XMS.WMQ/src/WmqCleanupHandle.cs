@@ -87,12 +87,12 @@ namespace IBM.XMS.WMQ
 
                 switch(transportMode)
                 {
-                    case 0:
+                    case XMSC.WMQ_CM_BINDINGS:
                         key = resolvedQMName;
                         break;
 
-                    case 1:
-                    case 5:
+                    case XMSC.WMQ_CM_CLIENT:
+                    case XMSC.WMQ_CM_CLIENT_UNMANAGED:
                         // Client modes key by queue manager, host and port, e.g.
                         // "QM1:host.example:1414", so two connections to equally named queue
                         // managers on different hosts get separate cleanup tasks.
