@@ -141,7 +141,7 @@ namespace IBM.XMS.WMQ
             // never yields a partial table.
             switch (connectionMode)
             {
-                case 1:
+                case XMSC.WMQ_CM_CLIENT:
                     SetProperty("MQC.TRANSPORT_PROPERTY",
                                 "transport",
                                 "MQSeries Managed Client");
@@ -192,7 +192,7 @@ namespace IBM.XMS.WMQ
                     SetProperty("productIdentifier", "productIdentifier", productIdentifier);
                     break;
                 
-                case 5:
+                case XMSC.WMQ_CM_CLIENT_UNMANAGED:
                     SetProperty("MQC.TRANSPORT_PROPERTY",
                                 "transport",
                                 "MQSeries Client");
@@ -238,7 +238,7 @@ namespace IBM.XMS.WMQ
                     SetProperty("productIdentifier", "productIdentifier", productIdentifier);
                     break;
                     
-                case 0:
+                case XMSC.WMQ_CM_BINDINGS:
                     SetProperty("MQC.TRANSPORT_PROPERTY",
                                 "transport",
                                 "MQSeries Bindings");
