@@ -1633,7 +1633,7 @@ namespace IBM.XMS.WMQ
 
         //if set to default (DEFAULT_CCSID=1208) then validation succeeds
       if (((XmsReadablePropertyContext)((XmsPropertyContext)parent)).GetIntProperty("CCSID") != DEFAULT_CCSID 
-          && ((XmsReadablePropertyContext) ((XmsPropertyContext)parent)).GetIntProperty("XMSC_WMQ_CONNECTION_MODE") == 0)
+          && ((XmsReadablePropertyContext) ((XmsPropertyContext)parent)).GetIntProperty("XMSC_WMQ_CONNECTION_MODE") == WMQConstants.WMQ_CM_BINDINGS)
       {
         if (tc.EntryEnabled) Tr.Exit(tc, "WMQCCSIDPropertyValidator.Validate(Object,Object)", new object[] { false, 1 });
         return false;
