@@ -1954,7 +1954,7 @@ namespace IBM.XMS.WMQ
 
 				ccsidTruncatedDirective = truncatedPaddedDirective.Substring(0,strucLength);
 
-				int strucVersion = 1;
+				int strucVersion = MQRFH_VERSION_1;
 				// The RFH length is the 32-byte fixed part plus the directive.
 				int strucOverallLength = 32 + strucLength; 
 				int tempEncoding = mqMessage.Encoding;
