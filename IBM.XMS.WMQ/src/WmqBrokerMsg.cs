@@ -1044,11 +1044,11 @@ namespace IBM.XMS.WMQ
 				// or whose version is not 1 or 2, makes FromMessage return null rather than throw.
 				if (structId == MQRFH_ASCII_STRUCID_INT)
 				{
-				    if (structVersion == 1)
+				    if (structVersion == WmqMsg.MQRFH_VERSION_1)
 					{
 				        wmqBrkMsg = new WmqRFH1BrokerMsg();
 				    }
-				    else if (structVersion == 2) 
+				    else if (structVersion == WmqMsg.MQRFH_VERSION_2) 
 					{
 				        wmqBrkMsg = new WmqRFH2BrokerMsg();
 				    }
