@@ -873,7 +873,7 @@ namespace IBM.XMS.WMQ
       int jmsPriority = this.JMSPriority;
       // Priority 4 is not written. On parsing, an absent Pri leaves the message's priority
       // unchanged.
-      if (jmsPriority != 4)
+      if (jmsPriority != DEFAULT_PRIORITY)
       {
         jmsBuf.Append(PROP_PRIORITY_START);
         jmsBuf.Append(jmsPriority);
