@@ -883,7 +883,7 @@ namespace IBM.XMS.WMQ
       // JMSDeliveryMode ...
       int jmsDeliveryMode = (int)this.JMSDeliveryMode;
       // Written unless hidden, or, when persistence comes from the MD, unless it is persistent (2)
-      if (!persistenceFromMD && !hideDeliveryMode || persistenceFromMD && jmsDeliveryMode != 2)
+      if (!persistenceFromMD && !hideDeliveryMode || persistenceFromMD && jmsDeliveryMode != XMSC.DELIVERY_PERSISTENT)
       {
         jmsBuf.Append(PROP_DELIVERYMODE_START);
         jmsBuf.Append(jmsDeliveryMode);
@@ -1566,12 +1566,12 @@ namespace IBM.XMS.WMQ
           {
             if (tc.DebugEnabled) Tr.Debug(tc, "ParseFolderJms() : Dlv property exists in jms folder, but being ignored since persistenceFromMD is true");
           }
-          else if (intDmo == 1)
+          else if (intDmo == XMSC.DELIVERY_NOT_PERSISTENT)
           {
             // Non-persistent delivery. Set directly rather than through JMSDeliveryMode.
             this.Persistence = 0;
           }
-          else if (intDmo == 2)
+          else if (intDmo == XMSC.DELIVERY_PERSISTENT)
           {
             // Persistent delivery. Set directly rather than through JMSDeliveryMode.
             this.Persistence = 1;
