@@ -32,7 +32,7 @@ namespace IBM.XMS.WMQ {
         private WmqPersistenceType deliveryModeInt_ = WmqPersistenceType.AS_Q_DEF;
         private int persistence_ = -2;
 
-        private int priority_ = 4;
+        private int priority_ = DEFAULT_PRIORITY;
         private long timeToLive_;
         private bool disableMsgID_;
         private bool disableMsgTimeStamp_;
