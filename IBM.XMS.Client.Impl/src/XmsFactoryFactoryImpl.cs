@@ -159,7 +159,7 @@ namespace IBM.XMS.Client.Impl{
 				// The admin type is set again after creation, with 33 for a queue, the same value
 				// a destination sets for itself.
 				t = providerXmsFactory_.CreateQueue(name);
-				((IPropertyContext)t).SetShortProperty("XMSC_ADMIN_OBJECT_TYPE",
+				t.SetShortProperty("XMSC_ADMIN_OBJECT_TYPE",
 					(short)33);
 			}
 			finally
@@ -180,7 +180,7 @@ namespace IBM.XMS.Client.Impl{
 			{
 				// 34 marks a topic, matching the value set in SetDefaultProperties.
 				t = providerXmsFactory_.CreateTopic(name);
-				((IPropertyContext)t).SetShortProperty("XMSC_ADMIN_OBJECT_TYPE",
+				t.SetShortProperty("XMSC_ADMIN_OBJECT_TYPE",
 					(short)34);
 			}
 			finally

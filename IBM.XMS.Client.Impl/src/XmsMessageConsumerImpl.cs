@@ -235,8 +235,8 @@ namespace IBM.XMS.Client.Impl
 						if (tc.DebugEnabled)
 							Tr.Debug(tc, "PMR86769756000 - Fix for null ref expn during Consumer.Close");
 
-						readAheadAllowed = ((IPropertyContext)destination_).GetIntProperty("readAheadAllowed");
-            readAheadClosePolicy = ((IPropertyContext)destination_).GetIntProperty("readAheadClosePolicy");
+						readAheadAllowed = destination_.GetIntProperty("readAheadAllowed");
+            readAheadClosePolicy = destination_.GetIntProperty("readAheadClosePolicy");
             if (tc.DebugEnabled)
             {
               Tr.Debug(tc, "PMR86769756000 - ReadAhead value = " + readAheadAllowed);
