@@ -621,7 +621,7 @@ namespace IBM.XMS.Client.Impl
 				{
 					// Once the producer has a provider producer, the provider also validates and
 					// decides the return value; before that every valid value is accepted.
-					skipValidatingIfKnown = ((XmsPropertyContext)providerProducer_).ValidateProperty(name, value);
+					skipValidatingIfKnown = providerProducer_.ValidateProperty(name, value);
 				}
 				else
 				{
@@ -828,7 +828,7 @@ namespace IBM.XMS.Client.Impl
 				{
 					mqMessage_.JMSTimestamp = 0;
 
-					((XmsPropertyContext)mqMessage_).SetBooleanProperty("XMSC_DISABLE_MSG_TS", this.disableTimestamp_);
+					mqMessage_.SetBooleanProperty("XMSC_DISABLE_MSG_TS", this.disableTimestamp_);
 				}
 				#endregion Extract updated Msg Headers from producerProps..
 
@@ -907,10 +907,10 @@ namespace IBM.XMS.Client.Impl
 			// Update JMS-defined properties
 			try
 			{
-				((IPropertyContext)message).SetStringProperty("JMSXAppID", ((XmsReadablePropertyContext)providerMessage).GetStringProperty("JMSXAppID"));
-				((IPropertyContext)message).SetStringProperty("JMSXUserID", ((XmsReadablePropertyContext)providerMessage).GetStringProperty("JMSXUserID"));
-				((IPropertyContext)message).SetStringProperty("JMSXGroupID", ((XmsReadablePropertyContext)providerMessage).GetStringProperty("JMSXGroupID"));
-				((IPropertyContext)message).SetIntProperty("JMSXGroupSeq", ((XmsReadablePropertyContext)providerMessage).GetIntProperty("JMSXGroupSeq"));
+				message.SetStringProperty("JMSXAppID", providerMessage.GetStringProperty("JMSXAppID"));
+				message.SetStringProperty("JMSXUserID", providerMessage.GetStringProperty("JMSXUserID"));
+				message.SetStringProperty("JMSXGroupID", providerMessage.GetStringProperty("JMSXGroupID"));
+				message.SetIntProperty("JMSXGroupSeq", providerMessage.GetIntProperty("JMSXGroupSeq"));
 			}
 			catch (Exception)
 			{
@@ -921,9 +921,9 @@ namespace IBM.XMS.Client.Impl
 			// Update provider-specific properties
 			try
 			{
-				((IPropertyContext)message).SetStringProperty("JMS_IBM_PutDate", ((XmsReadablePropertyContext)providerMessage).GetStringProperty("JMS_IBM_PutDate"));
-				((IPropertyContext)message).SetStringProperty("JMS_IBM_PutTime", ((XmsReadablePropertyContext)providerMessage).GetStringProperty("JMS_IBM_PutTime"));
-				((IPropertyContext)message).SetIntProperty("JMS_IBM_PutApplType", ((XmsReadablePropertyContext)providerMessage).GetIntProperty("JMS_IBM_PutApplType"));
+				message.SetStringProperty("JMS_IBM_PutDate", providerMessage.GetStringProperty("JMS_IBM_PutDate"));
+				message.SetStringProperty("JMS_IBM_PutTime", providerMessage.GetStringProperty("JMS_IBM_PutTime"));
+				message.SetIntProperty("JMS_IBM_PutApplType", providerMessage.GetIntProperty("JMS_IBM_PutApplType"));
 			}
 			catch (Exception)
 			{
@@ -1149,7 +1149,7 @@ namespace IBM.XMS.Client.Impl
 				}
 				else
 				{
-					encoding = ((IPropertyContext)destination).GetIntProperty("encoding");
+					encoding = destination.GetIntProperty("encoding");
 					// An encoding of 0 on the destination counts as unset.
 					if (encoding == 0)
 					{
