@@ -32,7 +32,7 @@ namespace IBM.XMS.Client.Impl
     protected internal XmsTemporaryQueueImpl(
       IConnection connection,
       ProviderSession providerSession): 
-           base(XmsTemporaryQueueImpl.GetProviderLib(((IPropertyContext)connection).GetStringProperty("XMSC_WMQ_PROVIDER_VERSION")), (string)null)
+           base(XmsTemporaryQueueImpl.GetProviderLib(connection.GetStringProperty("XMSC_WMQ_PROVIDER_VERSION")), null)
     {
       ProviderDestination providerDestination;
       if (tc.EntryEnabled)
@@ -44,7 +44,7 @@ namespace IBM.XMS.Client.Impl
         this.connection = connection;
         // Type code 1 asks the provider for a queue; the temporary topic passes 2.
         providerDestination = providerSession.CreateTemporaryDestination(1,
-            (XmsPropertyContext)this);
+            this);
 
         // The provider destination must be attached before properties are set on this object.
         SetProviderDestination(providerDestination);

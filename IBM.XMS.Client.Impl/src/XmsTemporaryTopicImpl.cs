@@ -29,7 +29,7 @@ namespace IBM.XMS.Client.Impl
     protected internal XmsTemporaryTopicImpl(
       IConnection connection,
       ProviderSession providerSession) :
-      base(XmsTemporaryTopicImpl.GetProviderLib(((IPropertyContext)connection).GetStringProperty("XMSC_WMQ_PROVIDER_VERSION")), null)
+      base(XmsTemporaryTopicImpl.GetProviderLib(connection.GetStringProperty("XMSC_WMQ_PROVIDER_VERSION")), null)
     {
       if (tc.EntryEnabled)
       {
@@ -41,7 +41,7 @@ namespace IBM.XMS.Client.Impl
 
         ProviderDestination providerDestination =
           providerSession.CreateTemporaryDestination(2,
-            (XmsPropertyContext)this);
+            this);
 
         SetProviderDestination(providerDestination);
 
