@@ -335,16 +335,17 @@ namespace IBM.XMS.Client.Impl
 					// by the later on Provider code.
 
 					int type = ProviderConstants.PROVIDER_DESTINATION_TYPE_UNKNOWN;
-					// 1 marks a queue and 2 a topic; any other class keeps the unknown type.
+					// A queue class gets the queue type and a topic class the topic type; any other class
+					// keeps the unknown type.
 					if (this is XmsQueue || this is XmsTemporaryQueueImpl)
 					{
-						type = 1; // queue
+						type = ProviderConstants.PROVIDER_DESTINATION_TYPE_QUEUE; // queue
 					}
 					else
 					{
 						if (this is XmsTopic || this is XmsTemporaryTopicImpl)
 						{
-							type = 2; // topic
+							type = ProviderConstants.PROVIDER_DESTINATION_TYPE_TOPIC; // topic
 						} // if lse If XmsTopic or XmsTemporaryTopicImpl
 					} // endif
 
@@ -444,17 +445,16 @@ namespace IBM.XMS.Client.Impl
 
 					ProviderFactoryFactory pff = ((XmsFactoryFactoryImpl)XmsFactoryFactoryImpl.GetClientFactory(connectionTypeName_)).ProviderFactoryFactory;
 					int theProviderDestType = ProviderConstants.PROVIDER_DESTINATION_TYPE_UNKNOWN;
-					// Same type mapping as in Initialise: 1 for queue, 2 for topic, otherwise
-					// unknown.
+					// Same type mapping as in Initialise: queue, topic, otherwise unknown.
 					if (this is XmsQueue || this is XmsTemporaryQueueImpl)
 					{
-						theProviderDestType = 1; // queue
+						theProviderDestType = ProviderConstants.PROVIDER_DESTINATION_TYPE_QUEUE; // queue
 					}
 					else
 					{
 						if (this is XmsTopic || this is XmsTemporaryTopicImpl)
 						{
-							theProviderDestType = 2; // topic
+							theProviderDestType = ProviderConstants.PROVIDER_DESTINATION_TYPE_TOPIC; // topic
 						} // if lse If XmsTopic or XmsTemporaryTopicImpl
 					} // endif
 					SetProviderDestination(pff.CreateProviderDestination(theProviderDestType, name, this));

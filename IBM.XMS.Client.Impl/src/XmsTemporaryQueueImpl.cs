@@ -42,8 +42,7 @@ namespace IBM.XMS.Client.Impl
       try
       {
         this.connection = connection;
-        // Type code 1 asks the provider for a queue; the temporary topic passes 2.
-        providerDestination = providerSession.CreateTemporaryDestination(1,
+        providerDestination = providerSession.CreateTemporaryDestination(ProviderConstants.PROVIDER_DESTINATION_TYPE_QUEUE,
             this);
 
         // The provider destination must be attached before properties are set on this object.

@@ -40,7 +40,7 @@ namespace IBM.XMS.Client.Impl
         this.connection = connection;
 
         ProviderDestination providerDestination =
-          providerSession.CreateTemporaryDestination(2,
+          providerSession.CreateTemporaryDestination(ProviderConstants.PROVIDER_DESTINATION_TYPE_TOPIC,
             this);
 
         SetProviderDestination(providerDestination);
