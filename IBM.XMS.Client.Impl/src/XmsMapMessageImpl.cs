@@ -75,7 +75,7 @@ namespace IBM.XMS.Client.Impl
         // internal constructor. Used for creating a map message that has the
         // same properties and body as another MapMessage. For internal use only.
         internal XmsMapMessageImpl(XmsSessionImpl session, IMapMessage mapMessage)
-                                  : base(session, (IMessage)mapMessage)
+                                  : base(session, mapMessage)
         {
             if (tc.EntryEnabled)
                 Tr.Entry(tc, "XmsMapMessageImpl_ctor(session,mapMessage)");

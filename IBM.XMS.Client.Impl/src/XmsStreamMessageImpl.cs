@@ -116,7 +116,7 @@ namespace IBM.XMS.Client.Impl
     /// <param name="connectionTypeName">The XMS connection type name e.g. MQConnection</param>
     internal XmsStreamMessageImpl(ProviderStreamMessage newMsg,
       XmsSessionImpl newSess, String connectionTypeName) :
-        base((ProviderMessage)newMsg, newSess, connectionTypeName)
+        base(newMsg, newSess, connectionTypeName)
     {
       if (tc.EntryEnabled) Tr.Entry(tc, "XmsStreamMessageImpl_ctor(newMsg,newSess,connectionTypeName)");
       providerStreamMessage_ = newMsg;
