@@ -564,7 +564,7 @@ namespace IBM.XMS.Client.Impl
                 object val = providerMapMessage_.GetObject(name); // CWSMQ0080
 
                 if (tc.DebugEnabled)
-                    Tr.Debug(tc, "GetObject():Return Value :", (object)val);
+                    Tr.Debug(tc, "GetObject():Return Value :", val);
 
                 if (val is byte[])
                 {
@@ -598,7 +598,7 @@ namespace IBM.XMS.Client.Impl
                 IEnumerator names = providerMapMessage_.MapNames;
 
                 if (tc.DebugEnabled)
-                    Tr.Debug(tc, "MapNames_get:Return Value :", (object)names);
+                    Tr.Debug(tc, "MapNames_get:Return Value :", names);
 
                 if (tc.EntryEnabled)
                     Tr.Exit(tc, "MapNames.get()");
