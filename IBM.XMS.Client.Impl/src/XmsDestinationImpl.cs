@@ -153,7 +153,7 @@ namespace IBM.XMS.Client.Impl
 
 					if (!cfound)
 					{
-						throw XMSErrUtils.NewException(typeof(XMSException), "Unknown connection type name", new object[] { value }, (Exception)null, null);
+						throw XMSErrUtils.NewException(typeof(XMSException), "Unknown connection type name", new object[] { value }, null, null);
 					}
 
 				}
@@ -567,7 +567,7 @@ namespace IBM.XMS.Client.Impl
 			// when the exception is thrown.
 			if (useCount_ < 0)
 			{
-				Exception e = XMSErrUtils.NewException(typeof(XMSException), "XJ005001 - UseCount on Destination is invalid", new object[] { useCount_ }, (Exception)null, null);
+				Exception e = XMSErrUtils.NewException(typeof(XMSException), "XJ005001 - UseCount on Destination is invalid", new object[] { useCount_ }, null, null);
 				throw e;
 			}
 

@@ -126,7 +126,7 @@ namespace IBM.XMS.Client.Impl
                 if (session != null)
                     providerMapMessage_ = providerMessageFactory_.CreateMapMessage(session.ProviderSession);
                 else
-                    providerMapMessage_ = providerMessageFactory_.CreateMapMessage((ProviderSession)null);
+                    providerMapMessage_ = providerMessageFactory_.CreateMapMessage(null);
 //CWSMQ0088  end
             }
             finally

@@ -124,7 +124,7 @@ namespace IBM.XMS.Client.Impl
         else
         {
           // With no session, the provider factory is called with a null provider session.
-          return providerMessageFactory_.CreateMessage((ProviderSession)null);
+          return providerMessageFactory_.CreateMessage(null);
         }
       }
       finally
@@ -736,7 +736,7 @@ namespace IBM.XMS.Client.Impl
           // over. The cache is cleared first, so it is cleared even when the set throws.
           if (value == null)
           {
-            providerMessage_.JMSReplyToAsString = (string)null;
+            providerMessage_.JMSReplyToAsString = null;
           }
           else if (value is XmsDestinationImpl)
           {
@@ -828,7 +828,7 @@ namespace IBM.XMS.Client.Impl
           // Name.
           if (value == null)
           {
-            providerMessage_.JMSDestinationAsString = (string)null;
+            providerMessage_.JMSDestinationAsString = null;
           }
           else if (value is XmsDestinationImpl)
           {
