@@ -160,7 +160,7 @@ namespace IBM.XMS.Client.Impl
                 obj = properties_[name];
             }
             // The password value is masked before it goes to trace output.
-            if (tc.DebugEnabled) IBM.XMS.Util.Tr.Debug(tc, "GetObjectProperty(String)", name, name == PASSWORD_PROPERTY ? (Object)"********" : obj);
+            if (tc.DebugEnabled) IBM.XMS.Util.Tr.Debug(tc, "GetObjectProperty(String)", name, name == PASSWORD_PROPERTY ? "********" : obj);
             if (tc.EntryEnabled) IBM.XMS.Util.Tr.Exit(tc, "GetObjectProperty(String)");
             return obj;
         }
