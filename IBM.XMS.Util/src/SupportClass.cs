@@ -119,7 +119,7 @@ namespace IBM.XMS.Util
 			// The first argument becomes the parameter name, so the exception reports min's value
 			// as the name.
 			if (min > max)
-				throw new ArgumentOutOfRangeException(min.ToString(), (object)min, "min > max)");
+				throw new ArgumentOutOfRangeException(min.ToString(), min, "min > max)");
 
 			// if they are the same then return either one
 			if (min == max)
