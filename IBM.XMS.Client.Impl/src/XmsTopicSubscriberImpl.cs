@@ -112,15 +112,15 @@ namespace IBM.XMS.Client.Impl
 
           if (closed_)
           {
-            Exception e2 = XMSErrUtils.NewException(typeof(XMSException),
+            Exception e = XMSErrUtils.NewException(typeof(XMSException),
                                                   "CONSUMER_CLOSED_CWSMQ0100",
                                                   new object[0], null,
                                                   this, tc, null);
             if (tc.DebugEnabled)
             {
-              Tr.Exception(tc, e2);
+              Tr.Exception(tc, e);
             }
-            throw e2;
+            throw e;
 
           }
           return topic_;
