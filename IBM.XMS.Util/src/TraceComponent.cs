@@ -155,26 +155,26 @@ namespace IBM.XMS.Util
 						TraceFlags newFlags = new TraceFlags();
 						for(int j = 0; j < flagArray.Length; j++) 
 						{
-							String temp = flagArray[j];
-							String[] tempArray2 = temp.Split('=');
+							String flagSpec = flagArray[j];
+							String[] flagParts = flagSpec.Split('=');
 							bool enabled = true;
 						 
 							// A bare flag such as "debug" means enabled; only the exact words
 							// "enabled" and "disabled" are accepted after '='.
-							if (tempArray2.Length == 1) 
+							if (flagParts.Length == 1) 
 							{
 								enabled = true;
 							} 
 							else 
 							{
-								if ((tempArray2.Length != 2) || 
-									((tempArray2[1] != TRACE_ENABLED) && 
-									(tempArray2[1] != TRACE_DISABLED))) 
+								if ((flagParts.Length != 2) || 
+									((flagParts[1] != TRACE_ENABLED) && 
+									(flagParts[1] != TRACE_DISABLED))) 
 								{
 									System.Console.Error.WriteLine("Illegal trace specification : "+traceSpec);
 									throw new System.ArgumentException(traceSpec);
 								}
-								enabled = (tempArray2[1] == TRACE_ENABLED);
+								enabled = (flagParts[1] == TRACE_ENABLED);
         }
 						
 							if (enabled) 
@@ -184,7 +184,7 @@ namespace IBM.XMS.Util
 								traceDisabled = false;
 							}
 						
-							switch (tempArray2[0]) 
+							switch (flagParts[0]) 
 							{
 								case ENTRY_TRACE :
 									newFlags.Set(TraceType.Entry, enabled);
