@@ -179,8 +179,8 @@ namespace IBM.XMS.Util
         {
             // Exceptions made here use the CWSMQ message set. The Hashtable goes in as the only
             // insert, so it takes the substitution path above.
-            NLSHelper local = new NLSHelper("IBM.XMS.NLS.CWSMQMessages");
-            return ExceptionHelper.Create(typeof(XMSException), message, new Object[] { inserts }, local, null);
+            NLSHelper cwsmqMessages = new NLSHelper("IBM.XMS.NLS.CWSMQMessages");
+            return ExceptionHelper.Create(typeof(XMSException), message, new Object[] { inserts }, cwsmqMessages, null);
         }
         // -----------------------------------------------------------------
         private String unformattedMsg = null;
