@@ -56,10 +56,10 @@ namespace IBM.XMS.Client.Impl{
                             factory.connectionType_ = connectionType;
                             factory.connectionTypeName_ = XMSClasses.GetAssemblyName(connectionType);
 
-                            Assembly ass_print = Assembly.Load(XMSClasses.GetAssemblyFullName(factory.connectionTypeName_));
+                            Assembly providerAssembly = Assembly.Load(XMSClasses.GetAssemblyFullName(factory.connectionTypeName_));
 
-                            Type alw = ass_print.GetType(XMSClasses.GetTypeName(factory.ConnectionTypeName), true);
-                            MethodInfo m = alw.GetMethod("GetInstance");
+                            Type providerType = providerAssembly.GetType(XMSClasses.GetTypeName(factory.ConnectionTypeName), true);
+                            MethodInfo m = providerType.GetMethod("GetInstance");
                             factory.providerFactory_ = (ProviderFactoryFactory)m.Invoke(null, null);
 
                             // The factory goes into the cache before providerXmsFactory_ is set;
