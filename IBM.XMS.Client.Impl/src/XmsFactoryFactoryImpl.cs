@@ -221,9 +221,9 @@ namespace IBM.XMS.Client.Impl{
 				try 
 				{
 					if (tc.EntryEnabled) Tr.Entry(tc, "ProviderMessageFactory.get()");
-					ProviderMessageFactory c = providerFactory_.MessageFactory;
+					ProviderMessageFactory messageFactory = providerFactory_.MessageFactory;
 					if (tc.DebugEnabled) Tr.Debug(tc, "ProviderMessageFactory.get()" , new object[]{providerFactory_.MessageFactory});
-					return c;
+					return messageFactory;
 				}
 				finally
 				{
@@ -243,9 +243,9 @@ namespace IBM.XMS.Client.Impl{
 				try 
 				{
 					if (tc.EntryEnabled) Tr.Entry(tc, "ProviderMetaData.get()");
-					ProviderMetaData a = providerFactory_.MetaData;
+					ProviderMetaData metaData = providerFactory_.MetaData;
 					if (tc.DebugEnabled) Tr.Debug(tc, "ProviderMessageFactory.get()" , new object[]{providerFactory_.MetaData});
-					return a;
+					return metaData;
 				}
 				finally
 				{
