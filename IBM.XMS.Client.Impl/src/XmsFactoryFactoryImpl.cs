@@ -134,17 +134,17 @@ namespace IBM.XMS.Client.Impl{
 		///</summary>
 		public override IConnectionFactory CreateConnectionFactory()
 		{
-			IConnectionFactory t = null;
+			IConnectionFactory connectionFactory = null;
 			if (tc.EntryEnabled) Tr.Entry(tc, "CreateConnectionFactory()");
 			try
 			{
-				t = providerXmsFactory_.CreateConnectionFactory();
+				connectionFactory = providerXmsFactory_.CreateConnectionFactory();
 			}
 			finally
 			{
 				if (tc.EntryEnabled) Tr.Exit(tc, "CreateConnectionFactory()");
 			}
-			return t;
+			return connectionFactory;
 		}
 
 		///<summary>
@@ -152,21 +152,21 @@ namespace IBM.XMS.Client.Impl{
 		///</summary>
 		public override IDestination CreateQueue(String name)
 		{
-			IDestination t = null;
+			IDestination queue = null;
 			if (tc.EntryEnabled) Tr.Entry(tc, "CreateQueue(String)");
 			try
 			{
 				// The admin type is set again after creation, with 33 for a queue, the same value
 				// a destination sets for itself.
-				t = providerXmsFactory_.CreateQueue(name);
-				t.SetShortProperty("XMSC_ADMIN_OBJECT_TYPE",
+				queue = providerXmsFactory_.CreateQueue(name);
+				queue.SetShortProperty("XMSC_ADMIN_OBJECT_TYPE",
 					(short)33);
 			}
 			finally
 			{
 				if (tc.EntryEnabled) Tr.Exit(tc, "CreateQueue(String)");
 			}
-		return t;
+		return queue;
 		}
 
 		///<summary>
@@ -174,20 +174,20 @@ namespace IBM.XMS.Client.Impl{
 		///</summary>
 		public override IDestination CreateTopic(String name)
 		{
-			IDestination t = null;
+			IDestination topic = null;
 			if (tc.EntryEnabled) Tr.Entry(tc, "CreateTopic(String)");
 			try
 			{
 				// 34 marks a topic, matching the value set in SetDefaultProperties.
-				t = providerXmsFactory_.CreateTopic(name);
-				t.SetShortProperty("XMSC_ADMIN_OBJECT_TYPE",
+				topic = providerXmsFactory_.CreateTopic(name);
+				topic.SetShortProperty("XMSC_ADMIN_OBJECT_TYPE",
 					(short)34);
 			}
 			finally
 			{
 				if (tc.EntryEnabled) Tr.Exit(tc, "CreateTopic(String)");
 			}
-			return t;
+			return topic;
 		}
 
 		///<summary>
