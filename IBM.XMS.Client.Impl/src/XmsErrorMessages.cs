@@ -123,8 +123,7 @@ namespace IBM.XMS.Client.Impl
         /// </summary>
         public static string GetMessage(string key, object[] inserts)
         {
-            String msg = tc.NLSHelper.FormatResString(key, inserts);
-            return msg;
+            return tc.NLSHelper.FormatResString(key, inserts);
         }
     }
 }

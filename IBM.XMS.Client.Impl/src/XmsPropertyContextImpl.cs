@@ -880,8 +880,7 @@ namespace IBM.XMS.Client.Impl
 		{
 			get
 			{
-				int count = Properties.Count;
-				return count;
+				return Properties.Count;
 			}
 		}
 
@@ -892,8 +891,7 @@ namespace IBM.XMS.Client.Impl
 		{
 			get
 			{
-				ICollection values = Properties.Values;
-				return values;
+				return Properties.Values;
 			}
 		}
 

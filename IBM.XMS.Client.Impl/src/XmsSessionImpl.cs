@@ -207,8 +207,7 @@ namespace IBM.XMS.Client.Impl
       {
         // This flag is passed to the provider's Commit and Rollback. It is true only on the thread
         // stored in messageListenerThread_.
-        bool retVal = (messageListenerThread_ == Thread.CurrentThread);
-        return retVal;
+        return (messageListenerThread_ == Thread.CurrentThread);
       }
     }
 
@@ -979,8 +978,7 @@ namespace IBM.XMS.Client.Impl
     public virtual IQueueBrowser CreateBrowser(IDestination queue)
     {
       CheckSynchronousUsage("CreateBrowser");
-      IQueueBrowser browser = CreateBrowser(queue, null);
-      return browser;
+      return CreateBrowser(queue, null);
     }
 
     /// <summary>
