@@ -49,8 +49,7 @@ namespace IBM.XMS.Util
 		public IByteBuffer Make(int capacity)
 		{
 			// Each call allocates a new buffer. ByteBufferImpl rejects a capacity of 0 or less.
-			ByteBufferImpl bb = new ByteBufferImpl(capacity);
-			return bb;
+			return new ByteBufferImpl(capacity);
 		}
 
 		/// <summary>
@@ -60,8 +59,7 @@ namespace IBM.XMS.Util
 		{
 			// The new buffer wraps the caller's array without copying it, so writes through either
 			// side are visible to both.
-			ByteBufferImpl bb = new ByteBufferImpl(buffer);
-			return bb;
+			return new ByteBufferImpl(buffer);
 		}
 
 		/// <summary>
@@ -71,8 +69,7 @@ namespace IBM.XMS.Util
 		{
 			// Position starts at offset, not at 0. Capacity is still the length of the whole
 			// array.
-			ByteBufferImpl bb = new ByteBufferImpl(buffer, offset, length);
-			return bb;
+			return new ByteBufferImpl(buffer, offset, length);
 		}
 
 		/// <summary>

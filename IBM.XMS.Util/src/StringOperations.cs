@@ -61,8 +61,7 @@ namespace IBM.XMS.Util
                builder.Append(test);
          }
 
-         System.String escaped = builder.ToString();
-         return escaped;
+         return builder.ToString();
       }
    }
 }

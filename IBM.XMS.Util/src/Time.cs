@@ -27,8 +27,7 @@ namespace IBM.XMS.Util
           DateTime datetime = System.DateTime.UtcNow;     
           // Subtracting the epoch from UTC ticks and dividing by 10000 ticks per millisecond gives
           // Unix time in milliseconds.
-          long longTime = (datetime.Ticks - ticksBetween0001And1970)/TimeSpan.TicksPerMillisecond;          
-          return longTime;     
+          return (datetime.Ticks - ticksBetween0001And1970)/TimeSpan.TicksPerMillisecond;
       }
    }
 }
