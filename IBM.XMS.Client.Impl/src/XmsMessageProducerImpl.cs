@@ -47,9 +47,9 @@ namespace IBM.XMS.Client.Impl
 
 				// Required for supporting keyword 'false' case
 				if (defaultDeliveryMode == DeliveryMode.NonPersistent)
-					SetIntProperty("deliveryMode", 1);
+					SetIntProperty("deliveryMode", XMSC.DELIVERY_NOT_PERSISTENT);
 				else if (defaultDeliveryMode == DeliveryMode.Persistent)
-					SetIntProperty("deliveryMode", 2);
+					SetIntProperty("deliveryMode", XMSC.DELIVERY_PERSISTENT);
 
 				SetIntProperty("priority", defaultPriority);
 				SetLongProperty("timeToLive", defaultTimeToLive);
@@ -123,9 +123,9 @@ namespace IBM.XMS.Client.Impl
 					state_.CheckNotClosed("XMSCC0026");
 
 					if (value == DeliveryMode.Persistent)
-						SetIntProperty("deliveryMode", 2);
+						SetIntProperty("deliveryMode", XMSC.DELIVERY_PERSISTENT);
 					else if (value == DeliveryMode.NonPersistent)
-						SetIntProperty("deliveryMode", 1);
+						SetIntProperty("deliveryMode", XMSC.DELIVERY_NOT_PERSISTENT);
 				}
 				finally
 				{
