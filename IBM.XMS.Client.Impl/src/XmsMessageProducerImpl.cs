@@ -40,7 +40,7 @@ namespace IBM.XMS.Client.Impl
 			{
 				// The following have to be performed BEFORE the producerProps constructor or mqPc
 				// state is mutated by producerProps
-				state_ = new State(1);
+				state_ = new State(State.STARTED);
 
 				// Initialise ok ...
 				producerProps_ = new ProducerProperties(this);

@@ -33,7 +33,7 @@ namespace IBM.XMS.Client.Impl
          try
          {
             // A new browser starts in the open state.
-            state_ = new State(1);
+            state_ = new State(State.STARTED);
             queue_ = queue;
             selector_ = selector;
             session_ = session;
