@@ -211,7 +211,7 @@ namespace IBM.XMS.Client.Impl
 
                 switch (currentState)
                 {
-                    case 3:
+                    case XMSC.SESSION_CLOSED:
                         // Stop consumer
                         try
                         {
@@ -225,12 +225,12 @@ namespace IBM.XMS.Client.Impl
                         }
 
                         break;
-                    case 2:
+                    case XMSC.SESSION_STOPPED:
                         // Stop consumer while the session is closing
                         try
                         {
                             // Need to check stop state is not stopping to prevent deadlock in close
-                            if (enclosingInstance_ != null && !enclosingInstance_.closed_ && enclosingInstance_.state_.GetState() != 2)
+                            if (enclosingInstance_ != null && !enclosingInstance_.closed_ && enclosingInstance_.state_.GetState() != State.STOPPED)
                             { // RTC70580
                                 enclosingInstance_.Stop();
                             }
