@@ -186,7 +186,7 @@ namespace IBM.XMS.Client.Impl
 
                             if (!rollbackRequired)
                             {
-                                if (sessAckMode == 3 || sessAckMode == 1)
+                                if (sessAckMode == (int)AcknowledgeMode.DupsOkAcknowledge || sessAckMode == (int)AcknowledgeMode.AutoAcknowledge)
                                 {
                                     enclosingInstance_.session_.NotifyMessagePostConsume();
                                 }
