@@ -891,14 +891,14 @@ namespace IBM.XMS.Client.WMQ
                 throw (XMSException)XMSErrUtils.NewException(typeof(XMSException),
                                   "EXCEPTION_RECEIVED_CWSMQ0006",
                                   new Object[] { e, "ConnectionFactory.CreateConnection" },
-                                  e, this, tc, (String)null);
+                                  e, this, tc, null);
             }
             catch (IBM.WMQ.MQException mqe)
             {
                 throw (XMSException)XMSErrUtils.NewException(typeof(XMSException),
                                   "EXCEPTION_RECEIVED_CWSMQ0006",
                                   new Object[] { mqe, "ConnectionFactory.CreateConnection" },
-                                  mqe, null, null, (String)null);
+                                  mqe, null, null, null);
             }
             catch (IBM.WMQ.Nmqi.NmqiException mqe)
             {
@@ -918,7 +918,7 @@ namespace IBM.XMS.Client.WMQ
                 throw (XMSException)XMSErrUtils.NewException(typeof(XMSException),
                                   "EXCEPTION_RECEIVED_CWSMQ0006",
                                   new Object[] { mqe, "ConnectionFactory.CreateConnection" },
-                                  mqe, this, tc, (String)null);
+                                  mqe, this, tc, null);
             }
             finally
             {
@@ -974,14 +974,14 @@ namespace IBM.XMS.Client.WMQ
                     throw (XMSException)XMSErrUtils.NewException(typeof(XMSException),
                                       "EXCEPTION_RECEIVED_CWSMQ0006",
                                       new Object[] { se, "ConnectionFactory.CreateConnection" },
-                                      se, this, tc, (String)null);
+                                      se, this, tc, null);
                 }
                 catch (IBM.WMQ.MQException mqe)
                 {
                     throw (XMSException)XMSErrUtils.NewException(typeof(XMSException),
                                       "EXCEPTION_RECEIVED_CWSMQ0006",
                                       new Object[] { mqe, "ConnectionFactory.CreateConnection" },
-                                      mqe, null, null, (String)null);
+                                      mqe, null, null, null);
                 }
                 catch (XMSException xe)
                 {
@@ -992,7 +992,7 @@ namespace IBM.XMS.Client.WMQ
                     throw (XMSException)XMSErrUtils.NewException(typeof(XMSException),
                                       "EXCEPTION_RECEIVED_CWSMQ0006",
                                       new Object[] { ex, "ConnectionFactory.CreateConnection" },
-                                      ex, this, tc, (String)null);
+                                      ex, this, tc, null);
                 }
 
                 return v6Connection;
