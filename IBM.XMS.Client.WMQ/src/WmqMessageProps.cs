@@ -55,7 +55,7 @@ namespace IBM.XMS.Client.WMQ
                 if (!this.properties_.ContainsKey(name))
                     this.properties_.Add(name, value);
                 else
-                    this.properties_[name] = (object)value;
+                    this.properties_[name] = value;
             }
             finally
             {
@@ -670,7 +670,7 @@ namespace IBM.XMS.Client.WMQ
                 // Convert.ToSByte on a null object returns 0, so a missing property reads as 0
                 // here and does not throw NullReferenceException. An out-of-range value throws
                 // OverflowException from Convert, not an XMSException.
-                sbyte sbyteValue = ParseSignedByte((object)Convert.ToSByte(obj), name);
+                sbyte sbyteValue = ParseSignedByte(Convert.ToSByte(obj), name);
                 if (tc.DebugEnabled)
                     Tr.Debug(tc, "GetByteProperty(): Returning byte : " + sbyteValue);
                 return sbyteValue;
