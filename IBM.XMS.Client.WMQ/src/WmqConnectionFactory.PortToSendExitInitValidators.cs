@@ -52,20 +52,20 @@ namespace IBM.XMS.Client.WMQ
 					// and the rejected value.
 					if (n < 0)
 					{
-						XMSException ex2 = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new object[]
+						XMSException invalidValueException = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new object[]
 						{
 							"XMSC_WMQ_PORT",
 							n
 						});
 						if (tc.EntryEnabled)
 						{
-							Tr.Exception(tc, ex2);
+							Tr.Exception(tc, invalidValueException);
 						}
 						if (tc.EntryEnabled)
 						{
 							Tr.Exit(tc, "WMQPortPropertyValidator.Validate(Object,Object)", false, 2);
 						}
-						throw ex2;
+						throw invalidValueException;
 					}
 					if (tc.EntryEnabled)
 					{
@@ -217,20 +217,20 @@ namespace IBM.XMS.Client.WMQ
 						{
 							Tr.Dump(WmqConnectionFactory.tc, "invalid parameter specified. Not setting", value);
 						}
-						XMSException ex2 = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new object[]
+						XMSException invalidValueException = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new object[]
 						{
 							"XMSC_WMQ_PROCESS_DURATION",
 							duration
 						});
 						if (WmqConnectionFactory.tc.DebugEnabled)
 						{
-							Tr.Exception(WmqConnectionFactory.tc, ex2);
+							Tr.Exception(WmqConnectionFactory.tc, invalidValueException);
 						}
 						if (WmqConnectionFactory.tc.EntryEnabled)
 						{
 							Tr.Exit(WmqConnectionFactory.tc, "WMQProcessDurationPropertyValidator.Validate(Object,Object)", false, 4);
 						}
-						throw ex2;
+						throw invalidValueException;
 					}
 					}
 				}
@@ -287,20 +287,20 @@ namespace IBM.XMS.Client.WMQ
 					// that every negative number, -1 included, throws.
 					if (interval != -1 && interval < 0)
 					{
-						XMSException ex2 = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new object[]
+						XMSException invalidValueException = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new object[]
 						{
 							"XMSC_WMQ_PUB_ACK_INTERVAL",
 							interval
 						});
 						if (tc.DebugEnabled)
 						{
-							Tr.Exception(tc, ex2);
+							Tr.Exception(tc, invalidValueException);
 						}
 						if (tc.EntryEnabled)
 						{
 							Tr.Exit(tc, "WMQPubAckIntervalPropertyValidator.Validate(Object,Object)", false, 2);
 						}
-						throw ex2;
+						throw invalidValueException;
 					}
 					if (tc.EntryEnabled)
 					{
@@ -398,20 +398,20 @@ namespace IBM.XMS.Client.WMQ
 					// Zero is allowed; negative intervals throw with the property name and value.
 					if (interval < 0)
 					{
-						XMSException ex2 = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new object[]
+						XMSException invalidValueException = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new object[]
 						{
 							"XMSC_WMQ_RESCAN_INTERVAL",
 							interval
 						});
 						if (tc.DebugEnabled)
 						{
-							Tr.Exception(tc, ex2);
+							Tr.Exception(tc, invalidValueException);
 						}
 						if (tc.EntryEnabled)
 						{
 							Tr.Exit(tc, "WMQRescanIntervalPropertyValidator.Validate(Object,Object)", false, 2);
 						}
-						throw ex2;
+						throw invalidValueException;
 					}
 					if (tc.EntryEnabled)
 					{
@@ -489,20 +489,20 @@ namespace IBM.XMS.Client.WMQ
 					// A count of zero passes; negative counts throw rather than returning false.
 					if (count < 0)
 					{
-						XMSException ex2 = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new object[]
+						XMSException invalidValueException = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003", new object[]
 						{
 							"XMSC_WMQ_SEND_CHECK_COUNT",
 							count
 						});
 						if (tc.DebugEnabled)
 						{
-							Tr.Exception(tc, ex2);
+							Tr.Exception(tc, invalidValueException);
 						}
 						if (tc.EntryEnabled)
 						{
 							Tr.Exit(tc, "WMQSendCheckCountPropertyValidator.Validate(Object,Object)", false, 2);
 						}
-						throw ex2;
+						throw invalidValueException;
 					}
 					if (tc.EntryEnabled)
 					{
