@@ -122,7 +122,7 @@ namespace IBM.XMS.Client.WMQ
 				// UNKNOWN and DEFAULT both map to 0 and SHORT maps to 1, so "DEFAULT" and
 				// "UNKNOWN" validate to the same stored value. The one table is shared by both
 				// admin domains, so a keyword change applies to both.
-				Hashtable value = new Hashtable
+				Hashtable valueToCanMapping = new Hashtable
 				{
 
 					{
@@ -140,8 +140,8 @@ namespace IBM.XMS.Client.WMQ
 						0
 					}
 				};
-				this.valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN, value);
-				this.valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN, value);
+				this.valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN, valueToCanMapping);
+				this.valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN, valueToCanMapping);
 				// Builds the number-to-keyword direction from the tables above; it must come after
 				// both Add calls or the reverse mapping would miss them.
 				this.ReverseValueMappings();
@@ -161,10 +161,10 @@ namespace IBM.XMS.Client.WMQ
 					{
 						// The ADMIN table is looked up even for the short admin domain, which
 						// works because both entries hold the same Hashtable.
-						Hashtable hashtable = (Hashtable)this.valueToCanMappings[WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN];
-						if (hashtable.ContainsKey(value))
+						Hashtable valueToCanMapping = (Hashtable)this.valueToCanMappings[WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN];
+						if (valueToCanMapping.ContainsKey(value))
 						{
-							value = (int)hashtable[value];
+							value = (int)valueToCanMapping[value];
 						}
 						else
 						{
@@ -550,9 +550,9 @@ namespace IBM.XMS.Client.WMQ
 				this.domainNames.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN, "SCALD");
 				// Both admin domains share this one instance, so an entry added to it later would
 				// show up under both names.
-				Hashtable value = new Hashtable();
-				this.valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN, value);
-				this.valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN, value);
+				Hashtable valueToCanMapping = new Hashtable();
+				this.valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN, valueToCanMapping);
+				this.valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN, valueToCanMapping);
 				// Reversing an empty table leaves no number-to-keyword mappings.
 				this.ReverseValueMappings();
 			}
