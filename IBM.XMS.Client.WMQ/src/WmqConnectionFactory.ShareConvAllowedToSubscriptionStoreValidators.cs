@@ -31,9 +31,9 @@ namespace IBM.XMS.Client.WMQ
                         // given the same keywords, so both domains resolve here. The key match is
                         // exact and case-sensitive, and an unknown keyword returns false without
                         // raising an error.
-                        Hashtable z = (Hashtable)valueToCanMappings[WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN];
-                        if (z.ContainsKey(value))
-                            value = (int)z[value];
+                        Hashtable valueToCanMapping = (Hashtable)valueToCanMappings[WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN];
+                        if (valueToCanMapping.ContainsKey(value))
+                            value = (int)valueToCanMapping[value];
                         else
                         {
                             if (tc.EntryEnabled)
@@ -114,12 +114,12 @@ namespace IBM.XMS.Client.WMQ
                 domainNames.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN, "SSUBS");
                 domainNames.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL, "XMSC_WMQ_SPARSE_SUBSCRIPTIONS");
 
-                Hashtable ht1 = new Hashtable();
-                ht1["YES"] = true;
-                ht1["NO"] = false;
+                Hashtable valueToCanMapping = new Hashtable();
+                valueToCanMapping["YES"] = true;
+                valueToCanMapping["NO"] = false;
 
-                valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN, ht1);
-                valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN, ht1);
+                valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN, valueToCanMapping);
+                valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN, valueToCanMapping);
 
                 // This runs after both mapping tables are added, so the reverse mappings cover
                 // every domain registered above.
@@ -204,12 +204,12 @@ namespace IBM.XMS.Client.WMQ
                 domainNames.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN, "SFIPS");
                 domainNames.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL, "XMSC_WMQ_SSL_FIPS_REQUIRED");
 
-                Hashtable ht1 = new Hashtable();
-                ht1["YES"] = true;
-                ht1["NO"] = false;
+                Hashtable valueToCanMapping = new Hashtable();
+                valueToCanMapping["YES"] = true;
+                valueToCanMapping["NO"] = false;
 
-                valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN, ht1);
-                valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN, ht1);
+                valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN, valueToCanMapping);
+                valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN, valueToCanMapping);
 
                 ReverseValueMappings();
             }
@@ -435,13 +435,13 @@ namespace IBM.XMS.Client.WMQ
                 domainNames.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN, "SS");
                 domainNames.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL, "XMSC_WMQ_SUBSCRIPTION_STORE");
 
-                Hashtable ht1 = new Hashtable();
-                ht1["MIGRATE"] = 2;
-                ht1["QUEUE"] = 0;
-                ht1["BROKER"] = 1;
+                Hashtable valueToCanMapping = new Hashtable();
+                valueToCanMapping["MIGRATE"] = 2;
+                valueToCanMapping["QUEUE"] = 0;
+                valueToCanMapping["BROKER"] = 1;
 
-                valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN, ht1);
-                valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN, ht1);
+                valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN, valueToCanMapping);
+                valueToCanMappings.Add(WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN, valueToCanMapping);
 
                 ReverseValueMappings();
             }
@@ -458,9 +458,9 @@ namespace IBM.XMS.Client.WMQ
                     {
                         // As in the shared-conversation validator, both admin domains read the
                         // ADMIN table. Lookup is case-sensitive, so "queue" returns false.
-                        Hashtable z = (Hashtable)valueToCanMappings[WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN];
-                        if (z.ContainsKey(value))
-                            value = (int)z[value];
+                        Hashtable valueToCanMapping = (Hashtable)valueToCanMappings[WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN];
+                        if (valueToCanMapping.ContainsKey(value))
+                            value = (int)valueToCanMapping[value];
                         else
                         {
                             if (tc.EntryEnabled)
