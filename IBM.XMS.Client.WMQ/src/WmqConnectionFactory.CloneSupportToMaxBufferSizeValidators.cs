@@ -39,16 +39,16 @@ namespace IBM.XMS.Client.WMQ
                 domainNames.Add(
                         WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN,
                         "CLS");
-                Hashtable mappings0 = new Hashtable();
-                mappings0["DISABLED"] = 0;
-                mappings0["ENABLED"] = 1;
+                Hashtable mappings = new Hashtable();
+                mappings["DISABLED"] = 0;
+                mappings["ENABLED"] = 1;
 
                 valueToCanMappings.Add(
                         WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN,
-                        mappings0);
+                        mappings);
                 valueToCanMappings.Add(
                         WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN,
-                        mappings0);
+                        mappings);
                 // This runs after both tables are added, so the reverse lookups cover the admin
                 // and short admin names.
                 ReverseValueMappings();
@@ -304,16 +304,16 @@ namespace IBM.XMS.Client.WMQ
                 domainNames.Add(
                         WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN,
                         "DAUTH");
-                Hashtable mappings0 = new Hashtable();
-                mappings0["BASIC"] = 0;
-                mappings0["CERTIFICATE"] = 1;
+                Hashtable mappings = new Hashtable();
+                mappings["BASIC"] = 0;
+                mappings["CERTIFICATE"] = 1;
 
                 valueToCanMappings.Add(
                         WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN,
-                        mappings0);
+                        mappings);
                 valueToCanMappings.Add(
                         WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN,
-                        mappings0);
+                        mappings);
                 ReverseValueMappings();
             }
 
@@ -455,18 +455,18 @@ namespace IBM.XMS.Client.WMQ
                 domainNames.Add(
                         WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_CANONICAL,
                         "failIfQuiesce");
-                Hashtable mappings0 = new Hashtable();
+                Hashtable mappings = new Hashtable();
                 // YES maps to 1 and NO to 0. The order is the reverse of the other tables, so
                 // check it before reusing this table's layout.
-                mappings0["YES"] = 1;
-                mappings0["NO"] = 0;
+                mappings["YES"] = 1;
+                mappings["NO"] = 0;
 
                 valueToCanMappings.Add(
                         WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN,
-                        mappings0);
+                        mappings);
                 valueToCanMappings.Add(
                         WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN,
-                        mappings0);
+                        mappings);
                 ReverseValueMappings();
             }
 
@@ -801,18 +801,18 @@ namespace IBM.XMS.Client.WMQ
                 domainNames.Add(
                         WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN,
                         "MNST");
-                Hashtable mappings0 = new Hashtable();
+                Hashtable mappings = new Hashtable();
                 // These values are booleans, not integers as in the other validators. Validate
                 // therefore finishes on a bool check, not a range check.
-                mappings0["STANDARD"] = true;
-                mappings0["COMPATIBLE"] = false;
+                mappings["STANDARD"] = true;
+                mappings["COMPATIBLE"] = false;
 
                 valueToCanMappings.Add(
                         WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_ADMIN,
-                        mappings0);
+                        mappings);
                 valueToCanMappings.Add(
                         WmqPropertyValidatorDataType.MQXMS_PROPERTY_DOMAIN_SHORTADMIN,
-                        mappings0);
+                        mappings);
                 ReverseValueMappings();
             }
 
