@@ -693,7 +693,7 @@ namespace IBM.XMS.Client.WMQ
                 // false without throwing.
                 if (value is string)
                 {
-                    string local = (string)value;
+                    string localAddress = (string)value;
 
                     try
                     {
@@ -718,7 +718,7 @@ namespace IBM.XMS.Client.WMQ
                         }
                         XMSException xmse = (XMSException)XMSErrUtils.NewException(typeof(XMSException), "INVALID_VALUE_CWSMQ0003",
                                                           new Object[] { "XMSC_WMQ_LOCAL_ADDRESS",
-                                                   local},
+                                                   localAddress},
                                                      null, null);
                         if (WmqConnectionFactory.tc.DebugEnabled)
                         {
