@@ -373,8 +373,8 @@ namespace IBM.XMS.Client.WMQ
                 if (folderjms != null)
                 {
                     if (tc.DebugEnabled) Tr.Debug(tc, "ConstructProviderMessageFromRFH2(int) : Processing jms folder in MQRFH2 UTF8");
-                    bool local = GetPersistenceFromMD();
-                    providerMessage.ParseJmsFolder(folderjms, local);
+                    bool persistentFromMD = GetPersistenceFromMD();
+                    providerMessage.ParseJmsFolder(folderjms, persistentFromMD);
                     isJmsFolderPresent = true;
                 }
 
