@@ -80,9 +80,7 @@ namespace IBM.XMS.Client.WMQ
                         new object[] { data2 });
                 }
 
-                bool b = connection.GetPersistenceFromMD();
-                
-                return b;
+                return connection.GetPersistenceFromMD();
             }
             finally
             {
