@@ -52,11 +52,11 @@ namespace IBM.XMS.Client.WMQ
 			if (failIfQuiesce == XMSC.WMQ_FIQ_YES)
 			{
 				// fail if quiescing
-				options |= 8192;
+				options |= MQC.MQGMO_FAIL_IF_QUIESCING;
 			}
 
 			// browse the next message, outside of syncpoint
-			options |= 32 | 4;
+			options |= MQC.MQGMO_BROWSE_NEXT | MQC.MQGMO_NO_SYNCPOINT;
 
 			gmo.Options = options;
 
@@ -77,9 +77,9 @@ namespace IBM.XMS.Client.WMQ
 			int options = base.ComputeQueueOpenOptions();
 
 			// Turn the bits on and off
-			options &= ~128;
-			options &= ~1;
-			options |= 8;
+			options &= ~MQC.MQOO_SAVE_ALL_CONTEXT;
+			options &= ~MQC.MQOO_INPUT_AS_Q_DEF;
+			options |= MQC.MQOO_BROWSE;
 
 			if (tc.EntryEnabled)
 				Tr.Exit(tc, " ComputeQueueOpenOptions()");
