@@ -221,7 +221,7 @@ namespace IBM.XMS.Client.WMQ
 					}
 					else
 					{
-						if (reason == 2033)
+						if (reason == MQC.MQRC_NO_MSG_AVAILABLE)
 						{
 							if (tc.EntryEnabled)
 								Tr.Exit(tc, "ReceiveInternal(long)", timeOut);
@@ -266,12 +266,12 @@ namespace IBM.XMS.Client.WMQ
 			else
 			{
 				// We have a message so we must deal with any syncpointing
-				if ((providerMsg != null) && ((gmo.Options & 4) != 4))
+				if ((providerMsg != null) && ((gmo.Options & MQC.MQGMO_NO_SYNCPOINT) != MQC.MQGMO_NO_SYNCPOINT))
 				{
 					// The get is recorded with the session unless option 4 is set, and it is also
 					// recorded for a non-persistent message unless option 4096 is set too. This
 					// tells the session there is work to commit or roll back.
-					if ((providerMsg.JMSDeliveryMode != DeliveryMode.NonPersistent) || ((gmo.Options & 4096) != 4096))
+					if ((providerMsg.JMSDeliveryMode != DeliveryMode.NonPersistent) || ((gmo.Options & MQC.MQGMO_SYNCPOINT_IF_PERSISTENT) != MQC.MQGMO_SYNCPOINT_IF_PERSISTENT))
 					{
 						session.OperationPerformed(Operation.GET, true);
 					}
@@ -319,7 +319,7 @@ namespace IBM.XMS.Client.WMQ
 			// The wait interval is 0 and the wait bit is cleared below, so this get returns at
 			// once; it selects exactly one message through the token match.
 			MQGetMessageOptions gmo = ComputeGMO(0);
-			gmo.MatchOptions = 32;
+			gmo.MatchOptions = MQC.MQMO_MATCH_MSG_TOKEN;
 			gmo.MsgToken = token;
 
 			// GMO version should be get message write version
@@ -328,15 +328,15 @@ namespace IBM.XMS.Client.WMQ
 			int options = gmo.Options;
 
 			// Make sure we remove the wait option for synchronous GET's
-			options &= ~1;
+			options &= ~MQC.MQGMO_WAIT;
 			gmo.Options = options;
 
 			providerMsg = GetMsg(gmo, msgLength, false);
 
-			if ((providerMsg != null) && ((gmo.Options & 4) != 4))
+			if ((providerMsg != null) && ((gmo.Options & MQC.MQGMO_NO_SYNCPOINT) != MQC.MQGMO_NO_SYNCPOINT))
 			{
 
-				if ((providerMsg.JMSDeliveryMode != DeliveryMode.NonPersistent) || ((gmo.Options & 4096) != 4096))
+				if ((providerMsg.JMSDeliveryMode != DeliveryMode.NonPersistent) || ((gmo.Options & MQC.MQGMO_SYNCPOINT_IF_PERSISTENT) != MQC.MQGMO_SYNCPOINT_IF_PERSISTENT))
 				{
 					session.OperationPerformed(Operation.GET, true);
 				}
