@@ -1089,7 +1089,7 @@ namespace IBM.XMS.Client.WMQ
                   // Clears option bit 64 (accept truncated message) before the retry. With that
                   // bit set, the get could keep succeeding in truncated form and never hand back
                   // the full length.
-                  gmo.Options = gmo.Options & ~64; // turn off accept truncated messages, otherwise we may enter an endless loop
+                  gmo.Options = gmo.Options & ~MQC.MQGMO_ACCEPT_TRUNCATED_MSG; // turn off accept truncated messages, otherwise we may enter an endless loop
 		  // Each get overwrites the descriptor's fields. The MsgId, CorrelId and CCSID must be
 		  // reset before a repeat, or the repeated get would match on the values returned by the
 		  // failed one.
@@ -1145,7 +1145,7 @@ namespace IBM.XMS.Client.WMQ
 	    {
 	      // Bit 32 in the get options marks a non-destructive get. Messages that are only looked
 	      // at this way are never diverted as poison.
-	      if ((mqmd.BackoutCount > 0) && ((gmo.Options & 32) == 0))
+	      if ((mqmd.BackoutCount > 0) && ((gmo.Options & MQC.MQGMO_BROWSE_NEXT) == 0))
 	      {
 		InitialisePoison();
 		if (poison.ShouldMessageBeRequeued(mqmd.BackoutCount))
@@ -1184,7 +1184,7 @@ namespace IBM.XMS.Client.WMQ
 
 	  // The same poison check also covers messages that were delivered normally, once they have
 	  // been backed out at least once.
-	  if ((mqmd.BackoutCount > 0) && ((gmo.Options & 32) == 0))
+	  if ((mqmd.BackoutCount > 0) && ((gmo.Options & MQC.MQGMO_BROWSE_NEXT) == 0))
 	  {
 	    InitialisePoison();
 	    if (poison.ShouldMessageBeRequeued(mqmd.BackoutCount))
