@@ -198,7 +198,7 @@ namespace IBM.XMS.Client.WMQ
                             Tr.Debug(tc, "Following are the data read from the RFH2 header", h);
                         }
 
-                        if (nameValueCCSID == 1208)
+                        if (nameValueCCSID == CCSID_UTF8)
                         {
                             isMQRFH2HeaderInUTF8 = true;
                         }
