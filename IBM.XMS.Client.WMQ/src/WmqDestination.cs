@@ -349,7 +349,7 @@ namespace IBM.XMS.Client.WMQ
             get
             {
                 if (tc.EntryEnabled) Tr.Entry(tc, "IsQueue.get()");
-                var value = destType == 1; // queue
+                var value = destType == ProviderConstants.PROVIDER_DESTINATION_TYPE_QUEUE;
                 if (tc.DebugEnabled) Tr.Debug(tc, "getQueue()", value);
                 if (tc.EntryEnabled) Tr.Exit(tc, "IsQueue.get()");
                 return value;
@@ -378,7 +378,7 @@ namespace IBM.XMS.Client.WMQ
             get
             {
                 if (tc.EntryEnabled) Tr.Entry(tc, "IsTopic.get()");
-                var value = destType == 2; // topic
+                var value = destType == ProviderConstants.PROVIDER_DESTINATION_TYPE_TOPIC;
                 if (tc.DebugEnabled) Tr.Debug(tc, "IsTopic()", value);
                 if (tc.EntryEnabled) Tr.Exit(tc, "IsTopic.get()");
                 return value;
