@@ -633,9 +633,8 @@ namespace IBM.XMS.Client.WMQ
 			MQMessageDescriptor mqmd1 = env.NewMQMD();
             mqmd1.Version = MQC.MQMD_VERSION_2;
             mqmd1.Report = 0;
-			// Message type 4 is written as a number here, and the feedback field carries the
-			// reason the message failed.
-			mqmd1.MsgType = 4;
+			// A report message, whose feedback field carries the reason the message failed.
+			mqmd1.MsgType = MQC.MQMT_REPORT;
             mqmd1.Expiry = MQC.MQEI_UNLIMITED;
 			mqmd1.Feedback = reason1;
 			mqmd1.Encoding = mqmd.Encoding;
