@@ -15,7 +15,7 @@ namespace IBM.XMS.Admin.Objects
                                                Tr.Register(typeof(IBM.XMS.Admin.Objects.MQConnectionFactory),
                                                             "WMQClient",
                                                             "IBM.XMS.NLS.CWSMQMessages");
-        private const Int32 connectionType = 1;
+        private const Int32 connectionType = XMSC.CT_WMQ;
         protected bool mselSet;
         protected bool bverSet;
         protected bool portSet;
@@ -64,7 +64,7 @@ namespace IBM.XMS.Admin.Objects
             this.SetStringProperty("XMSC_CONNECTION_TYPE_NAME", connectionTypeName);
 
             // Non-Administered Properties
-            this.SetIntProperty("XMSC_WMQ_CONNECTION_MODE", 1);
+            this.SetIntProperty("XMSC_WMQ_CONNECTION_MODE", XMSC.WMQ_CM_CLIENT);
             this.SetStringProperty("XMSC_WMQ_HOST_NAME", "localhost");
             this.SetStringProperty("XMSC_WMQ_QUEUE_MANAGER", "");
             this.SetIntProperty("XMSC_WMQ_PORT", 1414);
