@@ -626,7 +626,7 @@ namespace IBM.XMS.Client.WMQ
                 if (!((XmsPropertyContext)parent).GetStringProperty("XMSC_WMQ_HOST_NAME")
                                .Equals("localhost")
                     && ((XmsPropertyContext)parent).GetIntProperty("XMSC_WMQ_CONNECTION_MODE")
-                               == 0)
+                               == XMSC.WMQ_CM_BINDINGS)
                 {
 
                     if (WmqConnectionFactory.tc.EntryEnabled)
@@ -761,7 +761,7 @@ namespace IBM.XMS.Client.WMQ
                 if (!((XmsPropertyContext)parent).GetStringProperty("XMSC_WMQ_LOCAL_ADDRESS")
                                .Equals("")
                           && ((XmsPropertyContext)parent).GetIntProperty("XMSC_WMQ_CONNECTION_MODE")
-                               == 0)
+                               == XMSC.WMQ_CM_BINDINGS)
                 {
 
                     if (WmqConnectionFactory.tc.EntryEnabled)

@@ -95,7 +95,7 @@ namespace IBM.XMS.Client.WMQ
 				// Rejects the port only when both ports differ from 1414 and 1506 and the
 				// connection mode reads 0; in any other mode any port passes this check. Both
 				// properties are read from the parent, so this must run after they have been set.
-				if (((XmsReadablePropertyContext)parent).GetIntProperty("XMSC_WMQ_PORT") != 1414 && ((XmsReadablePropertyContext)parent).GetIntProperty("XMSC_WMQ_PORT") != 1506 && ((XmsReadablePropertyContext)parent).GetIntProperty("XMSC_WMQ_CONNECTION_MODE") == 0)
+				if (((XmsReadablePropertyContext)parent).GetIntProperty("XMSC_WMQ_PORT") != 1414 && ((XmsReadablePropertyContext)parent).GetIntProperty("XMSC_WMQ_PORT") != 1506 && ((XmsReadablePropertyContext)parent).GetIntProperty("XMSC_WMQ_CONNECTION_MODE") == XMSC.WMQ_CM_BINDINGS)
 				{
 					if (tc.EntryEnabled)
 					{

@@ -1287,7 +1287,7 @@ namespace IBM.XMS.Client.WMQ
             {
                 if (WmqDestination.tc.EntryEnabled) Tr.Entry(WmqDestination.tc, "CrossPropertyValidate(Object)", parent);
                 if (((XmsPropertyContext)parent).GetIntProperty("CCSID") != 1208
-                    && ((XmsPropertyContext)parent).GetIntProperty("XMSC_WMQ_CONNECTION_MODE") == 0)
+                    && ((XmsPropertyContext)parent).GetIntProperty("XMSC_WMQ_CONNECTION_MODE") == XMSC.WMQ_CM_BINDINGS)
                 {
                     if (WmqDestination.tc.EntryEnabled) Tr.Exit(WmqDestination.tc, "CrossPropertyValidate(Object)", false, 1);
                     return false;
@@ -2199,7 +2199,7 @@ namespace IBM.XMS.Client.WMQ
                 if (WmqDestination.tc.EntryEnabled) Tr.Entry(WmqDestination.tc, "crossPropertyValidate(Object)", parent);
                 if (((XmsPropertyContext)parent).GetIntProperty("readAheadAllowed") != -1
                     && ((XmsPropertyContext)parent).GetIntProperty("readAheadAllowed") != 0
-                    && ((XmsPropertyContext)parent).GetIntProperty("XMSC_WMQ_CONNECTION_MODE") == 0)
+                    && ((XmsPropertyContext)parent).GetIntProperty("XMSC_WMQ_CONNECTION_MODE") == XMSC.WMQ_CM_BINDINGS)
                 {
                     if (WmqDestination.tc.EntryEnabled) Tr.Exit(WmqDestination.tc, "CrossPropertyValidate(Object)", false, 1);
                     return false;
@@ -2299,7 +2299,7 @@ namespace IBM.XMS.Client.WMQ
             {
                 if (WmqDestination.tc.EntryEnabled) Tr.Entry(WmqDestination.tc, "CrossPropertyValidate(Object)", parent);
                 if (((XmsPropertyContext)parent).GetIntProperty("readAheadClosePolicy") != 2
-                    && ((XmsPropertyContext)parent).GetIntProperty("XMSC_WMQ_CONNECTION_MODE") == 0)
+                    && ((XmsPropertyContext)parent).GetIntProperty("XMSC_WMQ_CONNECTION_MODE") == XMSC.WMQ_CM_BINDINGS)
                 {
                     if (WmqDestination.tc.EntryEnabled) Tr.Exit(WmqDestination.tc, "CrossPropertyValidate(Object)", false, 1);
                     return false;
@@ -2835,7 +2835,7 @@ namespace IBM.XMS.Client.WMQ
                 config = (XmsPropertyContext)parent;
                 if (config.GetIntProperty("brokerVersion") == 0)
                 {
-                    if (config.GetIntProperty("XMSC_WMQ_CONNECTION_MODE") == 1 || config.GetIntProperty("XMSC_WMQ_CONNECTION_MODE") == 0)
+                    if (config.GetIntProperty("XMSC_WMQ_CONNECTION_MODE") == XMSC.WMQ_CM_CLIENT || config.GetIntProperty("XMSC_WMQ_CONNECTION_MODE") == XMSC.WMQ_CM_BINDINGS)
                     {
                         if (tc.EntryEnabled) Tr.Exit(tc, "CrossPropertyValidate(Object)", true, 1);
                         return true;
