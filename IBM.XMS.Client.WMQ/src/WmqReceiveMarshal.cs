@@ -883,18 +883,18 @@ namespace IBM.XMS.Client.WMQ
                 temp[3] = rfhBytes[readCursor + 3];
 
                 // apply the integer part of the encoding to find out in what order we need to read the buffer
-                switch (encoding & 15)
+                switch (encoding & MQC.MQENC_INTEGER_MASK)
                 {
-                    case 0: // integer encoding undefined
-                    case 2: // integer reversed
+                    case MQC.MQENC_INTEGER_UNDEFINED:
+                    case MQC.MQENC_INTEGER_REVERSED:
                         val = BitConverter.ToInt32(temp, 0);
                         break;
-                    case 1: // integer normal
+                    case MQC.MQENC_INTEGER_NORMAL:
                         Array.Reverse(temp);
                         val = BitConverter.ToInt32(temp, 0);
                         break;
                     default:
-                        if (tc.DebugEnabled) Tr.Debug(tc, "Invalid encoding: {0}", encoding & 15);
+                        if (tc.DebugEnabled) Tr.Debug(tc, "Invalid encoding: {0}", encoding & MQC.MQENC_INTEGER_MASK);
                         if (tc.EntryEnabled) Tr.Exit(tc, "ReadInt via Exception");
                         throw new System.IO.IOException();
                 }//switch
