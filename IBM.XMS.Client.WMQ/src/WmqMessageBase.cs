@@ -1931,11 +1931,11 @@ namespace IBM.XMS.Client.WMQ
           else
           {
             // set the persistence based on deliveryMode
-            if (dlv == 1) // NON_PERSISTENT
+            if (dlv == XMSC.DELIVERY_NOT_PERSISTENT)
             {
               Persistence = 0;
             }
-            else if (dlv == 2) // PERSISTENT
+            else if (dlv == XMSC.DELIVERY_PERSISTENT)
             {
               Persistence = 1;
             }
