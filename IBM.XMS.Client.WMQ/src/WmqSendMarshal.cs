@@ -676,11 +676,11 @@ namespace IBM.XMS.Client.WMQ
 
             switch (persist)
             {
-              case 0:
+              case MQC.MQPER_NOT_PERSISTENT:
                 providerMessage.JMSDeliveryMode = DeliveryMode.NON_PERSISTENT;
                 break;
 
-              case 1:
+              case MQC.MQPER_PERSISTENT:
                 providerMessage.JMSDeliveryMode = DeliveryMode.PERSISTENT;
                 break;
 
