@@ -661,19 +661,19 @@ namespace IBM.XMS.Client.WMQ
 
 			// GetBytes fills the name to the full field length with null bytes, and GetString
 			// strips them when reading.
-			Byte[] buffer = new Byte[MQC.MQ_Q_NAME_LENGTH];
-			GetBytes(" ", ref buffer);
-			mqmd1.ReplyToQueue = buffer;
+			Byte[] replyToQueue = new Byte[MQC.MQ_Q_NAME_LENGTH];
+			GetBytes(" ", ref replyToQueue);
+			mqmd1.ReplyToQueue = replyToQueue;
 
-			Byte[] buffer1 = new Byte[MQC.MQ_Q_MGR_NAME_LENGTH];
-			GetBytes(owner.GetConnection().GetQueueManagerName(), ref buffer1);
-			mqmd1.ReplyToQueueMgr = buffer1;
+			Byte[] replyToQueueMgr = new Byte[MQC.MQ_Q_MGR_NAME_LENGTH];
+			GetBytes(owner.GetConnection().GetQueueManagerName(), ref replyToQueueMgr);
+			mqmd1.ReplyToQueueMgr = replyToQueueMgr;
 
             mqmd1.PutApplType = MQC.MQAT_JAVA;
 
-			Byte[] buffer2 = new Byte[MQC.MQ_PUT_APPL_NAME_LENGTH];
-			GetBytes("MQ JMS Connection Consumer", ref buffer2);
-			mqmd1.PutApplName = buffer2;
+			Byte[] putApplName = new Byte[MQC.MQ_PUT_APPL_NAME_LENGTH];
+			GetBytes("MQ JMS Connection Consumer", ref putApplName);
+			mqmd1.PutApplName = putApplName;
 
 			if (tc.EntryEnabled)
 				Tr.Exit(tc, "GenerateReportMQMD(MQMessageDescriptor,int)");
