@@ -327,10 +327,10 @@ namespace IBM.XMS.Client.WMQ
                         ((WmqConnection)commonConnection).DriveExceptionListener(xe, true);
                     }
 
-                    XMSException x3 = (XMSException)XMSErrUtils.NewException(typeof(IllegalStateException),
+                    XMSException xms = (XMSException)XMSErrUtils.NewException(typeof(IllegalStateException),
                                         messageid, new object[] { insert });
-                    x3.LinkedException = e;
-                    throw x3;
+                    xms.LinkedException = e;
+                    throw xms;
                 }
             }
             finally

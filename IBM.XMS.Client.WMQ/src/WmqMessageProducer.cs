@@ -115,10 +115,10 @@ namespace IBM.XMS.Client.WMQ
                     session.GetConnection().DriveExceptionListener(xe, true);
                 }
 
-                XMSException x3 = (XMSException)XMSErrUtils.NewException(typeof(IllegalStateException),
+                XMSException xms = (XMSException)XMSErrUtils.NewException(typeof(IllegalStateException),
                                     messageid, new object[] { destination.Name });
-                x3.LinkedException = e;
-                throw x3;
+                xms.LinkedException = e;
+                throw xms;
             }
 
             if (tc.EntryEnabled) Tr.Exit(tc, "CheckNmqiCallSuccess(String,WmqDestination,String,Pint,Pint)");
