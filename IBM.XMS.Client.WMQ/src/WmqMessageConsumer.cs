@@ -369,20 +369,20 @@ namespace IBM.XMS.Client.WMQ
             
             int cc, rc;
             
-            Phobj va = environment.NewPhobj();
+            Phobj phsub = environment.NewPhobj();
             Phobj phobj = environment.NewPhobj();
             phobj.HOBJ = new HobjAdapter(0);
             // ANY_USERID lets the resume match the subscription whatever user created it.
             sd.Options = CMQC.MQSO_RESUME | CMQC.MQSO_DURABLE | CMQC.MQSO_MANAGED | CMQC.MQSO_ANY_USERID;
             
-            ((NmqiSP)mqiMQ).spiSubscribe(hconn, lpiSD, sd, phobj, va, out cc, out rc);
+            ((NmqiSP)mqiMQ).spiSubscribe(hconn, lpiSD, sd, phobj, phsub, out cc, out rc);
             CheckNmqiCallSuccess("XMSWMQ0025", subscriptionName,
                 "XMSC_DESTINATION_NAME", cc, rc, environment, "XN00400D",
                 owner.GetConnection(), hconn);
             
-            // Closing the handle returned in va with MQCO_REMOVE_SUB is what deletes the
+            // Closing the handle returned in phsub with MQCO_REMOVE_SUB is what deletes the
             // subscription; the close of phobj after it only releases that handle.
-            mqiMQ.MQCLOSE(hconn, va, CMQC.MQCO_REMOVE_SUB, out cc, out rc);
+            mqiMQ.MQCLOSE(hconn, phsub, CMQC.MQCO_REMOVE_SUB, out cc, out rc);
             CheckNmqiCallSuccess("XMSWMQ0025", subscriptionName,
                 "XMSC_DESTINATION_NAME", cc, rc, environment, "XN00400E",
                 owner.GetConnection(), hconn);
