@@ -537,19 +537,19 @@ namespace IBM.XMS.Client.WMQ
         public virtual bool ContainsAnyWildcard()
         {
             if (tc.EntryEnabled) Tr.Entry(tc, "ContainsAnyWildcard()");
-            bool t = false;
-            int v = 0;
+            bool containsAnyWildcard = false;
+            int brokerVersion = 0;
             try
             {
-                v = GetIntProperty("brokerVersion");
+                brokerVersion = GetIntProperty("brokerVersion");
             }
             catch (XMSException e)
             {
                 if (tc.DebugEnabled) Tr.Exception(tc, e);
             }
-            t = uriParser.ContainsAnyWildcard(v);
-            if (tc.EntryEnabled) Tr.Exit(tc, "ContainsAnyWildcard()", t);
-            return t;
+            containsAnyWildcard = uriParser.ContainsAnyWildcard(brokerVersion);
+            if (tc.EntryEnabled) Tr.Exit(tc, "ContainsAnyWildcard()", containsAnyWildcard);
+            return containsAnyWildcard;
         }
 
         /// <summary>
@@ -558,11 +558,11 @@ namespace IBM.XMS.Client.WMQ
         public virtual bool ContainsWildcard()
         {
             if (tc.EntryEnabled) Tr.Entry(tc, "ContainsWildcard()");
-            bool t = false;
+            bool containsWildcard = false;
 
-            t = uriParser.ContainsWildcard();
-            if (tc.EntryEnabled) Tr.Exit(tc, "ContainsWildcard()", t);
-            return t;
+            containsWildcard = uriParser.ContainsWildcard();
+            if (tc.EntryEnabled) Tr.Exit(tc, "ContainsWildcard()", containsWildcard);
+            return containsWildcard;
         }
 
         /// <summary>
