@@ -199,10 +199,10 @@ namespace IBM.XMS.Client.WMQ
          {
             if (value is String )
          {
-            String Temp = (String)value;
+            String channelName = (String)value;
             // Accepts only strings of at most 20 characters; an empty string passes, while null
             // fails because "is String" is false for null.
-            if (Temp == null || Temp.Length > 20)
+            if (channelName == null || channelName.Length > 20)
                return false ;
             else
                return true;
@@ -246,10 +246,10 @@ namespace IBM.XMS.Client.WMQ
          {
             if (value is String )
          {
-            String Temp = (String)value;
+            String queueName = (String)value;
             // Accepts only strings of at most 48 characters; an empty string passes and null
             // fails.
-            if (Temp == null || Temp.Length > 48)
+            if (queueName == null || queueName.Length > 48)
                return false ;
             else
                return true;
