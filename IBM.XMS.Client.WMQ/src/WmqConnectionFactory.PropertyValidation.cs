@@ -512,9 +512,9 @@ namespace IBM.XMS.Client.WMQ
                 if (tc.EntryEnabled) Tr.Entry(tc, "Validate(Object,Object)", value, parent);
                 if (value is string)
                 {
-                    String t = (String)value;
+                    String queueName = (String)value;
                     // The empty string is accepted explicitly even though it lacks the prefix.
-                    if (t != null && (t.Length <= INITIAL_CAPACITY) && (t.StartsWith("SYSTEM.JMS.ND.") || t.Equals("")))
+                    if (queueName != null && (queueName.Length <= INITIAL_CAPACITY) && (queueName.StartsWith("SYSTEM.JMS.ND.") || queueName.Equals("")))
                     {
                         if (tc.EntryEnabled) Tr.Exit(tc, "Validate(Object,Object)", true, 1);
                         return (true);
@@ -618,8 +618,8 @@ namespace IBM.XMS.Client.WMQ
                 if (tc.EntryEnabled) Tr.Entry(tc, "Validate(Object,Object)", value, parent);
                 if (value is string)
                 {
-                    String t = (String)value;
-                    if (t != null && (t.Length <= INITIAL_CAPACITY) && (t.StartsWith("SYSTEM.JMS.ND.") || t.Equals("")))
+                    String queueName = (String)value;
+                    if (queueName != null && (queueName.Length <= INITIAL_CAPACITY) && (queueName.StartsWith("SYSTEM.JMS.ND.") || queueName.Equals("")))
                     {
                         if (tc.EntryEnabled) Tr.Exit(tc, "Validate(Object,Object)", true, 1);
                         return (true);
