@@ -174,8 +174,7 @@ namespace IBM.XMS.Client.WMQ
             // before the close. The notifier expects 2107 as its own result, which is why only
             // other reasons are checked as errors.
             LpiNotifyDetails ndp = env.NewLpiND();
-            byte[] connid = helper.ConnectionIdBytes;
-            ndp.ConnectionId = connid;
+            ndp.ConnectionId = helper.ConnectionIdBytes;
             ndp.Version = 1;
             ndp.Reason = 2107;
             Hconn notifyHconn = null; 

@@ -392,8 +392,7 @@ namespace IBM.XMS.Client.WMQ
 			if (!running)
 			{
 				LpiNotifyDetails lnd = env.NewLpiNotifyDetails();
-				byte[] oa = helper.ConnectionIdBytes;
-				lnd.ConnectionId = oa;
+				lnd.ConnectionId = helper.ConnectionIdBytes;
 				lnd.Version = 1;
 				lnd.Reason = 2107;
 
