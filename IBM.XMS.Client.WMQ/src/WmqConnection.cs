@@ -1090,8 +1090,7 @@ namespace IBM.XMS.Client.WMQ
       MQChannelDefinition channelDef = null;
 
       bool ibmJsseFips = GetBooleanProperty(WmqConstants.XMSC_WMQ_SSL_FIPS_REQUIRED);
-      int tmpBool = ibmJsseFips ? NmqiConstants.TRUE : NmqiConstants.FALSE;
-      sslOptions.FipsRequired = tmpBool;
+      sslOptions.FipsRequired = ibmJsseFips ? NmqiConstants.TRUE : NmqiConstants.FALSE;
 
       string tmpHw = GetStringProperty(WmqConstants.XMSC_WMQ_SSL_CRYPTO_HW);
       if (null != tmpHw) { sslOptions.CryptoHardware = tmpHw; }
@@ -1099,8 +1098,7 @@ namespace IBM.XMS.Client.WMQ
       string tmpKr = GetStringProperty(WmqConstants.XMSC_WMQ_SSL_KEY_REPOSITORY);
       if (null != tmpKr) { sslOptions.KeyRepository = tmpKr; }
 
-      int tmpInt = GetIntProperty(WmqConstants.XMSC_WMQ_SSL_KEY_RESETCOUNT);
-      sslOptions.KeyResetCount = tmpInt;
+      sslOptions.KeyResetCount = GetIntProperty(WmqConstants.XMSC_WMQ_SSL_KEY_RESETCOUNT);
 
       //Need to keep the sslConfigPtr here so we can tidy up upon exception
 
