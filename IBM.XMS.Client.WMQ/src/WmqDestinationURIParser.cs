@@ -260,13 +260,13 @@ namespace IBM.XMS.Client.WMQ
                IEnumerator keyIterator = uriProps.Keys.GetEnumerator();
                while (keyIterator.MoveNext())
                {
-                  String namec = (String) keyIterator.Current;
+                  String propName = (String) keyIterator.Current;
                   // Keys must be strings; any other key type makes this cast throw.
-                  String namee = addEscapes(namec);
-                  object valc = uriProps[namec];
-                  string vale = (valc==null) ? "" : valc.ToString();
+                  String escapedName = addEscapes(propName);
+                  object propValue = uriProps[propName];
+                  string valueText = (propValue==null) ? "" : propValue.ToString();
                   // The value of the ibmxml property is written out unescaped.
-                  if (! namee.Equals("ibmxml") ) vale = addEscapes(vale);
+                  if (! escapedName.Equals("ibmxml") ) valueText = addEscapes(valueText);
 
                   // The separation character for the property list is needed.
                   if (emptyList)
@@ -278,7 +278,7 @@ namespace IBM.XMS.Client.WMQ
                      buf2.Append("&");
                   }
                   
-                  buf2.Append(namee).Append("=").Append(vale);
+                  buf2.Append(escapedName).Append("=").Append(valueText);
                   emptyList = false ;
                }
                String tmpString = buf2.ToString();
@@ -390,15 +390,15 @@ namespace IBM.XMS.Client.WMQ
                         // out existing structures, the URI can conform to the application
                         // requirements on parsing it.
                         
-                        String na = nameValuePair.Substring(0, equalsPosn);
-                        String va = nameValuePair.Substring(equalsPosn + 1) ;
+                        String propName = nameValuePair.Substring(0, equalsPosn);
+                        String propValue = nameValuePair.Substring(equalsPosn + 1) ;
                         
-                        na = System.Web.HttpUtility.UrlDecode(na, System.Text.Encoding.UTF8);
-                        va = System.Web.HttpUtility.UrlDecode(va, System.Text.Encoding.UTF8);
+                        propName = System.Web.HttpUtility.UrlDecode(propName, System.Text.Encoding.UTF8);
+                        propValue = System.Web.HttpUtility.UrlDecode(propValue, System.Text.Encoding.UTF8);
                         
                         // Hashtable.Add throws ArgumentException when the same name is given twice
                         // in one URI.
-                        uriProps.Add(na, va);
+                        uriProps.Add(propName, propValue);
                         // No name validation is done, as there may be alternative
                         // names used for properties that the client does not
                         // recognise even though the broker does. As such, when
