@@ -117,15 +117,15 @@ namespace IBM.XMS.Client.WMQ
                 // The cast assumes that the delegate also implements XmsReadablePropertyContext.
                 // If it does not, an InvalidCastException is thrown here, and every getter below
                 // relies on the same cast.
-                IEnumerator object1 = xmsPropertyContext.PropertyNames;
+                IEnumerator propertyNames = xmsPropertyContext.PropertyNames;
 
                 if (tc.DebugEnabled)
-                    Tr.Debug(tc, "PropertyNames.Get() via WmqPropertyContext", object1);
+                    Tr.Debug(tc, "PropertyNames.Get() via WmqPropertyContext", propertyNames);
 
                 if (tc.EntryEnabled)
                     Tr.Exit(tc, "PropertyNames.get()");
 
-                return object1;
+                return propertyNames;
             }
 
         }
@@ -414,10 +414,10 @@ namespace IBM.XMS.Client.WMQ
 
             // The cast always succeeds, because newException is either the original XMSException
             // or the newly built wrapper.
-            XMSException newml = (XMSException)newException;
+            XMSException validationException = (XMSException)newException;
             if (tc.DebugEnabled)
-                Tr.Exception(tc, newml);
-            throw newml;
+                Tr.Exception(tc, validationException);
+            throw validationException;
 
         }
 
