@@ -32,7 +32,7 @@ namespace IBM.XMS.WMQ
 		private int tempTopicCount_;
 		private WmqConnectionState state_;
 		private readonly object stateLock_ = new Object();
-		private bool cliendIdFixed_;
+		private bool clientIdFixed_;
 		private IBM.XMS.Provider.ProviderExceptionListener exceptionHandler_;
         private readonly ArrayList temporaryDestinations_ = new ArrayList( );
 		protected Hashtable temporaryQueues = new Hashtable();
@@ -222,7 +222,7 @@ namespace IBM.XMS.WMQ
 						else 
 						{
 							// Once the ID is fixed, every attempt to set a non-empty value throws.
-							if ( cliendIdFixed_ == false )
+							if ( clientIdFixed_ == false )
 							{
 								// we are allowed to set the client ID.  Don't need to double check the conncetion at this point since the clientID will only be set at
 								// connection setup so there is no way to stop a user setting their clientID on one thread and sending messages on another thread before their
