@@ -268,8 +268,8 @@ namespace IBM.XMS.Client.WMQ
 				// We have a message so we must deal with any syncpointing
 				if ((providerMsg != null) && ((gmo.Options & MQC.MQGMO_NO_SYNCPOINT) != MQC.MQGMO_NO_SYNCPOINT))
 				{
-					// The get is recorded with the session unless option 4 is set, and it is also
-					// recorded for a non-persistent message unless option 4096 is set too. This
+					// The get is recorded with the session unless MQGMO_NO_SYNCPOINT is set, and it is also
+					// recorded for a non-persistent message unless MQGMO_SYNCPOINT_IF_PERSISTENT is set too. This
 					// tells the session there is work to commit or roll back.
 					if ((providerMsg.JMSDeliveryMode != DeliveryMode.NonPersistent) || ((gmo.Options & MQC.MQGMO_SYNCPOINT_IF_PERSISTENT) != MQC.MQGMO_SYNCPOINT_IF_PERSISTENT))
 					{

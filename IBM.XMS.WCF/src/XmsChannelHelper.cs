@@ -203,8 +203,8 @@ namespace IBM.XMS.WCF
             // For backout, causing the message to go to the DLQ ready for investigation by a MQ Admnistrator
             msg.SetIntProperty("JMS_IBM_Report_Discard_Msg", MQC.MQRO_DISCARD_MSG);
 
-            // MsgType 8 marks a datagram, which expects no reply, and 1 marks a request. Replies
-            // are written with 2 in WriteSoapJMSReplyMessageContents.
+            // A datagram expects no reply; a request does. Replies are written with message
+            // type 2 in WriteSoapJMSReplyMessageContents.
             if (oneWay)
             {
                 // If this is supposed to be a OneWay, set the datagram message type.

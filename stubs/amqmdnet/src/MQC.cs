@@ -60,7 +60,7 @@ namespace IBM.WMQ
         public const int MQOO_INPUT_AS_Q_DEF = 1;          // the consumers' literal 33 = 1 | 32
         public const int MQOO_INPUT_SHARED = 2;
         public const int MQOO_INPUT_EXCLUSIVE = 4;
-        public const int MQOO_BROWSE = 8;                  // the browser's literal "| 8"
+        public const int MQOO_BROWSE = 8;
         public const int MQOO_OUTPUT = 16;
         public const int MQOO_INQUIRE = 32;
         public const int MQOO_SET = 64;
@@ -113,7 +113,7 @@ namespace IBM.WMQ
         public static readonly byte[] MQCI_NONE = new byte[24];
         public static readonly sbyte[] MQCT_NONE = new sbyte[128];
         public const int MQMT_REQUEST = 1;
-        public const int MQMT_REPORT = 4;                  // the poison report's literal 4
+        public const int MQMT_REPORT = 4;
         public const int MQMT_DATAGRAM = 8;
         public const int MQPER_NOT_PERSISTENT = 0;
         public const int MQPER_PERSISTENT = 1;
