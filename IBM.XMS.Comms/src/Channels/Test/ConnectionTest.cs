@@ -382,6 +382,37 @@ namespace IBM.XMS.Comms.Channels.Test
     }
 
     /// <summary>
+    /// Over TCP the inbound side has a single socket, and a send on a plain socket connection
+    /// reaches it.
+    /// </summary>
+    [Test]
+    public void ExerciseSendOverTcp()
+    {
+      int tcpPort = RandomObjectGenerator.RandomPortNumber(rand);
+      IPEndPoint tcpEndPoint = new IPEndPoint(IPAddress.Loopback, tcpPort);
+      InboundConnectionInvoker tcpInbound = new InboundConnectionInvoker(tcpPort, TransportChain.TCP);
+      tcpInbound.Listen(tcpEndPoint);
+      Connection tcpConnection = new Connection(
+        new SocketChannelFactory(new ConnectionTarget(tcpEndPoint, TransportChain.TCP)).CreateChannel());
+      try
+      {
+        numBytesToTransfer = count;
+        Thread thread = tcpInbound.Receive(ByteBufferFactory.Instance.Make(new byte[count]));
+
+        tcpConnection.Send(buffer, this, callback);
+
+        Assert.IsTrue(thread.Join(TIMEOUTTIME), "The inbound connection was never created.");
+        Assert.IsTrue(resetEvent.WaitOne(TIMEOUTTIME, false));
+        Assert.AreEqual(count, tcpInbound.Transferred, "The inbound receive method returned the wrong number.");
+      }
+      finally
+      {
+        tcpConnection.Dispose();
+        tcpInbound.Dispose();
+      }
+    }
+
+    /// <summary>
     /// Runs on an I/O thread: it adds to the running total and signals when the expected total is
     /// reached, and stores any error for TearDown.
     /// </summary>

@@ -147,6 +147,9 @@ namespace IBM.XMS.Comms.Channels.Test
     protected IChannel CreateInboundChannel(ISocket[] sockets)
     {
       IChannel inboundChannel = null;
+      // Transports other than HTTP have a single socket, which is the channel itself.
+      if(NumSocketsRequired == 1)
+        return new SocketBasedChannel(sockets[0]);
       // The first accepted socket becomes the first channel argument; accept order decides which
       // client socket plays which role.
       SocketBasedChannel ckim = new SocketBasedChannel(sockets[0]);
@@ -304,7 +307,7 @@ namespace IBM.XMS.Comms.Channels.Test
 
       internal void AsyncSend()
       {
-        // Spins until both sockets are accepted, since connection is null before then.
+        // Spins until every required socket is accepted, since connection is null before then.
         do
         {
         } while(!(connectionInvoker.allCommunicationReceived));
