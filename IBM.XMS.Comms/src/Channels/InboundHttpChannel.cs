@@ -32,7 +32,7 @@ namespace IBM.XMS.Comms.Channels
 		private volatile Stream bufferedReceiveStream; 
 		private volatile Stream bufferedSendStream;
 
-		private bool connected = true;
+		private volatile bool connected = true;
 		private object locker = new object();
 
 		public InboundHttpChannel(IChannel schannel, IChannel rchannel) 
@@ -409,9 +409,13 @@ namespace IBM.XMS.Comms.Channels
 			int result = 0;
 			int bytesRead = 0;
 			// Blocks while no unread data exists, polling every 100 ms, and returns at most count
-			// bytes per call.
+			// bytes per call; with nothing left once the client has gone or the channel is disposed,
+			// it returns 0.
 			while (bytesRead <= 0)
 			{
+				// Read before the data check, so data that came in before the client went is still
+				// returned.
+				bool ended = !this.connected || disposed_ != 0;
 				lock(this.bufferedReceiveStream)
 				{
 					// The amount of available contiguous, sequential data to read.
@@ -437,6 +441,8 @@ namespace IBM.XMS.Comms.Channels
 				// No data to return !
 				if (bytesRead <= 0)
 				{
+					if (ended)
+						break;
 					Thread.Sleep(100);
 				}
 			}

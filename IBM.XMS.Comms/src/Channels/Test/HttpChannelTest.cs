@@ -1,4 +1,5 @@
 using System.Net.Sockets;
+using System.Threading;
 
 using IBM.XMS.Util;
 
@@ -50,6 +51,19 @@ namespace IBM.XMS.Comms.Channels.Test
     protected override void CreateInboundChannelInvoker()
     {
       inboundChannel = new InboundHttpChannelInvoker(portNum);
+    }
+
+    /// <summary>
+    /// Once the client has disconnected, a receive on the inbound channel with nothing buffered
+    /// returns 0 instead of polling for ever.
+    /// </summary>
+    [Test]
+    public void InboundReceiveEndsWhenClientDisconnects()
+    {
+      channel.Dispose();
+      Thread thread = inboundChannel.Receive(new byte[count], 0, count);
+      Assert.IsTrue(thread.Join(TIMEOUTTIME), "The inbound receive did not return after the client disconnected.");
+      Assert.AreEqual(0, inboundChannel.Transferred);
     }
   }
 }
