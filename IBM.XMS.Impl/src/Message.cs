@@ -1677,13 +1677,11 @@ namespace IBM.XMS.Impl {
                         } else {
                             IStreamMessage xmsStreamMessage = message as IStreamMessage;
                             if( xmsStreamMessage != null ) {
-                                // Stream and text messages are wrapped as base Message, so only
-                                // headers and properties are copied, not the body.
-                                newMessage = new Message( xmsStreamMessage );
+                                newMessage = new StreamMessage( xmsStreamMessage );
                             } else {
                                 ITextMessage xmsTextMessage = message as ITextMessage;
                                 if( xmsTextMessage != null ) {
-                                    newMessage = new Message( xmsTextMessage );
+                                    newMessage = new TextMessage( xmsTextMessage );
                                 } else {
                                     newMessage = new Message( message );
                                 } // end if text message

@@ -73,7 +73,7 @@ namespace IBM.XMS.Impl
         //--------------------------------
         // Copy Constructor
         //--------------------------------
-        private StreamMessage(IStreamMessage streamMessage) : base(streamMessage)
+        internal StreamMessage(IStreamMessage streamMessage) : base(streamMessage)
         {
             try
             {

@@ -517,6 +517,13 @@ namespace IBM.XMS.Impl.Test
 			Assert.IsTrue(exceptionThrown,  "Validation failed");
 		}
 		
+		[Test]
+		public void ConvertTextMessageKeepsText()
+		{
+			// The producer converts a message this way before sending it; the text must come across.
+			IMessage converted = Message.IMessageToXMSMessage(new TextMessage(IBM.XMS.Core.ConnectionType.WPM, "hello"));
+			Assert.AreEqual("hello", ((ITextMessage)converted).Text, "Text lost");
+		}
 
 		#endregion
 		
