@@ -158,9 +158,8 @@ namespace IBM.XMS.Formats.JMF.Impl
 
         public override int EncodedDMFTypeLength()
         {
-            // Counts one byte for the DMF count, but SetDMFCount writes two to four bytes once the
-            // count reaches 128.
-            return 1 + 1 + DMFPriorityLength;
+            // One type byte plus the one to four bytes SetDMFCount writes, plus any priority byte.
+            return 1 + JSTuple.DMFCountLength(enumeratorCount) + DMFPriorityLength;
         }
 
         public override void EncodeDMFType(byte[] frame, int[] limits)

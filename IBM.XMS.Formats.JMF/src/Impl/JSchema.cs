@@ -959,13 +959,13 @@ namespace IBM.XMS.Formats.JMF.Impl
                   int[] context;
 
                   int lengthOfSerialForm;
-                  // A root variant is stored as 2 header bytes (a version byte and a case count)
-                  // followed by each case; no name length is written for DMF.
+                  // A root variant is stored as a version byte and the case count as SetDMFCount
+                  // writes it, followed by each case; no name length is written for DMF.
                   if(jsTypeTree is JSVariant)
                   {
                         JSVariant variant = (JSVariant) jsTypeTree;
                         int numOfCases = variant.CaseCount;
-                        lengthOfSerialForm = 2;
+                        lengthOfSerialForm = 1 + JSTuple.DMFCountLength(numOfCases);
                         for (int i = 0;
                              i < numOfCases;
                              i++)

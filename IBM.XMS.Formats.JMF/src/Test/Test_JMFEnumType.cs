@@ -85,5 +85,22 @@ namespace IBM.XMS.Formats.JMF.Test
 			{
 			}
 		}
+		
+		/// <summary>
+		/// A DMF count of 200 takes two bytes, so the DMF schema's serial form must have room for
+		/// both and for the field after the enum.
+		/// </summary>
+		[Test()]
+		public void  DMFSchemaOfAnEnumWith200Enumerators()
+		{
+			JMFEnumType e1 = registry_.CreateJMFEnumType();
+			e1.EnumeratorCount = 200;
+			JMFTupleType tuple = registry_.CreateJMFTupleType();
+			tuple.AddField(e1);
+			JMFPrimitiveType after = registry_.CreateJMFPrimitiveType();
+			after.TypeCode = TypeCodeType.INT;
+			tuple.AddField(after);
+			Assert.IsNotNull(registry_.CreateDMFSchema(tuple));
+		}
 	}
 }
