@@ -92,18 +92,21 @@ namespace IBM.XMS.Formats.JMF.Impl
     public static MessageMap GetMessageMap(JSchema sfs, BigInteger code, bool isTupleBox)
     {
       MessageMap map = null;
-      // One lock guards creating the cache table and the maps, so each code gets a single map.
+      // One lock guards creating the cache tables and the maps, so each code of each kind gets a
+      // single map.
       lock (syncLock_)
       {
-        MessageMapTable table
-          = (MessageMapTable) sfs.GetInterpreterCache(JMFRegistryFactory.JMFEncodingVersion);
-        if (table == null)
+        MessageMapTable[] tables
+          = (MessageMapTable[]) sfs.GetInterpreterCache(JMFRegistryFactory.JMFEncodingVersion);
+        if (tables == null)
         {
           BigInteger max = ((JSType)sfs.JMFType).MultiChoiceCount;
-          table = new MessageMapTable(max);
+          // Ordinary and tuple-box maps of one code differ, so each kind has a table of its own.
+          tables = new MessageMapTable[] { new MessageMapTable(max), new MessageMapTable(max) };
           sfs.SetInterpreterCache
-            (JMFRegistryFactory.JMFEncodingVersion, table);
+            (JMFRegistryFactory.JMFEncodingVersion, tables);
         }
+        MessageMapTable table = tables[isTupleBox ? 1 : 0];
         if (isTupleBox)
         {
           // Undoes the +1 that the choices overload adds for tuple boxes. For example, choices

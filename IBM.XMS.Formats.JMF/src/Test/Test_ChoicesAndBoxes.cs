@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Xml;
+using IBM.XMS.Formats.JMF.Impl;
 using IBM.XMS.Formats.JMF.Tools;
 using IBM.XMS.Util;
 using NUnit.Framework;
@@ -175,6 +176,20 @@ namespace IBM.XMS.Formats.JMF.Test
             Assert.IsNull(ints[1]);
             Assert.IsNull(strings[0]);
             Assert.AreEqual("two", strings[1]);
+        }
+
+        /// <summary>
+        /// A tuple-box map and an ordinary map asked for with the same choices are distinct: only
+        /// the box writes its code plus one.
+        /// </summary>
+        [Test]
+        public void TupleBoxAndOrdinaryMapsOfTheSameChoicesDiffer()
+        {
+            JSchema schema = (JSchema)registry_.CreateJMFSchema(JSParser.Parse(new StringReader("b: [ n: string ]")));
+            MessageMap box = JSchemaInterpreterImpl.GetMessageMap(schema, new int[0], true);
+            MessageMap plain = JSchemaInterpreterImpl.GetMessageMap(schema, new int[0], false);
+            Assert.AreEqual(1L, box.MultiChoice);
+            Assert.AreEqual(0L, plain.MultiChoice);
         }
 
         /// <summary>
