@@ -946,7 +946,7 @@ namespace IBM.XMS.Formats.JMF.Impl
         public static JSCoder SetCoder(TypeCodeType type, JSCoder coder)
         {
             int t = (int)type;
-            if (t < 0 || t > baseTypes.Length)
+            if (t < 0 || t >= baseTypes.Length)
                 throw new System.ArgumentOutOfRangeException("type");
             if (coder == null)
                 throw new System.ArgumentNullException("coder");

@@ -1,6 +1,7 @@
 using System.IO;
 
 using IBM.XMS.Formats.JMF;
+using IBM.XMS.Formats.JMF.Impl;
 using IBM.XMS.Formats.JMF.Tools;
 using NUnit.Framework;
 
@@ -41,6 +42,16 @@ namespace IBM.XMS.Formats.JMF.Test
             // A null value must survive a round trip through encoding as null.
             JMFMessage msg2 = registry_.Decode(schema, array, 0, mLen);
             Assert.IsNull(msg2.GetValue(fieldAcc));
+        }
+
+        /// <summary>
+        /// A type code one past the last table row is rejected as out of range.
+        /// </summary>
+        [Test]
+        [ExpectedException(typeof(System.ArgumentOutOfRangeException))]
+        public void SetCoderRejectsTheCodePastTheTable()
+        {
+            JSBaseTypes.SetCoder((TypeCodeType)JSBaseTypes.baseTypes.Length, JSCoder_Fields.INT);
         }
 
         [TestFixtureSetUp]
