@@ -151,19 +151,17 @@ namespace IBM.XMS.SIB.Comms.Client
                 Tr.Entry(tc, "AddMulticastMessage()");
             }
 
-            // Set before the lock and before the copy is made, so if the copy fails the flag can
-            // be true while the list is empty or unchanged.
-            hasMulticastWork_ = true;
-
             try
             {
                 lock (multicastMessages_)
                 {
                     // message.Received is what may raise MessageCopyFailedException; nothing is
-                    // added to the list when it fails.
+                    // added to the list when it fails, and the flag is only set once the copy is
+                    // listed.
                     multicastMessages_.Add(new MulticastMessage(
                         message.Received,
                         proxyQueue));
+                    hasMulticastWork_ = true;
                 }
             }
             catch (MessageCopyFailedException copyFailed)
