@@ -844,7 +844,7 @@ namespace IBM.XMS.SIB.JFAP
       ExchangeReceiveListener recvListener = new ExchangeReceiveListener(requestNumber, completionEvent);
       Send(data, segmentType, requestNumber, priority, pooledBufferHint, recvListener, null, null);
       // Waits with no timeout. The thread returns only when a reply or error reaches the listener,
-      // such as the error WakeupAllWithException sends on close or invalidation.
+      // such as the error WakeupAllWithException sends on close, invalidation or dispose.
       completionEvent.WaitOne();
       if (recvListener.Success)
       {
@@ -862,9 +862,10 @@ namespace IBM.XMS.SIB.JFAP
     }
 
     /// <summary>
-    /// Only the first call does anything. Dispose closes the conversation on the connection without
-    /// the logical close handshake; once the conversation has left Open, Close or Invalidate has
-    /// already taken it off the connection.
+    /// Only the first call does anything. Dispose wakes any exchange still waiting with an error,
+    /// as no reply reaches a disposed conversation, and closes the conversation on the connection
+    /// without the logical close handshake; once the conversation has left Open, Close or
+    /// Invalidate has already taken it off the connection.
     /// </summary>
     private void Dispose(bool disposing)
     {
@@ -872,6 +873,9 @@ namespace IBM.XMS.SIB.JFAP
       {
         return;
       }
+
+      WakeupAllWithException(new SIConnectionLostException(
+            "Conversation disposed while requests were awaiting their replies"), false);
 
       if(disposing && state_ == ConversationState.Open)
       {
@@ -1114,16 +1118,14 @@ namespace IBM.XMS.SIB.JFAP
     #endregion // IConversationReceiveListener
 
   /// <summary>
-  /// Notifies any JFAP receive listeners with the specified exception.
+  /// Notifies any JFAP receive listeners with the specified exception. It also runs once the
+  /// conversation is disposed, as Dispose uses it to wake the waiting exchanges.
   /// </summary>
-  /// <exception cref="ObjectDisposedException"></exception>
     internal void WakeupAllWithException(SIConnectionLostException ex, bool deliverToDefaultListener)
     {
       try
       {
         if (tc.EntryEnabled) Tr.Entry(tc, "WakeupAllWithException()");
-
-        ThrowIfDisposed();
 
         if (tc.DebugEnabled)
         {

@@ -1,8 +1,10 @@
 using System;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using NUnit.Framework;
 using IBM.XMS.Util;
+using IBM.XMS.Core;
 using IBM.XMS.Comms;
 using IBM.XMS.Comms.Channels.Test;
 using IBM.XMS.Util.Test;
@@ -68,6 +70,45 @@ namespace IBM.XMS.SIB.JFAP.Test.PingPong
                 server.Shutdown();
         }
         
+        /// <summary>
+        /// A peer that never answers: the exchange waiting on the conversation ends with an error
+        /// once the conversation is disposed.
+        /// </summary>
+        [Test]
+        public void DisposeWakesAnExchangeAwaitingItsReply()
+        {
+            TcpListener peer = new TcpListener(IPAddress.Loopback, 0);
+            peer.Start();
+            try
+            {
+                IConversation conv = ClientConversationFactory.Instance.Connect(
+                    peer.LocalEndpoint, new DummyConversationReceiveListener(), TransportChain.TCP);
+                Exception woken = null;
+                Thread waiter = new Thread(delegate()
+                {
+                    try
+                    {
+                        conv.RequestReplyExchange(ByteBufferFactory.Instance.Make(new byte[] { 1 }),
+                            JFAPSegmentType.JMCI_PINGPONG_REQUEST, 1, IoPriority.Lowest, false);
+                    }
+                    catch (Exception e)
+                    {
+                        woken = e;
+                    }
+                });
+                waiter.IsBackground = true;
+                waiter.Start();
+                Thread.Sleep(500);
+                conv.Dispose();
+                Assert.IsTrue(waiter.Join(5000), "the exchange still waits after Dispose");
+                Assert.IsInstanceOf(typeof(SIConnectionLostException), woken);
+            }
+            finally
+            {
+                peer.Stop();
+            }
+        }
+
         /// Does a typical tcp test.  Client sends messages, server echos.
         public void TCPTest()
         {
