@@ -132,7 +132,7 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
   protected readonly ReaderWriterLock closeLock_ = new ReaderWriterLock();
 
   // Whether to exchange express sends
-  private bool exchangeExpressSends = ConfigFileDefs.GetExchangeTransactedSends(false);
+  private bool exchangeExpressSends = ConfigFileDefs.GetExchangeExpressSends(false);
 
   /// <summary>
   /// Static constructor runs once per process before first use and only writes an identifying debug
