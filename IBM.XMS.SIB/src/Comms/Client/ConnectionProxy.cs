@@ -1710,13 +1710,14 @@ internal class ConnectionProxy : Proxy, ISICoreConnection
                                                  MessagePriority.Medium,
                                                  true);
 
-            // The reply buffer is not released here, unlike the other request and reply methods.
             try
             {
               CheckCommandCompletionStatus(obj, JFAPSegmentType.DeleteDurableSubResponse);
             }
             finally
             {
+              // release if grabbed (in CheckAppException if caused)
+              obj.data.Release();
               // Release the CommsStrings
               state.ReleaseCommsString(subscriptionNameString);
               state.ReleaseCommsString(durableSubscriptionHonmeString);
