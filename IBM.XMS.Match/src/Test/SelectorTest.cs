@@ -99,6 +99,16 @@ namespace IBM.XMS.Match.Test
 				Matching.Transformer.DNF(Parse("NOT (a > 1 OR b LIKE 'x%')", true)).ToString());
 		}
 
+		/// <summary>DNF keeps a text inequality as one: text has no order for less-than or greater-than.</summary>
+		[Test]
+		public void TextInequalityAfterNormalise()
+		{
+			ISelector sel = Matching.Transformer.DNF(Parse("color <> 'red'", true));
+			Matching matching = Matching.Instance;
+			sel = Matching.Transformer.Resolve(sel, matching.CreateMinimalResolver(), matching.CreatePositionAssigner());
+			Assert.AreEqual(true, Matching.Evaluator.Eval(sel, new Props("color", "blue"), matching.CreateEvalCache(), false));
+		}
+
 		/// <summary>The topic check the RTT match maker makes before it adds a subscription.</summary>
 		[Test]
 		public void TopicSyntax()

@@ -337,9 +337,9 @@ namespace IBM.XMS.Match.Selector.Impl
 				// of all possible true/false inputs for both sides.
 				return MakeOR(MakeAND(SimplifyTree(sel0), SimplifyNOT(sel1)), MakeAND(SimplifyNOT(sel0), SimplifyTree(sel1)));
 			}
-			else if (sel0.Type == SelectorConstants.TYPE_NULL || sel0.Type == SelectorConstants.TYPE_UNKNOWN)
+			else if (sel0.Type != SelectorConstants.NATIVE_INT && (sel0.Type < SelectorConstants.INT || sel0.Type > SelectorConstants.DOUBLE))
 			{
-				// (a != b) --> (NOT(a == b))
+				// Only numbers have an order, so anything else keeps (a != b) --> (NOT(a == b))
 				return new OperatorImpl(SelectorConstants.OP_NOTEQUALS, sel0, sel1);
 			}
 			else
