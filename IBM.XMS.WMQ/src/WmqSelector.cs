@@ -323,10 +323,10 @@ namespace IBM.XMS.WMQ
                        {
                            Tr.Debug( tc, "SetSelector() : Selector is invalid. Throw caught exception." );
                            Tr.Exception( tc, e );
-                           throw XMSErrUtil.NewException( 
-                                  typeof( InvalidSelectorException ),
-                                  "INVALID_SELECTOR_CWSMQ0102", null, e, this, null, null );
-                        }
+                       }
+                       throw XMSErrUtil.NewException( 
+                              typeof( InvalidSelectorException ),
+                              "INVALID_SELECTOR_CWSMQ0102", null, e, this, null, null );
                     }
 
                     // A tree of type 2 means the parser rejected the selector, and that is
