@@ -201,14 +201,12 @@ namespace IBM.XMS.WMQ
                         if (trimmedsel.StartsWith(JMSCORRELATIONID))
                         {
                             // A selector starting with a correlation id asks the queue manager to
-                            // match on correlation id, by setting the option on gmo.
+                            // match on correlation id, by setting the option on gmo below.
                             trimmedsel = trimmedsel.Substring(JMSCORRELATIONID.Length).Trim();
                             len = ID_LENGTH;
                             isSpecial = true;
                             mqCorrelIdBytes = new byte[len];
                             mqBytes = mqCorrelIdBytes;
-                            if (gmo != null)
-                                gmo.MatchOptions |= MQC.MQMO_MATCH_CORREL_ID;
                         }
 
                         // This check comes after the correlation id test, so if both names are
@@ -221,14 +219,11 @@ namespace IBM.XMS.WMQ
                             mqMsgIdBytes = new byte[len];
                             mqBytes = mqMsgIdBytes;
 
-                            if (gmo != null)
-                                gmo.MatchOptions |= MQC.MQMO_MATCH_MSG_ID;
-
                         }
 
                         // Only the form <name> = 'ID:<48 hex digits>' is treated as an id match.
-                        // Any other form falls through to the general parser, but the match
-                        // options and the zero-filled id set below stay on gmo and the message.
+                        // Any other form falls through to the general parser, and leaves gmo and
+                        // the message as they were.
                         if ((isSpecial) && (trimmedsel.ToCharArray()[0] == '='))
                         {
                             trimmedsel = trimmedsel.Substring(1).Trim();
@@ -274,17 +269,21 @@ namespace IBM.XMS.WMQ
                             }
                         }
 
-                        // The id array is put on the message even when the hex was not valid. In
-                        // that case it stays all zero.
-                        if (mqMsgIdBytes != null)
+                        // The id and its match option are put on the message and gmo only when the
+                        // hex was valid.
+                        if (result && mqMsgIdBytes != null)
                         {
                             message.mqMessage.MessageId = mqMsgIdBytes;
+                            if (gmo != null)
+                                gmo.MatchOptions |= MQC.MQMO_MATCH_MSG_ID;
                         }
                         else
                         {
-                            if (mqCorrelIdBytes != null)
+                            if (result && mqCorrelIdBytes != null)
                             {
                                 message.mqMessage.CorrelationId = mqCorrelIdBytes;
+                                if (gmo != null)
+                                    gmo.MatchOptions |= MQC.MQMO_MATCH_CORREL_ID;
                             }
                         }
                     }

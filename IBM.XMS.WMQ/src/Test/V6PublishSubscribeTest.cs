@@ -89,6 +89,35 @@ namespace IBM.XMS.WMQ.Test
       }
     }
 
+    /// <summary>An id clause the general parser takes puts no id match on the gets, so each publication arrives.</summary>
+    [Test]
+    public void SelectsWithAMessageIdClauseLeftToTheGeneralParser()
+    {
+      IConnectionFactory cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
+      cf.SetStringProperty(XMSC.XMSC_WMQ_PROVIDER_VERSION, "6");
+      cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, "QMPS");
+      IConnection connection = cf.CreateConnection();
+      try
+      {
+        ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+        IDestination topic = session.CreateTopic("news/selected");
+        IMessageConsumer consumer = session.CreateConsumer(topic, "JMSMessageID = 'ID:00' OR colour = 'red'");
+        connection.Start();
+        IMessageProducer producer = session.CreateProducer(topic);
+        foreach (string text in new string[] { "red one", "red two" })
+        {
+          ITextMessage red = session.CreateTextMessage(text);
+          red.SetStringProperty("colour", "red");
+          producer.Send(red);
+          Assert.AreEqual(text, Text(consumer));
+        }
+      }
+      finally
+      {
+        connection.Close();
+      }
+    }
+
     [Test]
     public void KeepsATransactedSendWhenTheSessionFirstPublishes()
     {
