@@ -1310,7 +1310,7 @@ namespace IBM.XMS.Client.WMQ
     #region incoming poison message
     /// <summary>
     /// Wraps a message received in raw form; the object form is built from the descriptor and
-    /// buffers by GetWmqMessage.
+    /// buffers by GetWmqMessage. A message with no body buffers starts as an empty null message.
     /// </summary>
     public PoisonMessage(MQMessageDescriptor mqmd,
                          MemoryStream[] msgBuffers,
@@ -1318,7 +1318,7 @@ namespace IBM.XMS.Client.WMQ
     {
       if (tc.EntryEnabled)
         Tr.Entry(tc, "PoisonMessage(MQMessageDescriptor,byte[])");
-      wmqMsg = new WmqNullMessage();
+      wmqMsg = (msgBuffers == null) ? new WmqNullMessage() : null;
       this.mqmd = mqmd;
       this.buffers = msgBuffers;
       enclosingInstance = wmqPoisonInstance;
