@@ -1223,7 +1223,7 @@ namespace IBM.XMS.Client.WMQ
         // 'ID:<48 hex digits>' are parsed. Any other shape is left as it is.
         if(selector != null && selector.Trim().Length != 0) {  
           String wkselect = new String(selector.Trim().ToCharArray());    // is copy of selector 
-          byte[] matchid;
+          byte[] matchid = null;
           int idSize = 0;
           bool IdSelectionItemFound = false;
           int gmoOptions = 0;   
@@ -1257,7 +1257,6 @@ namespace IBM.XMS.Client.WMQ
 
 	  if (IdSelectionItemFound)
 	  {
-		  matchid = new byte[ID_LENGTH];  
 		  if (wkselect.ToCharArray()[0]=='=')
 		  {
 		     wkselect = wkselect.Substring(1).Trim();
@@ -1299,6 +1298,8 @@ namespace IBM.XMS.Client.WMQ
 				  }
 				  matchid[i] = (byte)hexbyte;
 			      }
+			      if (gmo != null)
+				  gmo.MatchOptions |= gmoOptions;
 			  }
 		      }
 		}
