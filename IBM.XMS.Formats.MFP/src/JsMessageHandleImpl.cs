@@ -19,10 +19,6 @@ namespace IBM.XMS.Formats.MFP
 
         private static readonly MfpTraceComponent tc = MfpTr.Register(typeof(JsMessageHandleImpl), MFPTraceConstants.MSG_GROUP, MFPTraceConstants.MSG_BUNDLE);
 
-        /// <summary>
-        /// Not serialized. After deserialization uuid is null, so ToString returns null.
-        /// </summary>
-        [NonSerialized]
         private SIBUuid8 uuid;
 
         private long lvalue;

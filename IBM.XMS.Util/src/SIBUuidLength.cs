@@ -7,6 +7,7 @@ namespace IBM.XMS.Util
     /// A fixed-length identifier made of raw bytes. It prints as uppercase hex with two characters
     /// per byte.
     /// </summary>
+    [Serializable]
     public abstract class SIBUuidLength
     {
         private byte[] uuid_;
@@ -153,6 +154,7 @@ namespace IBM.XMS.Util
         }
     }
 
+    [Serializable]
     public sealed class SIBUuid8 : SIBUuidLength
     {
         private static readonly int LENGTH = 8;

@@ -1,8 +1,11 @@
 using System;
 using System.Collections;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using IBM.XMS.Core;
 using IBM.XMS.Formats.MFP;
 using IBM.XMS.Formats.MFP.SIB;
+using IBM.XMS.Util;
 using NUnit.Framework;
 
 namespace IBM.XMS.Formats.MFP.SIB.Test
@@ -64,6 +67,25 @@ namespace IBM.XMS.Formats.MFP.SIB.Test
 
       // Left unchanged, the decoded message encodes to the same bytes.
       Assert.AreEqual(wire, Join(text.Encode(null)));
+    }
+
+    [Test]
+    public void TestMessageHandleSerialization()
+    {
+      IJsJmsTextMessage message = JsJmsMessageFactory.GetInstance(ConnectionType.SIB).CreateJmsTextMessage();
+      message.SystemMessageSourceUuid = new SIBUuid8("0123456789ABCDEF");
+      message.SystemMessageValue = 100;
+      // The handle's class is internal; it is reached through the message's public property.
+      object handle = message.GetType().GetProperty("MessageHandle").GetValue(message, null);
+
+      MemoryStream stream = new MemoryStream();
+      new BinaryFormatter().Serialize(stream, handle);
+      stream.Position = 0;
+      JsMessageHandle copy = (JsMessageHandle)new BinaryFormatter().Deserialize(stream);
+
+      Assert.AreEqual(new SIBUuid8("0123456789ABCDEF"), copy.SystemMessageSourceUuid);
+      Assert.AreEqual("0123456789ABCDEF_100", copy.ToString());
+      Assert.AreEqual(handle, copy);
     }
   }
 }
