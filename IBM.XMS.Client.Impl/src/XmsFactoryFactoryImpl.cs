@@ -62,12 +62,12 @@ namespace IBM.XMS.Client.Impl{
                             MethodInfo m = providerType.GetMethod("GetInstance");
                             factory.providerFactory_ = (ProviderFactoryFactory)m.Invoke(null, null);
 
-                            // The factory goes into the cache before providerXmsFactory_ is set;
-                            // if reading XmsFactory throws, the cached entry stays without it and
-                            // later create calls on it would fail.
-                            factories_.Add(connectionType, factory);
-
+                            // The factory goes into the cache only once providerXmsFactory_ is set,
+                            // so if reading XmsFactory throws, nothing is cached and the next call
+                            // tries again.
                             factory.providerXmsFactory_ = factory.providerFactory_.XmsFactory;
+
+                            factories_.Add(connectionType, factory);
                         }
                 }
             }
