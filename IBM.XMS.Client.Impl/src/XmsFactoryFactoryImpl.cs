@@ -109,11 +109,11 @@ namespace IBM.XMS.Client.Impl{
 							// GetInstance method; Invoke is given null as target for that reason.
 							MethodInfo m = t.GetMethod("GetInstance");
 							factory.providerFactory_ = (ProviderFactoryFactory) m.Invoke(null, null);
-							factories_.Add(connectionType, factory);
 
 							//Get the ProviderXMSFactory instance for this connectionType and store it
 							//in an instance variable for efficiency in the createXXXX methods
 							factory.providerXmsFactory_ = factory.providerFactory_.XmsFactory;
+							factories_.Add(connectionType, factory);
 					}
 
 				}
