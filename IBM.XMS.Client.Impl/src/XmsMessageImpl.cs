@@ -2346,10 +2346,10 @@ namespace IBM.XMS.Client.Impl
                                          null);
         }
 
-        // theSession_ must be set for this conversion. Provider version 6 and below builds the
-        // destination through the version 6 wrapper with the "IBM.XMS.WMQ" connection type, while
-        // later versions use this message's provider factory.
-        int v = theSession_.GetProviderVersion();
+        // Provider version 6 and below builds the destination through the version 6 wrapper with
+        // the "IBM.XMS.WMQ" connection type, while later versions use this message's provider
+        // factory. A message without a session has no provider version and uses its factory.
+        int v = (theSession_ != null) ? theSession_.GetProviderVersion() : int.MaxValue;
 
         if (providerDestString.ToLower().StartsWith("queue://"))
         {
