@@ -53,7 +53,8 @@ namespace IBM.XMS.Client.WMQ
 
         // The type check must come before the name comparison. The native WmqSession lives in
         // IBM.XMS.Client.WMQ, so a session from the older assembly fails this check and is caught
-        // by its full name instead. The session must not be null, because GetType is called on it.
+        // by its full name instead. A null session, as a message made by connection type name has,
+        // takes the fallback.
         if (session is WmqSession) // its a wmq session
        {
          ProviderBytesMessage retVal = new WmqBytesMessage();
@@ -62,7 +63,7 @@ namespace IBM.XMS.Client.WMQ
          if(tc.EntryEnabled) Tr.Exit(tc, "CreateBytesMessage(ProviderSession)", new Object[] {1});
          return retVal;
        }
-       else if ("IBM.XMS.WMQ.WmqSession" == session.GetType().FullName)  // weird case tightly integrated with v6
+       else if (session != null && "IBM.XMS.WMQ.WmqSession" == session.GetType().FullName)  // weird case tightly integrated with v6
        {
          // CreateInstance is called with ignoreCase set to true and an empty argument list, so it
          // runs the older type's public parameterless constructor. The cast needs that type to
@@ -93,7 +94,7 @@ namespace IBM.XMS.Client.WMQ
          if(tc.EntryEnabled) Tr.Exit(tc, "CreateMapMessage(ProviderSession)", new Object[] {1});
          return retVal;
        }
-       else if ("IBM.XMS.WMQ.WmqSession" == session.GetType().FullName)
+       else if (session != null && "IBM.XMS.WMQ.WmqSession" == session.GetType().FullName)
        {
          // The older provider's map message is created without any map name style from the
          // session.
@@ -119,7 +120,7 @@ namespace IBM.XMS.Client.WMQ
          if(tc.EntryEnabled) Tr.Exit(tc, "CreateMessage(ProviderSession)", new Object[] {1});
          return retVal;
        }
-       else if ("IBM.XMS.WMQ.WmqSession" == session.GetType().FullName)
+       else if (session != null && "IBM.XMS.WMQ.WmqSession" == session.GetType().FullName)
        {
          ProviderMessage retVal = (ProviderMessage)(v6Component.CreateInstance("IBM.XMS.WMQ.WmqMessage", true, BindingFlags.CreateInstance, null, new Object[] {}, CultureInfo.CurrentCulture, null));
          if(tc.EntryEnabled) Tr.Exit(tc, "CreateMessage(ProviderSession)", new Object[] {2});
@@ -143,7 +144,7 @@ namespace IBM.XMS.Client.WMQ
          if(tc.EntryEnabled) Tr.Exit(tc, "CreateObjectMessage(ProviderSession)", new Object[] {1});
          return retVal;
        }
-       else if ("IBM.XMS.WMQ.WmqSession" == session.GetType().FullName)
+       else if (session != null && "IBM.XMS.WMQ.WmqSession" == session.GetType().FullName)
        {
          ProviderObjectMessage retVal = (ProviderObjectMessage)(v6Component.CreateInstance("IBM.XMS.WMQ.WmqObjectMessage", true, BindingFlags.CreateInstance, null, new Object[] {}, CultureInfo.CurrentCulture, null));
          if(tc.EntryEnabled) Tr.Exit(tc, "CreateObjectMessage(ProviderSession)", new Object[] {2});
@@ -167,7 +168,7 @@ namespace IBM.XMS.Client.WMQ
          if(tc.EntryEnabled) Tr.Exit(tc, "CreateStreamMessage(ProviderSession)", new Object[] {1});
          return retVal;
        }
-       else if ("IBM.XMS.WMQ.WmqSession" == session.GetType().FullName)
+       else if (session != null && "IBM.XMS.WMQ.WmqSession" == session.GetType().FullName)
        {
          ProviderStreamMessage retVal = (ProviderStreamMessage)(v6Component.CreateInstance("IBM.XMS.WMQ.WmqStreamMessage", true, BindingFlags.CreateInstance, null, new Object[] {}, CultureInfo.CurrentCulture, null));
          if(tc.EntryEnabled) Tr.Exit(tc, "CreateStreamMessage(ProviderSession)", new Object[] {2});
@@ -191,7 +192,7 @@ namespace IBM.XMS.Client.WMQ
          if(tc.EntryEnabled) Tr.Exit(tc, "CreateTextMessage(ProviderSession)", new Object[] {1});
          return retVal;
        }
-       else if ("IBM.XMS.WMQ.WmqSession" == session.GetType().FullName)
+       else if (session != null && "IBM.XMS.WMQ.WmqSession" == session.GetType().FullName)
        {
          ProviderTextMessage retVal = (ProviderTextMessage)(v6Component.CreateInstance("IBM.XMS.WMQ.WmqTextMessage", true, BindingFlags.CreateInstance, null, new Object[] {}, CultureInfo.CurrentCulture, null));
          if(tc.EntryEnabled) Tr.Exit(tc, "CreateTextMessage(ProviderSession)", new Object[] {2});

@@ -331,12 +331,11 @@ namespace IBM.XMS.Client.WMQ.Test
         }
 
         [Test]
-        public void ReadsBackTheReplyToOfAMessageDeliveredWithoutASession()
+        public void ReadsBackTheReplyToOfAMessageMadeWithoutASession()
         {
-            // Both types are internal; an inbound message may be built before its session is known.
-            object providerMessage = Activator.CreateInstance(typeof(WmqMessage).Assembly.GetType("IBM.XMS.Client.WMQ.WmqNullMessage", true));
+            // The type is internal; a text message made by connection type name has no session.
             IMessage message = (IMessage)Activator.CreateInstance(
-                Type.GetType("IBM.XMS.Client.Impl.XmsMessageImpl, IBM.XMS.Client.Impl", true), providerMessage, null, "IBM.XMS.Client.WMQ");
+                Type.GetType("IBM.XMS.Client.Impl.XmsTextMessageImpl, IBM.XMS.Client.Impl", true), "IBM.XMS.Client.WMQ");
             message.JMSReplyTo = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateQueue("Q.REQUESTS");
             Assert.AreEqual("Q.REQUESTS", message.JMSReplyTo.Name);
         }
