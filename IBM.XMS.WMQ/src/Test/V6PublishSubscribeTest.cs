@@ -39,13 +39,18 @@ namespace IBM.XMS.WMQ.Test
       return m == null ? null : m.Text;
     }
 
-    [Test]
-    public void PublishesToNonDurableAndDurableSubscribersAndUnsubscribes()
+    private static IConnection Connect()
     {
       IConnectionFactory cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
       cf.SetStringProperty(XMSC.XMSC_WMQ_PROVIDER_VERSION, "6");
       cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, "QMPS");
-      IConnection connection = cf.CreateConnection();
+      return cf.CreateConnection();
+    }
+
+    [Test]
+    public void PublishesToNonDurableAndDurableSubscribersAndUnsubscribes()
+    {
+      IConnection connection = Connect();
       try
       {
         connection.ClientID = "v6client";
@@ -93,10 +98,7 @@ namespace IBM.XMS.WMQ.Test
     [Test]
     public void SelectsWithAMessageIdClauseLeftToTheGeneralParser()
     {
-      IConnectionFactory cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
-      cf.SetStringProperty(XMSC.XMSC_WMQ_PROVIDER_VERSION, "6");
-      cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, "QMPS");
-      IConnection connection = cf.CreateConnection();
+      IConnection connection = Connect();
       try
       {
         ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
@@ -121,10 +123,7 @@ namespace IBM.XMS.WMQ.Test
     [Test]
     public void KeepsATransactedSendWhenTheSessionFirstPublishes()
     {
-      IConnectionFactory cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
-      cf.SetStringProperty(XMSC.XMSC_WMQ_PROVIDER_VERSION, "6");
-      cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, "QMPS");
-      IConnection connection = cf.CreateConnection();
+      IConnection connection = Connect();
       try
       {
         ISession session = connection.CreateSession(true, AcknowledgeMode.SessionTransacted);
@@ -145,10 +144,7 @@ namespace IBM.XMS.WMQ.Test
     [Test]
     public void KeepsADurableSubscriptionOnItsOwnDynamicQueue()
     {
-      IConnectionFactory cf = XMSFactoryFactory.GetInstance(XMSC.CT_WMQ).CreateConnectionFactory();
-      cf.SetStringProperty(XMSC.XMSC_WMQ_PROVIDER_VERSION, "6");
-      cf.SetStringProperty(XMSC.WMQ_QUEUE_MANAGER, "QMPS");
-      IConnection connection = cf.CreateConnection();
+      IConnection connection = Connect();
       try
       {
         connection.ClientID = "v6dynamic";
