@@ -75,8 +75,8 @@ using IBM.XMS.Client.WMQ;
     /// <summary>Session setting for fail-if-quiescing behaviour</summary>
     private const int FIQ_ON = 1;
 
-    /// <summary>Connection setting for client side message selection</summary>
-    private const int MSG_SELECTION_CLIENT = 1;
+    /// <summary>Connection setting for broker side message selection</summary>
+    private const int MSG_SELECTION_BROKER = 1;
 
     /// <summary>Message format identifiers of an RFH header (ASCII and EBCDIC)</summary>
     private const ulong FORMAT_RFH = 5571313732235042848ul;
@@ -1947,7 +1947,9 @@ using IBM.XMS.Client.WMQ;
               Tr.Exception(tc, e);
             }
 
-            //But do nothing
+            // The copy is not back, so the get must not be committed: the failure ends this
+            // delivery before the caller's commit, as a failure to open the queue does.
+            throw;
           }
           finally
           {
@@ -2189,8 +2191,8 @@ using IBM.XMS.Client.WMQ;
         }
 
         bool messageSuitable = true;
-        // A selector is applied locally only when browsing a queue, or for pub/sub when broker
-        // selection is not client-side. Otherwise MQ matching or the broker has already filtered.
+        // A selector is applied locally only when browsing a queue, or for pub/sub when selection
+        // is client-side. Otherwise MQ matching or the broker has already filtered.
         if ((setForPTP_ && useBrowse_) || (setForPubSub_ && selectorSet_))
         {
           if (tc.DebugEnabled)
@@ -3675,7 +3677,7 @@ using IBM.XMS.Client.WMQ;
       int msgSelectionMode = session_.Connection.BrokerMessageSelection;
 
       // Enable selectors
-      if (msgSelectionMode == MSG_SELECTION_CLIENT)
+      if (msgSelectionMode == MSG_SELECTION_BROKER)
       {
         selectorSet_ = false;
       }

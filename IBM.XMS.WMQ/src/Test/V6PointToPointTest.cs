@@ -24,7 +24,7 @@ namespace IBM.XMS.WMQ.Test
       Directory.CreateDirectory(Path.Combine(dataDir_, "QMV6"));
       File.WriteAllText(Path.Combine(Path.Combine(dataDir_, "QMV6"), "definitions"),
                         "qmgr\nlocal Q.V6\nlocal Q.V6.STREAM\nmodel SYSTEM.DEFAULT.MODEL.QUEUE\n" +
-                        "local Q.POISON backout-threshold=1 backout-queue=Q.POISON.BACKOUT\nlocal Q.POISON.BACKOUT\n");
+                        "local Q.POISON backout-threshold=1 backout-queue=Q.POISON.BACKOUT\nlocal Q.POISON.BACKOUT\nlocal Q.PUTBACK\n");
       Environment.SetEnvironmentVariable("XMS_QM_DATA", dataDir_);
     }
 
@@ -141,6 +141,47 @@ namespace IBM.XMS.WMQ.Test
         IMessageConsumer backout = session.CreateConsumer(session.CreateQueue("Q.POISON.BACKOUT"));
         Assert.AreEqual("poison", ((ITextMessage)backout.Receive(5000)).Text);
         session.Commit();
+      }
+      finally
+      {
+        connection.Close();
+      }
+    }
+  
+    /// <summary>When the listener keeps failing and the copy cannot be put back, the failure reaches the exception
+    /// listener and the get is not committed, so the message stays on the queue.</summary>
+    [Test]
+    public void KeepsAMessageTheListenerFailsOnWhenItCannotBePutBack()
+    {
+      string definitions = Path.Combine(Path.Combine(dataDir_, "QMV6"), "definitions");
+      string enabled = File.ReadAllText(definitions);
+      IConnection connection = Connect();
+      try
+      {
+        ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+        IDestination queue = session.CreateQueue("Q.PUTBACK");
+        IMessageProducer producer = session.CreateProducer(queue);
+        producer.DeliveryMode = DeliveryMode.Persistent;
+        producer.Send(session.CreateTextMessage("kept"));
+        File.WriteAllText(definitions, enabled.Replace("local Q.PUTBACK\n", "local Q.PUTBACK put=inhibited\n"));
+        AutoResetEvent failed = new AutoResetEvent(false);
+        connection.ExceptionListener = delegate(Exception e) { failed.Set(); };
+        session.CreateConsumer(queue).MessageListener = delegate(IMessage m) { throw new InvalidOperationException("refused"); };
+        connection.Start();
+        Assert.IsTrue(failed.WaitOne(10000));
+      }
+      finally
+      {
+        connection.Close();
+        File.WriteAllText(definitions, enabled);
+      }
+      connection = Connect();
+      try
+      {
+        ISession session = connection.CreateSession(false, AcknowledgeMode.AutoAcknowledge);
+        IMessageConsumer consumer = session.CreateConsumer(session.CreateQueue("Q.PUTBACK"));
+        connection.Start();
+        Assert.AreEqual("kept", ((ITextMessage)consumer.Receive(5000)).Text);
       }
       finally
       {

@@ -94,7 +94,8 @@ namespace IBM.XMS.WMQ.Test
       }
     }
 
-    /// <summary>An id clause the general parser takes puts no id match on the gets, so each publication arrives.</summary>
+    /// <summary>An id clause the general parser takes puts no id match on the gets, so each publication arrives; with the
+    /// default client-side selection the consumer itself drops one the selector refuses.</summary>
     [Test]
     public void SelectsWithAMessageIdClauseLeftToTheGeneralParser()
     {
@@ -106,6 +107,9 @@ namespace IBM.XMS.WMQ.Test
         IMessageConsumer consumer = session.CreateConsumer(topic, "JMSMessageID = 'ID:00' OR colour = 'red'");
         connection.Start();
         IMessageProducer producer = session.CreateProducer(topic);
+        ITextMessage blue = session.CreateTextMessage("blue");
+        blue.SetStringProperty("colour", "blue");
+        producer.Send(blue);
         foreach (string text in new string[] { "red one", "red two" })
         {
           ITextMessage red = session.CreateTextMessage(text);
