@@ -147,7 +147,7 @@ namespace IBM.XMS.WMQ.Test
         connection.Close();
       }
     }
-  
+
     /// <summary>When the listener keeps failing and the copy cannot be put back, the failure reaches the exception
     /// listener and the get is not committed, so the message stays on the queue.</summary>
     [Test]
